@@ -1,0 +1,24 @@
+using libthemes.Themes;
+using belreren.Helpers;
+using System.Windows;
+
+namespace Player
+{
+    public sealed partial class App
+    {
+        /// <summary>
+        /// DispatcherHelper is initialised in the constructor, so it is ready before startup code
+        /// or any page runs.
+        /// </summary>
+        public App()
+        {
+            DispatcherHelper.Initialize();
+        }
+
+        protected override void OnStartup(StartupEventArgs e)
+        {
+            base.OnStartup(e);
+            StyleManager.SetAppTheme(ThemesStyle.Red);
+        }
+    }
+}

@@ -1,0 +1,781 @@
+using System;
+using System.Threading;
+using System.Threading.Tasks;
+using System.IO;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using libmpv.Extensions;
+using libmpv.Player;
+using belreren.Helpers;
+using belreren.M3U.Models;
+using belreren.M3U.Xtream.Entities;
+using belreren.MainWindow;
+using belreren.Pages.Other;
+using belreren.Scheduling;
+
+namespace Player
+{
+    public sealed partial class PlaylistPage : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged, System.Windows.Markup.IComponentConnector
+    {
+        [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+        [System.CodeDom.Compiler.GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
+        [System.Diagnostics.DebuggerNonUserCode]
+        void System.Windows.Markup.IComponentConnector.Connect(int e, object s)
+        {
+            switch (e)
+            {
+                case 1:
+                    playlistList = (PlaylistPage)s;
+                    playlistList.PreviewKeyDown += new System.Windows.Input.KeyEventHandler(OnPreviewKeyDownAsync);
+                    playlistList.SizeChanged += new System.Windows.SizeChangedEventHandler(UpdateControlVisibility);
+                    return;
+                case 2:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnClockAlignmentClick);
+                    return;
+                case 3:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnClockAlignmentClick);
+                    return;
+                case 4:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnClockAlignmentClick);
+                    return;
+                case 5:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnClockAlignmentClick);
+                    return;
+                case 6:
+                    rootGrid = (System.Windows.Controls.Grid)s;
+                    return;
+                case 7:
+                    videoHost = (libmpv.Host.VideoView)s;
+                    ((System.Windows.FrameworkElement)videoHost).Loaded += new System.Windows.RoutedEventHandler(OnVideoHostLoaded);
+                    ((System.Windows.UIElement)videoHost).PreviewKeyDown += new System.Windows.Input.KeyEventHandler(OnPreviewKeyDownAsync);
+                    return;
+                case 8:
+                    playerContextMenu = (System.Windows.Controls.ContextMenu)s;
+                    return;
+                case 9:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnOpenFileClick);
+                    return;
+                case 10:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnPasteUrlClick);
+                    return;
+                case 11:
+                    copyUrlMenuItem = (System.Windows.Controls.MenuItem)s;
+                    copyUrlMenuItem.Click += new System.Windows.RoutedEventHandler(OnCopyUrlClick);
+                    return;
+                case 12:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ShowPlaylist);
+                    return;
+                case 13:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ResetPlaybackClick);
+                    return;
+                case 14:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnReloadClick);
+                    return;
+                case 15:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnSnapshotClick);
+                    return;
+                case 16:
+                    aspectRatioMenu = (System.Windows.Controls.MenuItem)s;
+                    return;
+                case 17:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnAspectRatioMenuClick);
+                    return;
+                case 18:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnAspectRatioMenuClick);
+                    return;
+                case 19:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnAspectRatioMenuClick);
+                    return;
+                case 20:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnAspectRatioMenuClick);
+                    return;
+                case 21:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnAspectRatioMenuClick);
+                    return;
+                case 22:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnAspectRatioMenuClick);
+                    return;
+                case 23:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnAspectRatioMenuClick);
+                    return;
+                case 24:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnAspectRatioMenuClick);
+                    return;
+                case 25:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnAspectRatioMenuClick);
+                    return;
+                case 26:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnAspectRatioMenuClick);
+                    return;
+                case 27:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnCycleAspectRatioClick);
+                    return;
+                case 28:
+                    recordButton = (System.Windows.Controls.MenuItem)s;
+                    return;
+                case 29:
+                    recordMenuItem = (System.Windows.Controls.MenuItem)s;
+                    recordMenuItem.Click += new System.Windows.RoutedEventHandler(StartRecording);
+                    return;
+                case 30:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(StopRecording);
+                    return;
+                case 31:
+                    audioTrackMenu = (System.Windows.Controls.MenuItem)s;
+                    return;
+                case 32:
+                    audioDeviceMenu = (System.Windows.Controls.MenuItem)s;
+                    return;
+                case 33:
+                    videoTrackMenu = (System.Windows.Controls.MenuItem)s;
+                    return;
+                case 34:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnLoadSubtitleClick);
+                    return;
+                case 35:
+                    subtitleTrackMenu = (System.Windows.Controls.MenuItem)s;
+                    return;
+                case 36:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnInfoClick);
+                    return;
+                case 37:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnPlaylistButtonClick);
+                    return;
+                case 38:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ToggleDigitalClock);
+                    return;
+                case 39:
+                    controlsPanel2 = (System.Windows.Controls.MenuItem)s;
+                    controlsPanel2.Click += new System.Windows.RoutedEventHandler(ShowPlaybackOverlay);
+                    return;
+                case 40:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ToggleOverlayVisibility);
+                    return;
+                case 41:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnStopClick);
+                    return;
+                case 42:
+                    headerGrid = (System.Windows.Controls.Grid)s;
+                    return;
+                case 43:
+                    titleGrid = (System.Windows.Controls.Grid)s;
+                    titleGrid.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(OnPlayerMouseDown);
+                    return;
+                case 44:
+                    channelLogo = (System.Windows.Controls.Image)s;
+                    return;
+                case 45:
+                    statusText = (System.Windows.Controls.TextBlock)s;
+                    return;
+                case 46:
+                    headerButton = (System.Windows.Controls.Button)s;
+                    headerButton.Click += new System.Windows.RoutedEventHandler(SyncPosition);
+                    return;
+                case 47:
+                    playlistBorder = (System.Windows.Controls.Border)s;
+                    playlistBorder.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(OnPlaylistHandleClick);
+                    return;
+                case 48:
+                    playlistHandleIcon = (System.Windows.Shapes.Path)s;
+                    return;
+                case 49:
+                    playlistGrid = (System.Windows.Controls.Grid)s;
+                    return;
+                case 50:
+                    hidePlaylistButton = (System.Windows.Controls.Button)s;
+                    hidePlaylistButton.Click += new System.Windows.RoutedEventHandler(HidePlaylist);
+                    return;
+                case 51:
+                    playlistTitleText = (System.Windows.Controls.TextBlock)s;
+                    return;
+                case 52:
+                    nameTextBox = (System.Windows.Controls.TextBlock)s;
+                    return;
+                case 53:
+                    actionButton = (System.Windows.Controls.Button)s;
+                    actionButton.Click += new System.Windows.RoutedEventHandler(RunDelayedActionAsync);
+                    return;
+                case 54:
+                    actionIcon = (System.Windows.Shapes.Path)s;
+                    return;
+                case 55:
+                    liveTab = (System.Windows.Controls.TabItem)s;
+                    return;
+                case 56:
+                    liveTabButton = (System.Windows.Controls.Button)s;
+                    liveTabButton.Click += new System.Windows.RoutedEventHandler(OnTabButtonClick);
+                    return;
+                case 57:
+                    liveList = (System.Windows.Controls.DataGrid)s;
+                    return;
+                case 58:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnOpenFileClick);
+                    return;
+                case 59:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnOpenStreamAsync);
+                    return;
+                case 60:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnRemoveLiveClick);
+                    return;
+                case 61:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnClearLiveClick);
+                    return;
+                case 62:
+                    vodTab = (System.Windows.Controls.TabItem)s;
+                    return;
+                case 63:
+                    vodTabButton = (System.Windows.Controls.Button)s;
+                    vodTabButton.Click += new System.Windows.RoutedEventHandler(OnTabButtonClick);
+                    return;
+                case 64:
+                    vodList = (System.Windows.Controls.DataGrid)s;
+                    return;
+                case 65:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnRemoveVodClick);
+                    return;
+                case 66:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnClearVodClick);
+                    return;
+                case 67:
+                    seriesTab = (System.Windows.Controls.TabItem)s;
+                    return;
+                case 68:
+                    seriesTabButton = (System.Windows.Controls.Button)s;
+                    seriesTabButton.Click += new System.Windows.RoutedEventHandler(OnTabButtonClick);
+                    return;
+                case 69:
+                    seriesList = (System.Windows.Controls.DataGrid)s;
+                    return;
+                case 70:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnRemoveSeriesClick);
+                    return;
+                case 71:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnClearSeriesClick);
+                    return;
+                case 72:
+                    favoriteTab = (System.Windows.Controls.TabItem)s;
+                    return;
+                case 73:
+                    favoriteList = (System.Windows.Controls.DataGrid)s;
+                    return;
+                case 74:
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnRemoveFavoriteClick);
+                    return;
+                case 75:
+                    recordingIndicator = (libthemes.Controls.Loaders.LoadingIndicator)s;
+                    return;
+                case 76:
+                    scheduleText = (System.Windows.Controls.TextBlock)s;
+                    return;
+                case 77:
+                    controlsGrid = (System.Windows.Controls.Grid)s;
+                    controlsGrid.PreviewMouseDown += new System.Windows.Input.MouseButtonEventHandler(OnPageMouseDown);
+                    return;
+                case 78:
+                    progressBar = (System.Windows.Controls.Slider)s;
+                    progressBar.PreviewMouseDown += new System.Windows.Input.MouseButtonEventHandler(OnSeekDragStarted);
+                    progressBar.PreviewMouseUp += new System.Windows.Input.MouseButtonEventHandler(OnSeekDragCompleted);
+                    return;
+                case 79:
+                    ((System.Windows.Controls.Grid)s).PreviewMouseDown += new System.Windows.Input.MouseButtonEventHandler(OnPageMouseDown);
+                    return;
+                case 80:
+                    volumeButton = (System.Windows.Controls.Button)s;
+                    volumeButton.Click += new System.Windows.RoutedEventHandler(HideVideoOverlay);
+                    return;
+                case 81:
+                    volumeSlider = (System.Windows.Controls.Slider)s;
+                    return;
+                case 82:
+                    controlsPanel = (System.Windows.Controls.StackPanel)s;
+                    return;
+                case 83:
+                    previousButton = (System.Windows.Controls.Button)s;
+                    previousButton.Click += new System.Windows.RoutedEventHandler(OnPreviousItemClick);
+                    return;
+                case 84:
+                    playlistButton = (System.Windows.Controls.Button)s;
+                    playlistButton.Click += new System.Windows.RoutedEventHandler(ShowPlaylist);
+                    return;
+                case 85:
+                    nextButton = (System.Windows.Controls.Button)s;
+                    nextButton.Click += new System.Windows.RoutedEventHandler(OnNextItemClick);
+                    return;
+                case 86:
+                    resetButton = (System.Windows.Controls.Button)s;
+                    resetButton.Click += new System.Windows.RoutedEventHandler(ResetPlaybackClick);
+                    return;
+                case 87:
+                    controlButtonOne = (System.Windows.Controls.Button)s;
+                    controlButtonOne.Click += new System.Windows.RoutedEventHandler(ToggleRepeatMode);
+                    return;
+                case 88:
+                    repeatIcon = (System.Windows.Shapes.Path)s;
+                    return;
+                case 89:
+                    controlButtonTwo = (System.Windows.Controls.Button)s;
+                    controlButtonTwo.Click += new System.Windows.RoutedEventHandler(ToggleRecording);
+                    return;
+                case 90:
+                    recordIcon = (System.Windows.Shapes.Path)s;
+                    return;
+                case 91:
+                    controlButtonThree = (System.Windows.Controls.Button)s;
+                    controlButtonThree.Click += new System.Windows.RoutedEventHandler(ToggleSettingsPopup);
+                    return;
+                case 92:
+                    settingsPopup = (System.Windows.Controls.Primitives.Popup)s;
+                    return;
+                case 93:
+                    contrastSlider = (System.Windows.Controls.Slider)s;
+                    contrastSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(OnContrastChanged);
+                    return;
+                case 94:
+                    ((System.Windows.Controls.Button)s).Click += new System.Windows.RoutedEventHandler(ResetContrast);
+                    return;
+                case 95:
+                    brightnessSlider = (System.Windows.Controls.Slider)s;
+                    brightnessSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(OnBrightnessChanged);
+                    return;
+                case 96:
+                    ((System.Windows.Controls.Button)s).Click += new System.Windows.RoutedEventHandler(ResetBrightness);
+                    return;
+                case 97:
+                    saturationSlider = (System.Windows.Controls.Slider)s;
+                    saturationSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(OnSaturationChanged);
+                    return;
+                case 98:
+                    ((System.Windows.Controls.Button)s).Click += new System.Windows.RoutedEventHandler(ResetSaturation);
+                    return;
+                case 99:
+                    hueSlider = (System.Windows.Controls.Slider)s;
+                    hueSlider.ValueChanged += new System.Windows.RoutedPropertyChangedEventHandler<double>(OnHueChanged);
+                    return;
+                case 100:
+                    ((System.Windows.Controls.Button)s).Click += new System.Windows.RoutedEventHandler(ResetHue);
+                    return;
+                case 101:
+                    controlButtonFour = (System.Windows.Controls.Button)s;
+                    controlButtonFour.Click += new System.Windows.RoutedEventHandler(OnSwitchStateClick);
+                    return;
+                case 102:
+                    controlButtonFive = (System.Windows.Controls.Button)s;
+                    controlButtonFive.Click += new System.Windows.RoutedEventHandler(OnReloadClick);
+                    return;
+                case 103:
+                    collapsedElement = (System.Windows.Controls.Grid)s;
+                    collapsedElement.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(BeginWindowDrag);
+                    collapsedElement.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(EndWindowDrag);
+                    collapsedElement.MouseMove += new System.Windows.Input.MouseEventHandler(ResizeWindowOnDrag);
+                    return;
+                case 104:
+                    digitalClock = (belreren.Controls.Clock.DigitalClock)s;
+                    return;
+                case 105:
+                    notifications = (belreren.Controls.Notification.PlayerNotifications)s;
+                    return;
+                case 106:
+                    overlayElement = (belreren.Controls.Notification.KeyboardControl)s;
+                    return;
+                case 107:
+                    channelLogoHost = (belreren.Controls.Epg.GuideChannelView)s;
+                    return;
+                case 108:
+                    logoHost = (belreren.Controls.Epg.GuideView)s;
+                    return;
+                case 109:
+                    recordingSchedule = (belreren.Controls.Schedule.RecordingSchedule)s;
+                    return;
+                case 110:
+                    playbackOverlayControl = (SubtitleSearchPanel)s;
+                    return;
+                case 111:
+                    loadingIndicator = (libthemes.Controls.Loaders.LoadingIndicator)s;
+                    return;
+                case 112:
+                    loadingGrid = (System.Windows.Controls.Grid)s;
+                    return;
+                default:
+                    isInitialized = true;
+                    return;
+            }
+        }
+
+        private bool IsMatchingEntry(object e)
+        {
+            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(searchText) == -1);
+        }
+
+        private bool IsMatchingChannel(object e)
+        {
+            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(searchText) == -1);
+        }
+
+        private bool IsMatchingGuide(object e)
+        {
+            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(searchText) == -1);
+        }
+
+        private bool IsMatchingRecording(object e)
+        {
+            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(searchText) == -1);
+        }
+
+        private void UpdatePlaybackOverlay()
+        {
+            if (notificationText.IsNullOrEmpty())
+            {
+                notifications.Opacity = 0;
+                return;
+            }
+            if (IsNotificationVisible())
+            {
+                GetResource<Storyboard>(StringDecoder.DecodeString(-1409464151)).Begin(notifications);
+            }
+            else
+            {
+                GetResource<Storyboard>(StringDecoder.DecodeString(-1409469714)).Begin(notifications);
+            }
+            OnPropertyChanged(StringDecoder.DecodeString(-1409469177));
+        }
+
+        private void OpenMedia(string e, int s)
+        {
+            var context = new FilterContext();
+            context.Page = this;
+            context.Name = e;
+            context.Position = s;
+            context.Value = context.Name.SafeExtension().FastToUpper();
+            var holder = new ChannelSourceHolder();
+            holder.Page = context;
+            var ct = holder.Page.Value;
+
+            if (ct == StringDecoder.DecodeString(-1409470396)
+                || ct == StringDecoder.DecodeString(-1409470351))
+            {
+                loadCancellation = new CancellationTokenSource();
+                holder.WaitDialog = new PleaseWait();
+                holder.WaitDialog.CancelClick += holder.OnCancelClicked;
+                NavigateToPage(holder.WaitDialog);
+                liveEntries.Clear();
+                Task.Run(new Func<Task>(holder.LoadEntriesAsync), loadCancellation.Token);
+                return;
+            }
+
+            if (ct == StringDecoder.DecodeString(-1409470339)
+                || ct == StringDecoder.DecodeString(-1409470358)
+                || ct == StringDecoder.DecodeString(-1409470313)
+                || ct == StringDecoder.DecodeString(-1409470308)
+                || ct == StringDecoder.DecodeString(-1409469123)
+                || ct == StringDecoder.DecodeString(-1409469142))
+            {
+                if (!mediaPlayer.IsMediaLoaded)
+                {
+                    return;
+                }
+
+                mediaPlayer.RemoveSubtitle();
+                mediaPlayer.AddSubtitle(holder.Page.Name);
+                NotificationMessage = (StringDecoder.DecodeString(-1409463436) + holder.Page.Name.SafeFileName());
+                return;
+            }
+
+            if (StringTable.KeyTable.AnyEnumerable(holder.Page.MatchesValue))
+            {
+                var builder = new LiveEntryBuilder { Context = holder };
+                builder.Title = builder.Context.Page.Name.SafeFileName();
+                builder.LogoSize = ConfigMng.Instance.LogoSize;
+                builder.LogoVisible = !IsLogoEnabled() ? Visibility.Collapsed : Visibility.Visible;
+                builder.Logo = !IsLogoEnabled() ? null : ImageAssets.FallbackImage;
+                DispatcherHelper.CheckBeginInvokeOnUI(builder.AddLiveEntry);
+            }
+        }
+
+        private void RebuildTrackMenus()
+        {
+            var trackList = mediaPlayer.TrackList;
+            if (trackList != null && trackList.Count > 0)
+            {
+                if (trackList.TryGetValue(TrackType.Video, out var value) && value != null && value.Count > 1)
+                {
+                    var videoItems = new MenuItemFactory();
+                    videoItems.Page = this;
+                    videoItems.SelectedValue = mediaPlayer.VideoTrack;
+                    value.ForEachEnumerable(videoItems.AddMenuItem);
+
+                    videoTrackMenu.IsEnabled = true;
+                }
+
+                if (trackList.TryGetValue(TrackType.Audio, out var value2) && value2 != null && value2.Count > 1)
+                {
+                    var audioItems = new AudioTrackContext();
+                    audioItems.Page = this;
+                    audioItems.SelectedValue = mediaPlayer.AudioTrack;
+                    value2.ForEachEnumerable(audioItems.AddTrackMenuItem);
+
+                    audioTrackMenu.IsEnabled = true;
+                }
+
+                if (trackList.TryGetValue(TrackType.Subtitle, out var value3) && value3 != null && value3.Count > 1)
+                {
+                    var subtitleItems = new MenuItemBuilder();
+                    subtitleItems.Page = this;
+                    subtitleItems.SelectedValue = mediaPlayer.SubtitleTrack;
+                    value3.ForEachEnumerable(subtitleItems.AddMenuItem);
+
+                    subtitleTrackMenu.IsEnabled = true;
+                }
+            }
+        }
+
+        private void ClearTrackMenus()
+        {
+            var count = videoTrackMenu.Items.Count;
+            if (count > 0)
+            {
+                for (var i = 0; i < count; ++i)
+                {
+                    if (videoTrackMenu.Items[i] is MenuItem item)
+                    {
+                        item.Click -= this.OnVideoTrackClick;
+                    }
+                }
+
+                videoTrackMenu.Items.Clear();
+                videoTrackMenu.IsEnabled = false;
+            }
+
+            count = audioTrackMenu.Items.Count;
+            if (count > 0)
+            {
+                for (var i = 0; i < count; ++i)
+                {
+                    if (audioTrackMenu.Items[i] is MenuItem item)
+                    {
+                        item.Click -= this.OnAudioTrackClick;
+                    }
+                }
+
+                audioTrackMenu.Items.Clear();
+                audioTrackMenu.IsEnabled = false;
+            }
+
+            count = subtitleTrackMenu.Items.Count;
+            if (count > 0)
+            {
+                for (var i = 0; i < count; ++i)
+                {
+                    if (subtitleTrackMenu.Items[i] is MenuItem item)
+                    {
+                        item.Click -= this.OnSubtitleTrackClick;
+                    }
+                }
+
+                subtitleTrackMenu.Items.Clear();
+                subtitleTrackMenu.IsEnabled = false;
+            }
+        }
+
+        private void ResetTitle()
+        {
+            statusText.Text = string.Empty;
+            NotificationMessage = StringDecoder.DecodeString(-1409469097);
+            Log.Write(StringDecoder.DecodeString(-1409469106));
+            this.ResetPlayerState();
+        }
+
+        private void DisableAndPlayCurrent()
+        {
+            controlsPanel2.IsEnabled = false;
+            CheckAspectRatioMenu(GetCurrentAspectRatio());
+            NotificationMessage = StringDecoder.DecodeString(-1409463513);
+        }
+
+        private void DisableAndPlayOnce()
+        {
+            controlsPanel2.IsEnabled = false;
+            SelectNextSourceItem(true);
+            NotificationMessage = StringDecoder.DecodeString(-1409463467);
+        }
+
+        private void OnMediaLoaded()
+        {
+            recordButton.IsEnabled = true;
+            MediaLoadedVisibility = Visibility.Visible;
+            if (pendingEpgNotification != null)
+            {
+                EpgNotification = pendingEpgNotification;
+            }
+
+            NotificationMessage = (StringDecoder.DecodeString(-1409469047) + mediaPlayer.MediaTitle);
+            controlsPanel2.IsEnabled = true;
+            Log.Write(StringDecoder.DecodeString(-1409468998) + mediaPlayer.MediaTitle + StringDecoder.DecodeString(-1409468985) + StringDecoder.DecodeString(-1409465586));
+        }
+
+        private void OnPlaybackTick()
+        {
+            if (mediaPlayer.IsPausedForCache)
+            {
+                IsBuffering = true;
+            }
+            else if (IsBuffering)
+            {
+                IsBuffering = false;
+            }
+
+            DurationPlayer = mediaPlayer.Duration;
+            PositionPlayer = mediaPlayer.PlaybackTime;
+            DurationTime = FormatTimeHelper.ConvertSecToTime(DurationPlayer);
+            PositionTime = FormatTimeHelper.ConvertSecToTime(PositionPlayer);
+        }
+
+        private void ShowMediaInfo()
+        {
+            if (mediaPlayer.IsMediaLoaded)
+            {
+                mediaPlayer.ShowInfo();
+                return;
+            }
+
+            infoTimer.Stop();
+            mediaPlayer.ShowText(string.Empty, StringDecoder.DecodeString(-1409469992));
+        }
+
+        private void OnPlayRequested()
+        {
+            if (!ToggleIsPlaying)
+            {
+                ToggleIsPlaying = true;
+                NotificationMessage = StringDecoder.DecodeString(-1409468980);
+            }
+        }
+
+        private void OnPauseRequested()
+        {
+            if (ToggleIsPlaying)
+            {
+                ToggleIsPlaying = false;
+                NotificationMessage = StringDecoder.DecodeString(-1409468956);
+            }
+        }
+
+        private void AddEpgItem(XtreamEpgItems e)
+        {
+            if (e.description.TryGetFromBase64String(out var result))
+            {
+                var num = result.FastIndexOfString(StringDecoder.DecodeString(-1409469411));
+                if (num != -1)
+                {
+                    result = result.UnsafeSubstring(0, num);
+                }
+
+                e.description = result;
+            }
+
+            if (e.title.TryGetFromBase64String(out var result2))
+            {
+                e.title = result2;
+            }
+
+            EpgListItems.Add(new MagEpgItem() { name = e.title, descr = e.description, start_timestamp = e.start_timestamp, stop_timestamp = e.stop_timestamp, t_time = e.start, t_time_to = e.end });
+        }
+
+        private void SyncPosition(object e, EventArgs s)
+        {
+            DispatcherHelper.CheckBeginInvokeOnUI(this.SeekToPosition);
+        }
+
+        private void SeekToPosition()
+        {
+            mediaPlayer.Position = PositionPlayer;
+        }
+
+        private void OnRecordingStopped()
+        {
+            Log.Write(StringDecoder.DecodeString(-1409469391));
+            StopRecording(null, new RoutedEventArgs());
+        }
+
+        private void StartRecording()
+        {
+            Log.Write(StringDecoder.DecodeString(-1409469362));
+            if (ConfigMng.Instance.RecordingLocation.IsNullOrEmpty())
+            {
+                ConfigMng.Instance.RecordingLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), StringDecoder.DecodeString(-1409452536), StringDecoder.DecodeString(-1409452419));
+            }
+
+            if (ConfigMng.Instance.IsDigitalClock)
+            {
+                recordingIndicator.Margin = new Thickness(0.0, 95.0, 30.0, 0.0);
+                scheduleText.Margin = new Thickness(0.0, 160.0, 30.0, 0.0);
+            }
+            else
+            {
+                recordingIndicator.Margin = new Thickness(0.0, 55.0, 30.0, 0.0);
+                scheduleText.Margin = new Thickness(0.0, 120.0, 30.0, 0.0);
+            }
+
+            recordMenuItem.IsChecked = true;
+            mediaPlayer.StartRecording(FileExtensions.BuildTimestampedPath(ConfigMng.Instance.RecordingLocation, StringDecoder.DecodeString(-1409469303), StringDecoder.DecodeString(-1409463765)));
+            NotificationMessage = StringDecoder.DecodeString(-1409469255);
+            try
+            {
+                recordIcon.Fill = GetResource<Brush>(StringDecoder.DecodeString(-1409469232));
+            }
+            catch
+            {
+            }
+
+            recordingIndicator.IsActive = true;
+            var nextEntry = SchedulerService.GetNextEntry();
+            if (!recordingSchedule.IsEnd || nextEntry is null)
+            {
+                scheduleText.Text = string.Empty;
+                scheduleText.Visibility = Visibility.Collapsed;
+                scheduleTimer.Stop();
+                return;
+            }
+
+            scheduleText.Text = nextEntry.ToString();
+        }
+
+        private void OnScheduleStopped()
+        {
+            StopRecording(null, new RoutedEventArgs());
+            Log.Write(StringDecoder.DecodeString(-1409469391));
+        }
+
+        private void OnScheduleCleared()
+        {
+            if (!recordingSchedule.IsStart)
+            {
+                scheduleTimer.Stop();
+                SchedulerService.ClearSchedules();
+                StopRecording(null, new RoutedEventArgs());
+                Log.Write(StringDecoder.DecodeString(-1409469391));
+            }
+        }
+
+        private void HideVideoOverlay(object e, EventArgs s)
+        {
+            playlistBorder.Visibility = Visibility.Collapsed;
+            playlistList.Focus();
+        }
+
+        private void ShowPlaylist(object e, EventArgs s)
+        {
+            playlistGrid.Visibility = Visibility.Collapsed;
+            TogglePlaylist = false;
+            if (controlsGrid.Opacity > 0.0)
+            {
+                var myStoryboard = GetResource<Storyboard>(StringDecoder.DecodeString(-1409464070)).Clone();
+                playlistBorder.Visibility = Visibility.Visible;
+                myStoryboard.Begin(playlistBorder);
+                var animation = new ThicknessAnimation(new Thickness(0.0, 0.0, 0.0, 0.0), slideDuration);
+                playlistBorder.BeginAnimation(MarginProperty, animation);
+            }
+        }
+    }
+}

@@ -1,0 +1,964 @@
+namespace Player
+{
+    using System;
+    using System.ComponentModel;
+    using System.IO;
+    using System.Threading;
+    using System.Threading.Tasks;
+    using System.Windows;
+    using System.Windows.Controls;
+    using System.Windows.Input;
+    using System.Windows.Markup;
+    using System.Windows.Media;
+    using System.Windows.Media.Animation;
+    using libmpv.Extensions;
+    using libmpv.Host.Types;
+    using libmpv.Player;
+    using libmpv.VistaDialog;
+    using belreren;
+    using belreren.Helpers;
+    using belreren.M3U;
+    using belreren.M3U.Models;
+    using belreren.Pages.Other;
+    using belreren.Scheduling;
+
+    public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, IComponentConnector
+    {
+        /// <summary>
+        /// Moves to the next entry in whichever tab is selected and wraps from the last entry to
+        /// the first. When e is true, the entry is also played. An empty list does nothing.
+        /// </summary>
+        private void SelectNextSourceItem(bool e)
+        {
+            if (liveTab.IsSelected)
+            {
+                if (liveList.Items.Count > 0)
+                {
+                    // The entry only advances while it is not already on the last index. Otherwise
+                    // the wrap takes it back to position 0.
+                    if ((liveList.Items.Count - 1) > LiveSourceCollectionView.CurrentPosition)
+                    {
+                        LiveSourceCollectionView.MoveCurrentToNext();
+                    }
+                    else
+                    {
+                        LiveSourceCollectionView.MoveCurrentToFirst();
+                    }
+                    // CurrentItem can be null or a non-entry, for example after a filter. Then
+                    // nothing is scrolled or played.
+                    M3UEntry currentItem = LiveSourceCollectionView.CurrentItem as M3UEntry;
+                    if (currentItem != null)
+                    {
+                        liveList.ScrollIntoView(currentItem);
+                        if (e)
+                        {
+                            this.PlayEntry(currentItem);
+                        }
+                    }
+                }
+            }
+            else if (vodTab.IsSelected)
+            {
+                if (vodList.Items.Count > 0)
+                {
+                    if ((vodList.Items.Count - 1) > VodSourceCollectionView.CurrentPosition)
+                    {
+                        VodSourceCollectionView.MoveCurrentToNext();
+                    }
+                    else
+                    {
+                        VodSourceCollectionView.MoveCurrentToFirst();
+                    }
+                    M3UEntry entry2 = VodSourceCollectionView.CurrentItem as M3UEntry;
+                    if (entry2 != null)
+                    {
+                        vodList.ScrollIntoView(entry2);
+                        if (e)
+                        {
+                            this.PlayEntry(entry2);
+                        }
+                    }
+                }
+            }
+            else if (seriesTab.IsSelected)
+            {
+                if (seriesList.Items.Count > 0)
+                {
+                    if ((seriesList.Items.Count - 1) > SeriesSourceCollectionView.CurrentPosition)
+                    {
+                        SeriesSourceCollectionView.MoveCurrentToNext();
+                    }
+                    else
+                    {
+                        SeriesSourceCollectionView.MoveCurrentToFirst();
+                    }
+                    M3UEntry entry3 = SeriesSourceCollectionView.CurrentItem as M3UEntry;
+                    if (entry3 != null)
+                    {
+                        seriesList.ScrollIntoView(entry3);
+                        if (e)
+                        {
+                            this.PlayEntry(entry3);
+                        }
+                    }
+                }
+            }
+            else if (favoriteTab.IsSelected && (favoriteList.Items.Count > 0))
+            {
+                if ((favoriteList.Items.Count - 1) > FavoriteSourceCollectionView.CurrentPosition)
+                {
+                    FavoriteSourceCollectionView.MoveCurrentToNext();
+                }
+                else
+                {
+                    FavoriteSourceCollectionView.MoveCurrentToFirst();
+                }
+                M3UEntry entry4 = FavoriteSourceCollectionView.CurrentItem as M3UEntry;
+                if (entry4 != null)
+                {
+                    favoriteList.ScrollIntoView(entry4);
+                    if (e)
+                    {
+                        this.PlayEntry(entry4);
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Unlike the next-item move, this one does not wrap. At position 0, or with position -1
+        /// when nothing is current, it does nothing.
+        /// </summary>
+        private void SelectPreviousSourceItem(bool e)
+        {
+            if (liveTab.IsSelected)
+            {
+                if ((liveList.Items.Count > 0) && (LiveSourceCollectionView.CurrentPosition > 0))
+                {
+                    LiveSourceCollectionView.MoveCurrentToPrevious();
+                    M3UEntry currentItem = LiveSourceCollectionView.CurrentItem as M3UEntry;
+                    if (currentItem != null)
+                    {
+                        liveList.ScrollIntoView(currentItem);
+                        if (e)
+                        {
+                            this.PlayEntry(currentItem);
+                        }
+                    }
+                }
+            }
+            else if (vodTab.IsSelected)
+            {
+                if ((vodList.Items.Count > 0) && (VodSourceCollectionView.CurrentPosition > 0))
+                {
+                    VodSourceCollectionView.MoveCurrentToPrevious();
+                    M3UEntry entry2 = VodSourceCollectionView.CurrentItem as M3UEntry;
+                    if (entry2 != null)
+                    {
+                        vodList.ScrollIntoView(entry2);
+                        if (e)
+                        {
+                            this.PlayEntry(entry2);
+                        }
+                    }
+                }
+            }
+            else if (seriesTab.IsSelected)
+            {
+                if ((seriesList.Items.Count > 0) && (SeriesSourceCollectionView.CurrentPosition > 0))
+                {
+                    SeriesSourceCollectionView.MoveCurrentToPrevious();
+                    M3UEntry entry3 = SeriesSourceCollectionView.CurrentItem as M3UEntry;
+                    if (entry3 != null)
+                    {
+                        seriesList.ScrollIntoView(entry3);
+                        if (e)
+                        {
+                            this.PlayEntry(entry3);
+                        }
+                    }
+                }
+            }
+            else if (favoriteTab.IsSelected && ((favoriteList.Items.Count > 0) && (FavoriteSourceCollectionView.CurrentPosition > 0)))
+            {
+                FavoriteSourceCollectionView.MoveCurrentToPrevious();
+                M3UEntry entry4 = FavoriteSourceCollectionView.CurrentItem as M3UEntry;
+                if (entry4 != null)
+                {
+                    favoriteList.ScrollIntoView(entry4);
+                    if (e)
+                    {
+                        this.PlayEntry(entry4);
+                    }
+                }
+            }
+        }
+
+        private void OnNextItemClick(object e, RoutedEventArgs s)
+        {
+            this.SelectNextSourceItem(true);
+        }
+
+        private void OnPreviousItemClick(object e, RoutedEventArgs s)
+        {
+            this.SelectPreviousSourceItem(true);
+        }
+
+        /// <summary>
+        /// Recording is stopped before the player state is reset, because the reset stops the
+        /// player and disables the record button.
+        /// </summary>
+        private void ResetPlaybackClick(object e, RoutedEventArgs s)
+        {
+            this.SetRepeatMode(RepeatMode.update24H);
+            this.SetCurrentEntry(null);
+            if (mediaPlayer != null)
+            {
+                if (mediaPlayer.IsMediaLoaded && mediaPlayer.IsRecording)
+                {
+                    this.StopRecording(null, new RoutedEventArgs());
+                }
+                // The info overlay is cleared by showing empty text, because stopping its timer
+                // alone leaves the last text on screen.
+                if (infoTimer.IsEnabled)
+                {
+                    infoTimer.Stop();
+                    mediaPlayer.ShowText("", StringDecoder.DecodeString(-1409469992));
+                }
+                if (mediaPlayer.IsPlaying)
+                {
+                    MainWindow.Log.Write(StringDecoder.DecodeString(-1409470010));
+                    this.NotificationMessage = StringDecoder.DecodeString(-1409470461);
+                }
+                statusTimer.Stop();
+                this.ResetPlayerState();
+                statusText.Text = "";
+            }
+            // The logo and EPG state below are cleared even when there is no player, so the page
+            // always ends in an idle look.
+            ToggleIsPlaying = false;
+            channelLogo.Visibility = Visibility.Collapsed;
+            logoHost.LogoImage.Visibility = Visibility.Collapsed;
+            channelLogo.Source = null;
+            logoHost.LogoImage.Source = null;
+            channelLogoHost.LogoChannelView.Source = null;
+            channelLogoHost.LogoChannelView.Visibility = Visibility.Collapsed;
+            this.SetCurrentEntry(null);
+            EpgListItems?.Clear();
+        }
+
+        private void OnReloadClick(object e, RoutedEventArgs s)
+        {
+            this.ReloadPlaylist();
+        }
+
+        private void OnSwitchStateClick(object e, RoutedEventArgs s)
+        {
+            // State 0 shows collapsedElement. Any other value hides it, and the notice text
+            // follows the same split.
+            stateValue = (int)MainWindow.SwitchState(MainWindow.SwitchTarget.VolumeUp);
+            collapsedElement.Visibility = (stateValue == 0) ? Visibility.Visible : Visibility.Collapsed;
+            string str = (stateValue == 0) ? StringDecoder.DecodeString(-1409470405) : StringDecoder.DecodeString(-1409470431);
+            this.NotificationMessage = StringDecoder.DecodeString(-1409470418) + str;
+        }
+
+        private void OnPlayerMouseDown(object e, MouseButtonEventArgs s)
+        {
+            this.ClosePlayerPage();
+        }
+
+        private void OnStopClick(object e, RoutedEventArgs s)
+        {
+            this.ClosePlayerPage();
+        }
+
+        private void ShowOverlayAnimation(object e, RoutedEventArgs s)
+        {
+            this.GetResource<Storyboard>(StringDecoder.DecodeString(-1409464179)).Begin(overlayElement);
+        }
+
+        /// <summary>
+        /// A hidden or collapsed overlay plays the show storyboard. A visible one runs the other
+        /// animation.
+        /// </summary>
+        private void ToggleOverlayVisibility(object e, RoutedEventArgs s)
+        {
+            if (overlayElement.Visibility != Visibility.Visible)
+            {
+                this.GetResource<Storyboard>(StringDecoder.DecodeString(-1409470074)).Begin(overlayElement);
+            }
+            else if (overlayElement.Visibility == Visibility.Visible)
+            {
+                this.ShowOverlayAnimation(e, new RoutedEventArgs());
+            }
+        }
+
+        private void OnRemoveFavoriteClick(object e, RoutedEventArgs s)
+        {
+            // An entry is removed by reference, so duplicates with equal values stay. The Refresh
+            // call updates the view, which does not always track a direct RemoveAt.
+            if ((FavoriteSourceCollectionView.CurrentItem is M3UEntry current) && (favoriteEntries.Count > 0))
+            {
+                int num = AsyncEnumerableExtensions.IndexOfEnumerable<M3UEntry>(favoriteEntries, w => w == current);
+                if (num != -1)
+                {
+                    favoriteEntries.RemoveAt(num);
+                    FavoriteSourceCollectionView.Refresh();
+                }
+                // Once the last favourite is gone, the saved list file is deleted and the tab is
+                // hidden. The file name comes from the playlist name, with unsafe characters
+                // turned into '_'.
+                if (favoriteEntries.Count == 0)
+                {
+                    string safeFileName = nameTextBox.Text.GetSafeFileName('_');
+                    // If no safe name can be made, the file stays on disk, but the tab is still
+                    // hidden.
+                    if (safeFileName != null)
+                    {
+                        FileExtensions.DeleteFile(Path.Combine(MainWindow.ConfigMng.RoamingDir, "Playlists", safeFileName + ".fpl"));
+                    }
+                    favoriteTab.Visibility = Visibility.Collapsed;
+                }
+            }
+        }
+
+        /// <summary>
+        /// These handlers remove only the current item from the backing collection. Clear empties
+        /// the whole tab and touches no file on disk.
+        /// </summary>
+        private void OnRemoveLiveClick(object e, RoutedEventArgs s)
+        {
+            if (LiveSourceCollectionView.CurrentItem is M3UEntry item)
+            {
+                liveEntries.Remove(item);
+            }
+        }
+
+        private void OnClearLiveClick(object e, RoutedEventArgs s)
+        {
+            liveEntries.Clear();
+        }
+
+        private void OnRemoveVodClick(object e, RoutedEventArgs s)
+        {
+            if (VodSourceCollectionView.CurrentItem is M3UEntry item)
+            {
+                vodEntries.Remove(item);
+            }
+        }
+
+        private void OnClearVodClick(object e, RoutedEventArgs s)
+        {
+            vodEntries.Clear();
+        }
+
+        private void OnRemoveSeriesClick(object e, RoutedEventArgs s)
+        {
+            if (SeriesSourceCollectionView.CurrentItem is M3UEntry item)
+            {
+                seriesEntries.Remove(item);
+            }
+        }
+
+        private void OnClearSeriesClick(object e, RoutedEventArgs s)
+        {
+            seriesEntries.Clear();
+        }
+
+        private void OnOpenFileClick(object e, RoutedEventArgs s)
+        {
+            // Opening a file dispatches on its upper-cased extension: two playlist formats load
+            // into the live list, four subtitle extensions attach to the playing media, and any
+            // extension listed in StringTable.KeyTable is played directly. Anything else is
+            // ignored without a message.
+            VistaOpenFileDialog openFileDialog = new VistaOpenFileDialog
+            {
+                Multiselect = false,
+                Title = "Otwórz plik mediów",
+                RestoreDirectory = true,
+                Filter = StringTable.ListFileName
+            };
+            // ShowDialog returns a nullable bool. Value is read directly, so the dialog must yield
+            // true or false.
+            if (openFileDialog.ShowDialog(MainWindow.Instance).Value)
+            {
+                string fileName = openFileDialog.FileName;
+                string w = fileName.SafeExtension().FastToUpper();
+                if (w == StringDecoder.DecodeString(-1409470396) || w == StringDecoder.DecodeString(-1409470351))
+                {
+                    // The live list is emptied before the load starts. A cancelled load therefore
+                    // leaves only what was read so far.
+                    liveEntries.Clear();
+                    loadCancellation = new CancellationTokenSource();
+                    var pleaseWait = new PleaseWait();
+                    // Cancel first signals the load token and stops disposableB. It then waits 400
+                    // ms on the UI context before sending the player command, so the stop has time
+                    // to take effect.
+                    pleaseWait.CancelClick += async (e2, s2) =>
+                    {
+                        loadCancellation?.Cancel();
+                        disposableB?.Stop();
+                        await Task.Delay(400).ConfigureAwait(true);
+                        mediaPlayer.Command(StringDecoder.DecodeString(-1409455444));
+                    };
+                    this.ShowPage(pleaseWait);
+                    // The position is restored by index, not by item, because the list was cleared
+                    // and refilled.
+                    Task.Run(async delegate
+                    {
+                        if (fileName.SafeExtension().FastToUpper() == StringDecoder.DecodeString(-1409470396))
+                        {
+                            int position = LiveSourceCollectionView.CurrentPosition;
+                            await FplListHelper.FplListHelper.LoadListAsync(fileName, liveEntries, false, loadCancellation.Token).ConfigureAwait(true);
+                            LiveSourceCollectionView.MoveCurrentToPosition(position);
+                            MainWindow.Log.Write(StringDecoder.DecodeString(-1409470083) + liveEntries.Count);
+                        }
+                        else
+                        {
+                            int position = LiveSourceCollectionView.CurrentPosition;
+                            await M3UListHelper.M3UListHelper.LoadListAsync(fileName, liveEntries, false, loadCancellation.Token).ConfigureAwait(true);
+                            LiveSourceCollectionView.MoveCurrentToPosition(position);
+                            MainWindow.Log.Write(StringDecoder.DecodeString(-1409470066) + liveEntries.Count);
+                        }
+                    }, loadCancellation.Token);
+                    return;
+                }
+                if (w == StringDecoder.DecodeString(-1409470339) || w == StringDecoder.DecodeString(-1409470358) || w == StringDecoder.DecodeString(-1409470313) || w == StringDecoder.DecodeString(-1409470308))
+                {
+                    // A subtitle is only attached while media is loaded. Otherwise the chosen file
+                    // is silently dropped. The old track is removed first, so only one external
+                    // subtitle is active.
+                    if (mediaPlayer.IsMediaLoaded)
+                    {
+                        mediaPlayer.RemoveSubtitle();
+                        mediaPlayer.AddSubtitle(fileName);
+                        this.NotificationMessage = StringDecoder.DecodeString(-1409463436) + fileName.SafeFileName();
+                    }
+                    return;
+                }
+                // The extension match against the known table ignores case. The first hit replaces
+                // the whole live list with a single entry at Index 0.
+                foreach (string known in StringTable.KeyTable)
+                {
+                    if (string.Equals(known, w, StringComparison.InvariantCultureIgnoreCase))
+                    {
+                        string y = fileName.SafeFileName();
+                        liveEntries.Clear();
+                        M3UEntry item = new M3UEntry
+                        {
+                            Index = 0,
+                            Title = y,
+                            Url = fileName,
+                            LogoUrl = null,
+                            LogoSize = MainWindow.ConfigMng.Instance.LogoSize,
+                            Logo = LogosEnabled() ? ImageAssets.FallbackImage : null,
+                            LogoVisible = LogosEnabled() ? Visibility.Visible : Visibility.Collapsed,
+                            Id = null,
+                            Series = null,
+                            StreamType = null,
+                            Description = null,
+                            UseHttpTmpLink = 0,
+                            UrlType = UrlTypeEnum.Live
+                        };
+                        liveEntries.Add(item);
+                        PlayEntry(item);
+                        break;
+                    }
+                }
+            }
+        }
+
+        private void OnPasteUrlClick(object e, RoutedEventArgs s)
+        {
+            // Only text that contains one of the two markers counts as a link. Other clipboard
+            // text is ignored, but the list still gets focus.
+            if (Clipboard.ContainsText(TextDataFormat.Text))
+            {
+                string text = Clipboard.GetText(TextDataFormat.Text);
+                if (text.IndexOfAnyArray(new string[] { StringDecoder.DecodeString(-1409455209), StringDecoder.DecodeString(-1409470327) }) != -1)
+                {
+                    // A pasted link that contains ".m3u8" anywhere is given a fixed substitute
+                    // extension, because a stream URL often carries query text after the
+                    // extension.
+                    string str = (text.FastIndexOfIgnoreCase(".m3u8") != -1) ? StringDecoder.DecodeString(-1409463002) : text.SafeExtension();
+                    string str2 = str.FastToUpper();
+                    if (str2 == StringDecoder.DecodeString(-1409470396))
+                    {
+                        liveEntries.Clear();
+                        loadCancellation = new CancellationTokenSource();
+                        PleaseWait wait2 = new PleaseWait();
+                        wait2.CancelClick += async (e2, s2) =>
+                        {
+                            loadCancellation?.Cancel();
+                            disposableB?.Stop();
+                            await Task.Delay(400).ConfigureAwait(true);
+                            mediaPlayer.Command(StringDecoder.DecodeString(-1409455444));
+                        };
+                        this.ShowPage(wait2);
+                        // The load starts on a pool thread, yet it runs against the bound
+                        // collection and view. The current position is captured before the load
+                        // and restored after it, so the selection survives the refill.
+                        Task.Run(async delegate
+                        {
+                            // The format is chosen again from the raw pasted text's extension, not
+                            // from the substituted one.
+                            if (text.SafeExtension().FastToUpper() == StringDecoder.DecodeString(-1409470396))
+                            {
+                                int position = LiveSourceCollectionView.CurrentPosition;
+                                await FplListHelper.FplListHelper.LoadListAsync(text, liveEntries, false, loadCancellation.Token).ConfigureAwait(true);
+                                LiveSourceCollectionView.MoveCurrentToPosition(position);
+                                MainWindow.Log.Write(StringDecoder.DecodeString(-1409470083) + liveEntries.Count);
+                            }
+                            else
+                            {
+                                int position = LiveSourceCollectionView.CurrentPosition;
+                                await M3UListHelper.M3UListHelper.LoadListAsync(text, liveEntries, false, loadCancellation.Token).ConfigureAwait(true);
+                                LiveSourceCollectionView.MoveCurrentToPosition(position);
+                                MainWindow.Log.Write(StringDecoder.DecodeString(-1409470066) + liveEntries.Count);
+                            }
+                        }, loadCancellation.Token);
+                    }
+                    else if (str2 == StringDecoder.DecodeString(-1409470339) || str2 == StringDecoder.DecodeString(-1409470358) || str2 == StringDecoder.DecodeString(-1409470313) || str2 == StringDecoder.DecodeString(-1409470308))
+                    {
+                        if (mediaPlayer.IsMediaLoaded)
+                        {
+                            PleaseWait wait3 = new PleaseWait();
+                            wait3.CancelButton.Visibility = Visibility.Collapsed;
+                            this.ShowPage(wait3);
+                            // A subtitle added from a link runs off the UI thread, behind a wait
+                            // page that cannot be cancelled.
+                            Task.Run(delegate
+                            {
+                                mediaPlayer.RemoveSubtitle();
+                                mediaPlayer.AddSubtitle(text);
+                                this.NotificationMessage = StringDecoder.DecodeString(-1409463436) + text.SafeFileName();
+                            });
+                        }
+                    }
+                    else
+                    {
+                        string str3 = text.SafeFileName();
+                        var logoSize = MainWindow.ConfigMng.Instance.LogoSize;
+                        Visibility logoVisibility = LogosEnabled() ? Visibility.Visible : Visibility.Collapsed;
+                        var logo = LogosEnabled() ? ImageAssets.FallbackImage : null;
+                        // The new entry is numbered one past the current count. For example, it
+                        // becomes 4 when three entries are already listed.
+                        int num = liveEntries.Count + 1;
+                        // The list insert is marshalled to the UI thread because the collection is
+                        // bound to a list view.
+                        DispatcherHelper.CheckBeginInvokeOnUI(delegate
+                        {
+                            liveEntries.Add(new M3UEntry
+                            {
+                                Index = num,
+                                Title = str3,
+                                Url = text,
+                                LogoUrl = null,
+                                LogoSize = logoSize,
+                                Logo = logo,
+                                LogoVisible = logoVisibility,
+                                Id = null,
+                                Series = null,
+                                StreamType = null,
+                                Description = null,
+                                UseHttpTmpLink = 0,
+                                UrlType = UrlTypeEnum.Clipboard
+                            });
+                        });
+                        // Playback gets its own M3UEntry with the same values, not the instance
+                        // added to the list.
+                        this.PlayEntry(new M3UEntry
+                        {
+                            Index = num,
+                            Title = str3,
+                            Url = text,
+                            LogoUrl = null,
+                            LogoSize = logoSize,
+                            Logo = logo,
+                            LogoVisible = logoVisibility,
+                            Id = null,
+                            Series = null,
+                            StreamType = null,
+                            Description = null,
+                            UseHttpTmpLink = 0,
+                            UrlType = UrlTypeEnum.Clipboard
+                        });
+                    }
+                }
+            }
+            playlistList.Focus();
+        }
+
+        private void OnCopyUrlClick(object e, RoutedEventArgs s)
+        {
+            // The copy is skipped when no URL is playing. The notice is shown only after a copy.
+            if (mediaPlayer.CurrentUrl.Any())
+            {
+                Clipboard.SetData(DataFormats.Text, mediaPlayer.CurrentUrl);
+                this.NotificationMessage = StringDecoder.DecodeString(-1409470303);
+            }
+        }
+
+        private void OnAspectRatioMenuClick(object e, RoutedEventArgs s)
+        {
+            // The header text is the aspect value that is sent to the player. An empty header
+            // falls back to a fixed default value.
+            if (e is MenuItem item)
+            {
+                currentAspectRatio = item.Header.ToString();
+                if (currentAspectRatio.IsNullOrEmpty())
+                {
+                    currentAspectRatio = StringDecoder.DecodeString(-1409462489);
+                }
+                mediaPlayer.AspectRatio = currentAspectRatio;
+                this.CheckAspectRatioMenu(currentAspectRatio);
+                this.NotificationMessage = StringDecoder.DecodeString(-1409470270) + currentAspectRatio + StringDecoder.DecodeString(-1409456132);
+                MainWindow.Log.Write(StringDecoder.DecodeString(-1409470218) + currentAspectRatio + StringDecoder.DecodeString(-1409456132));
+            }
+        }
+
+        private void OnCycleAspectRatioClick(object e, RoutedEventArgs s)
+        {
+            // Cycling covers every menu item except the last three. With 8 items and item 4
+            // checked, item 5 becomes checked. With item 5 checked, 5 < 8 - 3 is false, so the
+            // cycle wraps to item 0. It also wraps to item 0 when nothing is checked.
+            int index = AsyncEnumerableExtensions.IndexOfEnumerable<object>(aspectRatioMenu.Items, b => ((MenuItem) b).IsChecked);
+            // This branch unchecks the old item before it knows the next slot is a MenuItem. If it
+            // is not one, no item stays checked, and the next click falls back to item 0.
+            if ((index != -1) && (index < (aspectRatioMenu.Items.Count - 3)))
+            {
+                ((MenuItem) aspectRatioMenu.Items[index]).IsChecked = false;
+                if (aspectRatioMenu.Items[index + 1] is MenuItem)
+                {
+                    currentAspectRatio = ((MenuItem) aspectRatioMenu.Items[index + 1]).Header.ToString();
+                    if (currentAspectRatio.IsNullOrEmpty())
+                    {
+                        currentAspectRatio = StringDecoder.DecodeString(-1409462489);
+                    }
+                    mediaPlayer.AspectRatio = currentAspectRatio;
+                    ((MenuItem) aspectRatioMenu.Items[index + 1]).IsChecked = true;
+                    this.NotificationMessage = StringDecoder.DecodeString(-1409470270) + currentAspectRatio + StringDecoder.DecodeString(-1409456132);
+                    MainWindow.Log.Write(StringDecoder.DecodeString(-1409470218) + currentAspectRatio + StringDecoder.DecodeString(-1409456132));
+                }
+            }
+            else if (aspectRatioMenu.Items[0] is MenuItem)
+            {
+                currentAspectRatio = ((MenuItem) aspectRatioMenu.Items[0]).Header.ToString();
+                if (currentAspectRatio.IsNullOrEmpty())
+                {
+                    currentAspectRatio = StringDecoder.DecodeString(-1409462489);
+                }
+                mediaPlayer.AspectRatio = currentAspectRatio;
+                this.CheckAspectRatioMenu(currentAspectRatio);
+                this.NotificationMessage = StringDecoder.DecodeString(-1409470270) + currentAspectRatio + StringDecoder.DecodeString(-1409456132);
+                MainWindow.Log.Write(StringDecoder.DecodeString(-1409470218) + currentAspectRatio + StringDecoder.DecodeString(-1409456132));
+            }
+        }
+
+        /// <summary>
+        /// The menu item's Uid carries the corner index: 0 top-right, 1 bottom-right, 2 top-left, 3
+        /// bottom-left. Bottom corners use a 110 px bottom margin and top corners a 50 px top
+        /// margin.
+        /// </summary>
+        private void OnClockAlignmentClick(object e, RoutedEventArgs s)
+        {
+            if (e is MenuItem item)
+            {
+                int alignment = FastNumber.ParseInt(item.Uid);
+                // Any other value leaves the clock where it is, but the value is still saved
+                // below.
+                switch (alignment)
+                {
+                    case 0:
+                        digitalClock.HorizontalAlignment = HorizontalAlignment.Right;
+                        digitalClock.VerticalAlignment = VerticalAlignment.Top;
+                        digitalClock.Margin = new Thickness(0.0, 50.0, 50.0, 0.0);
+                        break;
+
+                    case 1:
+                        digitalClock.HorizontalAlignment = HorizontalAlignment.Right;
+                        digitalClock.VerticalAlignment = VerticalAlignment.Bottom;
+                        digitalClock.Margin = new Thickness(0.0, 0.0, 50.0, 110.0);
+                        break;
+
+                    case 2:
+                        digitalClock.HorizontalAlignment = HorizontalAlignment.Left;
+                        digitalClock.VerticalAlignment = VerticalAlignment.Top;
+                        digitalClock.Margin = new Thickness(50.0, 50.0, 0.0, 0.0);
+                        break;
+
+                    case 3:
+                        digitalClock.HorizontalAlignment = HorizontalAlignment.Left;
+                        digitalClock.VerticalAlignment = VerticalAlignment.Bottom;
+                        digitalClock.Margin = new Thickness(50.0, 0.0, 0.0, 110.0);
+                        break;
+                }
+                int digitalClockAlignment = MainWindow.ConfigMng.Instance.DigitalClockAlignment;
+                // Check marks change only when both the old and the new index fall inside the four
+                // corner items, so the indexing never goes past them.
+                if ((digitalClock.ContextMenu != null) && ((digitalClockAlignment < 4) && (alignment < 4)))
+                {
+                    ((MenuItem) digitalClock.ContextMenu.Items[digitalClockAlignment]).IsChecked = false;
+                    ((MenuItem) digitalClock.ContextMenu.Items[alignment]).IsChecked = true;
+                }
+                MainWindow.ConfigMng.Instance.DigitalClockAlignment = alignment;
+            }
+        }
+
+        /// <summary>
+        /// Exactly one item ends up checked, the one whose header equals e. If no header matches,
+        /// none is checked.
+        /// </summary>
+        private void CheckAspectRatioMenu(string e)
+        {
+            for (int i = 0; i < aspectRatioMenu.Items.Count; i++)
+            {
+                if (aspectRatioMenu.Items[i] is MenuItem)
+                {
+                    string str = ((MenuItem) aspectRatioMenu.Items[i]).Header.ToString();
+                    ((MenuItem) aspectRatioMenu.Items[i]).IsChecked = str == e;
+                }
+            }
+        }
+
+        /// <summary>
+        /// Returns the page controls to their idle state and stops the player. The timers are
+        /// null-checked because this can run before they exist.
+        /// </summary>
+        private void ResetPlayerState()
+        {
+            if ((infoTimer != null) && infoTimer.IsEnabled)
+            {
+                infoTimer.Stop();
+                mediaPlayer.ShowText("", StringDecoder.DecodeString(-1409469992));
+            }
+            controlsPanel2.IsEnabled = false;
+            IsBuffering = false;
+            EpgNotification = null;
+            channelLogo.Visibility = Visibility.Collapsed;
+            channelLogo.Source = null;
+            if ((statusTimer != null) && statusTimer.IsEnabled)
+            {
+                statusTimer.Stop();
+                MainWindow.Log.Write(StringDecoder.DecodeString(-1409470010));
+            }
+            mediaPlayer.Stop();
+            scheduleText.Visibility = Visibility.Collapsed;
+            ResetControls();
+            ToggleIsPlaying = false;
+            progressBar.Value = 0.0;
+            progressBar.Maximum = 100.0;
+            MediaLoadedVisibility = Visibility.Collapsed;
+            recordButton.IsEnabled = false;
+            recordMenuItem.IsChecked = false;
+            // A missing brush resource must not abort the reset, so the lookup failure is
+            // swallowed.
+            try
+            {
+                recordIcon.Fill = this.GetResource<Brush>(StringDecoder.DecodeString(-1409451469));
+            }
+            catch
+            {
+            }
+            DurationTime = StringDecoder.DecodeString(-1409462447);
+            PositionTime = StringDecoder.DecodeString(-1409462447);
+        }
+
+        /// <summary>
+        /// isDisposed is set first, so callbacks that arrive during teardown can see the page is
+        /// closing. Disposables are released and nulled before the timers stop, so each one is
+        /// released once.
+        /// </summary>
+        private void ClosePlayerPage()
+        {
+            isDisposed = true;
+            disposableA?.Dispose();
+            disposableA = null;
+            loadCancellation?.Dispose();
+            loadCancellation = null;
+            disposableB?.Dispose();
+            disposableB = null;
+            clockTimer?.Stop();
+            mediaTimer?.Stop();
+            statusTimer?.Stop();
+            seekTimer?.Stop();
+            infoTimer?.Stop();
+            this.SetRepeatMode(RepeatMode.update24H);
+            this.SetCurrentEntry(null);
+            // Config is saved before the player is torn down, so settings such as clock alignment
+            // persist even if the teardown below throws.
+            MainWindow.ConfigMng.SaveConfig();
+            MainWindow.Log.Write(StringDecoder.DecodeString(-1409469691));
+            try
+            {
+                if (mediaPlayer != null)
+                {
+                    IsBuffering = false;
+                    mediaPlayer.Stop();
+                    // The player handlers are detached only when they were attached. Unsubscribing
+                    // twice is harmless, but the check keeps the attach and detach pairing
+                    // visible.
+                    if (HandlersAttached())
+                    {
+                        mediaPlayer.MediaPaused -= new EventHandler(this.OnPlayerPaused);
+                        mediaPlayer.MediaResumed -= new EventHandler(this.OnPlayerResumed);
+                        mediaPlayer.MediaLoaded -= new EventHandler(this.OnPlayerMediaLoaded);
+                        mediaPlayer.MediaFinished -= new EventHandler(this.OnPlayerMediaFinished);
+                        mediaPlayer.MediaError -= new EventHandler<MpvErrorEventArgs>(this.OnPlayerMediaError);
+                    }
+                }
+            }
+            catch
+            {
+            }
+            // Input and drag handlers are detached in their own guarded block, so a failure there
+            // cannot block navigation back to the main menu.
+            try
+            {
+                if (videoHost != null)
+                {
+                    videoHost.VideoMouseWheel -= new VideoMouseEventHandler<MouseWheelDeltaEventArgs>(this.OnVideoMouseWheel);
+                    videoHost.VideoPreviewKeyDown -= new KeyEventHandler(this.OnPreviewKeyDownAsync);
+                }
+                liveList.MouseDoubleClick -= new MouseButtonEventHandler(this.OnLiveListDoubleClick);
+                vodList.MouseDoubleClick -= new MouseButtonEventHandler(this.OnVodListDoubleClick);
+                seriesList.MouseDoubleClick -= new MouseButtonEventHandler(this.OnSeriesListDoubleClick);
+                favoriteList.MouseDoubleClick -= new MouseButtonEventHandler(this.OnFavoriteListDoubleClick);
+                liveList.PreviewKeyDown -= new KeyEventHandler(this.OnPreviewKeyDownAsync);
+                vodList.PreviewKeyDown -= new KeyEventHandler(this.OnPreviewKeyDownAsync);
+                seriesList.PreviewKeyDown -= new KeyEventHandler(this.OnPreviewKeyDownAsync);
+                favoriteList.PreviewKeyDown -= new KeyEventHandler(this.OnPreviewKeyDownAsync);
+                base.Drop -= new DragEventHandler(this.OnFileDrop);
+                base.DragEnter -= new DragEventHandler(this.OnFileDragEnter);
+                liveList.Drop -= new DragEventHandler(this.OnFileDrop);
+                liveList.DragEnter -= new DragEventHandler(this.OnFileDragEnter);
+                MainWindow.EnableScreenSaver();
+            }
+            catch
+            {
+            }
+            // The navigation order matters: content is shown, the main menu is selected, and then
+            // the page is removed. AppShutdown is released last, once the page is gone.
+            MainWindow.ShowContent();
+            MainWindow.SwitchState(MainWindow.SwitchTarget.ShowMainMenu);
+            MainWindow.RemovePage();
+            AppShutdown.Release();
+        }
+
+        /// <summary>
+        /// Clicking the page makes it its own focus scope and focuses it, so keyboard shortcuts
+        /// reach the page instead of a list.
+        /// </summary>
+        private void OnPageMouseDown(object e, MouseButtonEventArgs s)
+        {
+            FocusManager.SetIsFocusScope(this, true);
+            FocusManager.SetFocusedElement(this, this);
+        }
+
+        private void OnInfoClick(object e, RoutedEventArgs s)
+        {
+            // Info toggles on and off. It shows only while media is loaded, but it can always be
+            // hidden.
+            if (mediaPlayer.IsMediaLoaded && !infoTimer.IsEnabled)
+            {
+                infoTimer.Start();
+                mediaPlayer.ShowInfo();
+            }
+            else if (infoTimer.IsEnabled)
+            {
+                infoTimer.Stop();
+                mediaPlayer.ShowText("", StringDecoder.DecodeString(-1409469992));
+            }
+        }
+
+        private void OnSnapshotClick(object e, RoutedEventArgs s)
+        {
+            // The busy flag blocks overlapping snapshots. It is cleared in finally, so a failure
+            // cannot leave snapshots locked.
+            if (!IsSnapshotBusy() && mediaPlayer.IsPlaying)
+            {
+                SetSnapshotBusy(true);
+                try
+                {
+                    // When no snapshot folder is configured, a default under the user's documents
+                    // folder is chosen and kept in the config.
+                    if (MainWindow.ConfigMng.Instance.SnapshotsLocation.IsNullOrEmpty())
+                    {
+                        MainWindow.ConfigMng.Instance.SnapshotsLocation = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.Personal), StringDecoder.DecodeString(-1409452536), StringDecoder.DecodeString(-1409452440));
+                    }
+                    mediaPlayer.TakeSnapshot(FileExtensions.BuildTimestampedPath(MainWindow.ConfigMng.Instance.SnapshotsLocation, StringDecoder.DecodeString(-1409463138), StringDecoder.DecodeString(-1409463153)));
+                    this.NotificationMessage = StringDecoder.DecodeString(-1409463115);
+                }
+                catch (Exception exception)
+                {
+                    // A failure is reported as the exception type and message, not rethrown.
+                    this.NotificationMessage = string.Format(StringDecoder.DecodeString(-1409463445), exception.GetType(), exception.Message);
+                }
+                finally
+                {
+                    SetSnapshotBusy(false);
+                }
+            }
+        }
+
+        private void OnLoadSubtitleClick(object e, RoutedEventArgs s)
+        {
+            // A subtitle needs loaded media, and only .srt files are offered.
+            if ((mediaPlayer != null) && mediaPlayer.IsMediaLoaded)
+            {
+                VistaOpenFileDialog openFileDialog = new VistaOpenFileDialog {
+                    Multiselect = false,
+                    Title = "Otwórz plik napisów",
+                    RestoreDirectory = true,
+                    Filter = "SRT|*.srt"
+                };
+                if (openFileDialog.ShowDialog(MainWindow.Instance).Value)
+                {
+                    string fileName = openFileDialog.FileName;
+                    mediaPlayer.RemoveSubtitle();
+                    mediaPlayer.AddSubtitle(fileName);
+                    this.NotificationMessage = StringDecoder.DecodeString(-1409463436) + fileName.SafeFileName();
+                }
+            }
+        }
+
+        /// <summary>
+        /// When no tasks remain, the timer stops itself and the stopped state is reported. Every
+        /// result is handled on the UI thread, because the handlers touch controls.
+        /// </summary>
+        private void OnScheduleTick(object e, EventArgs s)
+        {
+            if (!SchedulerService.HasScheduledTasks())
+            {
+                scheduleTimer.Stop();
+                DispatcherHelper.CheckInvokeOnUI(delegate {
+                    this.OnRecordingStopped();
+                });
+            }
+            else
+            {
+                switch (SchedulerService.CheckSchedules())
+                {
+                    case ScheduledAction.StartRecording:
+                        DispatcherHelper.CheckInvokeOnUI(delegate {
+                            this.StartRecording();
+                        });
+                        break;
+
+                    case ScheduledAction.StopRecording:
+                        DispatcherHelper.CheckInvokeOnUI(delegate {
+                            this.OnScheduleStopped();
+                        });
+                        break;
+
+                    // Any result other than start or stop is treated as a cleared schedule.
+                    default:
+                        DispatcherHelper.CheckInvokeOnUI(delegate {
+                            this.OnScheduleCleared();
+                        });
+                        break;
+                }
+            }
+        }
+    }
+}

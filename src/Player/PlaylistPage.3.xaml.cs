@@ -1,0 +1,406 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows;
+using System.Windows.Controls;
+using System.Windows.Media;
+using System.Windows.Media.Animation;
+using System.Windows.Threading;
+using libmpv.Extensions;
+using libmpv.Host.Types;
+using libmpv.Player;
+using libthemes.Shells;
+using belreren;
+using belreren.Controls.MessageBox;
+using belreren.Controls.OpenDialog;
+using belreren.Helpers;
+using belreren.M3U;
+using belreren.M3U.Models;
+using belreren.M3U.Xtream.Entities;
+using belreren.Pages.Other;
+using FastNumber = libmpv.Extensions.FastNumber;
+using MenuItem = System.Windows.Controls.MenuItem;
+
+namespace Player
+{
+    public sealed partial class PlaylistPage
+    {
+        private async Task LoadDefaultLogoAsync(M3UEntry entry, CancellationToken token)
+        {
+            ImageSource logo =
+                await ImageAssets.LoadDefaultImageAsync(token);
+
+            entry.Logo = logo;
+        }
+
+        private void AddEntry(int index, MagGenre genre, double logoSize, ImageSource logo,
+                              Visibility logoVisibility)
+        {
+            liveEntries.Add(new M3UEntry
+            {
+                Index = index,
+                Title = genre.title,
+                Url = null,
+                LogoUrl = null,
+                LogoSize = logoSize,
+                Logo = logo,
+                LogoVisible = logoVisibility,
+                Id = genre.id,
+                Series = null,
+                StreamType = null,
+                Description = null,
+                UseHttpTmpLink = 0,
+                UrlType = UrlTypeEnum.Live
+            });
+        }
+
+        /// <summary>
+        /// Async void entry point: any exception thrown after the first await is raised on the UI
+        /// dispatcher, not returned to the caller.
+        /// </summary>
+        public async void OpenPlaylist(string source, string keyword)
+        {
+            // A second call cancels the live-entry load still running from the previous call
+            // before anything else, so two loads never fill liveEntries at once.
+            if (disposableB != null && !disposableB.IsCancellationRequested)
+            {
+                disposableB.Cancel();
+                disposableB = null;
+            }
+
+            // A null or empty source is replaced by the same default value that later selects the
+            // channel-list branch in RunLoadAsync.
+            if (source.IsNullOrEmpty())
+                source = StringDecoder.DecodeString(-1409463536);
+
+            if (FilterText.Any())
+                ClearFilter();
+
+            var pin = MainWindow.ConfigMng.Instance.Pin;
+
+            // The PIN prompt only appears when a PIN is configured and either the default source
+            // is requested or the keyword contains one of the listed terms, ignoring case.
+            if (pin.Any() && (source == StringDecoder.DecodeString(-1409463536) ||
+                              keyword.IndexOfAnyArrayInsensitive(new[]
+                              {
+                                  StringDecoder.DecodeString(-1409463369),
+                                  StringDecoder.DecodeString(-1409463363),
+                                  StringDecoder.DecodeString(-1409463381),
+                                  StringDecoder.DecodeString(-1409463337)
+                              }) != -1))
+            {
+                MsgBoxResult result = await PinDialog.Show(pin, this);
+
+                // Any result other than Yes stops the load; only No sets a notification, so
+                // closing the dialog another way returns without a message.
+                if (result != MsgBoxResult.Yes)
+                {
+                    if (result == MsgBoxResult.No)
+                        NotificationMessage = StringDecoder.DecodeString(-1409463332);
+                    return;
+                }
+            }
+
+            if (!keyword.IsNullOrEmpty())
+                NotificationMessage = StringDecoder.DecodeString(-1409463322) + keyword;
+
+            // An earlier playlist request that is still running is cancelled here, after the PIN
+            // check, so declining the PIN leaves that request untouched.
+            if (loadCancellation != null && !loadCancellation.IsCancellationRequested)
+            {
+                loadCancellation.Cancel();
+                loadCancellation = null;
+            }
+
+            loadCancellation = new CancellationTokenSource();
+            disposableB = new CancellationTokenSource();
+
+            var waitView = new PleaseWait();
+            // Cancel stops both the playlist request and the live-entry load, then closes the
+            // overlay through the dispatcher because the handler is not assumed to run on the UI
+            // thread.
+            waitView.CancelClick += (sender, e) =>
+            {
+                if (loadCancellation != null && !loadCancellation.IsCancellationRequested)
+                    loadCancellation.Cancel();
+
+                if (disposableB != null && !disposableB.IsCancellationRequested)
+                    disposableB.Cancel();
+
+                DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                {
+                    waitView.IsArcsActive = false;
+                    CloseOverlayPage();
+                });
+            };
+            ShowOverlayPage(waitView);
+            // The list is cleared before the background load starts, so the page shows no stale
+            // entries while waiting.
+            liveEntries.Clear();
+            // The token passed to Task.Run only prevents the task from starting; cancelling once
+            // it runs is up to the portal calls, which receive the same token.
+            await Task.Run(RunLoadAsync, loadCancellation.Token);
+            return;
+
+            async Task RunLoadAsync()
+            {
+                PlaylistData playlist;
+                if (source == StringDecoder.DecodeString(-1409463536))
+                {
+                    if (GetPortalType() == PortalType.UserPass)
+                        playlist = await XtreamPortalClient.GetInstance()
+                            .GetEpgListingsAsync(null, loadCancellation.Token);
+                    else
+                        playlist = await PortalClient.GetInstance()
+                            .LoadChannelPlaylistAsync(source, loadCancellation.Token);
+                }
+                else
+                {
+                    if (GetPortalType() == PortalType.UserPass)
+                        playlist = await XtreamPortalClient.GetInstance()
+                            .GetEpgListingsAsync(source, loadCancellation.Token);
+                    else
+                        playlist = await PortalClient.GetInstance()
+                            .LoadSeriesPlaylistAsync(source, loadCancellation.Token);
+                }
+
+                // Entries are refreshed synchronously on the UI thread at Send priority, so the
+                // list is updated before the token below is released.
+                await DispatcherHelper.InvokeSynchronouslyOnUI(() => RefreshEntriesAsync(playlist),
+                    DispatcherPriority.Send);
+
+                // The playlist token is cancelled and dropped once the playlist has been applied,
+                // so a later call does not cancel a finished load.
+                if (loadCancellation != null && !loadCancellation.IsCancellationRequested)
+                {
+                    loadCancellation.Cancel();
+                    loadCancellation = null;
+                }
+
+                // The live load only runs if Cancel was not pressed; otherwise the second source
+                // is cancelled and cleared so the next call starts fresh.
+                if (IsLiveEnabled() && disposableB != null && !disposableB.IsCancellationRequested)
+                {
+                    await LoadEntriesAsync(UrlTypeEnum.Live, disposableB.Token);
+                }
+                else
+                {
+                    if (disposableB != null)
+                    {
+                        if (!disposableB.IsCancellationRequested)
+                            disposableB.Cancel();
+                        disposableB = null;
+                    }
+                }
+            }
+        }
+
+        /// <summary>
+        /// Shows a wait overlay without a Cancel button, because the token refresh gets no
+        /// cancellation token and cannot be stopped.
+        /// </summary>
+        private async void RefreshPortalToken()
+        {
+            var waitView = new PleaseWait();
+            waitView.CancelButton.Visibility = Visibility.Collapsed;
+            ShowOverlayPage(waitView);
+
+            Storyboard storyboard = GetResource<Storyboard>(StringDecoder.DecodeString(-1409462523));
+            // A clone is started because resource storyboards can be shared and frozen.
+            if (storyboard != null)
+                storyboard.Clone().Begin(loadingOverlay);
+
+            await PortalClient.GetInstance().EnsureTokenAsync(default(CancellationToken));
+
+            waitView.IsArcsActive = false;
+            CloseOverlayPage();
+        }
+
+        private void AddMenuItem(KeyValuePair<string, string> item, string selectedValue)
+        {
+            // Items with an empty label are skipped; the checked state comes from matching the
+            // item's value, not its label.
+            if (item.Key.Any())
+            {
+                var menuItem = new MenuItem { Header = item.Key };
+                if (selectedValue == item.Value)
+                    menuItem.IsChecked = true;
+                menuItem.Click += OnTrackMenuItemClick;
+                trackMenu.Items.Add(menuItem);
+            }
+        }
+
+        private void ShowPlayerError(MpvErrorEventArgs e)
+        {
+            NotificationMessage = e.Text;
+            MainWindow.Log.Append(StringDecoder.DecodeString(-1409463528) + e.Text +
+                                  StringDecoder.DecodeString(-1409465586));
+            statusText.Text = StringExtensions.Empty;
+            ResetPlayerState();
+        }
+
+        private void ShowLoadingMessage()
+        {
+            controlsPanel2.IsEnabled = false;
+            CheckAspectRatioMenu(GetAspectRatio());
+            NotificationMessage = StringDecoder.DecodeString(-1409463513);
+        }
+
+        private void ShowEmptyMessage()
+        {
+            controlsPanel2.IsEnabled = false;
+            SelectNextSourceItem(true);
+            NotificationMessage = StringDecoder.DecodeString(-1409463467);
+        }
+
+        private void ReplaceEntries(List<M3UEntry> entries)
+        {
+            // Requires loadCancellation to be set; it is null once a load has finished.
+            liveEntries.ReplaceRange(entries, loadCancellation.Token);
+            vodTab.IsEnabled = false;
+            liveLoadingIndicator.Visibility = Visibility.Collapsed;
+        }
+
+        private void RefreshList()
+        {
+            // The copy is taken so that later edits to vodEntries do not change vodEntriesCopy.
+            vodEntriesCopy = vodEntries.Count > 0
+                ? new List<M3UEntry>(vodEntries)
+                : new List<M3UEntry>();
+            vodHeader.IsEnabled = true;
+        }
+
+        private void UpdateClock(object sender, EventArgs e)
+        {
+            DateTime now = DateTime.Now;
+            digitalClock.Hours = now.Hour;
+            digitalClock.Minutes = now.Minute;
+            digitalClock.Seconds = now.Second;
+        }
+
+        private void OnPageMouseMove(object sender, MouseStateEventArgs e)
+        {
+            Point position = PointToScreen(e.Location);
+
+            // The activity time is only updated on real movement; repeated move events at the same
+            // point, within the tolerance, leave the idle timer running.
+            if (!FastNumber.AboutEquals(position.X, lastMousePosition.X) ||
+                !FastNumber.AboutEquals(position.Y, lastMousePosition.Y))
+            {
+                lastActivityTime = DateTime.UtcNow;
+            }
+
+            lastMousePosition = position;
+        }
+
+        private void OnPageMouseDown(object sender, MouseStateEventArgs e)
+        {
+            if (e.Button == MouseInput.Right)
+            {
+                DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                {
+                    popupMenu.IsOpen = true;
+                });
+            }
+        }
+
+        private void OnPageMouseClick(object sender, MouseStateEventArgs e)
+        {
+            if (e.Button == MouseInput.Left)
+            {
+                if (e.ClickCount == 2)
+                {
+                    ToggleFullScreen();
+                    return;
+                }
+
+                if (TogglePlaylist && MainWindow.ConfigMng.Instance.AutohidePlaylist)
+                {
+                    DispatcherHelper.CheckBeginInvokeOnUI(() =>
+                    {
+                        HidePlaylist(sender, new RoutedEventArgs());
+                    });
+                }
+
+                // Any other left click starts a window drag from the current screen point, unless
+                // stateValue is 1.
+                if (stateValue != 1)
+                {
+                    lastMousePosition = PointToScreen(e.Location);
+                    SysCommands.CaptionDragMove(MainWindow.Instance, lastMousePosition);
+                }
+            }
+        }
+
+        private void ResetIdleTimer(object sender, EventArgs e)
+        {
+            // Moves the last activity 10 seconds into the past, past the 3000 ms threshold, so the
+            // next visibility tick hides the controls at once.
+            lastActivityTime = DateTime.UtcNow.Subtract(TimeSpan.FromSeconds(10));
+        }
+
+        private void UpdateControlsVisibility(object sender, EventArgs e)
+        {
+            TimeSpan idleTime = DateTime.UtcNow.Subtract(lastActivityTime);
+            // Controls hide only after 3 seconds idle and while the pointer is over none of them
+            // and the popup menu is closed.
+            if (idleTime.TotalMilliseconds >= 3000 &&
+                !playlistGrid.IsMouseOver && !titleBar.IsMouseOver &&
+                !controlBar.IsMouseOver &&
+                !popupMenu.IsOpen && !playlistBorder.IsMouseOver)
+            {
+                // The opacity check keeps the hide animation from restarting on every tick once
+                // the bars are already hidden.
+                if (!FastNumber.AboutEquals(titleBar.Opacity, 0d))
+                {
+                    Storyboard hideStoryboard = playlistSlideStoryboard.Clone();
+
+                    // The cursor is hidden and the playlist collapsed only after the fade
+                    // finishes. The handler runs once for each Begin call on the shared clone.
+                    hideStoryboard.Completed += HideIdleCursor;
+                    hideStoryboard.Begin(controlBar);
+                    hideStoryboard.Begin(titleBar);
+                    hideStoryboard.Begin(playlistBorder);
+
+                    // Slides the playlist 40 units past the right edge together with the fade.
+                    ThicknessAnimation hideAnimation = new ThicknessAnimation(new Thickness(0, 0, -40, 0),
+                        slideDuration);
+                    playlistBorder.BeginAnimation(MarginProperty, hideAnimation);
+                    return;
+                }
+            }
+            else if (!FastNumber.AboutEquals(titleBar.Opacity, 1d))
+            {
+                Storyboard showStoryboard = fadeInStoryboard.Clone();
+
+                showStoryboard.Begin(controlBar);
+                showStoryboard.Begin(titleBar);
+                // The playlist border is only slid back when the playlist grid itself is not
+                // shown.
+                if (playlistGrid.Visibility != Visibility.Visible)
+                {
+                    Storyboard playlistStoryboard =
+                        GetResource<Storyboard>(StringDecoder.DecodeString(-1409464070)).Clone();
+                    playlistBorder.Visibility = Visibility.Visible;
+                    playlistStoryboard.Begin(playlistBorder);
+
+                    ThicknessAnimation showAnimation = new ThicknessAnimation(new Thickness(0),
+                        slideDuration);
+                    playlistBorder.BeginAnimation(MarginProperty, showAnimation);
+                }
+            }
+        }
+
+        private void HideIdleCursor(object sender, EventArgs e)
+        {
+            playlistBorder.Visibility = Visibility.Collapsed;
+            videoHost.HideCursor();
+        }
+
+        private void OnFilesDropped(object sender, MouseDragDropEventArgs e)
+        {
+            OpenFiles(e.Files);
+        }
+    }
+}

@@ -1,0 +1,84 @@
+using System;
+using System.Globalization;
+using System.Windows;
+using System.Windows.Data;
+
+namespace belreren.Classes
+{
+    /// <summary>
+    /// One-way binding converter that applies Operation to the bound value and the converter
+    /// parameter, both read as doubles with invariant culture.
+    /// </summary>
+    public sealed class MathConverter : IValueConverter
+    {
+        public MathOperation Operation { get; set; }
+
+        #region Constant fields
+
+        private static readonly CultureInfo InvariantCulture = CultureInfo.InvariantCulture;
+
+        #endregion
+
+        #region IValueConverter members
+
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return DoConvert(value, parameter, Operation);
+        }
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            return Binding.DoNothing;
+        }
+
+        #endregion
+
+        private static object DoConvert(object value, object parameter, MathOperation operation)
+        {
+            // Missing, unset or database-null inputs leave the target untouched instead of
+            // producing a number.
+            if (value == null || parameter == null || value == DependencyProperty.UnsetValue || parameter == DependencyProperty.UnsetValue
+                || value == DBNull.Value || parameter == DBNull.Value)
+            {
+                return Binding.DoNothing;
+            }
+
+            // Values that System.Convert cannot turn into a double, such as "abc", end in the
+            // catch and leave the target unchanged.
+            try
+            {
+                var p0 = ToDouble(value);
+                var p1 = ToDouble(parameter);
+
+                switch (operation)
+                {
+                    case MathOperation.Add:
+                        return p0 + p1;
+                    case MathOperation.Divide:
+                        // Only a positive divisor is used, so zero and negative parameters both
+                        // leave the target unchanged; 300 / 2 gives 150.
+                        if (p1 > 0)
+                            return p0 / p1;
+                        return Binding.DoNothing;
+                    case MathOperation.Multiply:
+                        return p0 * p1;
+                    case MathOperation.Subtract:
+                        return p0 - p1;
+                    default:
+                        return Binding.DoNothing;
+                }
+            }
+            catch
+            {
+                return Binding.DoNothing;
+            }
+        }
+
+        public static double ToDouble(object value)
+        {
+            // Invariant culture means a parameter of "0.5" reads as one half whatever the user's
+            // locale.
+            return value == null ? 0.0d : System.Convert.ToDouble(value, InvariantCulture);
+        }
+    }
+}
