@@ -1,57 +1,60 @@
 /*
- * Contract for a portal service whose settings, from API key and tokens to region, language,
- * quality and timezone, are exposed as paired getter and Set methods rather than properties.
- * Besides a cancellable ping, it loads PlaylistData by URL, by page, or with a start, an end and
- * an hour count, and resolves a single PlayEntry.
+ * Contract for a portal service whose settings, from MAC address and token to user agent, proxy
+ * and API base URL, are exposed as paired getter and Set methods rather than properties.
+ * Besides a cancellable token refresh, it loads PlaylistData by URL, by page, or by depth, and
+ * resolves a single PlayEntry.
  */
+using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
 using belreren.M3U;
 using belreren.M3U.Models;
+using belreren.M3U.Xtream.Entities;
 
 public interface PortalBase
 {
-	string ServiceName();
-	void SetServiceName(string value);
-	string ApiKey();
-	void SetApiKey(string value);
-	string BaseUrl();
-	void SetBaseUrl(string value);
+	string MacAddress();
+	void SetMacAddress(string value);
+	string Token();
+	void SetToken(string value);
+	string AccountLogin();
+	void SetAccountLogin(string value);
+	string ServerPath();
+	void SetServerPath(string value);
+	string DeviceSerial();
+	void SetDeviceSerial(string value);
+	string DeviceModel();
+	void SetDeviceModel(string value);
+	string RandomHash();
+	void SetRandomHash(string value);
+	string ClientSignature();
+	void SetClientSignature(string value);
+	string ServerRandom();
+	void SetServerRandom(string value);
 	string ClientId();
 	void SetClientId(string value);
-	string AccessToken();
-	void SetAccessToken(string value);
-	string RefreshToken();
-	void SetRefreshToken(string value);
-	string Username();
-	void SetUsername(string value);
-	string Password();
-	void SetPassword(string value);
-	string DeviceId();
-	void SetDeviceId(string value);
-	string Category();
-	void SetCategory(string value);
-	string Endpoint();
-	void SetEndpoint(string value);
-	string CacheFolder();
-	void SetCacheFolder(string value);
-	string LogFile();
-	void SetLogFile(string value);
-	string Region();
-	void SetRegion(string value);
-	string Language();
-	void SetLanguage(string value);
-	string PreferredQuality();
-	void SetPreferredQuality(string value);
-	string Timezone();
-	void SetTimezone(string value);
-	Task PingAsync(CancellationToken token);
+	string PortalEndpoint();
+	void SetPortalEndpoint(string value);
+	string Hash();
+	void SetHash(string value);
+	string BaseUrl();
+	void SetBaseUrl(string value);
+	string ServerUrl();
+	void SetServerUrl(string value);
+	string StbName();
+	void SetStbName(string value);
+	string ProxyUrl();
+	void SetProxyUrl(string value);
+	string ApiBaseUrl();
+	void SetApiBaseUrl(string value);
+	Task EnsureTokenAsync(CancellationToken token);
 	Task<PlaylistData> LoadPlaylistAsync(string url, CancellationToken token);
-	/// <summary>
-	/// The string token is a separate value from the cancellationToken that cancels the call.
-	/// </summary>
-	Task<PlayEntry> ResolvePlayEntryAsync(UrlTypeEnum urlType, string token, string itemId, string episodeId, CancellationToken cancellationToken);
-	Task<PlaylistData> LoadPagedPlaylistAsync(string streamId, int limit, CancellationToken token);
-	Task<PlaylistData> LoadPlaylistWithOptionsAsync(string url, string start, string end, int hours, CancellationToken token);
-	Task<PlaylistData> LoadPlaylistFromUrlAsync(string url, CancellationToken token);
+	Task<PlayEntry> BuildPlayEntryAsync(UrlTypeEnum urlType, string cmd, string series, string channelId, CancellationToken cancellationToken);
+	Task<PlaylistData> LoadVodPageAsync(string url, int page, CancellationToken token);
+	Task<PlaylistData> LoadPlaylistPageAsync(string title, string movieId, string category, int depth, CancellationToken token);
+	Task<PlaylistData> LoadSeriesPlaylistAsync(string url, CancellationToken token);
+	Task<PlaylistData> LoadChannelPlaylistAsync(string url, CancellationToken token);
+	Task<string> ResolvePortalUrlAsync(string link, CancellationToken token);
+	Task<MagUserInfo> GetUserInfoAsync(string url, CancellationToken token);
+	Task<List<MagEpgItem>> FetchEpgAsync(string channelId, CancellationToken token);
 }

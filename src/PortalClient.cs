@@ -1,9 +1,10 @@
 using libmpv.Extensions;
+using libmpv.HttpWeb;
 using libmpv.Json;
 using belreren.M3U;
 using belreren.M3U.Models;
 using belreren.M3U.Xtream.Entities;
-using belreren.MainWindow;
+using static belreren.MainWindow;
 using System;
 using System.Collections.Generic;
 using System.Text;
@@ -309,6 +310,42 @@ public sealed partial class PortalClient : PortalBase
             this.apiBaseUrl = (!value.IsNullOrEmpty() ? this.EscapeUrl(value.TrimFast()) : (StringDecoder.DecodeString(-1409458717) + this.serverPathTail + StringDecoder.DecodeString(-1409459189)));
         }
     }
+
+    // PortalBase exposes each property above as a getter and a Set method.
+    string PortalBase.MacAddress() => this.MacAddress;
+    void PortalBase.SetMacAddress(string value) => this.MacAddress = value;
+    string PortalBase.Token() => this.Token;
+    void PortalBase.SetToken(string value) => this.Token = value;
+    string PortalBase.AccountLogin() => this.AccountLogin;
+    void PortalBase.SetAccountLogin(string value) => this.AccountLogin = value;
+    string PortalBase.ServerPath() => this.ServerPath;
+    void PortalBase.SetServerPath(string value) => this.ServerPath = value;
+    string PortalBase.DeviceSerial() => this.DeviceSerial;
+    void PortalBase.SetDeviceSerial(string value) => this.DeviceSerial = value;
+    string PortalBase.DeviceModel() => this.DeviceModel;
+    void PortalBase.SetDeviceModel(string value) => this.DeviceModel = value;
+    string PortalBase.RandomHash() => this.RandomHash;
+    void PortalBase.SetRandomHash(string value) => this.RandomHash = value;
+    string PortalBase.ClientSignature() => this.ClientSignature;
+    void PortalBase.SetClientSignature(string value) => this.ClientSignature = value;
+    string PortalBase.ServerRandom() => this.ServerRandom;
+    void PortalBase.SetServerRandom(string value) => this.ServerRandom = value;
+    string PortalBase.ClientId() => this.ClientId;
+    void PortalBase.SetClientId(string value) => this.ClientId = value;
+    string PortalBase.PortalEndpoint() => this.PortalEndpoint;
+    void PortalBase.SetPortalEndpoint(string value) => this.PortalEndpoint = value;
+    string PortalBase.Hash() => this.Hash;
+    void PortalBase.SetHash(string value) => this.Hash = value;
+    string PortalBase.BaseUrl() => this.BaseUrl;
+    void PortalBase.SetBaseUrl(string value) => this.BaseUrl = value;
+    string PortalBase.ServerUrl() => this.ServerUrl;
+    void PortalBase.SetServerUrl(string value) => this.ServerUrl = value;
+    string PortalBase.StbName() => this.StbName;
+    void PortalBase.SetStbName(string value) => this.StbName = value;
+    string PortalBase.ProxyUrl() => this.ProxyUrl;
+    void PortalBase.SetProxyUrl(string value) => this.ProxyUrl = value;
+    string PortalBase.ApiBaseUrl() => this.ApiBaseUrl;
+    void PortalBase.SetApiBaseUrl(string value) => this.ApiBaseUrl = value;
 
     /// <summary>
     /// Finds the portal endpoint for a user-supplied link and sets BaseUrl as a side effect. It
@@ -1191,13 +1228,13 @@ public sealed partial class PortalClient : PortalBase
                 string queryString = string.Format(queryFormat, page);
                 try
                 {
-                    MagResponse<MagVodList> response = await this.FetchJsonAsync<MagResponse<MagVodList>>(this.ServerUrl, queryString, ct);
+                    MagResponse<MagSeriesList> response = await this.FetchJsonAsync<MagResponse<MagSeriesList>>(this.ServerUrl, queryString, ct);
                     if (response?.Payload?.data == null || response.Payload.data.Count <= 0)
                     {
                         break;
                     }
                     int total = FastNumber.Ceiling(response.Payload.total_items.GetValueOrDefault(), response.Payload.max_page_items);
-                    response.Payload.data.ForEachEnumerable(new Action<MagVod>(state.AddVod), ct);
+                    response.Payload.data.ForEachEnumerable(new Action<MagSeries>(state.AddVod), ct);
                     page++;
                     if (page > total)
                     {
@@ -1328,7 +1365,7 @@ public sealed partial class PortalClient : PortalBase
         try
         {
             string queryString = (this.protocolMode == ProtocolMode.Extended) ? (StringDecoder.DecodeString(-1409454846) + this.AccountLogin + StringDecoder.DecodeString(-1409454798) + this.MacAddress + StringDecoder.DecodeString(-1409454816) + this.ServerPath + StringDecoder.DecodeString(-1409454763) + this.ApiBaseUrl + StringDecoder.DecodeString(-1409461918) + kind + StringDecoder.DecodeString(-1409454342) + command + StringDecoder.DecodeString(-1409461989) + series + StringDecoder.DecodeString(-1409462012)) : (StringDecoder.DecodeString(-1409454386) + kind + StringDecoder.DecodeString(-1409454342) + command + StringDecoder.DecodeString(-1409461989) + series + StringDecoder.DecodeString(-1409462012));
-            MagResponse<MagStream> magResponse = await this.FetchJsonAsync<MagResponse<MagStream>>(this.ServerUrl, queryString, ct);
+            MagResponse<MagChannel> magResponse = await this.FetchJsonAsync<MagResponse<MagChannel>>(this.ServerUrl, queryString, ct);
             if (magResponse?.Payload != null && magResponse.Payload.cmd.Any())
             {
                 string st = magResponse.Payload.cmd.Replace(StringDecoder.DecodeString(-1409452033), StringExtensions.Empty);
@@ -1510,6 +1547,52 @@ public sealed partial class PortalClient : PortalBase
         public double LogoSize;
 
         public Visibility LogoVisibility;
+
+        internal void AddChannel(MagChannel channel, int index)
+        {
+            this.Entries.Add(NewChannelEntry(channel, index, this.LogoSize, this.LogoVisibility));
+        }
+    }
+
+    /// <summary>
+    /// Entry for a live channel; cmd becomes the link and use_http_tmp_link is kept so playing it
+    /// asks the portal for a temporary link.
+    /// </summary>
+    private static M3UEntry NewChannelEntry(MagChannel channel, int index, double logoSize, Visibility logoVisibility)
+    {
+        return new M3UEntry
+        {
+            Index = index,
+            Title = channel.name,
+            Url = channel.cmd,
+            LogoUrl = channel.logo,
+            LogoSize = logoSize,
+            LogoVisible = logoVisibility,
+            Id = channel.id,
+            UseHttpTmpLink = channel.use_http_tmp_link,
+            UrlType = UrlTypeEnum.Live
+        };
+    }
+
+    /// <summary>
+    /// Entry for a film or a series item; its episode numbers go to Series.
+    /// </summary>
+    private static M3UEntry NewVideoEntry(MagSeries video, int index, double logoSize, Visibility logoVisibility, UrlTypeEnum urlType)
+    {
+        return new M3UEntry
+        {
+            Index = index,
+            Title = video.name,
+            Url = video.cmd,
+            LogoUrl = video.screenshot_uri,
+            LogoSize = logoSize,
+            LogoVisible = logoVisibility,
+            Id = video.id,
+            Series = video.series,
+            Description = video.description,
+            UseHttpTmpLink = video.accessed,
+            UrlType = urlType
+        };
     }
 
     private sealed partial class ChannelEntryState
@@ -1521,6 +1604,11 @@ public sealed partial class PortalClient : PortalBase
         public double LogoSize;
 
         public Visibility LogoVisibility;
+
+        internal void AddChannel(MagChannel channel)
+        {
+            this.Entries.Add(NewChannelEntry(channel, this.Index++, this.LogoSize, this.LogoVisibility));
+        }
     }
 
     private sealed partial class SeriesEntryState
@@ -1532,6 +1620,11 @@ public sealed partial class PortalClient : PortalBase
         public double LogoSize;
 
         public Visibility LogoVisibility;
+
+        internal void AddSeries(MagSeries series)
+        {
+            this.Entries.Add(NewVideoEntry(series, this.Index++, this.LogoSize, this.LogoVisibility, UrlTypeEnum.Series));
+        }
     }
 
     private sealed partial class VodEntryState
@@ -1543,6 +1636,11 @@ public sealed partial class PortalClient : PortalBase
         public double LogoSize;
 
         public Visibility LogoVisibility;
+
+        internal void AddVod(MagSeries vod)
+        {
+            this.Entries.Add(NewVideoEntry(vod, this.Index++, this.LogoSize, this.LogoVisibility, UrlTypeEnum.Vod));
+        }
     }
 
     private sealed class ChannelPageState
@@ -1565,6 +1663,32 @@ public sealed partial class PortalClient : PortalBase
         public bool Stopped;
 
         public ChannelPageState Page;
+
+        /// <summary>
+        /// Adds one entry per episode number of a season; a cancelled page stops the rest.
+        /// </summary>
+        internal void AddSeries(MagSeries series)
+        {
+            if (series.series == null)
+            {
+                return;
+            }
+            SeriesEntryBuilder builder = new SeriesEntryBuilder { series = series, context = this };
+            foreach (int number in series.series)
+            {
+                if (this.Page.Cancellation.IsCancellationRequested)
+                {
+                    this.Stopped = true;
+                    return;
+                }
+                builder.AddSeriesEntry(number);
+            }
+        }
+
+        internal bool IsStopped()
+        {
+            return this.Stopped;
+        }
     }
 
     private sealed partial class RunContext
@@ -1574,5 +1698,19 @@ public sealed partial class PortalClient : PortalBase
         public string Query;
 
         public string Url;
+
+        /// <summary>
+        /// GET of Url followed by Query, sent with the client's agent, proxy and referer.
+        /// </summary>
+        internal string Fetch()
+        {
+            using (HttpWebClient httpWebClient = new HttpWebClient())
+            {
+                httpWebClient.UserAgent = this.Client.StbName;
+                httpWebClient.HttpProxy = this.Client.ProxyUrl;
+                httpWebClient.Referer = this.Client.BaseUrl;
+                return httpWebClient.GetString(this.Url + this.Query);
+            }
+        }
     }
 }

@@ -1,8 +1,8 @@
 /*
- * Contract for a playlist client that holds a username, password, server URL, MAC address and
- * token. It loads PlaylistData by credentials, by URL, in pages of a given limit, by server or by
- * MAC address, and every load takes a CancellationToken. BuildUrl composes a URL from a
- * UrlTypeEnum and credentials.
+ * Contract for a playlist client that holds a portal URL, username, password, proxy and user
+ * agent. It loads PlaylistData by credentials, by category, by type or series category, and
+ * every load takes a CancellationToken. BuildUrl composes a URL from a UrlTypeEnum, a stream
+ * id and an extension.
  */
 using System.Threading;
 using System.Threading.Tasks;
@@ -12,18 +12,19 @@ using belreren.M3U.Xtream.Entities;
 
 public interface PortalClientBase
 {
-	string GetUsername();
-	string GetPassword();
-	string GetServerUrl();
-	string GetMacAddress();
-	void SetUsername(string username);
-	string GetToken();
-	void SetPassword(string password);
-	Task<PlaylistData> LoadPlaylistByCredentialsAsync(string baseUrl, string userName, string password, string macAddress, CancellationToken token);
-	Task<PlaylistData> LoadPlaylistByUrlAsync(string url, CancellationToken token);
-	Task<PlaylistData> LoadPlaylistPagedAsync(string url, int limit, CancellationToken token);
-	Task<PlaylistData> LoadPlaylistByServerAsync(string serverUrl, CancellationToken token);
-	Task<PlaylistData> LoadPlaylistByMacAsync(string macAddress, CancellationToken token);
-	Task<XtreamPlayerApi> CreateXtreamApiAsync(CancellationToken token);
-	string BuildUrl(string url, UrlTypeEnum urlType, string username, string password);
+	string PortalUrl();
+	string Username();
+	string Password();
+	string HttpProxy();
+	void SetHttpProxy(string value);
+	string UserAgent();
+	void SetUserAgent(string value);
+	Task<PlaylistData> LoadPlaylistAsync(string url, string path, string username, string password, CancellationToken token);
+	Task<PlaylistData> LoadChannelPlaylistAsync(string categoryId, CancellationToken token);
+	Task<PlaylistData> LoadPlaylistByTypeAsync(string id, int type, CancellationToken token);
+	Task<PlaylistData> LoadPlaylistByCategoryAsync(string categoryId, CancellationToken token);
+	Task<PlaylistData> LoadSeriesAsync(string categoryId, CancellationToken token);
+	Task<XtreamPlayerApi> GetPlayerApiAsync(CancellationToken token);
+	Task<XtreamEpgListings> GetEpgListingsAsync(string streamId, CancellationToken token);
+	string BuildUrl(string url, UrlTypeEnum urlType, string id, string extension);
 }

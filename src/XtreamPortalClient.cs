@@ -495,6 +495,31 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 		public double LogoSize;
 
 		public Visibility LogoVisibility;
+
+		internal void AddChannel(XtreamChannels channel, int index)
+		{
+			Entries.Add(NewStreamEntry(channel, index, LogoSize, LogoVisibility, UrlTypeEnum.Vod));
+		}
+	}
+
+	/// <summary>
+	/// The stream id goes to Url, the stream type and file extension to StreamType and Id, so
+	/// BuildUrl can put the address together from the entry.
+	/// </summary>
+	private static M3UEntry NewStreamEntry(XtreamChannels channel, int index, double logoSize, Visibility logoVisibility, UrlTypeEnum urlType)
+	{
+		return new M3UEntry
+		{
+			Index = index,
+			Title = channel.name,
+			Url = channel.stream_id.ToString(),
+			LogoUrl = channel.stream_icon,
+			LogoSize = logoSize,
+			LogoVisible = logoVisibility,
+			Id = channel.container_extension,
+			StreamType = channel.stream_type,
+			UrlType = urlType
+		};
 	}
 
 	private sealed partial class SeriesListState
@@ -504,6 +529,11 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 		public double LogoSize;
 
 		public Visibility LogoVisibility;
+
+		internal void AddChannel(XtreamChannels channel, int index)
+		{
+			Entries.Add(NewStreamEntry(channel, index, LogoSize, LogoVisibility, UrlTypeEnum.Live));
+		}
 	}
 
 	private sealed partial class SeriesBuildState
@@ -515,6 +545,20 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 		public double LogoSize;
 
 		public Visibility LogoVisibility;
+
+		internal void AddSeries(XtreamSeries series)
+		{
+			Entries.Add(new M3UEntry
+			{
+				Index = Index++,
+				Title = series.name,
+				Url = series.series_id.ToString(),
+				LogoSize = LogoSize,
+				LogoVisible = LogoVisibility,
+				Id = series.series_id.ToString(),
+				UrlType = UrlTypeEnum.Series
+			});
+		}
 	}
 
 	private sealed partial class SeriesInfoState
@@ -530,6 +574,30 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 		public Visibility LogoVisibility;
 
 		public Action<XtreamSeriesEpisode> EpisodeAction;
+
+		internal void AddSeason(KeyValuePair<string, List<XtreamSeriesEpisode>> season)
+		{
+			season.Value.ForEachEnumerable(EpisodeAction ?? (EpisodeAction = new Action<XtreamSeriesEpisode>(AddEpisode)), Token);
+		}
+
+		/// <summary>
+		/// The episode id goes to Url and its file extension to Id, as for on-demand streams.
+		/// </summary>
+		internal void AddEpisode(XtreamSeriesEpisode episode)
+		{
+			Entries.Add(new M3UEntry
+			{
+				Index = Index++,
+				Title = episode.title,
+				Url = episode.id.ToString(),
+				LogoUrl = episode.info?.movie_image,
+				LogoSize = LogoSize,
+				LogoVisible = LogoVisibility,
+				Id = episode.container_extension,
+				Description = episode.info?.plot,
+				UrlType = UrlTypeEnum.Series
+			});
+		}
 	}
 
 	private sealed class JsonHttpFetcher<T0>

@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace belreren.M3U.Xtream.Entities
+{
+    /// <summary>
+    /// One page of channels; total_items and max_page_items give the page count.
+    /// </summary>
+    public class MagChannels
+    {
+        public Nullable<int> total_items { get; set; }
+
+        public int max_page_items { get; set; }
+
+        public List<MagChannel> data { get; set; }
+    }
+}
