@@ -1,0 +1,9 @@
+/// <summary>
+/// The digests HashHelper computes.
+/// </summary>
+public enum HashKind
+{
+    MD5,
+    SHA1,
+    SHA256
+}
