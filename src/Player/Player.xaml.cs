@@ -11,7 +11,7 @@ using libmpv.Player;
 using belreren.Helpers;
 using belreren.M3U.Models;
 using belreren.M3U.Xtream.Entities;
-using belreren.MainWindow;
+using static belreren.MainWindow;
 using belreren.Pages.Other;
 using belreren.Scheduling;
 

@@ -12,7 +12,7 @@ using belreren.M3U;
 using belreren.M3U.Models;
 using belreren.M3U.Xtream;
 using belreren.M3U.Xtream.Entities;
-using belreren.MainWindow;
+using static belreren.MainWindow;
 using libmpv.Extensions;
 
 namespace Player

@@ -18,7 +18,7 @@ using belreren.M3U;
 using belreren.M3U.Models;
 using belreren.M3U.Xtream.Entities;
 using belreren.Pages.Other;
-using ConfigMng = belreren.MainWindow.ConfigMng;
+using static belreren.MainWindow;
 using MpvErrorEventArgs = libmpv.Player.MpvErrorEventArgs;
 using MsgBoxResult = belreren.Controls.MessageBox.MsgBoxResult;
 using PinDialog = belreren.Controls.OpenDialog.PinDialog;

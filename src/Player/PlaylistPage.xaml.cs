@@ -656,7 +656,7 @@ namespace Player
             // SwitchState's result: a mode of 1 counts as fullscreen, and the value is also kept
             // in activeTabIndex.
             this.NotificationMessage = (!this.ToggleFullscreenState ? StringDecoder.DecodeString(-1409470107) : StringDecoder.DecodeString(-1409470093));
-            this.activeTabIndex = (int)belreren.MainWindow.SwitchState(belreren.MainWindow.lu.FullScreenMode);
+            this.activeTabIndex = (int)belreren.MainWindow.SwitchState(belreren.MainWindow.SwitchTarget.FullScreenMode);
             this.ToggleFullscreenState = (this.activeTabIndex == 1);
             // The page is refocused after the switch so keyboard shortcuts keep working in the new
             // window mode.

@@ -17,6 +17,8 @@ namespace belreren.Config
         public SettingsItem Instance { get; private set; }
         public string RoamingDir { get; set; }
         public string SettingsPath { get; private set; }
+        public string SettingsFile => CONFIG_CFG;
+        public string StateFile => STATE_DB;
         /// <summary>
         /// ctor
         /// </summary>
@@ -160,7 +162,7 @@ namespace belreren.Config
                 Brightness = 0,
                 Saturation = 0,
                 Hue = 0,
-                RepeatMode = (int)RepeatMode.RepeatAll,
+                RepeatMode = (int)RepeatMode.All,
                 IsDigitalClock = false,
                 DigitalClockFontSize = 26.667,
                 DigitalClockAlignment = (int)DigitalClockAlignment.Left,

@@ -109,7 +109,7 @@ namespace belreren.M3U
                     if (line.StartsWith(M3UConstants.Title))
                     {
                         int startIndex = line.IndexOf(M3UConstants.Title);
-                        string extInf = line.Unsafe_Substring(startIndex + M3UConstants.Title.Length).Trim();
+                        string extInf = line.UnsafeSubstring(startIndex + M3UConstants.Title.Length).Trim();
                         currentEntry = M3UEntry.FromExtInfLine(extInf);
                         continue;
                     }

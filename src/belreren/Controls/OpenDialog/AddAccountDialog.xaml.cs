@@ -103,6 +103,7 @@ namespace belreren.Controls.OpenDialog
         {
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
+                MainWindow.Instance.OpenDialog(new AddAccountDialog(account, isEdit));
             });
             await Task.Run(async () =>
             {
@@ -113,6 +114,7 @@ namespace belreren.Controls.OpenDialog
             });
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
+                MainWindow.Instance.CloseDialog();
             });
             // Read and clear together so the next Show call starts out waiting rather than
             // returning this result again.

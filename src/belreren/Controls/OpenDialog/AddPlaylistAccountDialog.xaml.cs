@@ -34,7 +34,7 @@ namespace belreren.Controls.OpenDialog
             {
                 if (isEdit)
                 {
-                    TbHeader.Text = Locale.Lang.EditAccount;
+                    TbHeader.Text = belreren.Resources.Language.lang.EditAccount;
                 }
                 tbName.Text = account.Name;
                 tbLocation.Text = account.Address;

@@ -50,7 +50,7 @@ namespace belreren.Controls.OpenDialog
             {
                 if (isEdit)
                 {
-                    TbHeader.Text = Res.Res.DlgEditAccount;
+                    TbHeader.Text = belreren.Resources.Language.lang.EditAccount;
                 }
 
                 tbName.Text = account.Name;
@@ -180,19 +180,19 @@ namespace belreren.Controls.OpenDialog
             // one field at a time.
             if (tbName.Text.IsNullOrEmpty())
             {
-                msg = Res.Res.DlgInputServerName;
+                msg = belreren.Resources.Language.lang.DlgInputServerName;
             }
             else if (!tbAddress.Text.IsValidPortal())
             {
-                msg = Res.Res.DlgInputPortalAddress;
+                msg = belreren.Resources.Language.lang.DlgInputPortalAddress;
             }
             else if (tbUser.Text.IsNullOrEmpty())
             {
-                msg = Res.Res.DlgInputPortalUsername;
+                msg = belreren.Resources.Language.lang.DlgInputPortalUsername;
             }
             else if (PasswordUnmask.Text.IsNullOrEmpty())
             {
-                msg = Res.Res.DlgInputPortalPassword;
+                msg = belreren.Resources.Language.lang.DlgInputPortalPassword;
             }
 
             // On a failed check _result stays null, so Show keeps waiting and the dialog stays
@@ -201,7 +201,7 @@ namespace belreren.Controls.OpenDialog
             {
                 DispatcherHelper.InvokeOnUI(async () =>
                 {
-                    await MessageBox.MessageBox.Show((PlaylistPage)null, msg, Res.Res.DlgInputError);
+                    await MessageBox.MessageBox.Show((PlaylistPage)null, msg, belreren.Resources.Language.lang.DlgInputError);
                     MainWindow.SetBlurEffect();
                 }, DispatcherPriority.Send);
                 return;
@@ -292,9 +292,9 @@ namespace belreren.Controls.OpenDialog
             var dlg = new VistaOpenFileDialog
             {
                 Multiselect = false,
-                Title = Res.Res.DlgSelectPosterFile,
+                Title = belreren.Resources.Language.lang.DlgSelectPosterFile,
                 RestoreDirectory = true,
-                Filter = Res.Res.DlgSelectPosterFileFilter
+                Filter = belreren.Resources.Language.lang.DlgSelectPosterFileFilter
             };
             // Cancelling the file picker leaves the current poster and PosterPath as they are.
             if (!dlg.ShowDialog(MainWindow.Instance).Value)

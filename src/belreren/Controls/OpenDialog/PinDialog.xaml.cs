@@ -33,6 +33,7 @@ namespace belreren.Controls.OpenDialog
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
                 _localPlayer = lp;
+                _localPlayer.ShowOverlayPage(new PinDialog(password));
             });
             await Task.Run(async () =>
             {
@@ -43,6 +44,7 @@ namespace belreren.Controls.OpenDialog
             });
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
+                _localPlayer.CloseOverlayPage();
                 _localPlayer = null;
             });
             MsgBoxResult result = _result ?? MsgBoxResult.Cancel;
