@@ -4,6 +4,8 @@ namespace libmpv.Extensions
 {
     public static class StringExtensions
     {
+        public static readonly string NewLine = System.Environment.NewLine;
+
         public static bool IsNullOrEmpty(this string value) => string.IsNullOrEmpty(value);
 
         public static string UnsafeSubstring(this string value, int startIndex) => value.Substring(startIndex);
