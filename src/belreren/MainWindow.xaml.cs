@@ -53,6 +53,7 @@ namespace belreren
             Height = ConfigMng.Instance.Height;
             Topmost = ConfigMng.Instance.IsAlwaysOnTop;
             if (ConfigMng.Instance.IsMaximized) WindowState = WindowState.Maximized;
+            AccountStore.Folder = ConfigMng.RoamingDir;
             _library = new AccountStore(Path.Combine(ConfigMng.RoamingDir, ConfigMng.StateFile));
             ShowLibrary();
             if (ConfigMng.Instance.AutoUpdate) _ = UpdateChecker.CheckForUpdatesAsync();

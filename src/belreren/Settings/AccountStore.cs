@@ -19,6 +19,11 @@ namespace belreren.Settings
     {
         private readonly string _connectionString;
 
+        /// <summary>
+        /// The settings folder, set by the main window at start.
+        /// </summary>
+        public static string Folder { get; set; }
+
         public AccountStore(string databaseFile)
         {
             _connectionString = new SQLiteConnectionStringBuilder { DataSource = databaseFile }.ToString();
@@ -105,7 +110,7 @@ namespace belreren.Settings
         /// </summary>
         public static Task SaveChannelsAsync(string fileName, List<MagChannel> channels)
         {
-            string folder = Path.Combine(MainWindow.ConfigMng.RoamingDir, StringDecoder.DecodeString(-1409452994));
+            string folder = Path.Combine(Folder, StringDecoder.DecodeString(-1409452994));
             Directory.CreateDirectory(folder);
             return File.WriteAllTextAsync(Path.Combine(folder, fileName + StringDecoder.DecodeString(-1409453010)), JsonConvert.SerializeObject(channels));
         }

@@ -1,0 +1,40 @@
+using System;
+using System.IO;
+using belreren.Classes;
+using belreren.Settings;
+using Xunit;
+
+namespace Player.Tests
+{
+    public class AccountStoreTests
+    {
+        [Fact]
+        public void AccountsAreAddedReadReplacedAndDeleted()
+        {
+            string file = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".db");
+            try
+            {
+                var store = new AccountStore(file);
+                store.Save(new Account { Name = "Home", Address = "http://example.invalid/list.m3u", ForceUserAgent = true });
+                store.Save(new Account { Name = "Box", Mac = "00:1A:79:00:00:01", Address = "http://example.invalid/c/" });
+                store.Save(new Account { Name = "Home", Address = "list.m3u" });
+
+                var reopened = new AccountStore(file).GetAccounts();
+                Assert.Equal(2, reopened.Count);
+                Assert.Equal("Home", reopened[1].Name);
+                Assert.Equal("list.m3u", reopened[1].Address);
+                Assert.False(reopened[1].ForceUserAgent);
+                Assert.Equal("00:1A:79:00:00:01", reopened[0].Mac);
+
+                store.Delete("Box' OR '1'='1");
+                Assert.Equal(2, store.GetAccounts().Count);
+                store.Delete("Box");
+                Assert.Equal("Home", Assert.Single(store.GetAccounts()).Name);
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+    }
+}
