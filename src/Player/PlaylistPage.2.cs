@@ -210,7 +210,7 @@ namespace Player
         /// </summary>
         private void ResetPlaybackClick(object e, RoutedEventArgs s)
         {
-            this.SetRepeatMode(RepeatMode.update24H);
+            this.SetRepeatMode(RepeatMode.None);
             this.SetCurrentEntry(null);
             if (mediaPlayer != null)
             {
@@ -783,7 +783,7 @@ namespace Player
             statusTimer?.Stop();
             seekTimer?.Stop();
             infoTimer?.Stop();
-            this.SetRepeatMode(RepeatMode.update24H);
+            this.SetRepeatMode(RepeatMode.None);
             this.SetCurrentEntry(null);
             // Config is saved before the player is torn down, so settings such as clock alignment
             // persist even if the teardown below throws.

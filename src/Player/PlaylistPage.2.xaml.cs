@@ -35,21 +35,21 @@ namespace Player
 				switch (MainWindow.ConfigMng.Instance.RepeatMode)
 				{
 				case 0:
-					this.SetRepeatMode(PlaylistPage.RepeatMode.One);
+					this.SetRepeatMode(RepeatMode.One);
 					MainWindow.ConfigMng.Instance.RepeatMode = 1;
 					this.repeatIcon.Data = (Geometry)base.FindResource(StringDecoder.DecodeString(-1409463664));
 					this.NotificationMessage = StringDecoder.DecodeString(-1409469563);
 					MainWindow.Log.Debug(StringDecoder.DecodeString(-1409469516));
 					break;
 				case 1:
-					this.SetRepeatMode(PlaylistPage.RepeatMode.All);
+					this.SetRepeatMode(RepeatMode.All);
 					MainWindow.ConfigMng.Instance.RepeatMode = 2;
 					this.repeatIcon.Data = (Geometry)base.FindResource(StringDecoder.DecodeString(-1409463671));
 					this.NotificationMessage = StringDecoder.DecodeString(-1409469499);
 					MainWindow.Log.Debug(StringDecoder.DecodeString(-1409469452));
 					break;
 				default:
-					this.SetRepeatMode(PlaylistPage.RepeatMode.None);
+					this.SetRepeatMode(RepeatMode.None);
 					MainWindow.ConfigMng.Instance.RepeatMode = 0;
 					this.repeatIcon.Data = (Geometry)base.FindResource(StringDecoder.DecodeString(-1409463681));
 					this.NotificationMessage = StringDecoder.DecodeString(-1409469947);

@@ -72,7 +72,7 @@ namespace Player
             logoHost.LogoImage.Source = null;
             channelLogoHost.LogoChannelView.Source = null;
             channelLogoHost.LogoChannelView.Visibility = Visibility.Collapsed;
-            SetRepeatMode(RepeatMode.Off);
+            SetRepeatMode(RepeatMode.None);
             SetCurrentEntry(null);
             StopRecording(null, new RoutedEventArgs());
             if (statusTimer != null && statusTimer.IsEnabled)
@@ -212,7 +212,7 @@ namespace Player
                             switch (ConfigMng.Instance.RepeatMode)
                             {
                                 case 0:
-                                    SetRepeatMode(RepeatMode.Off);
+                                    SetRepeatMode(RepeatMode.None);
                                     repeatIcon.Data = ConvertFromString<Geometry>("F1 M12,16.5L14.25,13.5H9.75L12,16.5M20,8V20H4V8H8L10,5H14L16,8H20M17,12A5,5 0 1 0 12,17A5,5 0 0 0 17,12Z");
                                     break;
                                 case 1:

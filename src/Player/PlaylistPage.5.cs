@@ -373,7 +373,7 @@ namespace Player
 						}
 						else
 						{
-							page.playlistState = 1;
+							page.playlistState = (RepeatMode)1;
 						}
 						// The wait screen is stopped and closed on both branches, and the playlist
 						// panel is forced visible. An empty result still leaves the spinner off.

@@ -99,13 +99,13 @@ namespace Player
 
         private IList<M3UEntry> seriesEntries2;
 
-        private ManualObservableCollection<M3UEntry> liveItems;
+        private ManualObservableCollection<M3UEntry> liveEntries;
 
-        private ManualObservableCollection<M3UEntry> vodItems;
+        private ManualObservableCollection<M3UEntry> vodEntries;
 
-        private ManualObservableCollection<M3UEntry> seriesItems;
+        private ManualObservableCollection<M3UEntry> seriesEntries;
 
-        private ManualObservableCollection<M3UEntry> favoriteItems;
+        private ManualObservableCollection<M3UEntry> favoriteEntries;
 
         private Storyboard playlistSlideStoryboard;
 
@@ -444,7 +444,7 @@ namespace Player
                 // tabs hidden.
                 switch (currentPortalType)
                 {
-                    case PortalType.Local:
+                    case PortalType.Playlist:
                     case PortalType.UserPass: // Process the playlist...
 
                         // Each Load call below creates its collection and view before its
@@ -479,8 +479,8 @@ namespace Player
 
                         // The cast requires entries.Entry to be a List<M3UEntry>; any other IList
                         // type throws InvalidCastException here.
-                        liveItems = new ManualObservableCollection<M3UEntry>((List<M3UEntry>)entries.Entry);
-                        LiveSourceCollectionView = new ListCollectionView(liveItems);
+                        liveEntries = new ManualObservableCollection<M3UEntry>((List<M3UEntry>)entries.Entry);
+                        LiveSourceCollectionView = new ListCollectionView(liveEntries);
 
                         // Prevents double loading
                         VodTab.Visibility = Visibility.Collapsed;
@@ -536,10 +536,10 @@ namespace Player
             // Creates an empty collection and view for any section that was not loaded above. For
             // example, a Local playlist with no VOD categories still gets an empty
             // VodSourceCollectionView, so its grid binding is never null.
-            if (liveItems == null) LiveSourceCollectionView = new ListCollectionView(liveItems = new ManualObservableCollection<M3UEntry>());
-            if (vodItems == null) VodSourceCollectionView = new ListCollectionView(vodItems = new ManualObservableCollection<M3UEntry>());
-            if (seriesItems == null) SeriesSourceCollectionView = new ListCollectionView(seriesItems = new ManualObservableCollection<M3UEntry>());
-            if (favoriteItems == null) FavoriteSourceCollectionView = new ListCollectionView(favoriteItems = new ManualObservableCollection<M3UEntry>());
+            if (liveEntries == null) LiveSourceCollectionView = new ListCollectionView(liveEntries = new ManualObservableCollection<M3UEntry>());
+            if (vodEntries == null) VodSourceCollectionView = new ListCollectionView(vodEntries = new ManualObservableCollection<M3UEntry>());
+            if (seriesEntries == null) SeriesSourceCollectionView = new ListCollectionView(seriesEntries = new ManualObservableCollection<M3UEntry>());
+            if (favoriteEntries == null) FavoriteSourceCollectionView = new ListCollectionView(favoriteEntries = new ManualObservableCollection<M3UEntry>());
 
             // The saved volume is truncated to an int here, e.g. 57.8 starts playback at 57. The
             // ceiling comes from the already-checked field.
@@ -589,9 +589,9 @@ namespace Player
 
         private void SetPortalType(PortalType value) => portalType = value;
 
-        private RepeatMode GetPlaylistState() => playlistState;
+        private RepeatMode GetRepeatMode() => playlistState;
 
-        private void SetPlaylistState(RepeatMode value) => playlistState = value;
+        private void SetRepeatMode(RepeatMode value) => playlistState = value;
 
         private MagUserInfo GetUserInfo() => userInfo;
 
@@ -983,8 +983,8 @@ namespace Player
         {
             var refresher = new CategoryRefresher { Page = this, Channels = channels };
 
-            if (favoriteItems == null) FavoriteSourceCollectionView = new ListCollectionView(favoriteItems = new ManualObservableCollection<M3UEntry>());
-            else favoriteItems.Clear();
+            if (favoriteEntries == null) FavoriteSourceCollectionView = new ListCollectionView(favoriteEntries = new ManualObservableCollection<M3UEntry>());
+            else favoriteEntries.Clear();
 
             Task.Run(() => refresher.LoadAsync());
         }
@@ -993,8 +993,8 @@ namespace Player
         {
             var host = new CategoryHost { Page = this, Items = channels };
 
-            if (liveItems == null) LiveSourceCollectionView = new ListCollectionView(liveItems = new ManualObservableCollection<M3UEntry>());
-            else liveItems.Clear();
+            if (liveEntries == null) LiveSourceCollectionView = new ListCollectionView(liveEntries = new ManualObservableCollection<M3UEntry>());
+            else liveEntries.Clear();
 
             // Logo size, visibility and fallback image are read now, so a later change to the logo
             // setting affects only later loads.
@@ -1009,8 +1009,8 @@ namespace Player
         {
             var loader = new CategoryLoader { Page = this, Items = categories };
 
-            if (vodItems == null) VodSourceCollectionView = new ListCollectionView(vodItems = new ManualObservableCollection<M3UEntry>());
-            else vodItems.Clear();
+            if (vodEntries == null) VodSourceCollectionView = new ListCollectionView(vodEntries = new ManualObservableCollection<M3UEntry>());
+            else vodEntries.Clear();
 
             loader.Scale = MainWindow.ConfigMng.Instance.LogoSize;
             loader.LogoVisibility = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;
@@ -1024,8 +1024,8 @@ namespace Player
         {
             var loader = new CategoryLoader2 { Page = this, Items = categories };
 
-            if (seriesItems == null) SeriesSourceCollectionView = new ListCollectionView(seriesItems = new ManualObservableCollection<M3UEntry>());
-            else seriesItems.Clear();
+            if (seriesEntries == null) SeriesSourceCollectionView = new ListCollectionView(seriesEntries = new ManualObservableCollection<M3UEntry>());
+            else seriesEntries.Clear();
 
             loader.Offset = MainWindow.ConfigMng.Instance.LogoSize;
             loader.Visibility = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;

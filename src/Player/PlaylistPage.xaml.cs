@@ -138,15 +138,15 @@ namespace Player
                 switch (belreren.MainWindow.ConfigMng.Instance.RepeatMode)
                 {
                     case 0:
-                        this.SetPlaylistState(RepeatMode.Off);
+                        this.SetRepeatMode(RepeatMode.None);
                         this.repeatIcon.Data = this.FindTypedResource<Geometry>("McOff");
                         break;
                     case 1:
-                        this.SetPlaylistState(RepeatMode.On);
+                        this.SetRepeatMode(RepeatMode.One);
                         this.repeatIcon.Data = this.FindTypedResource<Geometry>("McLoop");
                         break;
                     default:
-                        this.SetPlaylistState(RepeatMode.Auto);
+                        this.SetRepeatMode(RepeatMode.All);
                         this.repeatIcon.Data = this.FindTypedResource<Geometry>("McOn");
                         break;
                 }
@@ -382,9 +382,9 @@ namespace Player
             if (files != null && files.Length != 0)
             {
                 // Each dropped path goes to OpenMedia in array order. The int argument is seeded
-                // with liveItems.Count + 1, for example 11 when the live list already holds 10
+                // with liveEntries.Count + 1, for example 11 when the live list already holds 10
                 // items.
-                files.ForEachEnumerable(new Action<string, int>(this.OpenMedia), this.liveItems.Count + 1, default(CancellationToken));
+                files.ForEachEnumerable(new Action<string, int>(this.OpenMedia), this.liveEntries.Count + 1, default(CancellationToken));
             }
         }
 
@@ -412,8 +412,8 @@ namespace Player
                 if (this.liveEntries2 != null && this.liveEntries2.Count > 0)
                 {
                     this.vodCancellation = new CancellationTokenSource();
-                    this.liveItems.Clear();
-                    this.liveItems.ReplaceRange(this.liveEntries2, this.vodCancellation.Token);
+                    this.liveEntries.Clear();
+                    this.liveEntries.ReplaceRange(this.liveEntries2, this.vodCancellation.Token);
                 }
             }
             else if (this.VodTab.IsSelected)
@@ -421,8 +421,8 @@ namespace Player
                 if (this.vodEntries2 != null && this.vodEntries2.Count > 0)
                 {
                     this.vodCancellation = new CancellationTokenSource();
-                    this.vodItems.Clear();
-                    this.vodItems.ReplaceRange(this.vodEntries2, this.vodCancellation.Token);
+                    this.vodEntries.Clear();
+                    this.vodEntries.ReplaceRange(this.vodEntries2, this.vodCancellation.Token);
                 }
                 // Going back to the full VOD list resets the drill-down counter to 1, even when
                 // the snapshot was empty and no reload took place.
@@ -433,8 +433,8 @@ namespace Player
                 if (this.seriesEntries2 != null && this.seriesEntries2.Count > 0)
                 {
                     this.vodCancellation = new CancellationTokenSource();
-                    this.seriesItems.Clear();
-                    this.seriesItems.ReplaceRange(this.seriesEntries2, this.vodCancellation.Token);
+                    this.seriesEntries.Clear();
+                    this.seriesEntries.ReplaceRange(this.seriesEntries2, this.vodCancellation.Token);
                 }
                 // The series drill-down counter is reset here the same way. Live has no counter to
                 // reset.
