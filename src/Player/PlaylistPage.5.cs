@@ -306,6 +306,18 @@ namespace Player
 			}
 		}
 
+		private sealed class ErrorHandlerContext
+		{
+			public PlaylistPage Page;
+
+			public MpvErrorEventArgs ErrorArgs;
+
+			internal void ShowPlayerError()
+			{
+				Page.ShowPlayerError(ErrorArgs);
+			}
+		}
+
 		private sealed class PlaylistFetchContext
 		{
 			public PlaylistData Data;
