@@ -882,7 +882,7 @@ namespace Player
                 }
 
                 mediaPlayer.Volume = volumeLevel;
-                NotificationMessage = string.Format(Strings.sf0101_VolumeSet, (int)volumeLevel);
+                NotificationMessage = string.Format(belreren.Resources.Language.lang.VolumeSet, (int)volumeLevel);
                 MainWindow.ConfigMng.Instance.Volume = volumeLevel;
                 OnPropertyChanged(nameof(VolumePlayer));
             }

@@ -8,6 +8,7 @@ namespace belreren.Resources.Language
         public static string Main_Prefrences => "Preferences";
         public static string SelectFolderText => "Select a folder";
         public static string EditAccount => "Edit account";
+        public static string VolumeSet => "Volume {0}%";
         public static string DlgInputError => "Input error";
         public static string DlgInputServerName => "Enter the server name.";
         public static string DlgInputPortalAddress => "Enter the portal address.";
