@@ -1,4 +1,5 @@
 using libmpv.Extensions;
+using libmpv.HttpWeb;
 using System;
 using System.Runtime.CompilerServices;
 using System.Threading;
@@ -47,6 +48,11 @@ internal static partial class ImageAssets
     {
         public static Func<ImageSource> cachedLoader;
         public static readonly ImageCache Instance = new ImageCache();
+
+        public ImageSource CreateDefaultImage()
+        {
+            return DefaultImage;
+        }
     }
 
     private sealed partial class ImageRequest
@@ -54,5 +60,31 @@ internal static partial class ImageAssets
         public string ExtraText;
         public string Url;
         public CancellationToken Cancellation;
+
+        /// <summary>
+        /// Downloads the picture, sending ExtraText as the user agent; a failed download or an
+        /// unreadable picture gives the default picture.
+        /// </summary>
+        public ImageSource LoadImage()
+        {
+            try
+            {
+                using (var client = new HttpWebClient { UserAgent = ExtraText })
+                using (var stream = client.GetStream(Url))
+                {
+                    var image = new BitmapImage();
+                    image.BeginInit();
+                    image.CacheOption = BitmapCacheOption.OnLoad;
+                    image.StreamSource = stream;
+                    image.EndInit();
+                    image.Freeze();
+                    return image;
+                }
+            }
+            catch (Exception)
+            {
+                return DefaultImage;
+            }
+        }
     }
 }
