@@ -14,5 +14,55 @@ namespace libmpv.Extensions
         public static string UnsafeSubstring(this string value, int startIndex) => value.Substring(startIndex);
 
         public static string UnsafeSubstring(this string value, int startIndex, int length) => value.Substring(startIndex, length);
+
+        public static readonly string Empty = string.Empty;
+
+        public static bool Any(this string value) => !string.IsNullOrEmpty(value);
+
+        public static string TrimFast(this string value, params char[] trimChars) => value == null ? string.Empty
+            : trimChars == null || trimChars.Length == 0 ? value.Trim() : value.Trim(trimChars);
+
+        public static bool EqualsFast(this string a, string b) => string.Equals(a, b, System.StringComparison.Ordinal);
+
+        public static int FastIndexOfString(this string value, string find) => value == null || find == null ? -1 : value.IndexOf(find, System.StringComparison.Ordinal);
+
+        public static int FastIndexOfIgnoreCase(this string value, string find) => value == null || find == null ? -1 : value.IndexOf(find, System.StringComparison.OrdinalIgnoreCase);
+
+        public static string FastToUpper(this string value) => value?.ToUpperInvariant() ?? string.Empty;
+
+        public static bool IsDigit(this string value) => !string.IsNullOrEmpty(value) && System.Linq.Enumerable.All(value, char.IsDigit);
+
+        /// <summary>The extension of a path or address, with its dot; empty when it has none or is not a path.</summary>
+        public static string SafeExtension(this string path)
+        {
+            try { return System.IO.Path.GetExtension(path) ?? string.Empty; }
+            catch (System.ArgumentException) { return string.Empty; }
+        }
+
+        /// <summary>The file name of a path or address; the text itself when it is not a path.</summary>
+        public static string SafeFileName(this string path)
+        {
+            try { return System.IO.Path.GetFileName(path) ?? string.Empty; }
+            catch (System.ArgumentException) { return path ?? string.Empty; }
+        }
+
+        /// <summary>The text with every character a file name may not hold replaced by the given one.</summary>
+        public static string GetSafeFileName(string name, char replacement)
+        {
+            char[] chars = (name ?? string.Empty).ToCharArray();
+            char[] invalid = System.IO.Path.GetInvalidFileNameChars();
+            for (int i = 0; i < chars.Length; i++)
+            {
+                if (System.Array.IndexOf(invalid, chars[i]) >= 0)
+                    chars[i] = replacement;
+            }
+            return new string(chars);
+        }
+
+        public static long CurrentUnixTimestamp() => System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+
+        /// <summary>A Unix time in seconds as local date and time text.</summary>
+        public static string UnixTimeStampToString(long timestamp) =>
+            System.DateTimeOffset.FromUnixTimeSeconds(timestamp).LocalDateTime.ToString(System.Globalization.CultureInfo.CurrentCulture);
     }
 }
