@@ -44,6 +44,31 @@ namespace Player
             }
         }
 
+        /// <summary>
+        /// The page and the sender of its Loaded call, shared by the mouse, idle, timer and drop
+        /// subscriptions made there; each handler runs the page's own.
+        /// </summary>
+        private sealed class ControlsVisibilityHandlers
+        {
+            public PlaylistPage Page;
+            public object Sender;
+
+            internal void OnPageMouseClick(object sender, libmpv.Host.Types.MouseStateEventArgs e) => Page.OnPageMouseClick(sender, e);
+            internal void OnPageMouseDown(object sender, libmpv.Host.Types.MouseStateEventArgs e) => Page.OnPageMouseDown(sender, e);
+            internal void OnPageMouseMove(object sender, libmpv.Host.Types.MouseStateEventArgs e) => Page.OnPageMouseMove(sender, e);
+            internal void ResetIdleTimer(object sender, System.EventArgs e) => Page.ResetIdleTimer(sender, e);
+            internal void UpdateControlsVisibility(object sender, System.EventArgs e) => Page.UpdateControlsVisibility(sender, e);
+            internal void UpdateClock(object sender, System.EventArgs e) => Page.UpdateClock(sender, e);
+            internal void OnFilesDropped(object sender, libmpv.Host.Types.MouseDragDropEventArgs e) => Page.OnFilesDropped(sender, e);
+        }
+
+        /// <summary>The page and the wait overlay of a playlist load.</summary>
+        private sealed class PlaylistLoadContext
+        {
+            public PlaylistPage Page;
+            public belreren.Pages.Other.PleaseWait WaitView;
+        }
+
         private sealed class AudioMenuBuilder
         {
             public string CurrentDevice;
@@ -237,14 +262,6 @@ namespace Player
                     UrlType = belreren.M3U.UrlTypeEnum.Live
                 });
             }
-        }
-
-        private async void RestartUi()
-        {
-            ResetPlayer();
-            // Track menus are rebuilt on the UI thread only after the player has been reset, so
-            // they reflect the new player state.
-            await belreren.Helpers.DispatcherHelper.RunAsyncOnUI(RebuildTrackMenus);
         }
 
         private async void ReloadPlaylist(int mode, string host, string username, string password)

@@ -167,7 +167,7 @@ namespace Player
 
                 // Entries are refreshed synchronously on the UI thread at Send priority, so the
                 // list is updated before the token below is released.
-                await DispatcherHelper.InvokeSynchronouslyOnUI(() => RefreshEntriesAsync(playlist),
+                await DispatcherHelper.InvokeSynchronouslyOnUI(new PlaylistRefresher { Playlist = playlist, Context = new PlaylistLoadContext { Page = this, WaitView = waitView } }.RefreshEntriesAsync,
                     DispatcherPriority.Send);
 
                 // The playlist token is cancelled and dropped once the playlist has been applied,

@@ -319,7 +319,7 @@ namespace Player
             public ChannelLoadContext Scope;
         }
 
-        private sealed class CategoryLoader2
+        private sealed partial class CategoryLoader2
         {
             public PlaylistPage Page;
             public System.Collections.IList Items;

@@ -395,6 +395,52 @@ namespace Player
 			public PlaylistPage Page;
 
 			private TaskAwaiter Awaiter;
+
+			/// <summary>
+			/// RestartUi's body: resets the player, then waits for the track menus to be rebuilt.
+			/// </summary>
+			void IAsyncStateMachine.MoveNext()
+			{
+				int num = State;
+				try
+				{
+					TaskAwaiter awaiter;
+					if (num != 0)
+					{
+						Page.ResetPlayerState();
+						// Track menus are rebuilt on the UI thread only after the player has been reset, so
+						// they reflect the new player state.
+						awaiter = DispatcherHelper.RunAsyncOnUI(Page.RebuildTrackMenus).GetAwaiter();
+						if (!awaiter.IsCompleted)
+						{
+							State = 0;
+							Awaiter = awaiter;
+							Builder.AwaitUnsafeOnCompleted(ref awaiter, ref this);
+							return;
+						}
+					}
+					else
+					{
+						awaiter = Awaiter;
+						Awaiter = default(TaskAwaiter);
+						State = -1;
+					}
+					awaiter.GetResult();
+				}
+				catch (Exception exception)
+				{
+					State = -2;
+					Builder.SetException(exception);
+					return;
+				}
+				State = -2;
+				Builder.SetResult();
+			}
+
+			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
+			{
+				Builder.SetStateMachine(stateMachine);
+			}
 		}
 	}
 }

@@ -506,7 +506,7 @@ namespace Player
         {
             // Async-void start with no inputs besides the page. Exceptions surface on the
             // synchronization context rather than to the caller.
-            RestartUiMachine stateMachine = default(RestartUiMachine);
+            PlayAsyncState stateMachine = default(PlayAsyncState);
             stateMachine.Builder = AsyncVoidMethodBuilder.Create();
             stateMachine.Page = this;
             stateMachine.State = -1;

@@ -18,18 +18,6 @@ using Player;
 
 namespace belreren.Controls.OpenDialog
 {
-    public class AccountDialogResult
-    {
-        public AccountButtonResult Button { get; }
-        public Account Account { get; }
-
-        internal AccountDialogResult(AccountButtonResult button, Account account)
-        {
-            Button = button;
-            Account = account;
-        }
-    }
-
     public partial class Addm3UAccountDialog
     {
         public IRelayCommand NameBoxClearCommand { get; }
