@@ -44,15 +44,15 @@ namespace Player
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnClockAlignmentClick);
                     return;
                 case 6:
-                    rootGrid = (System.Windows.Controls.Grid)s;
+                    MainGrid = (System.Windows.Controls.Grid)s;
                     return;
                 case 7:
-                    videoHost = (libmpv.Host.VideoView)s;
-                    ((System.Windows.FrameworkElement)videoHost).Loaded += new System.Windows.RoutedEventHandler(OnVideoHostLoaded);
-                    ((System.Windows.UIElement)videoHost).PreviewKeyDown += new System.Windows.Input.KeyEventHandler(OnPreviewKeyDownAsync);
+                    VideoView = (libmpv.Host.VideoView)s;
+                    ((System.Windows.FrameworkElement)VideoView).Loaded += new System.Windows.RoutedEventHandler(OnVideoHostLoaded);
+                    ((System.Windows.UIElement)VideoView).PreviewKeyDown += new System.Windows.Input.KeyEventHandler(OnPreviewKeyDownAsync);
                     return;
                 case 8:
-                    playerContextMenu = (System.Windows.Controls.ContextMenu)s;
+                    PlayerContextMenu = (System.Windows.Controls.ContextMenu)s;
                     return;
                 case 9:
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnOpenFileClick);
@@ -61,8 +61,8 @@ namespace Player
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnPasteUrlClick);
                     return;
                 case 11:
-                    copyUrlMenuItem = (System.Windows.Controls.MenuItem)s;
-                    copyUrlMenuItem.Click += new System.Windows.RoutedEventHandler(OnCopyUrlClick);
+                    OpenMenuItem = (System.Windows.Controls.MenuItem)s;
+                    OpenMenuItem.Click += new System.Windows.RoutedEventHandler(OnCopyUrlClick);
                     return;
                 case 12:
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ShowPlaylist);
@@ -126,7 +126,7 @@ namespace Player
                     audioTrackMenu = (System.Windows.Controls.MenuItem)s;
                     return;
                 case 32:
-                    audioDeviceMenu = (System.Windows.Controls.MenuItem)s;
+                    NextChannelMenuItem = (System.Windows.Controls.MenuItem)s;
                     return;
                 case 33:
                     videoTrackMenu = (System.Windows.Controls.MenuItem)s;
@@ -157,7 +157,7 @@ namespace Player
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnStopClick);
                     return;
                 case 42:
-                    headerGrid = (System.Windows.Controls.Grid)s;
+                    HeaderGrid = (System.Windows.Controls.Grid)s;
                     return;
                 case 43:
                     titleGrid = (System.Windows.Controls.Grid)s;
@@ -170,15 +170,15 @@ namespace Player
                     statusText = (System.Windows.Controls.TextBlock)s;
                     return;
                 case 46:
-                    headerButton = (System.Windows.Controls.Button)s;
-                    headerButton.Click += new System.Windows.RoutedEventHandler(SyncPosition);
+                    CloseLiveButton = (System.Windows.Controls.Button)s;
+                    CloseLiveButton.Click += new System.Windows.RoutedEventHandler(SyncPosition);
                     return;
                 case 47:
                     playlistBorder = (System.Windows.Controls.Border)s;
                     playlistBorder.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(OnPlaylistHandleClick);
                     return;
                 case 48:
-                    playlistHandleIcon = (System.Windows.Shapes.Path)s;
+                    SearchIconPath = (System.Windows.Shapes.Path)s;
                     return;
                 case 49:
                     playlistGrid = (System.Windows.Controls.Grid)s;
@@ -188,24 +188,24 @@ namespace Player
                     hidePlaylistButton.Click += new System.Windows.RoutedEventHandler(HidePlaylist);
                     return;
                 case 51:
-                    playlistTitleText = (System.Windows.Controls.TextBlock)s;
+                    LiveHeaderText = (System.Windows.Controls.TextBlock)s;
                     return;
                 case 52:
-                    nameTextBox = (System.Windows.Controls.TextBlock)s;
+                    ChannelNameText = (System.Windows.Controls.TextBlock)s;
                     return;
                 case 53:
-                    actionButton = (System.Windows.Controls.Button)s;
-                    actionButton.Click += new System.Windows.RoutedEventHandler(RunDelayedActionAsync);
+                    FavoriteToggleButton = (System.Windows.Controls.Button)s;
+                    FavoriteToggleButton.Click += new System.Windows.RoutedEventHandler(RunDelayedActionAsync);
                     return;
                 case 54:
-                    actionIcon = (System.Windows.Shapes.Path)s;
+                    FavoriteIconPath = (System.Windows.Shapes.Path)s;
                     return;
                 case 55:
-                    liveTab = (System.Windows.Controls.TabItem)s;
+                    LiveTab = (System.Windows.Controls.TabItem)s;
                     return;
                 case 56:
-                    liveTabButton = (System.Windows.Controls.Button)s;
-                    liveTabButton.Click += new System.Windows.RoutedEventHandler(OnTabButtonClick);
+                    LiveHeaderButton = (System.Windows.Controls.Button)s;
+                    LiveHeaderButton.Click += new System.Windows.RoutedEventHandler(OnTabButtonClick);
                     return;
                 case 57:
                     liveList = (System.Windows.Controls.DataGrid)s;
@@ -223,11 +223,11 @@ namespace Player
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnClearLiveClick);
                     return;
                 case 62:
-                    vodTab = (System.Windows.Controls.TabItem)s;
+                    VodTab = (System.Windows.Controls.TabItem)s;
                     return;
                 case 63:
-                    vodTabButton = (System.Windows.Controls.Button)s;
-                    vodTabButton.Click += new System.Windows.RoutedEventHandler(OnTabButtonClick);
+                    VodHeaderButton = (System.Windows.Controls.Button)s;
+                    VodHeaderButton.Click += new System.Windows.RoutedEventHandler(OnTabButtonClick);
                     return;
                 case 64:
                     vodList = (System.Windows.Controls.DataGrid)s;
@@ -239,11 +239,11 @@ namespace Player
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnClearVodClick);
                     return;
                 case 67:
-                    seriesTab = (System.Windows.Controls.TabItem)s;
+                    SeriesTab = (System.Windows.Controls.TabItem)s;
                     return;
                 case 68:
-                    seriesTabButton = (System.Windows.Controls.Button)s;
-                    seriesTabButton.Click += new System.Windows.RoutedEventHandler(OnTabButtonClick);
+                    SeriesHeaderButton = (System.Windows.Controls.Button)s;
+                    SeriesHeaderButton.Click += new System.Windows.RoutedEventHandler(OnTabButtonClick);
                     return;
                 case 69:
                     seriesList = (System.Windows.Controls.DataGrid)s;
@@ -380,10 +380,10 @@ namespace Player
                     overlayElement = (belreren.Controls.Notification.KeyboardControl)s;
                     return;
                 case 107:
-                    channelLogoHost = (belreren.Controls.Epg.GuideChannelView)s;
+                    ChannelGuideView = (belreren.Controls.Epg.GuideChannelView)s;
                     return;
                 case 108:
-                    logoHost = (belreren.Controls.Epg.GuideView)s;
+                    GuideView = (belreren.Controls.Epg.GuideView)s;
                     return;
                 case 109:
                     recordingSchedule = (belreren.Controls.Schedule.RecordingSchedule)s;
@@ -392,10 +392,10 @@ namespace Player
                     playbackOverlayControl = (SubtitleSearchPanel)s;
                     return;
                 case 111:
-                    loadingIndicator = (libthemes.Controls.Loaders.LoadingIndicator)s;
+                    BufferingIndicator = (libthemes.Controls.Loaders.LoadingIndicator)s;
                     return;
                 case 112:
-                    loadingGrid = (System.Windows.Controls.Grid)s;
+                    BufferingGrid = (System.Windows.Controls.Grid)s;
                     return;
                 default:
                     isInitialized = true;

@@ -30,7 +30,7 @@ namespace Player
         /// </summary>
         private void SelectNextSourceItem(bool e)
         {
-            if (liveTab.IsSelected)
+            if (LiveTab.IsSelected)
             {
                 if (liveList.Items.Count > 0)
                 {
@@ -57,7 +57,7 @@ namespace Player
                     }
                 }
             }
-            else if (vodTab.IsSelected)
+            else if (VodTab.IsSelected)
             {
                 if (vodList.Items.Count > 0)
                 {
@@ -80,7 +80,7 @@ namespace Player
                     }
                 }
             }
-            else if (seriesTab.IsSelected)
+            else if (SeriesTab.IsSelected)
             {
                 if (seriesList.Items.Count > 0)
                 {
@@ -131,7 +131,7 @@ namespace Player
         /// </summary>
         private void SelectPreviousSourceItem(bool e)
         {
-            if (liveTab.IsSelected)
+            if (LiveTab.IsSelected)
             {
                 if ((liveList.Items.Count > 0) && (LiveSourceCollectionView.CurrentPosition > 0))
                 {
@@ -147,7 +147,7 @@ namespace Player
                     }
                 }
             }
-            else if (vodTab.IsSelected)
+            else if (VodTab.IsSelected)
             {
                 if ((vodList.Items.Count > 0) && (VodSourceCollectionView.CurrentPosition > 0))
                 {
@@ -163,7 +163,7 @@ namespace Player
                     }
                 }
             }
-            else if (seriesTab.IsSelected)
+            else if (SeriesTab.IsSelected)
             {
                 if ((seriesList.Items.Count > 0) && (SeriesSourceCollectionView.CurrentPosition > 0))
                 {
@@ -238,11 +238,11 @@ namespace Player
             // always ends in an idle look.
             ToggleIsPlaying = false;
             channelLogo.Visibility = Visibility.Collapsed;
-            logoHost.LogoImage.Visibility = Visibility.Collapsed;
+            GuideView.LogoImage.Visibility = Visibility.Collapsed;
             channelLogo.Source = null;
-            logoHost.LogoImage.Source = null;
-            channelLogoHost.LogoChannelView.Source = null;
-            channelLogoHost.LogoChannelView.Visibility = Visibility.Collapsed;
+            GuideView.LogoImage.Source = null;
+            ChannelGuideView.LogoChannelView.Source = null;
+            ChannelGuideView.LogoChannelView.Visibility = Visibility.Collapsed;
             this.SetCurrentEntry(null);
             EpgListItems?.Clear();
         }
@@ -310,7 +310,7 @@ namespace Player
                 // turned into '_'.
                 if (favoriteEntries.Count == 0)
                 {
-                    string safeFileName = nameTextBox.Text.GetSafeFileName('_');
+                    string safeFileName = ChannelNameText.Text.GetSafeFileName('_');
                     // If no safe name can be made, the file stays on disk, but the tab is still
                     // hidden.
                     if (safeFileName != null)
@@ -815,10 +815,10 @@ namespace Player
             // cannot block navigation back to the main menu.
             try
             {
-                if (videoHost != null)
+                if (VideoView != null)
                 {
-                    videoHost.VideoMouseWheel -= new VideoMouseEventHandler<MouseWheelDeltaEventArgs>(this.OnVideoMouseWheel);
-                    videoHost.VideoPreviewKeyDown -= new KeyEventHandler(this.OnPreviewKeyDownAsync);
+                    VideoView.VideoMouseWheel -= new VideoMouseEventHandler<MouseWheelDeltaEventArgs>(this.OnVideoMouseWheel);
+                    VideoView.VideoPreviewKeyDown -= new KeyEventHandler(this.OnPreviewKeyDownAsync);
                 }
                 liveList.MouseDoubleClick -= new MouseButtonEventHandler(this.OnLiveListDoubleClick);
                 vodList.MouseDoubleClick -= new MouseButtonEventHandler(this.OnVodListDoubleClick);

@@ -94,7 +94,7 @@ namespace Player
                         item.IsChecked = true;
                     }
                     item.Click += Context.Page.OnAudioDeviceClick;
-                    Context.Page.audioDeviceMenu.Items.Add(item);
+                    Context.Page.NextChannelMenuItem.Items.Add(item);
                 }
             }
         }

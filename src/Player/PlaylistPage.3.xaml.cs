@@ -258,7 +258,7 @@ namespace Player
         {
             // Requires loadCancellation to be set; it is null once a load has finished.
             liveEntries.ReplaceRange(entries, loadCancellation.Token);
-            vodTab.IsEnabled = false;
+            VodTab.IsEnabled = false;
             liveLoadingIndicator.Visibility = Visibility.Collapsed;
         }
 
@@ -395,7 +395,7 @@ namespace Player
         private void HideIdleCursor(object sender, EventArgs e)
         {
             playlistBorder.Visibility = Visibility.Collapsed;
-            videoHost.HideCursor();
+            VideoView.HideCursor();
         }
 
         private void OnFilesDropped(object sender, MouseDragDropEventArgs e)

@@ -67,11 +67,11 @@ namespace Player
             // The previous entry's logo is hidden and cleared in all three places it is shown, so
             // a failed load never leaves the old channel's logo on screen.
             channelLogo.Visibility = Visibility.Collapsed;
-            logoHost.LogoImage.Visibility = Visibility.Collapsed;
+            GuideView.LogoImage.Visibility = Visibility.Collapsed;
             channelLogo.Source = null;
-            logoHost.LogoImage.Source = null;
-            channelLogoHost.LogoChannelView.Source = null;
-            channelLogoHost.LogoChannelView.Visibility = Visibility.Collapsed;
+            GuideView.LogoImage.Source = null;
+            ChannelGuideView.LogoChannelView.Source = null;
+            ChannelGuideView.LogoChannelView.Visibility = Visibility.Collapsed;
             SetRepeatMode(RepeatMode.None);
             SetCurrentEntry(null);
             StopRecording(null, new RoutedEventArgs());
@@ -241,10 +241,10 @@ namespace Player
                         {
                             channelLogo.Visibility = Visibility.Visible;
                             channelLogo.Source = await ImageAssets.LoadImageAsync(entry.LogoUrl, customUserAgent, disposableA.Token);
-                            logoHost.LogoImage.Source = channelLogo.Source;
-                            logoHost.LogoImage.Visibility = Visibility.Visible;
-                            channelLogoHost.LogoChannelView.Source = channelLogo.Source;
-                            channelLogoHost.LogoChannelView.Visibility = Visibility.Visible;
+                            GuideView.LogoImage.Source = channelLogo.Source;
+                            GuideView.LogoImage.Visibility = Visibility.Visible;
+                            ChannelGuideView.LogoChannelView.Source = channelLogo.Source;
+                            ChannelGuideView.LogoChannelView.Visibility = Visibility.Visible;
                         }
                         if (entry.UrlType == UrlTypeEnum.Live)
                         {

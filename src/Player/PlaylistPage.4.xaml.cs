@@ -182,7 +182,7 @@ namespace Player
                 // This reads loadCancellation.Token directly, so it has to run before
                 // StartLoadAsync nulls that field.
                 Context.Page.liveEntries.ReplaceRange(Entries, Context.Page.loadCancellation.Token);
-                Context.Page.vodTab.IsEnabled = false;
+                Context.Page.VodTab.IsEnabled = false;
                 Context.Page.liveTabPanel.Visibility = Visibility.Collapsed;
             }
         }

@@ -24,7 +24,7 @@ namespace Player
 			{
 				// The load token lets a cancelled load stop the replacement partway through.
 				Owner.Page.Page.liveEntries.ReplaceRange(Entries, Owner.Page.Page.loadCancellation.Token);
-				Owner.Page.Page.vodTab.IsEnabled = false;
+				Owner.Page.Page.VodTab.IsEnabled = false;
 				Owner.Page.Page.axl.Visibility = Visibility.Collapsed;
 			}
 		}

@@ -247,29 +247,29 @@ namespace Player
 
         internal MenuItem OpenMenuItem;
 
-        internal MenuItem CopyUrlMenuItem;
+        internal MenuItem aspectRatioMenu;
 
-        internal MenuItem RefreshMenuItem;
+        internal MenuItem recordButton;
 
         internal MenuItem recordMenuItem;
 
-        internal MenuItem PrevChannelMenuItem;
+        internal MenuItem audioTrackMenu;
 
         internal MenuItem NextChannelMenuItem;
 
-        internal MenuItem SeekBackMenuItem;
+        internal MenuItem videoTrackMenu;
 
-        internal MenuItem SeekForwardMenuItem;
+        internal MenuItem subtitleTrackMenu;
 
-        internal MenuItem RemoveFavoriteMenuItem;
+        internal MenuItem controlsPanel2;
 
         internal Grid HeaderGrid;
 
-        internal Grid ContentGrid;
+        internal Grid titleGrid;
 
-        internal Image PosterImage;
+        internal Image channelLogo;
 
-        internal TextBlock TitleText;
+        internal TextBlock statusText;
 
         internal Button CloseLiveButton;
 
@@ -279,7 +279,7 @@ namespace Player
 
         internal Grid playlistGrid;
 
-        internal Button SearchClearButton;
+        internal Button hidePlaylistButton;
 
         internal TextBlock LiveHeaderText;
 
@@ -293,31 +293,31 @@ namespace Player
 
         internal Button LiveHeaderButton;
 
-        internal DataGrid LiveGrid;
+        internal DataGrid liveList;
 
         internal TabItem VodTab;
 
         internal Button VodHeaderButton;
 
-        internal DataGrid VodGrid;
+        internal DataGrid vodList;
 
         internal TabItem SeriesTab;
 
         internal Button SeriesHeaderButton;
 
-        internal DataGrid SeriesGrid;
+        internal DataGrid seriesList;
 
-        internal TabItem FavoriteTab;
+        internal TabItem favoriteTab;
 
-        internal DataGrid FavoriteGrid;
+        internal DataGrid favoriteList;
 
         internal LoadingIndicator recordingIndicator;
 
         internal TextBlock scheduleText;
 
-        internal Grid ControlsGrid;
+        internal Grid controlsGrid;
 
-        internal Slider SeekSlider;
+        internal Slider progressBar;
 
         internal Button volumeButton;
 
@@ -325,13 +325,13 @@ namespace Player
 
         internal StackPanel controlsPanel;
 
-        internal Button PreviousButton;
+        internal Button previousButton;
 
-        internal Button NextButton;
+        internal Button playlistButton;
 
-        internal Button FullscreenButton;
+        internal Button nextButton;
 
-        internal Button MuteButton;
+        internal Button resetButton;
 
         internal Button controlButtonOne;
 
@@ -357,13 +357,13 @@ namespace Player
 
         internal Button controlButtonFive;
 
-        internal Grid OverlayGrid;
+        internal Grid collapsedElement;
 
         internal DigitalClock digitalClock;
 
-        internal PlayerNotifications NotificationsView;
+        internal PlayerNotifications notifications;
 
-        internal KeyboardControl KeyboardView;
+        internal KeyboardControl overlayElement;
 
         internal GuideChannelView ChannelGuideView;
 
@@ -468,7 +468,7 @@ namespace Player
                         }
 
                         if (entries.FavoriteEntry != null && entries.FavoriteEntry.Count > 0) LoadFavorites(entries.FavoriteEntry);
-                        else FavoriteTab.Visibility = Visibility.Collapsed;
+                        else favoriteTab.Visibility = Visibility.Collapsed;
 
                         // Hidden rather than Collapsed for UserPass, so the button keeps its
                         // layout space while staying invisible; Local playlists show it.
@@ -487,7 +487,7 @@ namespace Player
                         SeriesTab.Visibility = Visibility.Collapsed;
 
                         if (entries.FavoriteEntry != null && entries.FavoriteEntry.Count > 0) LoadFavorites(entries.FavoriteEntry);
-                        else FavoriteTab.Visibility = Visibility.Collapsed;
+                        else favoriteTab.Visibility = Visibility.Collapsed;
 
                         LiveHeaderButton.Visibility = Visibility.Collapsed;
                         VodHeaderButton.Visibility = Visibility.Collapsed;
@@ -516,7 +516,7 @@ namespace Player
                 LiveHeaderButton.Visibility = Visibility.Collapsed;
                 VodTab.Visibility = Visibility.Collapsed;
                 SeriesTab.Visibility = Visibility.Collapsed;
-                FavoriteTab.Visibility = Visibility.Collapsed;
+                favoriteTab.Visibility = Visibility.Collapsed;
                 SeriesHeaderButton.Visibility = Visibility.Collapsed;
                 CloseLiveButton.Visibility = Visibility.Collapsed;
                 VodHeaderButton.Visibility = Visibility.Collapsed;
@@ -528,10 +528,10 @@ namespace Player
 
             clearSearchCommand = new RelayCommand(SearchBoxClear);
 
-            SeekBackMenuItem.IsEnabled = false;
-            PrevChannelMenuItem.IsEnabled = false;
-            SeekForwardMenuItem.IsEnabled = false;
-            RemoveFavoriteMenuItem.IsEnabled = false;
+            videoTrackMenu.IsEnabled = false;
+            audioTrackMenu.IsEnabled = false;
+            subtitleTrackMenu.IsEnabled = false;
+            controlsPanel2.IsEnabled = false;
 
             // Creates an empty collection and view for any section that was not loaded above. For
             // example, a Local playlist with no VOD categories still gets an empty

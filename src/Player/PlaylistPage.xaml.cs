@@ -48,7 +48,7 @@ namespace Player
             // near the end of this method once the player, clock and panel are in place.
             this.OpenMenuItem.IsEnabled = false;
             this.VideoView.Visibility = Visibility.Hidden;
-            this.NotificationsView.Visibility = Visibility.Collapsed;
+            this.notifications.Visibility = Visibility.Collapsed;
 
             // The player is built only when none exists, so a repeated Loaded reuses the existing
             // instance and keeps its state. The saved volume is cast to int, which drops any
@@ -120,10 +120,10 @@ namespace Player
             // panel gives 270-wide title columns.
             double playlistWidth = belreren.MainWindow.ConfigMng.Instance.PlaylistWidth;
             this.playlistGrid.Width = playlistWidth;
-            this.LiveGrid.Columns[1].Width = new DataGridLength(playlistWidth - 50.0);
-            this.VodGrid.Columns[1].Width = new DataGridLength(playlistWidth - 50.0);
-            this.SeriesGrid.Columns[1].Width = new DataGridLength(playlistWidth - 50.0);
-            this.FavoriteGrid.Columns[1].Width = new DataGridLength(playlistWidth - 50.0);
+            this.liveList.Columns[1].Width = new DataGridLength(playlistWidth - 50.0);
+            this.vodList.Columns[1].Width = new DataGridLength(playlistWidth - 50.0);
+            this.seriesList.Columns[1].Width = new DataGridLength(playlistWidth - 50.0);
+            this.favoriteList.Columns[1].Width = new DataGridLength(playlistWidth - 50.0);
             // dm works out to minus the width, for example 320 gives -320, so the panel gets a
             // negative right margin equal to its own width.
             double dm = playlistWidth - (playlistWidth * 2.0);
@@ -233,21 +233,21 @@ namespace Player
             this.VideoView.Visibility = Visibility.Visible;
             this.playlistGrid.Visibility = Visibility.Collapsed;
             this.TogglePlaylistPanel();
-            this.NotificationsView.Visibility = Visibility.Visible;
+            this.notifications.Visibility = Visibility.Visible;
 
             // All four grids use separate double-click handlers because each one reads its own
             // collection view's current item.
-            this.LiveGrid.MouseDoubleClick += this.OnLiveDoubleClick;
-            this.VodGrid.MouseDoubleClick += this.OnVodDoubleClick;
-            this.SeriesGrid.MouseDoubleClick += this.OnSeriesDoubleClick;
-            this.FavoriteGrid.MouseDoubleClick += this.OnFavoriteDoubleClick;
+            this.liveList.MouseDoubleClick += this.OnLiveDoubleClick;
+            this.vodList.MouseDoubleClick += this.OnVodDoubleClick;
+            this.seriesList.MouseDoubleClick += this.OnSeriesDoubleClick;
+            this.favoriteList.MouseDoubleClick += this.OnFavoriteDoubleClick;
 
             // One key handler serves every grid and the video surface, so shortcuts behave the
             // same wherever focus is.
-            this.LiveGrid.PreviewKeyDown += this.OnPreviewKeyDownAsync;
-            this.VodGrid.PreviewKeyDown += this.OnPreviewKeyDownAsync;
-            this.SeriesGrid.PreviewKeyDown += this.OnPreviewKeyDownAsync;
-            this.FavoriteGrid.PreviewKeyDown += this.OnPreviewKeyDownAsync;
+            this.liveList.PreviewKeyDown += this.OnPreviewKeyDownAsync;
+            this.vodList.PreviewKeyDown += this.OnPreviewKeyDownAsync;
+            this.seriesList.PreviewKeyDown += this.OnPreviewKeyDownAsync;
+            this.favoriteList.PreviewKeyDown += this.OnPreviewKeyDownAsync;
 
             this.VideoView.VideoPreviewKeyDown += this.OnPreviewKeyDownAsync;
             this.VideoView.VideoDragDrop += new VideoMouseEventHandler<MouseDragDropEventArgs>(handlers.OnFilesDropped);
@@ -263,9 +263,9 @@ namespace Player
             this.Drop += this.OnDrop;
             this.DragEnter += this.OnDragEnter;
 
-            this.LiveGrid.AllowDrop = true;
-            this.LiveGrid.Drop += this.OnDrop;
-            this.LiveGrid.DragEnter += this.OnDragEnter;
+            this.liveList.AllowDrop = true;
+            this.liveList.Drop += this.OnDrop;
+            this.liveList.DragEnter += this.OnDragEnter;
 
             // Picture sliders are restored from config. Any ValueChanged handlers bound to them
             // will fire with these values.
@@ -274,11 +274,11 @@ namespace Player
             this.saturationSlider.Value = belreren.MainWindow.ConfigMng.Instance.Saturation;
             this.hueSlider.Value = belreren.MainWindow.ConfigMng.Instance.Hue;
 
-            // Pre-checks the first entry under CopyUrlMenuItem. If that menu is empty or its first
+            // Pre-checks the first entry under aspectRatioMenu. If that menu is empty or its first
             // item is not a MenuItem, the exception is swallowed and nothing is checked.
             try
             {
-                ((MenuItem)this.CopyUrlMenuItem.Items[0]).IsChecked = true;
+                ((MenuItem)this.aspectRatioMenu.Items[0]).IsChecked = true;
             }
             catch
             {
@@ -297,7 +297,7 @@ namespace Player
             // Volume is left alone while the pointer is over the playlist, playback overlay,
             // on-screen keyboard or guide, so scrolling those panels does not also change
             // loudness.
-            if (!this.playlistGrid.IsMouseOver && !this.playbackOverlayControl.IsMouseOver && !this.KeyboardView.IsMouseOver && !this.ChannelGuideView.IsMouseOver)
+            if (!this.playlistGrid.IsMouseOver && !this.playbackOverlayControl.IsMouseOver && !this.overlayElement.IsMouseOver && !this.ChannelGuideView.IsMouseOver)
             {
                 // Each wheel event moves the volume by a fixed 5 whatever the delta size: Delta
                 // 120 adds 5, and Delta -240 subtracts only 5.
@@ -520,7 +520,7 @@ namespace Player
             context.Page = this;
             MenuItem menuItem = (MenuItem)sender;
             // Clicking the already-checked track does nothing, which avoids reselecting the same
-            // track. Video track items are listed under SeekBackMenuItem.
+            // track. Video track items are listed under videoTrackMenu.
             if (menuItem == null || menuItem.IsChecked)
             {
                 return;
@@ -528,7 +528,7 @@ namespace Player
             context.Label = (string)menuItem.Header;
             // The header text is the only key: CheckMenuItem runs on every sibling to set the
             // check marks, and the track switch is then posted to the UI thread.
-            this.SeekBackMenuItem.Items.ForEachEnumerable(new Action<object>(context.CheckMenuItem), default(CancellationToken));
+            this.videoTrackMenu.Items.ForEachEnumerable(new Action<object>(context.CheckMenuItem), default(CancellationToken));
             DispatcherHelper.CheckBeginInvokeOnUI(new Action(context.SetVideoTrack));
         }
 
@@ -537,14 +537,14 @@ namespace Player
             AudioTrackMenuHandler context = new AudioTrackMenuHandler();
             context.Page = this;
             MenuItem menuItem = (MenuItem)sender;
-            // Audio track items are listed under PrevChannelMenuItem and are matched by header
+            // Audio track items are listed under audioTrackMenu and are matched by header
             // text, in the same way as video tracks.
             if (menuItem == null || menuItem.IsChecked)
             {
                 return;
             }
             context.TrackName = (string)menuItem.Header;
-            this.PrevChannelMenuItem.Items.ForEachEnumerable(new Action<object>(context.CheckMenuItem), default(CancellationToken));
+            this.audioTrackMenu.Items.ForEachEnumerable(new Action<object>(context.CheckMenuItem), default(CancellationToken));
             DispatcherHelper.CheckBeginInvokeOnUI(new Action(context.SetAudioTrack));
         }
 
@@ -572,12 +572,12 @@ namespace Player
             MenuItem menuItem = (MenuItem)sender;
             if (menuItem == null || menuItem.IsChecked)
             {
-                // Subtitle items are listed under SeekForwardMenuItem. Check marks are updated
+                // Subtitle items are listed under subtitleTrackMenu. Check marks are updated
                 // before the change is queued for the UI thread.
                 return;
             }
             context.Track = (string)menuItem.Header;
-            this.SeekForwardMenuItem.Items.ForEachEnumerable(new Action<object>(context.UpdateChecked), default(CancellationToken));
+            this.subtitleTrackMenu.Items.ForEachEnumerable(new Action<object>(context.UpdateChecked), default(CancellationToken));
             DispatcherHelper.CheckBeginInvokeOnUI(new Action(context.ApplySubtitleTrack));
         }
 
@@ -651,7 +651,7 @@ namespace Player
 
         private void ToggleFullscreen()
         {
-            this.OverlayGrid.Visibility = Visibility.Collapsed;
+            this.collapsedElement.Visibility = Visibility.Collapsed;
             // The message is picked from the state before switching. The new state comes from
             // SwitchState's result: a mode of 1 counts as fullscreen, and the value is also kept
             // in activeTabIndex.
@@ -912,7 +912,7 @@ namespace Player
         {
             if (this.LiveTab.IsSelected)
             {
-                if (this.LiveGrid.Items.Count > 0)
+                if (this.liveList.Items.Count > 0)
                 {
                     M3UEntry M3UEntry = this.LiveSourceCollectionView.CurrentItem as M3UEntry;
 
@@ -933,7 +933,7 @@ namespace Player
             }
             else if (this.VodTab.IsSelected)
             {
-                if (this.VodGrid.Items.Count > 0)
+                if (this.vodList.Items.Count > 0)
                 {
                     M3UEntry M3UEntry = this.VodSourceCollectionView.CurrentItem as M3UEntry;
 
@@ -952,7 +952,7 @@ namespace Player
                     }
                 }
             }
-            else if (this.SeriesTab.IsSelected && this.SeriesGrid.Items.Count > 0)
+            else if (this.SeriesTab.IsSelected && this.seriesList.Items.Count > 0)
             {
                 M3UEntry M3UEntry = this.SeriesSourceCollectionView.CurrentItem as M3UEntry;
 
@@ -979,7 +979,7 @@ namespace Player
                     return;
                 }
             }
-            else if (this.FavoriteTab.IsSelected && this.FavoriteGrid.Items.Count > 0)
+            else if (this.favoriteTab.IsSelected && this.favoriteList.Items.Count > 0)
             {
                 M3UEntry M3UEntry = this.FavoriteSourceCollectionView.CurrentItem as M3UEntry;
 
