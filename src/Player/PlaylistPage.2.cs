@@ -779,9 +779,9 @@ namespace Player
             disposableB?.Dispose();
             disposableB = null;
             clockTimer?.Stop();
-            mediaTimer?.Stop();
+            hideControlsTimer?.Stop();
             statusTimer?.Stop();
-            seekTimer?.Stop();
+            seekTimer2?.Stop();
             infoTimer?.Stop();
             this.SetRepeatMode(RepeatMode.None);
             this.SetCurrentEntry(null);

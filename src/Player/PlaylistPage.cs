@@ -71,9 +71,9 @@ namespace Player
         /// </summary>
         private DispatcherTimer hideControlsTimer;
 
-        private DispatcherTimer searchDebounceTimer;
+        private DispatcherTimer statusTimer;
 
-        private DispatcherTimer clockTimer2;
+        private DispatcherTimer infoTimer;
 
         private DispatcherTimer clockTimer;
 
@@ -85,11 +85,13 @@ namespace Player
 
         private DispatcherTimer scheduleTimer;
 
-        private CancellationTokenSource liveCancellation;
+        private CancellationTokenSource loadCancellation;
 
         private CancellationTokenSource vodCancellation;
 
-        private CancellationTokenSource seriesCancellation;
+        private CancellationTokenSource disposableB;
+
+        private CancellationTokenSource disposableA;
 
         private MagEpgItem currentEpgItem;
 
@@ -554,12 +556,12 @@ namespace Player
 
             // A 500 ms Background-priority timer, created stopped; its handler runs only after
             // some other code enables it.
-            searchDebounceTimer = new DispatcherTimer(DispatcherPriority.Background)
+            statusTimer = new DispatcherTimer(DispatcherPriority.Background)
             {
                 Interval = TimeSpan.FromMilliseconds(500d),
                 IsEnabled = false
             };
-            searchDebounceTimer.Tick += IsMouseOverTimer_Tick;
+            statusTimer.Tick += (sender, e) => OnPlaybackTick();
 
             // Two-second timer for OnScheduleTick, also created stopped.
             scheduleTimer = new DispatcherTimer(DispatcherPriority.Background)
@@ -569,13 +571,13 @@ namespace Player
             };
             scheduleTimer.Tick += OnScheduleTick;
 
-            // One-second timer for HudTimer_Tick, created stopped like the others.
-            clockTimer2 = new DispatcherTimer(DispatcherPriority.Background)
+            // One-second timer that refreshes the media info, created stopped like the others.
+            infoTimer = new DispatcherTimer(DispatcherPriority.Background)
             {
                 Interval = TimeSpan.FromSeconds(1d),
                 IsEnabled = false
             };
-            clockTimer2.Tick += HudTimer_Tick;
+            infoTimer.Tick += (sender, e) => ShowMediaInfo();
         }
         #endregion Constructors
 

@@ -637,15 +637,15 @@ namespace Player
 
         private void OnPlayerResumed(object sender, EventArgs e)
         {
-            // The null-conditional allows a resume before searchDebounceTimer exists. Pause stops
+            // The null-conditional allows a resume before statusTimer exists. Pause stops
             // the same timer below, so it runs only while playing.
-            this.searchDebounceTimer?.Start();
+            this.statusTimer?.Start();
             DispatcherHelper.CheckBeginInvokeOnUI(new Action(this.OnPlayRequested));
         }
 
         private void OnPlayerPaused(object sender, EventArgs e)
         {
-            this.searchDebounceTimer?.Stop();
+            this.statusTimer?.Stop();
             DispatcherHelper.CheckBeginInvokeOnUI(new Action(this.OnPauseRequested));
         }
 
@@ -856,7 +856,7 @@ namespace Player
             // Pausing the search debounce timer and the player while dragging keeps position
             // updates from fighting the drag. The 500 ms SyncPosition timer is created once and
             // reused, and is stopped first if it already exists.
-            this.searchDebounceTimer.Stop();
+            this.statusTimer.Stop();
             if (this.hideControlsTimer == null)
             {
                 this.hideControlsTimer = new DispatcherTimer
@@ -885,7 +885,7 @@ namespace Player
                 dispatcherTimer.Stop();
             }
             this.mediaPlayer.Resume();
-            this.searchDebounceTimer.Start();
+            this.statusTimer.Start();
         }
 
         private void OnMuteClick(object sender, RoutedEventArgs e)
