@@ -275,8 +275,8 @@ namespace Player
                     return;
                 case 78:
                     progressBar = (System.Windows.Controls.Slider)s;
-                    progressBar.PreviewMouseDown += new System.Windows.Input.MouseButtonEventHandler(OnSeekDragStarted);
-                    progressBar.PreviewMouseUp += new System.Windows.Input.MouseButtonEventHandler(OnSeekDragCompleted);
+                    progressBar.PreviewMouseDown += new System.Windows.Input.MouseButtonEventHandler(OnSeekBarMouseDown);
+                    progressBar.PreviewMouseUp += new System.Windows.Input.MouseButtonEventHandler(OnSeekBarMouseUp);
                     return;
                 case 79:
                     ((System.Windows.Controls.Grid)s).PreviewMouseDown += new System.Windows.Input.MouseButtonEventHandler(OnPageMouseDown);
@@ -432,11 +432,11 @@ namespace Player
             }
             if (IsNotificationVisible())
             {
-                GetResource<Storyboard>(StringDecoder.DecodeString(-1409464151)).Begin(notifications);
+                FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409464151)).Begin(notifications);
             }
             else
             {
-                GetResource<Storyboard>(StringDecoder.DecodeString(-1409469714)).Begin(notifications);
+                FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409469714)).Begin(notifications);
             }
             OnPropertyChanged(StringDecoder.DecodeString(-1409469177));
         }
@@ -458,7 +458,7 @@ namespace Player
                 loadCancellation = new CancellationTokenSource();
                 holder.WaitDialog = new PleaseWait();
                 holder.WaitDialog.CancelClick += holder.OnCancelClicked;
-                NavigateToPage(holder.WaitDialog);
+                PushPage(holder.WaitDialog);
                 liveEntries.Clear();
                 Task.Run(new Func<Task>(holder.LoadEntriesAsync), loadCancellation.Token);
                 return;
@@ -722,7 +722,7 @@ namespace Player
             NotificationMessage = StringDecoder.DecodeString(-1409469255);
             try
             {
-                recordIcon.Fill = GetResource<Brush>(StringDecoder.DecodeString(-1409469232));
+                recordIcon.Fill = FindTypedResource<Brush>(StringDecoder.DecodeString(-1409469232));
             }
             catch
             {
@@ -770,7 +770,7 @@ namespace Player
             TogglePlaylist = false;
             if (controlsGrid.Opacity > 0.0)
             {
-                var myStoryboard = GetResource<Storyboard>(StringDecoder.DecodeString(-1409464070)).Clone();
+                var myStoryboard = FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409464070)).Clone();
                 playlistBorder.Visibility = Visibility.Visible;
                 myStoryboard.Begin(playlistBorder);
                 var animation = new ThicknessAnimation(new Thickness(0.0, 0.0, 0.0, 0.0), slideDuration);

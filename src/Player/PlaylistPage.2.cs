@@ -211,7 +211,7 @@ namespace Player
         private void ResetPlaybackClick(object e, RoutedEventArgs s)
         {
             this.SetRepeatMode(RepeatMode.None);
-            this.SetCurrentEntry(null);
+            this.SetSelectedEntry(null);
             if (mediaPlayer != null)
             {
                 if (mediaPlayer.IsMediaLoaded && mediaPlayer.IsRecording)
@@ -243,7 +243,7 @@ namespace Player
             GuideView.LogoImage.Source = null;
             ChannelGuideView.LogoChannelView.Source = null;
             ChannelGuideView.LogoChannelView.Visibility = Visibility.Collapsed;
-            this.SetCurrentEntry(null);
+            this.SetSelectedEntry(null);
             EpgListItems?.Clear();
         }
 
@@ -274,7 +274,7 @@ namespace Player
 
         private void ShowOverlayAnimation(object e, RoutedEventArgs s)
         {
-            this.GetResource<Storyboard>(StringDecoder.DecodeString(-1409464179)).Begin(overlayElement);
+            this.FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409464179)).Begin(overlayElement);
         }
 
         /// <summary>
@@ -285,7 +285,7 @@ namespace Player
         {
             if (overlayElement.Visibility != Visibility.Visible)
             {
-                this.GetResource<Storyboard>(StringDecoder.DecodeString(-1409470074)).Begin(overlayElement);
+                this.FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409470074)).Begin(overlayElement);
             }
             else if (overlayElement.Visibility == Visibility.Visible)
             {
@@ -401,7 +401,7 @@ namespace Player
                         await Task.Delay(400).ConfigureAwait(true);
                         mediaPlayer.Command(StringDecoder.DecodeString(-1409455444));
                     };
-                    this.ShowPage(pleaseWait);
+                    this.PushPage(pleaseWait);
                     // The position is restored by index, not by item, because the list was cleared
                     // and refilled.
                     Task.Run(async delegate
@@ -494,7 +494,7 @@ namespace Player
                             await Task.Delay(400).ConfigureAwait(true);
                             mediaPlayer.Command(StringDecoder.DecodeString(-1409455444));
                         };
-                        this.ShowPage(wait2);
+                        this.PushPage(wait2);
                         // The load starts on a pool thread, yet it runs against the bound
                         // collection and view. The current position is captured before the load
                         // and restored after it, so the selection survives the refill.
@@ -524,7 +524,7 @@ namespace Player
                         {
                             PleaseWait wait3 = new PleaseWait();
                             wait3.CancelButton.Visibility = Visibility.Collapsed;
-                            this.ShowPage(wait3);
+                            this.PushPage(wait3);
                             // A subtitle added from a link runs off the UI thread, behind a wait
                             // page that cannot be cancelled.
                             Task.Run(delegate
@@ -755,7 +755,7 @@ namespace Player
             // swallowed.
             try
             {
-                recordIcon.Fill = this.GetResource<Brush>(StringDecoder.DecodeString(-1409451469));
+                recordIcon.Fill = this.FindTypedResource<Brush>(StringDecoder.DecodeString(-1409451469));
             }
             catch
             {
@@ -784,7 +784,7 @@ namespace Player
             seekTimer2?.Stop();
             infoTimer?.Stop();
             this.SetRepeatMode(RepeatMode.None);
-            this.SetCurrentEntry(null);
+            this.SetSelectedEntry(null);
             // Config is saved before the player is torn down, so settings such as clock alignment
             // persist even if the teardown below throws.
             MainWindow.ConfigMng.SaveConfig();
@@ -802,9 +802,9 @@ namespace Player
                     {
                         mediaPlayer.MediaPaused -= new EventHandler(this.OnPlayerPaused);
                         mediaPlayer.MediaResumed -= new EventHandler(this.OnPlayerResumed);
-                        mediaPlayer.MediaLoaded -= new EventHandler(this.OnPlayerMediaLoaded);
-                        mediaPlayer.MediaFinished -= new EventHandler(this.OnPlayerMediaFinished);
-                        mediaPlayer.MediaError -= new EventHandler<MpvErrorEventArgs>(this.OnPlayerMediaError);
+                        mediaPlayer.MediaLoaded -= new EventHandler(this.OnPlayerLoaded);
+                        mediaPlayer.MediaFinished -= new EventHandler(this.OnPlaybackStopped);
+                        mediaPlayer.MediaError -= new EventHandler<MpvErrorEventArgs>(this.OnPlayerError);
                     }
                 }
             }
@@ -820,18 +820,18 @@ namespace Player
                     VideoView.VideoMouseWheel -= new VideoMouseEventHandler<MouseWheelDeltaEventArgs>(this.OnVideoMouseWheel);
                     VideoView.VideoPreviewKeyDown -= new KeyEventHandler(this.OnPreviewKeyDownAsync);
                 }
-                liveList.MouseDoubleClick -= new MouseButtonEventHandler(this.OnLiveListDoubleClick);
-                vodList.MouseDoubleClick -= new MouseButtonEventHandler(this.OnVodListDoubleClick);
-                seriesList.MouseDoubleClick -= new MouseButtonEventHandler(this.OnSeriesListDoubleClick);
-                favoriteList.MouseDoubleClick -= new MouseButtonEventHandler(this.OnFavoriteListDoubleClick);
+                liveList.MouseDoubleClick -= new MouseButtonEventHandler(this.OnLiveDoubleClick);
+                vodList.MouseDoubleClick -= new MouseButtonEventHandler(this.OnVodDoubleClick);
+                seriesList.MouseDoubleClick -= new MouseButtonEventHandler(this.OnSeriesDoubleClick);
+                favoriteList.MouseDoubleClick -= new MouseButtonEventHandler(this.OnFavoriteDoubleClick);
                 liveList.PreviewKeyDown -= new KeyEventHandler(this.OnPreviewKeyDownAsync);
                 vodList.PreviewKeyDown -= new KeyEventHandler(this.OnPreviewKeyDownAsync);
                 seriesList.PreviewKeyDown -= new KeyEventHandler(this.OnPreviewKeyDownAsync);
                 favoriteList.PreviewKeyDown -= new KeyEventHandler(this.OnPreviewKeyDownAsync);
-                base.Drop -= new DragEventHandler(this.OnFileDrop);
-                base.DragEnter -= new DragEventHandler(this.OnFileDragEnter);
-                liveList.Drop -= new DragEventHandler(this.OnFileDrop);
-                liveList.DragEnter -= new DragEventHandler(this.OnFileDragEnter);
+                base.Drop -= new DragEventHandler(this.OnDrop);
+                base.DragEnter -= new DragEventHandler(this.OnDragEnter);
+                liveList.Drop -= new DragEventHandler(this.OnDrop);
+                liveList.DragEnter -= new DragEventHandler(this.OnDragEnter);
                 MainWindow.EnableScreenSaver();
             }
             catch

@@ -302,7 +302,7 @@ namespace Player
             // The dialog's cancel button is wired before the overlay is shown, so the user can
             // cancel at any point of the load.
             context.Dialog.CancelClick += context.OnCancelClicked;
-            ShowOverlay(context.Dialog);
+            PushPage(context.Dialog);
             // Portal loading runs off the UI thread; if the token is already cancelled the work is
             // never started.
             await System.Threading.Tasks.Task.Run(new System.Func<System.Threading.Tasks.Task>(context.LoadPortalDataAsync), loadCancellation.Token);

@@ -131,10 +131,10 @@ namespace Player
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
                     waitView.IsArcsActive = false;
-                    CloseOverlayPage();
+                    PopPage();
                 });
             };
-            ShowOverlayPage(waitView);
+            PushPage(waitView);
             // The list is cleared before the background load starts, so the page shows no stale
             // entries while waiting.
             liveEntries.Clear();
@@ -204,9 +204,9 @@ namespace Player
         {
             var waitView = new PleaseWait();
             waitView.CancelButton.Visibility = Visibility.Collapsed;
-            ShowOverlayPage(waitView);
+            PushPage(waitView);
 
-            Storyboard storyboard = GetResource<Storyboard>(StringDecoder.DecodeString(-1409462523));
+            Storyboard storyboard = FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409462523));
             // A clone is started because resource storyboards can be shared and frozen.
             if (storyboard != null)
                 storyboard.Clone().Begin(loadingOverlay);
@@ -214,7 +214,7 @@ namespace Player
             await PortalClient.GetInstance().EnsureTokenAsync(default(CancellationToken));
 
             waitView.IsArcsActive = false;
-            CloseOverlayPage();
+            PopPage();
         }
 
         private void AddMenuItem(KeyValuePair<string, string> item, string selectedValue)
@@ -311,7 +311,7 @@ namespace Player
             {
                 if (e.ClickCount == 2)
                 {
-                    ToggleFullScreen();
+                    ToggleFullscreen();
                     return;
                 }
 
@@ -381,7 +381,7 @@ namespace Player
                 if (playlistGrid.Visibility != Visibility.Visible)
                 {
                     Storyboard playlistStoryboard =
-                        GetResource<Storyboard>(StringDecoder.DecodeString(-1409464070)).Clone();
+                        FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409464070)).Clone();
                     playlistBorder.Visibility = Visibility.Visible;
                     playlistStoryboard.Begin(playlistBorder);
 

@@ -37,11 +37,11 @@ namespace Player
             // flag each selection would subscribe the handlers again and fire them several times.
             if (!IsPlayerInitialized())
             {
-                mediaPlayer.MediaPaused += OnMediaPaused;
-                mediaPlayer.MediaResumed += OnMediaResumed;
-                mediaPlayer.MediaLoaded += OnMediaLoaded;
-                mediaPlayer.MediaError += OnMediaError;
-                mediaPlayer.MediaFinished += OnMediaFinished;
+                mediaPlayer.MediaPaused += OnPlayerPaused;
+                mediaPlayer.MediaResumed += OnPlayerResumed;
+                mediaPlayer.MediaLoaded += OnPlayerLoaded;
+                mediaPlayer.MediaError += OnPlayerError;
+                mediaPlayer.MediaFinished += OnPlaybackStopped;
                 // Header fields, referrer and proxy are only passed to the player when non-empty,
                 // so blank settings leave the player defaults in place.
                 var headerFields = ConfigMng.Instance.HeaderFields.TrimFast(',', ' ');
@@ -73,7 +73,7 @@ namespace Player
             ChannelGuideView.LogoChannelView.Source = null;
             ChannelGuideView.LogoChannelView.Visibility = Visibility.Collapsed;
             SetRepeatMode(RepeatMode.None);
-            SetCurrentEntry(null);
+            SetSelectedEntry(null);
             StopRecording(null, new RoutedEventArgs());
             if (statusTimer != null && statusTimer.IsEnabled)
                 statusTimer.Stop();
@@ -96,7 +96,7 @@ namespace Player
             {
                 if (entry != null && entry.Url.Any())
                 {
-                    SetCurrentEntry(entry);
+                    SetSelectedEntry(entry);
                     // Each selection gets a fresh cancellation source, which is passed to every
                     // portal, guide and logo request that follows.
                     disposableA?.Dispose();

@@ -88,7 +88,7 @@ namespace Player
             internal void CompleteLoading()
             {
                 WaitScreen.IsArcsActive = false;
-                Page.RestoreMainView();
+                Page.PopPage();
             }
 
             /// <summary>

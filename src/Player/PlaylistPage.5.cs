@@ -145,7 +145,7 @@ namespace Player
 							// The wait screen's cancel button is wired to the context before the
 							// page is shown, so a click during the load reaches it.
 							Context.WaitScreen.CancelClick += Context.OnCancelClicked;
-							page.ShowContentPage(Context.WaitScreen);
+							page.PushPage(Context.WaitScreen);
 							// StartLoadAsync runs on the thread pool with the fresh token. If the
 							// token is already cancelled when Task.Run starts, the task is
 							// cancelled and GetResult below throws.
@@ -390,7 +390,7 @@ namespace Player
 						// The wait screen is stopped and closed on both branches, and the playlist
 						// panel is forced visible. An empty result still leaves the spinner off.
 						owner.Context.WaitScreen.IsArcsActive = false;
-						page.CloseContentPage();
+						page.PopPage();
 						if (page.playlistGrid.Visibility != System.Windows.Visibility.Visible)
 						{
 							page.TogglePlaylistPanel();
@@ -494,7 +494,7 @@ namespace Player
 			internal void FinishLoading()
 			{
 				Dialog.IsArcsActive = false;
-				Context.Page.CloseContentPage();
+				Context.Page.PopPage();
 			}
 		}
 
@@ -565,7 +565,7 @@ namespace Player
 						// Repeat One retries only if a current entry exists. Repeat All follows
 						// its own path. Both wait 500 ms so the player can settle before the next
 						// attempt.
-						if (mode == RepeatMode.One && page.GetCurrentEntry() != null)
+						if (mode == RepeatMode.One && page.GetSelectedEntry() != null)
 						{
 							awaiter = Task.Delay(500).GetAwaiter();
 							if (!awaiter.IsCompleted)

@@ -55,7 +55,7 @@ namespace Player
 				// The wait dialog stops in both branches, so an empty result still ends the busy
 				// state.
 				Owner.Dialog.IsArcsActive = false;
-				Owner.Page.cft();
+				Owner.Page.PopPage();
 				// Opens the panel only when hidden, since TogglePlaylistPanel would otherwise
 				// close it.
 				if (Owner.Page.playlistGrid.Visibility != Visibility.Visible)
@@ -359,7 +359,7 @@ namespace Player
 			internal void ResetLoadingState()
 			{
 				WaitDialog.IsArcsActive = false;
-				Context.Page.cft();
+				Context.Page.PopPage();
 			}
 
 			internal async Task LoadPlaylistAsync()
@@ -381,7 +381,7 @@ namespace Player
 			internal void FinishLoading()
 			{
 				WaitDialog.IsArcsActive = false;
-				Context.Page.cft();
+				Context.Page.PopPage();
 			}
 		}
 

@@ -190,7 +190,7 @@ namespace Player {
                     case Key.Escape:
                         if (stateValue != 2)
                         {
-                            ToggleFullScreen();
+                            ToggleFullscreen();
                         }
                         e.Handled = true;
                         break;
@@ -303,13 +303,13 @@ namespace Player {
                     case Key.S:
                         if (stateValue != 2)
                         {
-                            ToggleFullScreen();
+                            ToggleFullscreen();
                         }
                         ResetPlaybackClick(sender, new RoutedEventArgs());
                         e.Handled = true;
                         break;
                     case Key.F:
-                        ToggleFullScreen();
+                        ToggleFullscreen();
                         e.Handled = true;
                         break;
                     case Key.M:

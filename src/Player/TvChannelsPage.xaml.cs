@@ -232,7 +232,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
             belreren.Helpers.DispatcherHelper.CheckBeginInvokeOnUI(delegate
             {
                 WaitDialog.IsArcsActive = false;
-                Page.Page.HideWaitDialog();
+                Page.Page.PopPage();
             });
         }
 
@@ -250,7 +250,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
         internal void ResetAfterCancel()
         {
             WaitDialog.IsArcsActive = false;
-            Page.Page.HideWaitDialog();
+            Page.Page.PopPage();
         }
 
         [StructLayout(LayoutKind.Auto)]
@@ -387,7 +387,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
             DispatcherHelper.CheckBeginInvokeOnUI(delegate
             {
                 Dialog.IsArcsActive = false;
-                Page.HideWaitDialog();
+                Page.PopPage();
             });
         }
 

@@ -33,7 +33,7 @@ namespace belreren.Controls.OpenDialog
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
                 _localPlayer = lp;
-                _localPlayer.ShowOverlayPage(new PinDialog(password));
+                _localPlayer.PushPage(new PinDialog(password));
             });
             await Task.Run(async () =>
             {
@@ -44,7 +44,7 @@ namespace belreren.Controls.OpenDialog
             });
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                _localPlayer.CloseOverlayPage();
+                _localPlayer.PopPage();
                 _localPlayer = null;
             });
             MsgBoxResult result = _result ?? MsgBoxResult.Cancel;
