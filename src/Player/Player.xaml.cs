@@ -405,22 +405,22 @@ namespace Player
 
         private bool IsMatchingEntry(object e)
         {
-            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(searchText) == -1);
+            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(filterText) == -1);
         }
 
         private bool IsMatchingChannel(object e)
         {
-            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(searchText) == -1);
+            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(filterText) == -1);
         }
 
         private bool IsMatchingGuide(object e)
         {
-            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(searchText) == -1);
+            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(filterText) == -1);
         }
 
         private bool IsMatchingRecording(object e)
         {
-            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(searchText) == -1);
+            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(filterText) == -1);
         }
 
         private void UpdatePlaybackOverlay()
@@ -430,7 +430,7 @@ namespace Player
                 notifications.Opacity = 0;
                 return;
             }
-            if (IsNotificationVisible())
+            if (notifications.Opacity > 0)
             {
                 FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409464151)).Begin(notifications);
             }
@@ -487,8 +487,8 @@ namespace Player
                 var builder = new LiveEntryBuilder { Context = holder };
                 builder.Title = builder.Context.Page.Name.SafeFileName();
                 builder.LogoSize = ConfigMng.Instance.LogoSize;
-                builder.LogoVisible = !IsLogoEnabled() ? Visibility.Collapsed : Visibility.Visible;
-                builder.Logo = !IsLogoEnabled() ? null : ImageAssets.FallbackImage;
+                builder.LogoVisible = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;
+                builder.Logo = !GetShowLogo() ? null : ImageAssets.FallbackImage;
                 DispatcherHelper.CheckBeginInvokeOnUI(builder.AddLiveEntry);
             }
         }
@@ -589,7 +589,7 @@ namespace Player
         private void DisableAndPlayCurrent()
         {
             controlsPanel2.IsEnabled = false;
-            CheckAspectRatioMenu(GetCurrentAspectRatio());
+            CheckAspectRatioMenu(currentAspectRatio);
             NotificationMessage = StringDecoder.DecodeString(-1409463513);
         }
 
@@ -604,9 +604,9 @@ namespace Player
         {
             recordButton.IsEnabled = true;
             MediaLoadedVisibility = Visibility.Visible;
-            if (pendingEpgNotification != null)
+            if (currentEpgItem != null)
             {
-                EpgNotification = pendingEpgNotification;
+                EpgNotification = currentEpgItem;
             }
 
             NotificationMessage = (StringDecoder.DecodeString(-1409469047) + mediaPlayer.MediaTitle);

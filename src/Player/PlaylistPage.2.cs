@@ -256,9 +256,9 @@ namespace Player
         {
             // State 0 shows collapsedElement. Any other value hides it, and the notice text
             // follows the same split.
-            stateValue = (int)MainWindow.SwitchState(MainWindow.SwitchTarget.VolumeUp);
-            collapsedElement.Visibility = (stateValue == 0) ? Visibility.Visible : Visibility.Collapsed;
-            string str = (stateValue == 0) ? StringDecoder.DecodeString(-1409470405) : StringDecoder.DecodeString(-1409470431);
+            activeTabIndex = (int)MainWindow.SwitchState(MainWindow.SwitchTarget.VolumeUp);
+            collapsedElement.Visibility = (activeTabIndex == 0) ? Visibility.Visible : Visibility.Collapsed;
+            string str = (activeTabIndex == 0) ? StringDecoder.DecodeString(-1409470405) : StringDecoder.DecodeString(-1409470431);
             this.NotificationMessage = StringDecoder.DecodeString(-1409470418) + str;
         }
 
@@ -451,8 +451,8 @@ namespace Player
                             Url = fileName,
                             LogoUrl = null,
                             LogoSize = MainWindow.ConfigMng.Instance.LogoSize,
-                            Logo = LogosEnabled() ? ImageAssets.FallbackImage : null,
-                            LogoVisible = LogosEnabled() ? Visibility.Visible : Visibility.Collapsed,
+                            Logo = GetShowLogo() ? ImageAssets.FallbackImage : null,
+                            LogoVisible = GetShowLogo() ? Visibility.Visible : Visibility.Collapsed,
                             Id = null,
                             Series = null,
                             StreamType = null,
@@ -539,8 +539,8 @@ namespace Player
                     {
                         string str3 = text.SafeFileName();
                         var logoSize = MainWindow.ConfigMng.Instance.LogoSize;
-                        Visibility logoVisibility = LogosEnabled() ? Visibility.Visible : Visibility.Collapsed;
-                        var logo = LogosEnabled() ? ImageAssets.FallbackImage : null;
+                        Visibility logoVisibility = GetShowLogo() ? Visibility.Visible : Visibility.Collapsed;
+                        var logo = GetShowLogo() ? ImageAssets.FallbackImage : null;
                         // The new entry is numbered one past the current count. For example, it
                         // becomes 4 when three entries are already listed.
                         int num = liveEntries.Count + 1;
@@ -798,7 +798,7 @@ namespace Player
                     // The player handlers are detached only when they were attached. Unsubscribing
                     // twice is harmless, but the check keeps the attach and detach pairing
                     // visible.
-                    if (HandlersAttached())
+                    if (IsPlayerInitialized())
                     {
                         mediaPlayer.MediaPaused -= new EventHandler(this.OnPlayerPaused);
                         mediaPlayer.MediaResumed -= new EventHandler(this.OnPlayerResumed);
@@ -875,9 +875,9 @@ namespace Player
         {
             // The busy flag blocks overlapping snapshots. It is cleared in finally, so a failure
             // cannot leave snapshots locked.
-            if (!IsSnapshotBusy() && mediaPlayer.IsPlaying)
+            if (!IsTakingSnapshot() && mediaPlayer.IsPlaying)
             {
-                SetSnapshotBusy(true);
+                SetTakingSnapshot(true);
                 try
                 {
                     // When no snapshot folder is configured, a default under the user's documents
@@ -896,7 +896,7 @@ namespace Player
                 }
                 finally
                 {
-                    SetSnapshotBusy(false);
+                    SetTakingSnapshot(false);
                 }
             }
         }

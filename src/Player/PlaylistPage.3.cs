@@ -224,7 +224,7 @@ namespace Player
                 }
                 else
                 {
-                    replace.Entries = await belreren.M3U.M3UFile.Instance.LoadFromUrlAsync(Source, Page.httpSettings, Page.loadCancellation.Token);
+                    replace.Entries = await belreren.M3U.M3UFile.Instance.LoadFromUrlAsync(Source, Page.userAgent, Page.loadCancellation.Token);
                 }
                 // An empty or failed load keeps the existing entries; loading is completed
                 // regardless.
@@ -324,13 +324,13 @@ namespace Player
                 context.Opacity = belreren.MainWindow.ConfigMng.Instance.LogoSize;
                 // Logo visibility is read once, so every channel in this batch shares the same
                 // setting.
-                context.Visibility = (!Page.AreLogosVisible() ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible);
+                context.Visibility = (!Page.GetShowLogo() ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible);
                 // Channels are added one at a time to keep their indexes in order.
                 await libmpv.Extensions.AsyncEnumerableExtensions.ForEachAsync<belreren.M3U.Xtream.Entities.MagChannel>(Channels, new System.Func<belreren.M3U.Xtream.Entities.MagChannel, int, System.Threading.Tasks.Task>(context.AddChannelItemAsync), 1, default(System.Threading.CancellationToken));
                 belreren.Helpers.DispatcherHelper.InvokeOnUI(OnChannelsLoaded);
                 // Logos are fetched only when shown; otherwise the method ends after the channel
                 // list is done.
-                if (!Page.AreLogosVisible())
+                if (!Page.GetShowLogo())
                 {
                     return;
                 }
@@ -360,7 +360,7 @@ namespace Player
 
             internal async System.Threading.Tasks.Task LoadEntryLogoAsync(belreren.M3U.Models.M3UEntry entry, System.Threading.CancellationToken token)
             {
-                entry.Logo = await ImageAssets.LoadImageAsync(entry.LogoUrl, Page.httpSettings, token);
+                entry.Logo = await ImageAssets.LoadImageAsync(entry.LogoUrl, Page.userAgent, token);
             }
         }
     }

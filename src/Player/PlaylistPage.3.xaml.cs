@@ -180,7 +180,7 @@ namespace Player
 
                 // The live load only runs if Cancel was not pressed; otherwise the second source
                 // is cancelled and cleared so the next call starts fresh.
-                if (IsLiveEnabled() && disposableB != null && !disposableB.IsCancellationRequested)
+                if (!isDisposed && disposableB != null && !disposableB.IsCancellationRequested)
                 {
                     await LoadEntriesAsync(UrlTypeEnum.Live, disposableB.Token);
                 }
@@ -243,7 +243,7 @@ namespace Player
         private void ShowLoadingMessage()
         {
             controlsPanel2.IsEnabled = false;
-            CheckAspectRatioMenu(GetAspectRatio());
+            CheckAspectRatioMenu(currentAspectRatio);
             NotificationMessage = StringDecoder.DecodeString(-1409463513);
         }
 
@@ -288,7 +288,7 @@ namespace Player
             if (!FastNumber.AboutEquals(position.X, lastMousePosition.X) ||
                 !FastNumber.AboutEquals(position.Y, lastMousePosition.Y))
             {
-                lastActivityTime = DateTime.UtcNow;
+                lastMouseMoveTime = DateTime.UtcNow;
             }
 
             lastMousePosition = position;
@@ -300,7 +300,7 @@ namespace Player
             {
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
-                    popupMenu.IsOpen = true;
+                    PlayerContextMenu.IsOpen = true;
                 });
             }
         }
@@ -324,8 +324,8 @@ namespace Player
                 }
 
                 // Any other left click starts a window drag from the current screen point, unless
-                // stateValue is 1.
-                if (stateValue != 1)
+                // activeTabIndex is 1.
+                if (activeTabIndex != 1)
                 {
                     lastMousePosition = PointToScreen(e.Location);
                     SysCommands.CaptionDragMove(MainWindow.Instance, lastMousePosition);
@@ -337,30 +337,30 @@ namespace Player
         {
             // Moves the last activity 10 seconds into the past, past the 3000 ms threshold, so the
             // next visibility tick hides the controls at once.
-            lastActivityTime = DateTime.UtcNow.Subtract(TimeSpan.FromSeconds(10));
+            lastMouseMoveTime = DateTime.UtcNow.Subtract(TimeSpan.FromSeconds(10));
         }
 
         private void UpdateControlsVisibility(object sender, EventArgs e)
         {
-            TimeSpan idleTime = DateTime.UtcNow.Subtract(lastActivityTime);
+            TimeSpan idleTime = DateTime.UtcNow.Subtract(lastMouseMoveTime);
             // Controls hide only after 3 seconds idle and while the pointer is over none of them
             // and the popup menu is closed.
             if (idleTime.TotalMilliseconds >= 3000 &&
-                !playlistGrid.IsMouseOver && !titleBar.IsMouseOver &&
-                !controlBar.IsMouseOver &&
-                !popupMenu.IsOpen && !playlistBorder.IsMouseOver)
+                !playlistGrid.IsMouseOver && !HeaderGrid.IsMouseOver &&
+                !controlsGrid.IsMouseOver &&
+                !PlayerContextMenu.IsOpen && !playlistBorder.IsMouseOver)
             {
                 // The opacity check keeps the hide animation from restarting on every tick once
                 // the bars are already hidden.
-                if (!FastNumber.AboutEquals(titleBar.Opacity, 0d))
+                if (!FastNumber.AboutEquals(HeaderGrid.Opacity, 0d))
                 {
                     Storyboard hideStoryboard = playlistSlideStoryboard.Clone();
 
                     // The cursor is hidden and the playlist collapsed only after the fade
                     // finishes. The handler runs once for each Begin call on the shared clone.
                     hideStoryboard.Completed += HideIdleCursor;
-                    hideStoryboard.Begin(controlBar);
-                    hideStoryboard.Begin(titleBar);
+                    hideStoryboard.Begin(controlsGrid);
+                    hideStoryboard.Begin(HeaderGrid);
                     hideStoryboard.Begin(playlistBorder);
 
                     // Slides the playlist 40 units past the right edge together with the fade.
@@ -370,12 +370,12 @@ namespace Player
                     return;
                 }
             }
-            else if (!FastNumber.AboutEquals(titleBar.Opacity, 1d))
+            else if (!FastNumber.AboutEquals(HeaderGrid.Opacity, 1d))
             {
                 Storyboard showStoryboard = fadeInStoryboard.Clone();
 
-                showStoryboard.Begin(controlBar);
-                showStoryboard.Begin(titleBar);
+                showStoryboard.Begin(controlsGrid);
+                showStoryboard.Begin(HeaderGrid);
                 // The playlist border is only slid back when the playlist grid itself is not
                 // shown.
                 if (playlistGrid.Visibility != Visibility.Visible)

@@ -48,7 +48,7 @@ namespace Player
                 if (headerFields.Any()) mediaPlayer.HeaderFields = headerFields;
                 var referrer = ConfigMng.Instance.Referrer.TrimFast();
                 if (referrer.Any()) mediaPlayer.Referrer = referrer;
-                var userAgent = useCustomUserAgent && customUserAgent.Any() ? customUserAgent : ConfigMng.Instance.PlayerUserAgent.TrimFast();
+                var userAgent = forceUserAgent && this.userAgent.Any() ? this.userAgent : ConfigMng.Instance.PlayerUserAgent.TrimFast();
                 // When neither the custom nor the configured user agent yields a value, a fixed
                 // one is used and written back to the config, so later loads read a non-empty
                 // value.
@@ -195,8 +195,8 @@ namespace Player
                         EpgListItems.Clear();
                     if (!url.IsNullOrEmpty())
                     {
-                        if (!playbackPanel.IsEnabled)
-                            playbackPanel.IsEnabled = true;
+                        if (!controlsPanel.IsEnabled)
+                            controlsPanel.IsEnabled = true;
                         // Volume and picture settings are applied before Load so the new stream
                         // starts with the current slider values.
                         mediaPlayer.Volume = VolumePlayer;
@@ -237,10 +237,10 @@ namespace Player
                         IsBuffering = true;
                         // The logo image is loaded once and the same source is shared by all three
                         // logo views.
-                        if (IsLogoEnabled())
+                        if (GetShowLogo())
                         {
                             channelLogo.Visibility = Visibility.Visible;
-                            channelLogo.Source = await ImageAssets.LoadImageAsync(entry.LogoUrl, customUserAgent, disposableA.Token);
+                            channelLogo.Source = await ImageAssets.LoadImageAsync(entry.LogoUrl, userAgent, disposableA.Token);
                             GuideView.LogoImage.Source = channelLogo.Source;
                             GuideView.LogoImage.Visibility = Visibility.Visible;
                             ChannelGuideView.LogoChannelView.Source = channelLogo.Source;

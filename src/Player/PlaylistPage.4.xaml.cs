@@ -125,7 +125,7 @@ namespace Player
 
                 // Categories load only when VOD applies and disposableB is still live. Otherwise
                 // that source is cancelled and nulled so nothing keeps waiting on it.
-                if (Page.ShouldLoadVod() && Page.disposableB != null && !Page.disposableB.IsCancellationRequested)
+                if (!Page.isDisposed && Page.disposableB != null && !Page.disposableB.IsCancellationRequested)
                 {
                     await Page.LoadCategoriesAsync(UrlTypeEnum.Vod, Page.disposableB.Token);
                 }

@@ -540,7 +540,7 @@ namespace Player
 						// When no retry is possible, the status timer is stopped and the error is
 						// shown first. The code then still falls through to the repeat-mode
 						// handling below.
-						if (!page.CanRetryPlay())
+						if (page.GetRepeatMode() == RepeatMode.None)
 						{
 							page.statusTimer?.Stop();
 							awaiter = DispatcherHelper.RunAsyncOnUI(new Action(Context.ShowPlayerError)).GetAwaiter();
@@ -593,7 +593,7 @@ namespace Player
 					if (num == 1)
 					{
 						awaiter.GetResult();
-						awaiter = DispatcherHelper.RunAsyncOnUI(new Action(Context.ShowLoadingMessage)).GetAwaiter();
+						awaiter = DispatcherHelper.RunAsyncOnUI(new Action(page.ShowLoadingMessage)).GetAwaiter();
 						if (!awaiter.IsCompleted)
 						{
 							State = 2;
@@ -606,7 +606,7 @@ namespace Player
 					if (num == 3)
 					{
 						awaiter.GetResult();
-						awaiter = DispatcherHelper.RunAsyncOnUI(new Action(Context.ShowEmptyMessage)).GetAwaiter();
+						awaiter = DispatcherHelper.RunAsyncOnUI(new Action(page.ShowEmptyMessage)).GetAwaiter();
 						if (!awaiter.IsCompleted)
 						{
 							State = 4;

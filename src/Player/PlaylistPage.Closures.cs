@@ -278,7 +278,7 @@ namespace Player
 			internal async Task LoadLogoAsync(M3UEntry e, CancellationToken s)
 			{
 				M3UEntry entry = e;
-				entry.Logo = await ImageAssets.abg(e.LogoUrl, Page.auw, s);
+				entry.Logo = await ImageAssets.LoadImageAsync(e.LogoUrl, Page.userAgent, s);
 			}
 
 			internal async void StartIconSweep()
@@ -294,7 +294,7 @@ namespace Player
 			internal async Task LoadIconAsync(M3UEntry e, CancellationToken s)
 			{
 				M3UEntry entry = e;
-				entry.Logo = await ImageAssets.abg(e.LogoUrl, Page.auw, s);
+				entry.Logo = await ImageAssets.LoadImageAsync(e.LogoUrl, Page.userAgent, s);
 			}
 
 			internal async void StartPosterSweep()
@@ -310,7 +310,7 @@ namespace Player
 			internal async Task LoadPosterAsync(M3UEntry e, CancellationToken s)
 			{
 				M3UEntry entry = e;
-				entry.Logo = await ImageAssets.abg(e.LogoUrl, Page.auw, s);
+				entry.Logo = await ImageAssets.LoadImageAsync(e.LogoUrl, Page.userAgent, s);
 			}
 		}
 

@@ -116,7 +116,7 @@ namespace Player
         /// <summary>
         /// Initial text, taken from a decoded string constant.
         /// </summary>
-        private string pendingText = StringDecoder.DecodeString(-1409462489);
+        private string currentAspectRatio = StringDecoder.DecodeString(-1409462489);
 
         private int currentPage = 1;
 
@@ -135,14 +135,14 @@ namespace Player
         private readonly bool forceUserAgent;
 
         /// <summary>
-        /// vodLock, favoriteLock and seriesLock each guard one loading flag, so the flags can be
+        /// loadingEntryLock, userInfoLock and snapshotLock each guard one flag, so the flags can be
         /// read and written from worker threads and the UI thread without torn or stale reads.
         /// </summary>
-        private readonly object vodLock = new object();
+        private readonly object loadingEntryLock = new object();
 
-        private readonly object favoriteLock = new object();
+        private readonly object userInfoLock = new object();
 
-        private readonly object seriesLock = new object();
+        private readonly object snapshotLock = new object();
 
         private string playbackUrl;
 
@@ -158,13 +158,13 @@ namespace Player
 
         private bool showLogo;
 
-        private bool liveLoading;
+        private bool playerInitialized;
 
-        private bool vodLoading;
+        private bool loadingEntry;
 
-        private bool seriesLoading;
+        private bool takingSnapshot;
 
-        private bool favoriteLoading;
+        private bool fetchingUserInfo;
 
         private ListCollectionView liveView;
 
@@ -607,59 +607,59 @@ namespace Player
 
         private void SetShowLogo(bool value) => showLogo = value;
 
-        private bool GetLiveLoading() => liveLoading;
+        private bool IsPlayerInitialized() => playerInitialized;
 
-        private void SetLiveLoading(bool value) => liveLoading = value;
+        private void SetPlayerInitialized(bool value) => playerInitialized = value;
 
         /// <summary>
-        /// Locked accessors: each flag is read and written only inside its own lock. The live
-        /// loading flag has no lock.
+        /// Locked accessors: each flag is read and written only inside its own lock. The
+        /// player-initialized flag has no lock.
         /// </summary>
-        private bool GetVodLoading()
+        private bool IsLoadingEntry()
         {
-            lock (vodLock)
+            lock (loadingEntryLock)
             {
-                return vodLoading;
+                return loadingEntry;
             }
         }
 
-        private void SetVodLoading(bool value)
+        private void SetLoadingEntry(bool value)
         {
-            lock (vodLock)
+            lock (loadingEntryLock)
             {
-                vodLoading = value;
+                loadingEntry = value;
             }
         }
 
-        private bool GetSeriesLoading()
+        private bool IsTakingSnapshot()
         {
-            lock (seriesLock)
+            lock (snapshotLock)
             {
-                return seriesLoading;
+                return takingSnapshot;
             }
         }
 
-        private void SetSeriesLoading(bool value)
+        private void SetTakingSnapshot(bool value)
         {
-            lock (seriesLock)
+            lock (snapshotLock)
             {
-                seriesLoading = value;
+                takingSnapshot = value;
             }
         }
 
-        private bool GetFavoriteLoading()
+        private bool IsFetchingUserInfo()
         {
-            lock (favoriteLock)
+            lock (userInfoLock)
             {
-                return favoriteLoading;
+                return fetchingUserInfo;
             }
         }
 
-        private void SetFavoriteLoading(bool value)
+        private void SetFetchingUserInfo(bool value)
         {
-            lock (favoriteLock)
+            lock (userInfoLock)
             {
-                favoriteLoading = value;
+                fetchingUserInfo = value;
             }
         }
 

@@ -188,7 +188,7 @@ namespace Player {
                         e.Handled = true;
                         break;
                     case Key.Escape:
-                        if (stateValue != 2)
+                        if (activeTabIndex != 2)
                         {
                             ToggleFullscreen();
                         }
@@ -301,7 +301,7 @@ namespace Player {
                         e.Handled = true;
                         break;
                     case Key.S:
-                        if (stateValue != 2)
+                        if (activeTabIndex != 2)
                         {
                             ToggleFullscreen();
                         }

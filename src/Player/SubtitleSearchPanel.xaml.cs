@@ -262,7 +262,7 @@ namespace Player
                 {
                     // Items are added in one call on the UI thread and awaited, so the count check
                     // below sees the added entries.
-                    await DispatcherHelper.RunAsyncOnUI(() => SubtitleList.Add(items));
+                    await DispatcherHelper.RunAsyncOnUI(() => SubtitleList.ReplaceRange(items));
 
                     // The count is read again after adding, so the status is empty only when the
                     // list really holds entries.

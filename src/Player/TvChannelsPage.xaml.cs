@@ -527,7 +527,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                         // Only a series request loads series category entries here; any other
                         // request fetches per-entry info for the existing series list instead, two
                         // at a time.
-                        if (isSeriesRequested && owner.Page.CanLoadSeriesInfo() && owner.Page.disposableB != null && !owner.Page.disposableB.IsCancellationRequested)
+                        if (isSeriesRequested && !owner.Page.isDisposed && owner.Page.disposableB != null && !owner.Page.disposableB.IsCancellationRequested)
                         {
                             taskAwaiter = owner.Page.LoadCategoryEntriesAsync(UrlTypeEnum.Series, owner.Page.disposableB.Token).GetAwaiter();
                             if (!taskAwaiter.IsCompleted)
@@ -540,7 +540,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
                             num = 3;
                         }
-                        else if (owner.Page.CanLoadSeriesInfo() && owner.Page.disposableB != null && !owner.Page.disposableB.IsCancellationRequested)
+                        else if (!owner.Page.isDisposed && owner.Page.disposableB != null && !owner.Page.disposableB.IsCancellationRequested)
                         {
                             // ConfigureAwait(false) lets the rest of this method, including
                             // cancelling and clearing the series token, run off the UI thread.
@@ -678,7 +678,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                     awaiter = default(TaskAwaiter);
                     state = -1;
                 }
-                else if (!page.IsPlaybackActive())
+                else if (!page.mediaPlayer.IsMediaLoaded)
                 {
                     page.statusTimer?.Stop();
                     taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(page.ResetTitle)).GetAwaiter();

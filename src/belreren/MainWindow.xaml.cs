@@ -11,6 +11,7 @@ using belreren.Classes;
 using belreren.Config;
 using belreren.Controls.OpenDialog;
 using belreren.Events;
+using belreren.Extensions;
 using belreren.M3U;
 using belreren.M3U.Models;
 using belreren.Pages.Library;

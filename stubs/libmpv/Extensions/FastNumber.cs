@@ -9,9 +9,9 @@ namespace libmpv.Extensions
         /// <summary>Number of pages of perPage items that hold total items.</summary>
         public static int Ceiling(long total, int perPage) => perPage <= 0 ? 0 : (int)((total + perPage - 1) / perPage);
 
-        public static long ParseLong(string value) => long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out long result) ? result : 0L;
+        public static long ParseLong(this string value) => long.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out long result) ? result : 0L;
 
-        public static int ParseInt(string value) => int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int result) ? result : 0;
+        public static int ParseInt(this string value) => int.TryParse(value, NumberStyles.Integer, CultureInfo.InvariantCulture, out int result) ? result : 0;
 
         public static bool AboutEquals(double a, double b) => Math.Abs(a - b) < 1e-6;
     }

@@ -62,7 +62,25 @@ namespace libmpv.Extensions
         public static long CurrentUnixTimestamp() => System.DateTimeOffset.UtcNow.ToUnixTimeSeconds();
 
         /// <summary>A Unix time in seconds as local date and time text.</summary>
-        public static string UnixTimeStampToString(long timestamp) =>
+        public static string UnixTimeStampToString(this long timestamp) =>
             System.DateTimeOffset.FromUnixTimeSeconds(timestamp).LocalDateTime.ToString(System.Globalization.CultureInfo.CurrentCulture);
+
+        /// <summary>True for a whole http or https address with a host, the form a portal or server address takes.</summary>
+        public static bool IsValidPortal(this string value) =>
+            System.Uri.TryCreate(value, System.UriKind.Absolute, out System.Uri uri)
+            && (uri.Scheme == System.Uri.UriSchemeHttp || uri.Scheme == System.Uri.UriSchemeHttps) && uri.Host.Length > 0;
+
+        /// <summary>True for a MAC address written as six pairs of hex digits joined by colons, e.g. 00:1A:79:0B:2C:3D.</summary>
+        public static bool IsValidMac(this string value)
+        {
+            if (value == null || value.Length != 17)
+                return false;
+            for (int i = 0; i < value.Length; i++)
+            {
+                if (i % 3 == 2 ? value[i] != ':' : !System.Uri.IsHexDigit(value[i]))
+                    return false;
+            }
+            return true;
+        }
     }
 }

@@ -11,6 +11,7 @@ using libmpv.VistaDialog;
 using belreren.Classes;
 using belreren.Controls.MessageBox;
 using belreren.Helpers;
+using belreren.Settings;
 
 namespace belreren.Controls.OpenDialog
 {

@@ -11,6 +11,7 @@ using System.Windows.Threading;
 using belreren.Helpers;
 using System.Threading.Tasks;
 using belreren.Classes;
+using belreren.Settings;
 using Window = System.Windows.Window;
 using belreren.Controls.MessageBox;
 using libmpv.Extensions;
@@ -89,27 +90,17 @@ namespace belreren.Controls.OpenDialog
         {
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                MainWindow.EventBlockUI();
-                new Addm3UAccountDialog(account, isEdit).ShowAs<Window>(new Options
-                {
-                    ShowTitleBar = false,
-                    ShowActivated = true,
-                    Style = MainWindow.Instance.FindResource("AppWindow") as Style,
-                    StartupLocation = WindowStartupLocation.CenterOwner,
-                    Height = 600, Width = 600,
-                    ShowInTaskbar = false, ResizeMode = ResizeMode.NoResize
-                });
+                MainWindow.Instance.OpenDialog(new Addm3UAccountDialog(account, isEdit));
             });
 
             // Show returns only once a button handler has set the static _result; polling every
             // 100 ms off the UI thread keeps the dispatcher free so those handlers can run.
-            // Closing the window any other way leaves _result null and this wait never ends.
             await Task.Run(async () =>
             {
                 while (_result == null) await Task.Delay(100);
             });
 
-            DispatcherHelper.CheckBeginInvokeOnUI(MainWindow.EventUnBlockUI);
+            DispatcherHelper.CheckBeginInvokeOnUI(MainWindow.Instance.CloseDialog);
 
             // _result is static and shared by every instance, so it is cleared before returning;
             // otherwise the next Show would see the old result at once and return without waiting.
