@@ -9,6 +9,7 @@ using System.Windows.Media.Animation;
 using libmpv.Extensions;
 using libmpv.Player;
 using belreren.Helpers;
+using belreren.M3U.Lib;
 using belreren.M3U.Models;
 using belreren.M3U.Xtream.Entities;
 using static belreren.MainWindow;
@@ -48,7 +49,7 @@ namespace Player
                     return;
                 case 7:
                     VideoView = (libmpv.Host.VideoView)s;
-                    ((System.Windows.FrameworkElement)VideoView).Loaded += new System.Windows.RoutedEventHandler(OnVideoHostLoaded);
+                    ((System.Windows.FrameworkElement)VideoView).Loaded += new System.Windows.RoutedEventHandler(PlaylistPage_Loaded);
                     ((System.Windows.UIElement)VideoView).PreviewKeyDown += new System.Windows.Input.KeyEventHandler(OnPreviewKeyDownAsync);
                     return;
                 case 8:
@@ -195,7 +196,7 @@ namespace Player
                     return;
                 case 53:
                     FavoriteToggleButton = (System.Windows.Controls.Button)s;
-                    FavoriteToggleButton.Click += new System.Windows.RoutedEventHandler(RunDelayedActionAsync);
+                    FavoriteToggleButton.Click += (sender, e) => AddCurrentToFavorites();
                     return;
                 case 54:
                     FavoriteIconPath = (System.Windows.Shapes.Path)s;
@@ -205,7 +206,7 @@ namespace Player
                     return;
                 case 56:
                     LiveHeaderButton = (System.Windows.Controls.Button)s;
-                    LiveHeaderButton.Click += new System.Windows.RoutedEventHandler(OnTabButtonClick);
+                    LiveHeaderButton.Click += new System.Windows.RoutedEventHandler(OnClearSearchClick);
                     return;
                 case 57:
                     liveList = (System.Windows.Controls.DataGrid)s;
@@ -214,7 +215,7 @@ namespace Player
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnOpenFileClick);
                     return;
                 case 59:
-                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnOpenStreamAsync);
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnPasteUrlClick);
                     return;
                 case 60:
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnRemoveLiveClick);
@@ -227,7 +228,7 @@ namespace Player
                     return;
                 case 63:
                     VodHeaderButton = (System.Windows.Controls.Button)s;
-                    VodHeaderButton.Click += new System.Windows.RoutedEventHandler(OnTabButtonClick);
+                    VodHeaderButton.Click += new System.Windows.RoutedEventHandler(OnClearSearchClick);
                     return;
                 case 64:
                     vodList = (System.Windows.Controls.DataGrid)s;
@@ -243,7 +244,7 @@ namespace Player
                     return;
                 case 68:
                     SeriesHeaderButton = (System.Windows.Controls.Button)s;
-                    SeriesHeaderButton.Click += new System.Windows.RoutedEventHandler(OnTabButtonClick);
+                    SeriesHeaderButton.Click += new System.Windows.RoutedEventHandler(OnClearSearchClick);
                     return;
                 case 69:
                     seriesList = (System.Windows.Controls.DataGrid)s;

@@ -12,12 +12,14 @@ namespace Player
     using System.Windows.Media;
     using System.Windows.Media.Animation;
     using libmpv.Extensions;
+    using libmpv.Host;
     using libmpv.Host.Types;
     using libmpv.Player;
     using libmpv.VistaDialog;
     using belreren;
     using belreren.Helpers;
     using belreren.M3U;
+    using belreren.M3U.Lib;
     using belreren.M3U.Models;
     using belreren.Pages.Other;
     using belreren.Scheduling;
@@ -397,7 +399,7 @@ namespace Player
                     pleaseWait.CancelClick += async (e2, s2) =>
                     {
                         loadCancellation?.Cancel();
-                        disposableB?.Stop();
+                        disposableB?.Cancel();
                         await Task.Delay(400).ConfigureAwait(true);
                         mediaPlayer.Command(StringDecoder.DecodeString(-1409455444));
                     };
@@ -490,7 +492,7 @@ namespace Player
                         wait2.CancelClick += async (e2, s2) =>
                         {
                             loadCancellation?.Cancel();
-                            disposableB?.Stop();
+                            disposableB?.Cancel();
                             await Task.Delay(400).ConfigureAwait(true);
                             mediaPlayer.Command(StringDecoder.DecodeString(-1409455444));
                         };
@@ -744,7 +746,7 @@ namespace Player
             }
             mediaPlayer.Stop();
             scheduleText.Visibility = Visibility.Collapsed;
-            ResetControls();
+            ClearTrackMenus();
             ToggleIsPlaying = false;
             progressBar.Value = 0.0;
             progressBar.Maximum = 100.0;

@@ -120,7 +120,7 @@ namespace Player
                     Context.Page.liveEntries.ReplaceRange(Playlist.Entry, Context.Page.loadCancellation.Token);
                 }
                 Context.WaitView.IsArcsActive = false;
-                Context.Page.RefreshView();
+                Context.Page.RefreshUi();
                 // Opens the playlist panel only when it is hidden, so a panel the user already has
                 // open is not toggled shut.
                 if (Context.Page.playlistGrid.Visibility != System.Windows.Visibility.Visible)
@@ -209,7 +209,7 @@ namespace Player
             internal void HideWaitAndRefresh()
             {
                 WaitPage.IsArcsActive = false;
-                Page.RefreshView();
+                Page.RefreshUi();
             }
 
             internal async System.Threading.Tasks.Task LoadPlaylistAsync()
@@ -238,7 +238,7 @@ namespace Player
             internal void CompleteLoading()
             {
                 WaitPage.IsArcsActive = false;
-                Page.RefreshView();
+                Page.RefreshUi();
             }
 
             internal void AddEntry()

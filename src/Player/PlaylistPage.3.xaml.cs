@@ -209,7 +209,7 @@ namespace Player
             Storyboard storyboard = FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409462523));
             // A clone is started because resource storyboards can be shared and frozen.
             if (storyboard != null)
-                storyboard.Clone().Begin(loadingOverlay);
+                storyboard.Clone().Begin(BufferingGrid);
 
             await PortalClient.GetInstance().EnsureTokenAsync(default(CancellationToken));
 
@@ -226,8 +226,8 @@ namespace Player
                 var menuItem = new MenuItem { Header = item.Key };
                 if (selectedValue == item.Value)
                     menuItem.IsChecked = true;
-                menuItem.Click += OnTrackMenuItemClick;
-                trackMenu.Items.Add(menuItem);
+                menuItem.Click += OnVideoTrackClick;
+                videoTrackMenu.Items.Add(menuItem);
             }
         }
 
@@ -259,16 +259,16 @@ namespace Player
             // Requires loadCancellation to be set; it is null once a load has finished.
             liveEntries.ReplaceRange(entries, loadCancellation.Token);
             VodTab.IsEnabled = false;
-            liveLoadingIndicator.Visibility = Visibility.Collapsed;
+            BufferingIndicator.Visibility = Visibility.Collapsed;
         }
 
         private void RefreshList()
         {
-            // The copy is taken so that later edits to vodEntries do not change vodEntriesCopy.
-            vodEntriesCopy = vodEntries.Count > 0
+            // The copy is taken so that later edits to vodEntries do not change vodEntries2.
+            vodEntries2 = vodEntries.Count > 0
                 ? new List<M3UEntry>(vodEntries)
                 : new List<M3UEntry>();
-            vodHeader.IsEnabled = true;
+            VodTab.IsEnabled = true;
         }
 
         private void UpdateClock(object sender, EventArgs e)
@@ -372,7 +372,7 @@ namespace Player
             }
             else if (!FastNumber.AboutEquals(HeaderGrid.Opacity, 1d))
             {
-                Storyboard showStoryboard = fadeInStoryboard.Clone();
+                Storyboard showStoryboard = hideStoryboard.Clone();
 
                 showStoryboard.Begin(controlsGrid);
                 showStoryboard.Begin(HeaderGrid);

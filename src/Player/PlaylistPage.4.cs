@@ -143,12 +143,12 @@ namespace Player
                                 playEntry = await PortalClient.GetInstance().BuildPlayEntryAsync(UrlTypeEnum.Live, entry.Url, "Live TV", entry.Id, disposableA.Token);
                                 // Live is the only branch with a fallback: if the second request
                                 // also fails, the entry's own link is normalised and used.
-                                url = playEntry != null ? playEntry.Link : NormalizeUrl(entry.Url);
+                                url = playEntry != null ? playEntry.Link : TrimLeadingToken(entry.Url);
                             }
                         }
                         else
                         {
-                            url = NormalizeUrl(entry.Url);
+                            url = TrimLeadingToken(entry.Url);
                             // Direct live links still ask the portal for the guide. A PlayEntry is
                             // made only when the guide has items, so an empty guide leaves
                             // playEntry null.
@@ -187,7 +187,7 @@ namespace Player
                                 url = playEntry.Link;
                         }
                     }
-                    else url = NormalizeUrl(entry.Url);
+                    else url = TrimLeadingToken(entry.Url);
                     // The guide state is cleared before the new link is checked, so an entry that
                     // does not resolve shows no leftover guide.
                     currentEpgItem = null;
@@ -333,8 +333,8 @@ namespace Player
             /// </summary>
             internal void SnapshotEntries()
             {
-                Page.entriesSnapshot = Page.seriesEntries.Count > 0 ? new System.Collections.Generic.List<M3UEntry>(Page.seriesEntries) : new System.Collections.Generic.List<M3UEntry>();
-                Page.seriesPanel.IsEnabled = true;
+                Page.seriesEntries2 = Page.seriesEntries.Count > 0 ? new System.Collections.Generic.List<M3UEntry>(Page.seriesEntries) : new System.Collections.Generic.List<M3UEntry>();
+                Page.SeriesTab.IsEnabled = true;
             }
         }
     }

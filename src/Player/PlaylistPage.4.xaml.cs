@@ -71,7 +71,7 @@ namespace Player
             {
                 // The flag is set before the tokens are cancelled, so code that sees a cancelled
                 // token can also see that the user caused it.
-                Page.cancelState = 1;
+                Page.loadStatus = 1;
                 if (Page.loadCancellation != null && !Page.loadCancellation.IsCancellationRequested)
                 {
                     Page.loadCancellation.Cancel();
@@ -140,6 +140,18 @@ namespace Player
             }
         }
 
+        /// <summary>
+        /// Adds the video tracks to their menu through the page's AddMenuItem, checking the one
+        /// that is playing.
+        /// </summary>
+        private sealed class MenuItemFactory
+        {
+            public string SelectedValue;
+            public PlaylistPage Page;
+
+            internal void AddMenuItem(KeyValuePair<string, string> item) => Page.AddMenuItem(item, SelectedValue);
+        }
+
         private sealed class MenuItemBuilder
         {
             public string SelectedValue;
@@ -156,8 +168,8 @@ namespace Player
                     {
                         menuItem.IsChecked = true;
                     }
-                    menuItem.Click += new RoutedEventHandler(Page.OnTrackMenuItemClick);
-                    Page.tracksMenu.Items.Add(menuItem);
+                    menuItem.Click += new RoutedEventHandler(Page.OnSubtitleTrackClick);
+                    Page.subtitleTrackMenu.Items.Add(menuItem);
                 }
             }
         }
@@ -183,7 +195,7 @@ namespace Player
                 // StartLoadAsync nulls that field.
                 Context.Page.liveEntries.ReplaceRange(Entries, Context.Page.loadCancellation.Token);
                 Context.Page.VodTab.IsEnabled = false;
-                Context.Page.liveTabPanel.Visibility = Visibility.Collapsed;
+                Context.Page.BufferingIndicator.Visibility = Visibility.Collapsed;
             }
         }
     }

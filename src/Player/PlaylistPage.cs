@@ -231,6 +231,18 @@ namespace Player
 
         private bool isInitialized;
 
+        /// <summary>
+        /// Set to 1 when a load finds no host to load from, and when a load is cancelled.
+        /// </summary>
+        private int pendingAction;
+
+        private int loadStatus;
+
+        /// <summary>
+        /// Released each time the page closes.
+        /// </summary>
+        private static readonly SemaphoreSlim AppShutdown = new SemaphoreSlim(0);
+
         #endregion Fields
 
         #region Controls
@@ -528,7 +540,7 @@ namespace Player
 
             activeTabIndex = 2;
 
-            clearSearchCommand = new RelayCommand(SearchBoxClear);
+            clearSearchCommand = new RelayCommand(ClearFilter);
 
             videoTrackMenu.IsEnabled = false;
             audioTrackMenu.IsEnabled = false;
@@ -1041,6 +1053,8 @@ namespace Player
         /// when the resource is not of type T.
         /// </summary>
         private T FindTypedResource<T>(string resourceKey) => (T)FindResource(resourceKey);
+
+        private static T ConvertFromString<T>(string value) => (T)TypeDescriptor.GetConverter(typeof(T)).ConvertFromInvariantString(value);
 
         #endregion Methods
 

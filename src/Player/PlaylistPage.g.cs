@@ -33,7 +33,7 @@ namespace Player {
             }
             favoriteEntries.Add(favorite.Target);
             FavoriteSourceCollectionView.Refresh();
-            var fileName = StringExtensions.GetSafeFileName(GetPlaylistName(), '_');
+            var fileName = StringExtensions.GetSafeFileName(GetPlaybackUrl(), '_');
             if (StringExtensions.IsNullOrEmpty(fileName))
             {
                 return;
@@ -78,14 +78,14 @@ namespace Player {
                 switch (e.Key)
                 {
                     case Key.A:
-                        if (aspectRatioButton.IsEnabled)
+                        if (aspectRatioMenu.IsEnabled)
                         {
                             OnCycleAspectRatioClick(null, new RoutedEventArgs());
                         }
                         e.Handled = true;
                         break;
                     case Key.C:
-                        if (copyUrlButton.IsEnabled)
+                        if (OpenMenuItem.IsEnabled)
                         {
                             OnCopyUrlClick(null, new RoutedEventArgs());
                         }
@@ -116,7 +116,7 @@ namespace Player {
                         e.Handled = true;
                         break;
                     case Key.F:
-                        OnOpenStreamAsync(null, new RoutedEventArgs());
+                        OnPasteUrlClick(null, new RoutedEventArgs());
                         e.Handled = true;
                         break;
                     case Key.R:
@@ -195,7 +195,7 @@ namespace Player {
                         e.Handled = true;
                         break;
                     case Key.Back:
-                        OnBackClick(sender, new RoutedEventArgs());
+                        OnStopClick(sender, new RoutedEventArgs());
                         e.Handled = true;
                         break;
                     case Key.A:
@@ -238,7 +238,7 @@ namespace Player {
                             }
                             if (userInfo == null && GetUserInfo() != null && StringExtensions.Any(GetUserInfo().exp_date))
                             {
-                                NotificationMessage = infoPanel.Visibility != Visibility.Visible
+                                NotificationMessage = notifications.Visibility != Visibility.Visible
                                     ? string.Concat(new string[]
                                     {
                                         StringDecoder.DecodeString(-1409462957), GetUserInfo().status,

@@ -10,6 +10,7 @@
  * BufferingGrid with the last child on top.
  */
 using libmpv.Extensions;
+using libmpv.Host;
 using libmpv.Host.Types;
 using libmpv.Player;
 using libmpv.Player.AudioDevice;
@@ -447,16 +448,9 @@ namespace Player
 
         private void OpenLiveChannel(string source, string keyword)
         {
-            // Starts the async state machine for opening a live item by source and keyword. State
-            // -1 means not yet started. This is fire-and-forget async void, so the caller
+            // Opens a live item by source and keyword. OpenPlaylist is async void, so the caller
             // continues before it finishes.
-            PlaylistOpenStateMachine stateMachine = default(PlaylistOpenStateMachine);
-            stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-            stateMachine.Page = this;
-            stateMachine.Source = source;
-            stateMachine.Keyword = keyword;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start(ref stateMachine);
+            OpenPlaylist(source, keyword);
         }
 
         private void OpenVodItem(string caption, string message, int index)
@@ -475,17 +469,9 @@ namespace Player
 
         private void OpenSeriesItem(string password, string username, string server, int mode)
         {
-            // Arguments are stored under the state machine's field names in the order given.
-            // Callers pass an entry's Id and Title values into these slots.
-            ReloadPlaylistMachine stateMachine = default(ReloadPlaylistMachine);
-            stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-            stateMachine.Page = this;
-            stateMachine.Password = password;
-            stateMachine.Username = username;
-            stateMachine.Server = server;
-            stateMachine.Mode = mode;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start(ref stateMachine);
+            // Callers pass an entry's Id and Title values into these slots; ReloadPlaylist takes
+            // them as host, username and password.
+            ReloadPlaylist(mode, server, username, password);
         }
 
         private Task LoadPlaylistAsync(UrlTypeEnum urlType, CancellationToken token)
@@ -583,12 +569,14 @@ namespace Player
 
         private void RefreshUi()
         {
-            // Async-void start of a UI refresh. Callers return immediately.
-            RunOnUiStateMachine stateMachine = default(RunOnUiStateMachine);
-            stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-            stateMachine.Page = this;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start(ref stateMachine);
+            // The list views are refreshed on the UI thread. Callers return immediately.
+            DispatcherHelper.CheckBeginInvokeOnUI(() =>
+            {
+                LiveSourceCollectionView?.Refresh();
+                VodSourceCollectionView?.Refresh();
+                SeriesSourceCollectionView?.Refresh();
+                FavoriteSourceCollectionView?.Refresh();
+            });
         }
 
         private void OnPlaybackStopped(object sender, EventArgs e)
@@ -707,14 +695,8 @@ namespace Player
 
         private void PlayEntry(M3UEntry entry)
         {
-            // Every path that plays an entry with a URL ends here. The entry is carried into an
-            // async-void state machine.
-            PlayChannelStateMachine stateMachine = default(PlayChannelStateMachine);
-            stateMachine.Builder = AsyncVoidMethodBuilder.Create();
-            stateMachine.Page = this;
-            stateMachine.Entry = entry;
-            stateMachine.State = -1;
-            stateMachine.Builder.Start(ref stateMachine);
+            // Every path that plays an entry with a URL ends here; PlayChannel is async void.
+            PlayChannel(entry);
         }
 
         private void OnFavoriteDoubleClick(object sender, MouseButtonEventArgs e)
@@ -820,7 +802,7 @@ namespace Player
                             this.OpenSeriesItem(M3UEntry.Id, M3UEntry.Id, M3UEntry.Title, this.currentPage);
                             this.currentPage++;
                         }
-                        else if (this.GetPortalType() == PortalType.Mag)
+                        else if (this.GetPortalType() == PortalType.Mac)
                         {
                             // Mag portals open the entry with its StreamType while currentPage is
                             // below 4, or whenever it has no URL. For example currentPage 4 with a
@@ -966,7 +948,7 @@ namespace Player
                         this.currentPage++;
                         return;
                     }
-                    if (this.GetPortalType() == PortalType.Mag)
+                    if (this.GetPortalType() == PortalType.Mac)
                     {
                         if (M3UEntry.Url.IsNullOrEmpty() || this.currentPage < 4)
                         {

@@ -58,5 +58,20 @@ namespace libmpv.Extensions
             var options = new ParallelOptions { MaxDegreeOfParallelism = maxDegree, CancellationToken = cancellationToken };
             return Parallel.ForEachAsync(source.ToList(), options, (item, token) => new ValueTask(func(item, token)));
         }
+
+        public static bool AnyEnumerable<T>(this IEnumerable<T> source, Func<T, bool> predicate) => source != null && source.Any(predicate);
+
+        /// <summary>The position of the first item that matches, or -1.</summary>
+        public static int IndexOfEnumerable<T>(IEnumerable source, Func<T, bool> predicate)
+        {
+            int index = 0;
+            foreach (T item in source?.Cast<T>() ?? Enumerable.Empty<T>())
+            {
+                if (predicate(item))
+                    return index;
+                index++;
+            }
+            return -1;
+        }
     }
 }
