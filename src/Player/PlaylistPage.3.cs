@@ -4,6 +4,12 @@ namespace Player
     {
         private sealed partial class CategoryLoader
         {
+            public PlaylistPage Page;
+            public System.Collections.IList Items;
+            public double Scale;
+            public System.Windows.Media.ImageSource Logo;
+            public System.Windows.Visibility LogoVisibility;
+
             internal async System.Threading.Tasks.Task StartLoad()
             {
                 if (Page.GetPortalType() == belreren.M3U.Models.PortalType.UserPass)
@@ -18,7 +24,7 @@ namespace Player
                 }
                 // Send priority refreshes the list at once, ahead of queued UI work, after every
                 // category entry has been added.
-                belreren.Helpers.DispatcherHelper.InvokeOnUI(new System.Action(RefreshList), System.Windows.Threading.DispatcherPriority.Send);
+                belreren.Helpers.DispatcherHelper.InvokeOnUI(new System.Action(Page.RefreshList), System.Windows.Threading.DispatcherPriority.Send);
             }
 
             internal async System.Threading.Tasks.Task StartXtreamCategoryLoad(belreren.M3U.Xtream.Entities.XtreamCategory category, int index)
@@ -327,7 +333,7 @@ namespace Player
                 context.Visibility = (!Page.GetShowLogo() ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible);
                 // Channels are added one at a time to keep their indexes in order.
                 await libmpv.Extensions.AsyncEnumerableExtensions.ForEachAsync<belreren.M3U.Xtream.Entities.MagChannel>(Channels, new System.Func<belreren.M3U.Xtream.Entities.MagChannel, int, System.Threading.Tasks.Task>(context.AddChannelItemAsync), 1, default(System.Threading.CancellationToken));
-                belreren.Helpers.DispatcherHelper.InvokeOnUI(OnChannelsLoaded);
+                belreren.Helpers.DispatcherHelper.InvokeOnUI(Page.RefreshUi);
                 // Logos are fetched only when shown; otherwise the method ends after the channel
                 // list is done.
                 if (!Page.GetShowLogo())
@@ -338,7 +344,7 @@ namespace Player
                 {
                     // Background priority lets logo loading give way to input and rendering; any
                     // failure there is swallowed so missing logos never break the list.
-                    await belreren.Helpers.DispatcherHelper.RunAsyncOnUI(LoadChannelLogos, System.Windows.Threading.DispatcherPriority.Background);
+                    await belreren.Helpers.DispatcherHelper.RunAsyncOnUI(LoadFavoriteLogos, System.Windows.Threading.DispatcherPriority.Background);
                 }
                 catch
                 {

@@ -317,6 +317,25 @@ namespace Player
             public int Index;
             public MagChannel Channel;
             public ChannelLoadContext Scope;
+
+            /// <summary>
+            /// Adds the channel to the favourites with the batch's logo size and visibility.
+            /// </summary>
+            internal void AddEntry()
+            {
+                Scope.Source.Page.favoriteEntries.Add(new M3UEntry
+                {
+                    Index = Index,
+                    Title = Channel.name,
+                    Url = Channel.cmd,
+                    LogoUrl = Channel.logo,
+                    LogoSize = Scope.Opacity,
+                    LogoVisible = Scope.Visibility,
+                    Id = Channel.id,
+                    UseHttpTmpLink = Channel.use_http_tmp_link,
+                    UrlType = UrlTypeEnum.Live
+                });
+            }
         }
 
         private sealed partial class CategoryLoader2
@@ -326,6 +345,51 @@ namespace Player
             public double Offset;
             public ImageSource Logo;
             public Visibility Visibility;
+
+            internal partial struct CategoryLoadState
+            {
+                public int State;
+                public System.Runtime.CompilerServices.AsyncTaskMethodBuilder Builder;
+                public CategoryLoader2 Owner;
+                private System.Runtime.CompilerServices.TaskAwaiter awaiter;
+            }
+
+            [System.Runtime.CompilerServices.AsyncStateMachine(typeof(CategoryLoadState))]
+            internal Task LoadAsync()
+            {
+                CategoryLoadState stateMachine = default(CategoryLoadState);
+                stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
+                stateMachine.Owner = this;
+                stateMachine.State = -1;
+                stateMachine.Builder.Start(ref stateMachine);
+                return stateMachine.Builder.Task;
+            }
+
+            [System.Runtime.CompilerServices.AsyncStateMachine(typeof(XtreamCategoryDispatchState))]
+            internal Task LoadAsync(XtreamCategory category, int index)
+            {
+                XtreamCategoryDispatchState stateMachine = default(XtreamCategoryDispatchState);
+                stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
+                stateMachine.Owner = this;
+                stateMachine.Category = category;
+                stateMachine.CategoryIndex = index;
+                stateMachine.State = -1;
+                stateMachine.Builder.Start(ref stateMachine);
+                return stateMachine.Builder.Task;
+            }
+
+            [System.Runtime.CompilerServices.AsyncStateMachine(typeof(MagCategoryDispatchState))]
+            internal Task LoadAsync(MagCategory category, int index)
+            {
+                MagCategoryDispatchState stateMachine = default(MagCategoryDispatchState);
+                stateMachine.Builder = System.Runtime.CompilerServices.AsyncTaskMethodBuilder.Create();
+                stateMachine.Owner = this;
+                stateMachine.Category = category;
+                stateMachine.CategoryIndex = index;
+                stateMachine.State = -1;
+                stateMachine.Builder.Start(ref stateMachine);
+                return stateMachine.Builder.Task;
+            }
 
             /// <summary>
             /// Copies the series entries into the snapshot list, which is an empty list when there

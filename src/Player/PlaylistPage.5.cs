@@ -193,6 +193,19 @@ namespace Player
 
 			public CategoryRefresher Source;
 
+			[AsyncStateMachine(typeof(ChannelItemStateMachine))]
+			internal Task AddChannelItemAsync(MagChannel channel, int index)
+			{
+				ChannelItemStateMachine stateMachine = default(ChannelItemStateMachine);
+				stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+				stateMachine.Owner = this;
+				stateMachine.Channel = channel;
+				stateMachine.Index = index;
+				stateMachine.State = -1;
+				stateMachine.Builder.Start(ref stateMachine);
+				return stateMachine.Builder.Task;
+			}
+
 			[StructLayout(LayoutKind.Auto)]
 			internal struct ChannelItemStateMachine : IAsyncStateMachine
 			{
@@ -752,6 +765,53 @@ namespace Player
 
 			public Visibility Visibility;
 
+			[AsyncStateMachine(typeof(CategoryLoopStateMachine))]
+			internal Task LoadAsync()
+			{
+				CategoryLoopStateMachine stateMachine = default(CategoryLoopStateMachine);
+				stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+				stateMachine.Owner = this;
+				stateMachine.State = -1;
+				stateMachine.Builder.Start(ref stateMachine);
+				return stateMachine.Builder.Task;
+			}
+
+			[AsyncStateMachine(typeof(XtreamChannelItemStateMachine))]
+			internal Task AddCategoryEntryAsync(XtreamCategory category, int index)
+			{
+				XtreamChannelItemStateMachine stateMachine = default(XtreamChannelItemStateMachine);
+				stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+				stateMachine.Owner = this;
+				stateMachine.Category = category;
+				stateMachine.Index = index;
+				stateMachine.State = -1;
+				stateMachine.Builder.Start(ref stateMachine);
+				return stateMachine.Builder.Task;
+			}
+
+			[AsyncStateMachine(typeof(GenreItemStateMachine))]
+			internal Task AddCategoryEntryAsync(MagGenre genre, int index)
+			{
+				GenreItemStateMachine stateMachine = default(GenreItemStateMachine);
+				stateMachine.Builder = AsyncTaskMethodBuilder.Create();
+				stateMachine.Owner = this;
+				stateMachine.Genre = genre;
+				stateMachine.Index = index;
+				stateMachine.State = -1;
+				stateMachine.Builder.Start(ref stateMachine);
+				return stateMachine.Builder.Task;
+			}
+
+			/// <summary>
+			/// Copies the live entries into their snapshot list, which is an empty list when there
+			/// are none and never null, and re-enables the live tab.
+			/// </summary>
+			internal void CompleteCategoryLoad()
+			{
+				Page.liveEntries2 = Page.liveEntries.Count > 0 ? new List<M3UEntry>(Page.liveEntries) : new List<M3UEntry>();
+				Page.LiveTab.IsEnabled = true;
+			}
+
 			[StructLayout(LayoutKind.Auto)]
 			internal struct CategoryLoopStateMachine : IAsyncStateMachine
 			{
@@ -940,6 +1000,20 @@ namespace Player
 				{
 					Builder.SetStateMachine(stateMachine);
 				}
+			}
+		}
+
+		private sealed class GenreChannelContext
+		{
+			public int Index;
+
+			public MagGenre Genre;
+
+			public CategoryHost Host;
+
+			internal void AddEntry()
+			{
+				Host.Page.AddEntry(Index, Genre, Host.Opacity, Host.Image, Host.Visibility);
 			}
 		}
 

@@ -186,6 +186,26 @@ namespace Player
 			public XtreamCategory Category;
 
 			public CategoryHost Context;
+
+			internal void AddEntry()
+			{
+				Context.Page.liveEntries.Add(new M3UEntry
+				{
+					Index = Index,
+					Title = Category.category_name,
+					Url = null,
+					LogoUrl = null,
+					LogoSize = Context.Opacity,
+					Logo = Context.Image,
+					LogoVisible = Context.Visibility,
+					Id = Category.category_id.ToString(),
+					Series = null,
+					StreamType = null,
+					Description = null,
+					UseHttpTmpLink = 0,
+					UrlType = UrlTypeEnum.Live
+				});
+			}
 		}
 
 		private sealed class MagEntryBuilder

@@ -1000,7 +1000,7 @@ namespace Player
             if (favoriteEntries == null) FavoriteSourceCollectionView = new ListCollectionView(favoriteEntries = new ManualObservableCollection<M3UEntry>());
             else favoriteEntries.Clear();
 
-            Task.Run(() => refresher.LoadAsync());
+            Task.Run(() => refresher.LoadChannelsAsync());
         }
 
         public void LoadLiveChannels(IList channels)
