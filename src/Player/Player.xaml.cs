@@ -594,6 +594,15 @@ namespace Player
             NotificationMessage = StringDecoder.DecodeString(-1409463513);
         }
 
+        /// <summary>
+        /// The live entry after the current one, or null at the end of the list.
+        /// </summary>
+        private M3UEntry GetNextEntry()
+        {
+            int next = LiveSourceCollectionView.CurrentPosition + 1;
+            return next < liveList.Items.Count ? liveList.Items.GetItemAt(next) as M3UEntry : null;
+        }
+
         private void DisableAndPlayOnce()
         {
             controlsPanel2.IsEnabled = false;

@@ -251,7 +251,7 @@ namespace Player
 
         private void OnReloadClick(object e, RoutedEventArgs s)
         {
-            this.ReloadPlaylist();
+            this.RefreshPortalToken();
         }
 
         private void OnSwitchStateClick(object e, RoutedEventArgs s)

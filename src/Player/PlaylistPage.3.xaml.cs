@@ -150,7 +150,7 @@ namespace Player
                 {
                     if (GetPortalType() == PortalType.UserPass)
                         playlist = await XtreamPortalClient.GetInstance()
-                            .GetEpgListingsAsync(null, loadCancellation.Token);
+                            .LoadChannelPlaylistAsync(null, loadCancellation.Token);
                     else
                         playlist = await PortalClient.GetInstance()
                             .LoadChannelPlaylistAsync(source, loadCancellation.Token);
@@ -159,7 +159,7 @@ namespace Player
                 {
                     if (GetPortalType() == PortalType.UserPass)
                         playlist = await XtreamPortalClient.GetInstance()
-                            .GetEpgListingsAsync(source, loadCancellation.Token);
+                            .LoadSeriesAsync(source, loadCancellation.Token);
                     else
                         playlist = await PortalClient.GetInstance()
                             .LoadSeriesPlaylistAsync(source, loadCancellation.Token);
@@ -182,7 +182,7 @@ namespace Player
                 // is cancelled and cleared so the next call starts fresh.
                 if (!isDisposed && disposableB != null && !disposableB.IsCancellationRequested)
                 {
-                    await LoadEntriesAsync(UrlTypeEnum.Live, disposableB.Token);
+                    await LoadPlaylistAsync(UrlTypeEnum.Live, disposableB.Token);
                 }
                 else
                 {
@@ -400,7 +400,7 @@ namespace Player
 
         private void OnFilesDropped(object sender, MouseDragDropEventArgs e)
         {
-            OpenFiles(e.Files);
+            AddDroppedFiles(e.Files);
         }
     }
 }

@@ -56,7 +56,7 @@ namespace Player
 
             internal void OnElementClicked(object sender, EventArgs e)
             {
-                Page.HandleElementClick(Element);
+                Page.RemovePage(Element);
             }
         }
 
@@ -127,7 +127,7 @@ namespace Player
                 // that source is cancelled and nulled so nothing keeps waiting on it.
                 if (!Page.isDisposed && Page.disposableB != null && !Page.disposableB.IsCancellationRequested)
                 {
-                    await Page.LoadCategoriesAsync(UrlTypeEnum.Vod, Page.disposableB.Token);
+                    await Page.LoadPlaylistAsync(UrlTypeEnum.Vod, Page.disposableB.Token);
                 }
                 else if (Page.disposableB != null)
                 {

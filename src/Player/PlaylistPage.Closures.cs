@@ -5,6 +5,7 @@ using belreren.M3U.Models;
 using belreren.M3U.Xtream.Entities;
 using belreren.Pages.Other;
 using System;
+using System.Collections.Generic;
 using System.ComponentModel;
 using System.Runtime.CompilerServices;
 using System.Runtime.InteropServices;
@@ -25,7 +26,7 @@ namespace Player
 				// The load token lets a cancelled load stop the replacement partway through.
 				Owner.Page.Page.liveEntries.ReplaceRange(Entries, Owner.Page.Page.loadCancellation.Token);
 				Owner.Page.Page.VodTab.IsEnabled = false;
-				Owner.Page.Page.axl.Visibility = Visibility.Collapsed;
+				Owner.Page.Page.BufferingIndicator.Visibility = Visibility.Collapsed;
 			}
 		}
 
@@ -40,7 +41,7 @@ namespace Player
 				// Short yield before touching the page's collections, so this work does not run
 				// inline with the caller.
 				await Task.Delay(5);
-				// An empty or missing result keeps the current series list and only sets aus to 1.
+				// An empty or missing result keeps the current series list and only sets loadStatus to 1.
 				if (Data?.Entry != null && Data.Entry.Count > 0)
 				{
 					// Cleared before ReplaceRange so no entries from an earlier series load
@@ -50,7 +51,7 @@ namespace Player
 				}
 				else
 				{
-					Owner.Page.aus = 1;
+					Owner.Page.loadStatus = 1;
 				}
 				// The wait dialog stops in both branches, so an empty result still ends the busy
 				// state.
@@ -155,11 +156,11 @@ namespace Player
 						Awaiter = default(TaskAwaiter);
 						State = -1;
 					}
-					// Rethrows any failure from the UI load, so the status timer and cfv run only
+					// Rethrows any failure from the UI load, so the status timer and RebuildTrackMenus run only
 					// after a successful load.
 					awaiter.GetResult();
 					page.statusTimer?.Start();
-					page.cfv();
+					page.RebuildTrackMenus();
 				}
 				catch (Exception exception)
 				{
@@ -354,6 +355,64 @@ namespace Player
 			internal void ApplySubtitleTrack()
 			{
 				Page.mediaPlayer.SubtitleTrack = Track;
+			}
+		}
+
+		private sealed class PlaylistLoadContext2
+		{
+			public List<M3UEntry> Entries;
+
+			public EntryHost Host;
+
+			internal void ReplaceEntries()
+			{
+				Host.Context.Page.ReplaceEntries(Entries);
+			}
+		}
+
+		/// <summary>
+		/// The guide item that EpgNotification shows on the player's on-screen display; a null item
+		/// clears it.
+		/// </summary>
+		private sealed class EpgItemContext
+		{
+			public MagEpgItem Item;
+
+			public PlaylistPage Page;
+
+			internal void Show()
+			{
+				Page.mediaPlayer.ShowText(Item?.name ?? string.Empty, Item?.descr ?? string.Empty);
+			}
+		}
+
+		/// <summary>
+		/// Handlers and delegates that need no state of their own, made once and shared.
+		/// </summary>
+		private sealed class AspectRatioMenuCache
+		{
+			public static readonly AspectRatioMenuCache Instance = new AspectRatioMenuCache();
+
+			public static Func<M3UEntry, CancellationToken, Task> EntrySearchFunc;
+
+			/// <summary>
+			/// While the aspect-ratio menu is open, the wheel steps through its ratios.
+			/// </summary>
+			internal void OnPreviewMouseWheel(object sender, System.Windows.Input.MouseWheelEventArgs e)
+			{
+				if (sender is PlaylistPage page && page.aspectRatioMenu.IsSubmenuOpen)
+				{
+					page.OnCycleAspectRatioClick(sender, e);
+					e.Handled = true;
+				}
+			}
+
+			/// <summary>
+			/// Loads a series entry's poster.
+			/// </summary>
+			internal async Task LoadEntryInfoAsync(M3UEntry entry, CancellationToken token)
+			{
+				entry.Logo = await ImageAssets.LoadImageAsync(entry.LogoUrl, null, token);
 			}
 		}
 

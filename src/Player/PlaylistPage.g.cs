@@ -4,6 +4,7 @@ using libmpv.Extensions;
 using belreren;
 using belreren.Helpers;
 using belreren.M3U.Models;
+using belreren.Settings;
 using belreren.M3U.Xtream.Entities;
 using System;
 using System.Collections.Generic;
@@ -206,7 +207,7 @@ namespace Player {
                             if (StringExtensions.Any(mediaPlayer.CurrentUrl)
                                 && StringExtensions.FastIndexOfString(mediaPlayer.CurrentUrl, StringDecoder.DecodeString(-1409463002)) == -1)
                             {
-                                userInfo = await PortalClient.GetInstance().FetchEpgAsync(mediaPlayer.CurrentUrl, default(CancellationToken));
+                                userInfo = await PortalClient.GetInstance().GetUserInfoAsync(mediaPlayer.CurrentUrl, default(CancellationToken));
                                 if (userInfo != null)
                                 {
                                     if (StringExtensions.IsDigit(userInfo.exp_date))

@@ -529,7 +529,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                         // at a time.
                         if (isSeriesRequested && !owner.Page.isDisposed && owner.Page.disposableB != null && !owner.Page.disposableB.IsCancellationRequested)
                         {
-                            taskAwaiter = owner.Page.LoadCategoryEntriesAsync(UrlTypeEnum.Series, owner.Page.disposableB.Token).GetAwaiter();
+                            taskAwaiter = owner.Page.LoadPlaylistAsync(UrlTypeEnum.Series, owner.Page.disposableB.Token).GetAwaiter();
                             if (!taskAwaiter.IsCompleted)
                             {
                                 num = (state = 3);

@@ -47,7 +47,7 @@ namespace libmpv.Extensions
         }
 
         /// <summary>The text with every character a file name may not hold replaced by the given one.</summary>
-        public static string GetSafeFileName(string name, char replacement)
+        public static string GetSafeFileName(this string name, char replacement)
         {
             char[] chars = (name ?? string.Empty).ToCharArray();
             char[] invalid = System.IO.Path.GetInvalidFileNameChars();
@@ -80,6 +80,36 @@ namespace libmpv.Extensions
                 if (i % 3 == 2 ? value[i] != ':' : !System.Uri.IsHexDigit(value[i]))
                     return false;
             }
+            return true;
+        }
+
+        /// <summary>Where the first of the given strings occurs, ignoring case; -1 when none does.</summary>
+        public static int IndexOfAnyArrayInsensitive(this string value, string[] finds)
+        {
+            if (value == null || finds == null)
+                return -1;
+            int first = -1;
+            foreach (string find in finds)
+            {
+                int index = find == null ? -1 : value.IndexOf(find, System.StringComparison.OrdinalIgnoreCase);
+                if (index != -1 && (first == -1 || index < first))
+                    first = index;
+            }
+            return first;
+        }
+
+        public static int IndexOfQuick(this string value, char find, int startIndex) => value == null ? -1 : value.IndexOf(find, startIndex);
+
+        /// <summary>Decodes Base64 text as UTF-8; false, with the text unchanged, when it is not Base64.</summary>
+        public static bool TryGetFromBase64String(this string value, out string result)
+        {
+            result = value;
+            if (string.IsNullOrEmpty(value))
+                return false;
+            var bytes = new byte[value.Length];
+            if (!System.Convert.TryFromBase64String(value, bytes, out int written))
+                return false;
+            result = System.Text.Encoding.UTF8.GetString(bytes, 0, written);
             return true;
         }
     }
