@@ -9,4 +9,14 @@ namespace belreren.Classes
 	{
 		void NotifyCanExecuteChanged();
 	}
+
+	/// <summary>
+	/// Typed overloads sit beside the untyped ICommand members, so callers can skip casting the
+	/// parameter.
+	/// </summary>
+	public interface IRelayCommand<in T> : IRelayCommand, ICommand
+	{
+		bool CanExecute(T parameter);
+		void Execute(T parameter);
+	}
 }
