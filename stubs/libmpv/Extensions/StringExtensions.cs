@@ -112,5 +112,44 @@ namespace libmpv.Extensions
             result = System.Text.Encoding.UTF8.GetString(bytes, 0, written);
             return true;
         }
+
+        public static bool StartsWithIgnoreCase(this string value, string find) => value != null && find != null && value.StartsWith(find, System.StringComparison.OrdinalIgnoreCase);
+
+        public static bool StartsWithQuick(this string value, string find) => value != null && find != null && value.StartsWith(find, System.StringComparison.Ordinal);
+
+        /// <summary>The position in finds of the first string the text holds; -1 when it holds none.</summary>
+        public static int IndexOfAnyArray(this string value, string[] finds)
+        {
+            if (value == null || finds == null)
+                return -1;
+            for (int i = 0; i < finds.Length; i++)
+            {
+                if (finds[i] != null && value.IndexOf(finds[i], System.StringComparison.Ordinal) != -1)
+                    return i;
+            }
+            return -1;
+        }
+
+        /// <summary>The proxy address trimmed, or empty when it is blank or no address a proxy can take (host:port or an absolute address).</summary>
+        public static string GetSafeProxy(this string value)
+        {
+            string proxy = value?.Trim() ?? string.Empty;
+            if (proxy.Length == 0)
+                return string.Empty;
+            return System.Uri.TryCreate(proxy.Contains("://") ? proxy : "http://" + proxy, System.UriKind.Absolute, out System.Uri uri) && uri.Host.Length > 0 ? proxy : string.Empty;
+        }
+
+        /// <summary>Runs the action on each item in order until stopped() is true or the token is cancelled.</summary>
+        public static void ForEachStoppable<T>(this System.Collections.Generic.IEnumerable<T> source, System.Action<T> action, System.Func<bool> stopped, System.Threading.CancellationToken cancellationToken = default)
+        {
+            if (source == null)
+                return;
+            foreach (T item in System.Linq.Enumerable.ToList(source))
+            {
+                if (cancellationToken.IsCancellationRequested || stopped())
+                    return;
+                action(item);
+            }
+        }
     }
 }

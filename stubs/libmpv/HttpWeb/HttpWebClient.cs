@@ -18,6 +18,16 @@ namespace libmpv.HttpWeb
         /// </summary>
         public string HttpProxy { get; set; }
 
+        /// <summary>
+        /// Time a request may take, in milliseconds; 0 or less keeps HttpClient's default.
+        /// </summary>
+        public int Timeout { get; set; }
+
+        /// <summary>
+        /// Referer header sent with every request; empty means none.
+        /// </summary>
+        public string Referer { get; set; }
+
         private HttpClient Client()
         {
             if (_client != null) return _client;
@@ -29,10 +39,25 @@ namespace libmpv.HttpWeb
             }
             _client = new HttpClient(handler);
             if (!string.IsNullOrWhiteSpace(UserAgent)) _client.DefaultRequestHeaders.TryAddWithoutValidation("User-Agent", UserAgent);
+            if (!string.IsNullOrWhiteSpace(Referer)) _client.DefaultRequestHeaders.TryAddWithoutValidation("Referer", Referer);
+            if (Timeout > 0) _client.Timeout = TimeSpan.FromMilliseconds(Timeout);
             return _client;
         }
 
         public string GetString(string url) => Client().GetStringAsync(url).GetAwaiter().GetResult();
+
+        /// <summary>
+        /// POSTs the text as a form body and returns the answer body.
+        /// </summary>
+        public string PostString(string url, string data)
+        {
+            using (var content = new StringContent(data ?? string.Empty, System.Text.Encoding.UTF8, "application/x-www-form-urlencoded"))
+            {
+                HttpResponseMessage response = Client().PostAsync(url, content).GetAwaiter().GetResult();
+                response.EnsureSuccessStatusCode();
+                return response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+            }
+        }
 
         /// <summary>
         /// The whole answer body, read into memory.

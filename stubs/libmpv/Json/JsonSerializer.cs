@@ -16,6 +16,8 @@ namespace libmpv.Json
             }
         }
 
+        public static T DeserializeObject<T>(string json) => JsonConvert.DeserializeObject<T>(json);
+
         public static void SerializeObject(Stream stream, object value)
         {
             using (var writer = new StreamWriter(stream, new UTF8Encoding(false), 4096, true))
