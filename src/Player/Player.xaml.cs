@@ -284,7 +284,7 @@ namespace Player
                     return;
                 case 80:
                     volumeButton = (System.Windows.Controls.Button)s;
-                    volumeButton.Click += new System.Windows.RoutedEventHandler(HideVideoOverlay);
+                    volumeButton.Click += new System.Windows.RoutedEventHandler(OnMuteClick);
                     return;
                 case 81:
                     volumeSlider = (System.Windows.Controls.Slider)s;
@@ -298,7 +298,7 @@ namespace Player
                     return;
                 case 84:
                     playlistButton = (System.Windows.Controls.Button)s;
-                    playlistButton.Click += new System.Windows.RoutedEventHandler(ShowPlaylist);
+                    playlistButton.Click += new System.Windows.RoutedEventHandler(OnPlayPauseClick);
                     return;
                 case 85:
                     nextButton = (System.Windows.Controls.Button)s;
@@ -382,15 +382,20 @@ namespace Player
                     return;
                 case 107:
                     ChannelGuideView = (belreren.Controls.Epg.GuideChannelView)s;
+                    ChannelGuideView.CancelEpgClick += new System.Windows.RoutedEventHandler(OnHideEpgClick);
                     return;
                 case 108:
                     GuideView = (belreren.Controls.Epg.GuideView)s;
                     return;
                 case 109:
                     recordingSchedule = (belreren.Controls.Schedule.RecordingSchedule)s;
+                    recordingSchedule.OkRecClick += new System.Windows.RoutedEventHandler(ScheduleRecording);
+                    recordingSchedule.CancelRecClick += new System.Windows.RoutedEventHandler(OnScheduleStopRequested);
                     return;
                 case 110:
                     playbackOverlayControl = (SubtitleSearchPanel)s;
+                    playbackOverlayControl.DownloadFinished += new belreren.Controls.Subtitles.DownloadedSubEventHandler(OnSubtitleDownloaded);
+                    playbackOverlayControl.CancelSubDownloaderClick += new System.Windows.RoutedEventHandler(HidePlaybackOverlay);
                     return;
                 case 111:
                     BufferingIndicator = (libthemes.Controls.Loaders.LoadingIndicator)s;

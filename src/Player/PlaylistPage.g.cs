@@ -185,7 +185,7 @@ namespace Player {
                         e.Handled = true;
                         break;
                     case Key.Space:
-                        ShowPlaylist(sender, new RoutedEventArgs());
+                        OnPlayPauseClick(sender, new RoutedEventArgs());
                         e.Handled = true;
                         break;
                     case Key.Escape:
@@ -314,7 +314,7 @@ namespace Player {
                         e.Handled = true;
                         break;
                     case Key.M:
-                        HideVideoOverlay(sender, new RoutedEventArgs());
+                        OnMuteClick(sender, new RoutedEventArgs());
                         e.Handled = true;
                         break;
                     case Key.P:

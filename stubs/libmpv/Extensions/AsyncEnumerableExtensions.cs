@@ -73,5 +73,15 @@ namespace libmpv.Extensions
             }
             return -1;
         }
+
+        /// <summary>Runs the action on each item in order until stopped() is true or the token is cancelled.</summary>
+        public static void ForEachStoppable<T>(this IEnumerable<T> source, Action<T> action, Func<bool> stopped, CancellationToken cancellationToken = default)
+        {
+            source.ForEachEnumerable(item =>
+            {
+                if (!stopped())
+                    action(item);
+            }, cancellationToken);
+        }
     }
 }

@@ -138,18 +138,5 @@ namespace libmpv.Extensions
                 return string.Empty;
             return System.Uri.TryCreate(proxy.Contains("://") ? proxy : "http://" + proxy, System.UriKind.Absolute, out System.Uri uri) && uri.Host.Length > 0 ? proxy : string.Empty;
         }
-
-        /// <summary>Runs the action on each item in order until stopped() is true or the token is cancelled.</summary>
-        public static void ForEachStoppable<T>(this System.Collections.Generic.IEnumerable<T> source, System.Action<T> action, System.Func<bool> stopped, System.Threading.CancellationToken cancellationToken = default)
-        {
-            if (source == null)
-                return;
-            foreach (T item in System.Linq.Enumerable.ToList(source))
-            {
-                if (cancellationToken.IsCancellationRequested || stopped())
-                    return;
-                action(item);
-            }
-        }
     }
 }
