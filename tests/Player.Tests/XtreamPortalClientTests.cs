@@ -17,8 +17,15 @@ namespace Player.Tests
 
         private const string CategoriesJson = "[{\"category_id\":7,\"category_name\":\"News\",\"parent_id\":0},{\"category_id\":9,\"category_name\":\"Sport\",\"parent_id\":7}]";
 
-        [Fact]
-        public async Task LoginParsesAccountAndCategoriesFromTheServer()
+        private const string EpgJson = "{\"epg_listings\":[{\"title\":\"TmV3cw==\",\"description\":\"RGFpbHk=\",\"start\":\"2026-12-25 20:00:00\",\"end\":\"2026-12-25 20:30:00\",\"start_timestamp\":1798228800,\"stop_timestamp\":1798230600}]}";
+
+        private int posts;
+
+        /// <summary>
+        /// Logs the client in to a local listener. The account query is a GET and the other queries
+        /// are POSTs; their paths are hidden strings, so each is told apart by its method and body.
+        /// </summary>
+        private async Task<(HttpListener, Task, PlaylistData)> LogInAsync()
         {
             var probe = new TcpListener(IPAddress.Loopback, 0);
             probe.Start();
@@ -28,9 +35,6 @@ namespace Player.Tests
             var listener = new HttpListener();
             listener.Prefixes.Add(address);
             listener.Start();
-            int posts = 0;
-            // The account query is a GET and the category queries are POSTs; their paths are hidden
-            // strings, so every path gets the same answer for its method.
             Task server = Task.Run(async () =>
             {
                 while (listener.IsListening)
@@ -42,19 +46,26 @@ namespace Player.Tests
                     bool post = context.Request.HttpMethod == "POST";
                     if (post && body.Contains("alice") && body.Contains("secret"))
                         Interlocked.Increment(ref posts);
-                    byte[] answer = Encoding.UTF8.GetBytes(post ? CategoriesJson : AccountJson);
+                    string json = !post ? AccountJson : body.Contains("4321") ? EpgJson : CategoriesJson;
+                    byte[] answer = Encoding.UTF8.GetBytes(json);
                     context.Response.ContentType = "application/json";
                     context.Response.OutputStream.Write(answer, 0, answer.Length);
                     context.Response.Close();
                 }
             });
+            PortalClientBase client = XtreamPortalClient.GetInstance();
+            client.SetHttpProxy(string.Empty);
+            client.SetUserAgent("TestAgent");
+            PlaylistData data = await client.LoadPlaylistAsync(address, string.Empty, "alice", "secret", CancellationToken.None);
+            return (listener, server, data);
+        }
+
+        [Fact]
+        public async Task LoginParsesAccountAndCategoriesFromTheServer()
+        {
+            var (listener, server, data) = await LogInAsync();
             try
             {
-                PortalClientBase client = XtreamPortalClient.GetInstance();
-                client.SetHttpProxy(string.Empty);
-                client.SetUserAgent("TestAgent");
-                PlaylistData data = await client.LoadPlaylistAsync(address, string.Empty, "alice", "secret", CancellationToken.None);
-
                 Assert.Equal(PortalType.UserPass, data.EntryType);
                 Assert.Equal("alice", data.AccountInfo.username);
                 Assert.Equal("Active", data.AccountInfo.status);
@@ -68,6 +79,27 @@ namespace Player.Tests
                 Assert.Equal("News", ((XtreamCategory)data.VodCategories[0]).category_name);
                 Assert.Equal(2, data.SeriesCategories.Count);
                 Assert.Equal(3, posts);
+            }
+            finally
+            {
+                listener.Stop();
+                await server;
+            }
+        }
+
+        [Fact]
+        public async Task GuideListingsOfAStreamAreParsed()
+        {
+            var (listener, server, _) = await LogInAsync();
+            try
+            {
+                XtreamEpgListings listings = await XtreamPortalClient.GetInstance().GetEpgListingsAsync("4321", CancellationToken.None);
+
+                XtreamEpgItems item = Assert.Single(listings.epg_listings);
+                Assert.Equal("TmV3cw==", item.title);
+                Assert.Equal(1798228800, item.start_timestamp);
+                Assert.Equal(1798230600, item.stop_timestamp);
+                Assert.Equal("2026-12-25 20:30:00", item.end);
             }
             finally
             {
