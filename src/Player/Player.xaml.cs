@@ -386,6 +386,7 @@ namespace Player
                     return;
                 case 108:
                     GuideView = (belreren.Controls.Epg.GuideView)s;
+                    GuideView.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(OnShowEpgClick);
                     return;
                 case 109:
                     recordingSchedule = (belreren.Controls.Schedule.RecordingSchedule)s;

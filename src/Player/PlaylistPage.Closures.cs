@@ -371,8 +371,7 @@ namespace Player
 		}
 
 		/// <summary>
-		/// The guide item that EpgNotification shows on the player's on-screen display; a null item
-		/// clears it.
+		/// The guide item that EpgNotification shows in the guide banner; a null item hides it.
 		/// </summary>
 		private sealed class EpgItemContext
 		{
@@ -382,7 +381,8 @@ namespace Player
 
 			internal void Show()
 			{
-				Page.mediaPlayer.ShowText(Item?.name ?? string.Empty, Item?.descr ?? string.Empty);
+				Page.GuideView.EpgSource = Item;
+				Page.GuideView.Visibility = Item == null ? Visibility.Collapsed : Visibility.Visible;
 			}
 		}
 
