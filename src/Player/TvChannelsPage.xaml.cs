@@ -736,7 +736,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                 if (num == 1)
                 {
                     taskAwaiter.GetResult();
-                    taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(page.DisableAndPlayCurrent)).GetAwaiter();
+                    taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(page.DisableAndPlayOnce)).GetAwaiter();
                     if (!taskAwaiter.IsCompleted)
                     {
                         state = 2;
@@ -750,7 +750,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                 else if (num == 3)
                 {
                     taskAwaiter.GetResult();
-                    taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(page.DisableAndPlayOnce)).GetAwaiter();
+                    taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(page.DisableAndPlayCurrent)).GetAwaiter();
                     if (!taskAwaiter.IsCompleted)
                     {
                         state = 4;
