@@ -1558,7 +1558,7 @@ public sealed partial class PortalClient : PortalBase
     /// Entry for a live channel; cmd becomes the link and use_http_tmp_link is kept so playing it
     /// asks the portal for a temporary link.
     /// </summary>
-    private static M3UEntry NewChannelEntry(MagChannel channel, int index, double logoSize, Visibility logoVisibility)
+    internal static M3UEntry NewChannelEntry(MagChannel channel, int index, double logoSize, Visibility logoVisibility)
     {
         return new M3UEntry
         {

@@ -323,18 +323,7 @@ namespace Player
             /// </summary>
             internal void AddEntry()
             {
-                Scope.Source.Page.favoriteEntries.Add(new M3UEntry
-                {
-                    Index = Index,
-                    Title = Channel.name,
-                    Url = Channel.cmd,
-                    LogoUrl = Channel.logo,
-                    LogoSize = Scope.Opacity,
-                    LogoVisible = Scope.Visibility,
-                    Id = Channel.id,
-                    UseHttpTmpLink = Channel.use_http_tmp_link,
-                    UrlType = UrlTypeEnum.Live
-                });
+                Scope.Source.Page.favoriteEntries.Add(PortalClient.NewChannelEntry(Channel, Index, Scope.Opacity, Scope.Visibility));
             }
         }
 

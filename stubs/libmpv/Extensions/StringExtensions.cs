@@ -83,20 +83,9 @@ namespace libmpv.Extensions
             return true;
         }
 
-        /// <summary>Where the first of the given strings occurs, ignoring case; -1 when none does.</summary>
-        public static int IndexOfAnyArrayInsensitive(this string value, string[] finds)
-        {
-            if (value == null || finds == null)
-                return -1;
-            int first = -1;
-            foreach (string find in finds)
-            {
-                int index = find == null ? -1 : value.IndexOf(find, System.StringComparison.OrdinalIgnoreCase);
-                if (index != -1 && (first == -1 || index < first))
-                    first = index;
-            }
-            return first;
-        }
+        /// <summary>As IndexOfAnyArray, ignoring case.</summary>
+        public static int IndexOfAnyArrayInsensitive(this string value, string[] finds) =>
+            IndexOfAnyArray(value, finds, System.StringComparison.OrdinalIgnoreCase);
 
         public static int IndexOfQuick(this string value, char find, int startIndex) => value == null ? -1 : value.IndexOf(find, startIndex);
 
@@ -118,13 +107,16 @@ namespace libmpv.Extensions
         public static bool StartsWithQuick(this string value, string find) => value != null && find != null && value.StartsWith(find, System.StringComparison.Ordinal);
 
         /// <summary>The position in finds of the first string the text holds; -1 when it holds none.</summary>
-        public static int IndexOfAnyArray(this string value, string[] finds)
+        public static int IndexOfAnyArray(this string value, string[] finds) =>
+            IndexOfAnyArray(value, finds, System.StringComparison.Ordinal);
+
+        private static int IndexOfAnyArray(string value, string[] finds, System.StringComparison comparison)
         {
             if (value == null || finds == null)
                 return -1;
             for (int i = 0; i < finds.Length; i++)
             {
-                if (finds[i] != null && value.IndexOf(finds[i], System.StringComparison.Ordinal) != -1)
+                if (finds[i] != null && value.IndexOf(finds[i], comparison) != -1)
                     return i;
             }
             return -1;
