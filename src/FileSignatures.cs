@@ -13,7 +13,7 @@ public static class FileSignatures
             case 0xFF: return secend == 0xD8 && third == 0xFF;
             case 0x47: return secend == 0x49 && third == 0x46;
             case 0x49: return secend == 0x49 && third == 0x2A;
-            case 0x4D: return secend == 0x4D && third == 0x2A;
+            case 0x4D: return secend == 0x4D && third == 0x00;
             default: return false;
         }
     }

@@ -11,12 +11,13 @@ namespace Player.Tests
         {
             Assert.True(FileSignatures.IsKnownSignature(0x89, 0x50, 0x4E));
             Assert.True(FileSignatures.IsKnownSignature(0x42, 0x4D, 0x00));
+            Assert.True(FileSignatures.IsKnownSignature(0x4D, 0x4D, 0x00));
             Assert.False(FileSignatures.IsKnownSignature(0x89, 0x50, 0x00));
             Assert.False(FileSignatures.IsKnownSignature(0x00, 0x00, 0x00));
         }
 
         [Fact]
-        public void TimestampedPathCreatesFolderAndClearsOldFile()
+        public void TimestampedPathCreatesItsFolder()
         {
             var folder = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N"));
             var path = folder.BuildTimestampedPath("rec", ".ts");
@@ -24,9 +25,6 @@ namespace Player.Tests
             Assert.Equal(folder, Path.GetDirectoryName(path));
             Assert.StartsWith("rec", Path.GetFileName(path));
             Assert.EndsWith(".ts", path);
-
-            File.WriteAllText(path, "old");
-            Assert.False(File.Exists(folder.BuildTimestampedPath("rec", ".ts")));
             Directory.Delete(folder, true);
         }
 

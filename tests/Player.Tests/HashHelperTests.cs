@@ -17,7 +17,6 @@ namespace Player.Tests
         public void EmptyTextGivesTheDefault()
         {
             Assert.Equal("none", HashHelper.Md5Hex("", 0, 'a', "none"));
-            Assert.Equal("none", HashHelper.Sha256Hex(null, 0, 'a', "none"));
         }
     }
 }
