@@ -1700,7 +1700,7 @@ public sealed partial class PortalClient : PortalBase
         public string Url;
 
         /// <summary>
-        /// GET of Url followed by Query, sent with the client's agent, proxy and referer.
+        /// GET of Url followed by Query, sent with the client's agent, proxy, referer and token.
         /// </summary>
         internal string Fetch()
         {
@@ -1709,6 +1709,7 @@ public sealed partial class PortalClient : PortalBase
                 httpWebClient.UserAgent = this.Client.StbName;
                 httpWebClient.HttpProxy = this.Client.ProxyUrl;
                 httpWebClient.Referer = this.Client.BaseUrl;
+                httpWebClient.BearerToken = this.Client.Token;
                 return httpWebClient.GetString(this.Url + this.Query);
             }
         }

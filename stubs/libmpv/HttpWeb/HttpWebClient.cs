@@ -28,6 +28,11 @@ namespace libmpv.HttpWeb
         /// </summary>
         public string Referer { get; set; }
 
+        /// <summary>
+        /// Token sent as the bearer Authorization header with every request; empty means none.
+        /// </summary>
+        public string BearerToken { get; set; }
+
         private HttpClient Client()
         {
             if (_client != null) return _client;
@@ -40,6 +45,7 @@ namespace libmpv.HttpWeb
             _client = new HttpClient(handler);
             if (!string.IsNullOrWhiteSpace(UserAgent)) _client.DefaultRequestHeaders.TryAddWithoutValidation("User-Agent", UserAgent);
             if (!string.IsNullOrWhiteSpace(Referer)) _client.DefaultRequestHeaders.TryAddWithoutValidation("Referer", Referer);
+            if (!string.IsNullOrWhiteSpace(BearerToken)) _client.DefaultRequestHeaders.TryAddWithoutValidation("Authorization", "Bearer " + BearerToken);
             if (Timeout > 0) _client.Timeout = TimeSpan.FromMilliseconds(Timeout);
             return _client;
         }
