@@ -148,7 +148,9 @@ namespace belreren
                 portal.SetDeviceSerial(account.SerialNumber);
                 portal.SetDeviceModel(account.StbModel);
                 portal.SetProxyUrl(ConfigMng.Instance.HttpProxy);
-                return await portal.LoadPlaylistAsync(account.Address, ct);
+                portal.SetToken(string.Empty);
+                string portalUrl = await portal.ResolvePortalUrlAsync(account.Address, ct);
+                return await portal.LoadPlaylistAsync(portalUrl ?? account.Address, ct);
             }
             if (account.Username.Any())
             {
