@@ -132,6 +132,11 @@ namespace belreren
                 await Controls.MessageBox.MessageBox.Show(null, account.Address, account.Name);
                 return;
             }
+            if (data.Msg.Any())
+            {
+                await Controls.MessageBox.MessageBox.Show(null, data.Msg, account.Name);
+                return;
+            }
             AddPage(new PlaylistPage(account, data));
         }
 
