@@ -132,6 +132,11 @@ namespace belreren
                 await Controls.MessageBox.MessageBox.Show(null, account.Address, account.Name);
                 return;
             }
+            if (data.Msg.Any())
+            {
+                await Controls.MessageBox.MessageBox.Show(null, data.Msg, account.Name);
+                return;
+            }
             AddPage(new PlaylistPage(account, data));
         }
 
@@ -148,7 +153,9 @@ namespace belreren
                 portal.SetDeviceSerial(account.SerialNumber);
                 portal.SetDeviceModel(account.StbModel);
                 portal.SetProxyUrl(ConfigMng.Instance.HttpProxy);
-                return await portal.LoadPlaylistAsync(account.Address, ct);
+                portal.SetToken(string.Empty);
+                string portalUrl = await portal.ResolvePortalUrlAsync(account.Address, ct);
+                return await portal.LoadPlaylistAsync(portalUrl ?? account.Address, ct);
             }
             if (account.Username.Any())
             {
