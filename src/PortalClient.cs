@@ -1621,9 +1621,14 @@ public sealed partial class PortalClient : PortalBase
 
         public Visibility LogoVisibility;
 
+        /// <summary>
+        /// The series' category goes to StreamType, from which the next level asks for its seasons.
+        /// </summary>
         internal void AddSeries(MagSeries series)
         {
-            this.Entries.Add(NewVideoEntry(series, this.Index++, this.LogoSize, this.LogoVisibility, UrlTypeEnum.Series));
+            M3UEntry entry = NewVideoEntry(series, this.Index++, this.LogoSize, this.LogoVisibility, UrlTypeEnum.Series);
+            entry.StreamType = series.category_id;
+            this.Entries.Add(entry);
         }
     }
 

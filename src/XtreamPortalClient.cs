@@ -141,8 +141,8 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 	}
 
 	/// <summary>
-	/// Despite the name, this fills the list with on-demand streams; LoadPlaylistByCategoryAsync
-	/// below fills it with live streams. An empty categoryId asks for every stream.
+	/// The page's live list loads through this, so its entries are tagged live; the film tab loads
+	/// through LoadPlaylistByCategoryAsync below. An empty categoryId asks for every stream.
 	/// </summary>
 	public async Task<PlaylistData> LoadChannelPlaylistAsync(string categoryId, CancellationToken token)
 	{
@@ -498,7 +498,7 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 
 		internal void AddChannel(XtreamChannels channel, int index)
 		{
-			Entries.Add(NewStreamEntry(channel, index, LogoSize, LogoVisibility, UrlTypeEnum.Vod));
+			Entries.Add(NewStreamEntry(channel, index, LogoSize, LogoVisibility, UrlTypeEnum.Live));
 		}
 	}
 
@@ -532,7 +532,7 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 
 		internal void AddChannel(XtreamChannels channel, int index)
 		{
-			Entries.Add(NewStreamEntry(channel, index, LogoSize, LogoVisibility, UrlTypeEnum.Live));
+			Entries.Add(NewStreamEntry(channel, index, LogoSize, LogoVisibility, UrlTypeEnum.Vod));
 		}
 	}
 
@@ -552,7 +552,6 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 			{
 				Index = Index++,
 				Title = series.name,
-				Url = series.series_id.ToString(),
 				LogoSize = LogoSize,
 				LogoVisible = LogoVisibility,
 				Id = series.series_id.ToString(),

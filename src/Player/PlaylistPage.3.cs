@@ -126,6 +126,7 @@ namespace Player
                     Context.Page.liveEntries.ReplaceRange(Playlist.Entry, Context.Page.loadCancellation.Token);
                 }
                 Context.WaitView.IsArcsActive = false;
+                Context.Page.PopPage();
                 Context.Page.RefreshUi();
                 // Opens the playlist panel only when it is hidden, so a panel the user already has
                 // open is not toggled shut.

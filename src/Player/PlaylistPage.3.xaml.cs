@@ -159,7 +159,7 @@ namespace Player
                 {
                     if (GetPortalType() == PortalType.UserPass)
                         playlist = await XtreamPortalClient.GetInstance()
-                            .LoadSeriesAsync(source, loadCancellation.Token);
+                            .LoadChannelPlaylistAsync(source, loadCancellation.Token);
                     else
                         playlist = await PortalClient.GetInstance()
                             .LoadSeriesPlaylistAsync(source, loadCancellation.Token);

@@ -452,13 +452,13 @@ namespace Player
 
                 var currentPortalType = GetPortalType();
 
-                // Local and UserPass playlists start a loader for each section that has data and
+                // Portal (Mac) and UserPass playlists start a loader for each section that has data and
                 // hide the tab or header button of each empty section. Every other portal type
                 // gets only its live entries, wrapped without a loader, with the film and series
                 // tabs hidden.
                 switch (currentPortalType)
                 {
-                    case PortalType.Playlist:
+                    case PortalType.Mac:
                     case PortalType.UserPass: // Process the playlist...
 
                         // Each Load call below creates its collection and view before its
@@ -485,7 +485,7 @@ namespace Player
                         else favoriteTab.Visibility = Visibility.Collapsed;
 
                         // Hidden rather than Collapsed for UserPass, so the button keeps its
-                        // layout space while staying invisible; Local playlists show it.
+                        // layout space while staying invisible; portal (Mac) playlists show it.
                         FavoriteToggleButton.Visibility = GetPortalType() == PortalType.UserPass ? Visibility.Hidden : Visibility.Visible;
                         break;
 
@@ -548,7 +548,7 @@ namespace Player
             controlsPanel2.IsEnabled = false;
 
             // Creates an empty collection and view for any section that was not loaded above. For
-            // example, a Local playlist with no VOD categories still gets an empty
+            // example, an M3U playlist with no VOD categories still gets an empty
             // VodSourceCollectionView, so its grid binding is never null.
             if (liveEntries == null) LiveSourceCollectionView = new ListCollectionView(liveEntries = new ManualObservableCollection<M3UEntry>());
             if (vodEntries == null) VodSourceCollectionView = new ListCollectionView(vodEntries = new ManualObservableCollection<M3UEntry>());

@@ -469,9 +469,9 @@ namespace Player
 
         private void OpenSeriesItem(string password, string username, string server, int mode)
         {
-            // Callers pass an entry's Id and Title values into these slots; ReloadPlaylist takes
-            // them as host, username and password.
-            ReloadPlaylist(mode, server, username, password);
+            // Callers pass an entry's Id, its category (Id or StreamType) and its Title; the
+            // category is the host the clients ask for, the Title the username and the Id the password.
+            ReloadPlaylist(mode, username, server, password);
         }
 
         private Task LoadPlaylistAsync(UrlTypeEnum urlType, CancellationToken token)

@@ -137,6 +137,8 @@ namespace belreren
                 await Controls.MessageBox.MessageBox.Show(null, data.Msg, account.Name);
                 return;
             }
+            // The favourites saved under the account's name (the page's playback name) come back.
+            data.FavoriteEntry = await AccountStore.LoadChannelsAsync(account.Name.GetSafeFileName('_'));
             AddPage(new PlaylistPage(account, data));
         }
 
@@ -164,7 +166,7 @@ namespace belreren
                 xtream.SetUserAgent(account.UserAgent.Any() ? account.UserAgent : ConfigMng.Instance.PlayerUserAgent);
                 return await xtream.LoadPlaylistAsync(account.Address, string.Empty, account.Username, account.Password, ct);
             }
-            List<M3UEntry> entries = account.Address.IsValidStreamUrl() && !account.Address.StartsWith("file:", StringComparison.OrdinalIgnoreCase)
+            List<M3UEntry> entries = account.Address.IsHttp()
                 ? await M3UFile.Instance.LoadFromUrlAsync(account.Address, account.UserAgent.Any() ? account.UserAgent : ConfigMng.Instance.PlayerUserAgent, ct)
                 : await M3UFile.Instance.LoadFromFileAsync(account.Address, ct);
             return entries == null ? null : new PlaylistData(null, entries, null, null, null, PortalType.Playlist, null);

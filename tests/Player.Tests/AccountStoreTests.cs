@@ -1,6 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Threading.Tasks;
 using belreren.Classes;
+using belreren.M3U.Xtream.Entities;
 using belreren.Settings;
 using Xunit;
 
@@ -34,6 +37,24 @@ namespace Player.Tests
             finally
             {
                 File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public async Task SavedFavouritesComeBackAndNoneAreNull()
+        {
+            AccountStore.Folder = Directory.CreateTempSubdirectory().FullName;
+            try
+            {
+                Assert.Null(await AccountStore.LoadChannelsAsync("Box"));
+                await AccountStore.SaveChannelsAsync("Box", new List<MagChannel> { new MagChannel { id = "7", name = "News", cmd = "http://example.invalid/7" } });
+                var channel = Assert.Single(await AccountStore.LoadChannelsAsync("Box"));
+                Assert.Equal("News", channel.name);
+                Assert.Equal("http://example.invalid/7", channel.cmd);
+            }
+            finally
+            {
+                Directory.Delete(AccountStore.Folder, true);
             }
         }
     }

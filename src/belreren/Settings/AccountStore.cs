@@ -114,5 +114,14 @@ namespace belreren.Settings
             Directory.CreateDirectory(folder);
             return File.WriteAllTextAsync(Path.Combine(folder, fileName + StringDecoder.DecodeString(-1409453010)), JsonConvert.SerializeObject(channels));
         }
+
+        /// <summary>
+        /// A playlist's saved favourite channels, or null when none were saved.
+        /// </summary>
+        public static async Task<List<MagChannel>> LoadChannelsAsync(string fileName)
+        {
+            string path = Path.Combine(Folder, StringDecoder.DecodeString(-1409452994), fileName + StringDecoder.DecodeString(-1409453010));
+            return File.Exists(path) ? JsonConvert.DeserializeObject<List<MagChannel>>(await File.ReadAllTextAsync(path)) : null;
+        }
     }
 }
