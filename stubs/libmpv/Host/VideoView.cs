@@ -1,6 +1,6 @@
 // Stand-in for the maker's libmpv video host, the surface the mpv renderer draws on (not served,
 // not rebuilt). A plain WPF control that holds the player and turns WPF mouse, key and drop
-// input into the events the program subscribes to.
+// input into the events the program subscribes to; a file drop it passes on is marked handled.
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -80,7 +80,10 @@ namespace libmpv.Host
         {
             base.OnDrop(e);
             if (e.Data.GetData(DataFormats.FileDrop) is string[] files)
+            {
                 VideoDragDrop?.Invoke(this, new MouseDragDropEventArgs { Files = files });
+                e.Handled = true;
+            }
         }
     }
 }

@@ -1,6 +1,7 @@
 // Stand-in for the maker's libmpv player, which drives the mpv renderer (not served, not rebuilt).
-// It plays nothing: it keeps the state the program sets and reads, and raises the events the
-// program subscribes to when it is told to load, pause, resume or stop.
+// It plays nothing: it keeps the state the program sets and reads, lists the system's default
+// audio device, and raises the events the program subscribes to when it is told to load, pause,
+// resume or stop (MediaFinished on a stop of loaded media, as when loaded media ends).
 using System;
 using System.Collections.Generic;
 using System.Threading.Tasks;
@@ -164,8 +165,8 @@ namespace libmpv.Player
 
         public void LoadScripts(string path) { }
 
-        /// <summary>No output device is driven by the stand-in, so none is listed.</summary>
-        public IList<AudioDeviceEntry> AudioDeviceList() => new List<AudioDeviceEntry>();
+        /// <summary>The one device listed: the system's default output, by mpv's name for it.</summary>
+        public IList<AudioDeviceEntry> AudioDeviceList() => new List<AudioDeviceEntry> { new AudioDeviceEntry { name = "auto", description = "Autoselect device" } };
 
         public void Load(string url, string title, bool play)
         {
@@ -198,11 +199,13 @@ namespace libmpv.Player
 
         public void Stop()
         {
+            bool loaded = IsMediaLoaded;
             StopRecording();
             RemoveSubtitle();
             IsMediaLoaded = IsPlaying = false;
             CurrentUrl = MediaTitle = string.Empty;
             _position = 0;
+            if (loaded) MediaFinished?.Invoke(this, EventArgs.Empty);
         }
 
         public Task SeekAsync(double seconds, bool backward)
