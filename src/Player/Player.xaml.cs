@@ -502,6 +502,7 @@ namespace Player
 
         private void RebuildTrackMenus()
         {
+            ClearTrackMenus();
             var trackList = mediaPlayer.TrackList;
             if (trackList != null && trackList.Count > 0)
             {
@@ -597,16 +598,18 @@ namespace Player
         {
             controlsPanel2.IsEnabled = false;
             CheckAspectRatioMenu(currentAspectRatio);
+            PlayEntry(GetSelectedEntry());
             NotificationMessage = StringDecoder.DecodeString(-1409463513);
         }
 
         /// <summary>
-        /// The live entry after the current one, or null at the end of the list.
+        /// The entry after the current one in the selected tab's list, or null at the end of the list.
         /// </summary>
         private M3UEntry GetNextEntry()
         {
-            int next = LiveSourceCollectionView.CurrentPosition + 1;
-            return next < liveList.Items.Count ? liveList.Items.GetItemAt(next) as M3UEntry : null;
+            DataGrid list = LiveTab.IsSelected ? liveList : VodTab.IsSelected ? vodList : SeriesTab.IsSelected ? seriesList : favoriteList;
+            int next = list.Items.CurrentPosition + 1;
+            return next < list.Items.Count ? list.Items.GetItemAt(next) as M3UEntry : null;
         }
 
         private void DisableAndPlayOnce()
@@ -619,6 +622,7 @@ namespace Player
         private void OnMediaLoaded()
         {
             recordButton.IsEnabled = true;
+            OpenMenuItem.IsEnabled = true;
             MediaLoadedVisibility = Visibility.Visible;
             if (currentEpgItem != null)
             {

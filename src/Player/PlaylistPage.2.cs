@@ -749,7 +749,7 @@ namespace Player
             ClearTrackMenus();
             ToggleIsPlaying = false;
             progressBar.Value = 0.0;
-            progressBar.Maximum = 100.0;
+            DurationPlayer = 0.0;
             MediaLoadedVisibility = Visibility.Collapsed;
             recordButton.IsEnabled = false;
             recordMenuItem.IsChecked = false;

@@ -375,6 +375,7 @@ namespace Player
             {
                 string[] array = e.Data.GetData(DataFormats.FileDrop) as string[];
                 this.AddDroppedFiles(array);
+                e.Handled = true;
             }
         }
 
