@@ -177,8 +177,8 @@ namespace belreren
         }
 
         /// <summary>
-        /// Switches a window mode and gives back its new state: full screen 1 when on, always on
-        /// top 1 when on, the main menu 0.
+        /// Switches a window mode and gives back the state the player page reads: 1 full screen,
+        /// 2 a normal window, 0 always on top switched on; the main menu leaves full screen first.
         /// </summary>
         public static int SwitchState(SwitchTarget target)
         {
@@ -195,12 +195,13 @@ namespace belreren
                     }
                     Instance.WindowStyle = WindowStyle.SingleBorderWindow;
                     Instance.WindowState = Instance._stateBeforeFullScreen;
-                    return 0;
+                    return 2;
                 case SwitchTarget.VolumeUp:
                     Instance.Topmost = !Instance.Topmost;
                     ConfigMng.Instance.IsAlwaysOnTop = Instance.Topmost;
-                    return Instance.Topmost ? 1 : 0;
+                    return Instance.Topmost ? 0 : Instance.WindowStyle == WindowStyle.None ? 1 : 2;
                 default:
+                    if (Instance.WindowStyle == WindowStyle.None) SwitchState(SwitchTarget.FullScreenMode);
                     Instance.TitleText.Text = Instance.Title;
                     Instance.PageButtons.Content = null;
                     Instance.ShowLibrary();
