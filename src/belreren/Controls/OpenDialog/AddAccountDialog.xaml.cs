@@ -301,7 +301,7 @@ namespace belreren.Controls.OpenDialog
                 Multiselect = false,
                 Title = "SelectLogoAsset",
                 RestoreDirectory = true,
-                Filter = "PosterFormats"
+                Filter = belreren.Resources.Language.lang.DlgSelectPosterFileFilter
             };
             // ShowDialog returns a nullable bool, and only an explicit true loads a poster.
             if (openFileDialog.ShowDialog(MainWindow.Instance).Value)
