@@ -75,7 +75,8 @@ namespace belreren
                 }
                 else
                 {
-                    var item = new AccountInLibrary(account) { Width = ConfigMng.Instance.AccountSize };
+                    var item = new AccountInLibrary(account) { Width = ConfigMng.Instance.AccountSize, Height = ConfigMng.Instance.AccountSize * 1.25 };
+                    if (account.Poster.Any()) AccountStore.LoadImageAsync(account.Poster).ContinueWith(t => item.AccountPoster = t.Result, TaskScheduler.FromCurrentSynchronizationContext());
                     item.OnShowPlayerClick += Account_OnShowPlayerClick;
                     item.OnEditClick += Account_OnEditClick;
                     item.OnRemoveClick += Account_OnRemoveClick;
