@@ -37,6 +37,7 @@ namespace belreren
 
         private readonly Stack<Page> _pages = new Stack<Page>();
         private readonly AccountStore _library;
+        public static AccountStore Library => Instance._library;
         private WindowState _stateBeforeFullScreen;
 
         private static SettingsMng CreateConfig()

@@ -36,5 +36,27 @@ namespace Player.Tests
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void LibraryFollowsTheStateFileToTheNewConfigurationFolder()
+        {
+            string old = Directory.CreateTempSubdirectory().FullName, moved = Directory.CreateTempSubdirectory().FullName;
+            try
+            {
+                var store = new AccountStore(Path.Combine(old, "state.db"));
+                store.Save(new Account { Name = "Home", Address = "list.m3u" });
+                File.Move(Path.Combine(old, "state.db"), Path.Combine(moved, "state.db"));
+
+                store.MoveTo(moved);
+                store.Save(new Account { Name = "Box", Address = "box.m3u" });
+                Assert.Equal(2, new AccountStore(Path.Combine(moved, "state.db")).GetAccounts().Count);
+                Assert.Equal(moved, AccountStore.Folder);
+            }
+            finally
+            {
+                Directory.Delete(old, true);
+                Directory.Delete(moved, true);
+            }
+        }
     }
 }

@@ -17,10 +17,10 @@ namespace belreren.Settings
     /// </summary>
     public class AccountStore
     {
-        private readonly string _connectionString;
+        private string _connectionString;
 
         /// <summary>
-        /// The settings folder, set by the main window at start.
+        /// The settings folder, set by the main window at start and by MoveTo.
         /// </summary>
         public static string Folder { get; set; }
 
@@ -32,6 +32,17 @@ namespace belreren.Settings
             {
                 command.ExecuteNonQuery();
             }
+        }
+
+        /// <summary>
+        /// Follows the settings to the folder they moved to: Folder and the library file, under
+        /// its own name, point there from now on.
+        /// </summary>
+        public void MoveTo(string folder)
+        {
+            string file = Path.GetFileName(new SQLiteConnectionStringBuilder(_connectionString).DataSource);
+            _connectionString = new AccountStore(Path.Combine(folder, file))._connectionString;
+            Folder = folder;
         }
 
         private SQLiteConnection Open()

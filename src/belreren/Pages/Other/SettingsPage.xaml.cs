@@ -6,7 +6,7 @@
  * through those setters and then clears the flag, so no theme switch happens during load. The four
  * folder buttons open a folder dialog seeded with the current path or a default, creating that
  * folder first. Picking a new configuration folder also moves the settings and state files into
- * it.
+ * it, and points the window's account library there.
  */
 using System;
 using System.Collections.ObjectModel;
@@ -498,7 +498,8 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
 
     /// <summary>
     /// Fills in a default under roaming AppData when no folder is set, makes sure the folder
-    /// exists, lets the user pick a new one, saves it, and moves the settings and state files over.
+    /// exists, lets the user pick a new one, saves it, moves the settings and state files over and
+    /// points the account library at the new folder.
     /// </summary>
     private void CfgLocationButton_OnClick(object sender, RoutedEventArgs e)
     {
@@ -566,6 +567,7 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
             catch
             {
             }
+            MainWindow.Library.MoveTo(result);
         }
     }
 
