@@ -415,6 +415,15 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
     }
 
     /// <summary>
+    /// Goes back to the library as the player page does: the main menu, then the page removed.
+    /// </summary>
+    private void BackButton_OnClick(object sender, RoutedEventArgs e)
+    {
+        MainWindow.SwitchState(MainWindow.SwitchTarget.ShowMainMenu);
+        MainWindow.RemovePage();
+    }
+
+    /// <summary>
     /// Copies each configuration value back through its property, which rewrites the same value
     /// into the configuration and raises PropertyChanged for the bindings.
     /// </summary>
