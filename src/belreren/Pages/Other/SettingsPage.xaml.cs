@@ -88,6 +88,8 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
 
     private string _httpProxy = MainWindow.ConfigMng.Instance.HttpProxy;
 
+    private string _pin = MainWindow.ConfigMng.Instance.Pin;
+
     /// <summary>
     /// InitializeComponent runs first so the controls exist, and the flag is raised before
     /// RenderInfo so its theme assignment cannot reach ThemeSwitch.
@@ -276,6 +278,21 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
             RaisePropertyChanged(nameof(HttpProxy));
         }
     }
+
+    /// <summary>
+    /// The PIN asked before protected entries open; an empty one asks for none.
+    /// </summary>
+    public string Pin
+    {
+        get => _pin;
+
+        set
+        {
+            _pin = value;
+            MainWindow.ConfigMng.Instance.Pin = _pin;
+            RaisePropertyChanged(nameof(Pin));
+        }
+    }
     /// <summary>
     /// Text that cannot be converted to int fails in the binding, so this setter only receives
     /// parsed numbers; zero or negative values are stored as given.
@@ -438,6 +455,7 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
         
         Referrer = MainWindow.ConfigMng.Instance.Referrer;
         HttpProxy = MainWindow.ConfigMng.Instance.HttpProxy;
+        Pin = MainWindow.ConfigMng.Instance.Pin;
         NetworkTimeout = MainWindow.ConfigMng.Instance.NetworkTimeout;
         PlaylistWidth = MainWindow.ConfigMng.Instance.PlaylistWidth;
         PlayerFontSize = MainWindow.ConfigMng.Instance.PlayerFontSize;
