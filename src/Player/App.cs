@@ -18,7 +18,10 @@ namespace Player
         protected override void OnStartup(StartupEventArgs e)
         {
             base.OnStartup(e);
-            StyleManager.SetAppTheme(ThemesStyle.Red);
+            // The saved theme, or Red (the default, Theme1) when the saved name is no theme.
+            Theme theme = Theme.FromName(belreren.MainWindow.ConfigMng.Instance.Theme);
+            if (theme != null) StyleManager.SetAppTheme(Resources, theme);
+            else StyleManager.SetAppTheme(ThemesStyle.Red);
         }
     }
 }

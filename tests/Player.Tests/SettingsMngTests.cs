@@ -48,7 +48,7 @@ namespace Player.Tests
         public void MissingOrDamagedFileGivesDefaultsAndOutOfRangeValuesAreRepaired()
         {
             var config = Start();
-            Assert.Equal("DarkTheme", config.Instance.Theme);
+            Assert.Equal("Theme1", config.Instance.Theme);
             string file = Path.Combine(config.RoamingDir, config.SettingsFile);
             Assert.True(File.Exists(file));
 
@@ -63,7 +63,7 @@ namespace Player.Tests
 
             File.WriteAllText(file, "{ not json");
             var damaged = Start();
-            Assert.Equal("DarkTheme", damaged.Instance.Theme);
+            Assert.Equal("Theme1", damaged.Instance.Theme);
             Assert.Equal(50, damaged.Instance.Volume);
         }
     }

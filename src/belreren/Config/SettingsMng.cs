@@ -142,7 +142,7 @@ namespace belreren.Config
             }
             Instance = new SettingsItem
             {
-                Theme = "DarkTheme",
+                Theme = "Theme1",
                 Width = 750,
                 Height = 450,
                 IsMaximized = false,
