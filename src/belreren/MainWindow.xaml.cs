@@ -37,6 +37,7 @@ namespace belreren
 
         private readonly Stack<Page> _pages = new Stack<Page>();
         private readonly AccountStore _library;
+        public static AccountStore Library => Instance._library;
         private WindowState _stateBeforeFullScreen;
 
         private static SettingsMng CreateConfig()
@@ -75,7 +76,8 @@ namespace belreren
                 }
                 else
                 {
-                    var item = new AccountInLibrary(account) { Width = ConfigMng.Instance.AccountSize };
+                    var item = new AccountInLibrary(account) { Width = ConfigMng.Instance.AccountSize, Height = ConfigMng.Instance.AccountSize * 1.25 };
+                    if (account.Poster.Any()) AccountStore.LoadImageAsync(account.Poster).ContinueWith(t => item.AccountPoster = t.Result, TaskScheduler.FromCurrentSynchronizationContext());
                     item.OnShowPlayerClick += Account_OnShowPlayerClick;
                     item.OnEditClick += Account_OnEditClick;
                     item.OnRemoveClick += Account_OnRemoveClick;

@@ -6,7 +6,7 @@
  * through those setters and then clears the flag, so no theme switch happens during load. The four
  * folder buttons open a folder dialog seeded with the current path or a default, creating that
  * folder first. Picking a new configuration folder also moves the settings and state files into
- * it.
+ * it, and points the window's account library there.
  */
 using System;
 using System.Collections.ObjectModel;
@@ -87,6 +87,8 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
     private string _referrer = MainWindow.ConfigMng.Instance.Referrer;
 
     private string _httpProxy = MainWindow.ConfigMng.Instance.HttpProxy;
+
+    private string _pin = MainWindow.ConfigMng.Instance.Pin;
 
     /// <summary>
     /// InitializeComponent runs first so the controls exist, and the flag is raised before
@@ -276,6 +278,21 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
             RaisePropertyChanged(nameof(HttpProxy));
         }
     }
+
+    /// <summary>
+    /// The PIN asked before protected entries open; an empty one asks for none.
+    /// </summary>
+    public string Pin
+    {
+        get => _pin;
+
+        set
+        {
+            _pin = value;
+            MainWindow.ConfigMng.Instance.Pin = _pin;
+            RaisePropertyChanged(nameof(Pin));
+        }
+    }
     /// <summary>
     /// Text that cannot be converted to int fails in the binding, so this setter only receives
     /// parsed numbers; zero or negative values are stored as given.
@@ -415,6 +432,15 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
     }
 
     /// <summary>
+    /// Goes back to the library as the player page does: the main menu, then the page removed.
+    /// </summary>
+    private void BackButton_OnClick(object sender, RoutedEventArgs e)
+    {
+        MainWindow.SwitchState(MainWindow.SwitchTarget.ShowMainMenu);
+        MainWindow.RemovePage();
+    }
+
+    /// <summary>
     /// Copies each configuration value back through its property, which rewrites the same value
     /// into the configuration and raises PropertyChanged for the bindings.
     /// </summary>
@@ -429,6 +455,7 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
         
         Referrer = MainWindow.ConfigMng.Instance.Referrer;
         HttpProxy = MainWindow.ConfigMng.Instance.HttpProxy;
+        Pin = MainWindow.ConfigMng.Instance.Pin;
         NetworkTimeout = MainWindow.ConfigMng.Instance.NetworkTimeout;
         PlaylistWidth = MainWindow.ConfigMng.Instance.PlaylistWidth;
         PlayerFontSize = MainWindow.ConfigMng.Instance.PlayerFontSize;
@@ -498,7 +525,8 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
 
     /// <summary>
     /// Fills in a default under roaming AppData when no folder is set, makes sure the folder
-    /// exists, lets the user pick a new one, saves it, and moves the settings and state files over.
+    /// exists, lets the user pick a new one, saves it, moves the settings and state files over and
+    /// points the account library at the new folder.
     /// </summary>
     private void CfgLocationButton_OnClick(object sender, RoutedEventArgs e)
     {
@@ -566,6 +594,7 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
             catch
             {
             }
+            MainWindow.Library.MoveTo(result);
         }
     }
 
