@@ -309,9 +309,14 @@ namespace Player
                 await osdb.LogOutAsync();
             }
 
-            // Each result is wrapped in a SubtitleEntry in service order; a search with no hits
-            // yields an empty list.
-            subtitles.ForEachEnumerable(sub => subtitleEntryList.Add(new SubtitleEntry(sub)));
+            // Each result is wrapped in a SubtitleEntry in service order, its finished download
+            // raised as DownloadFinished; a search with no hits yields an empty list.
+            subtitles.ForEachEnumerable(sub =>
+            {
+                var entry = new SubtitleEntry(sub);
+                entry.DownloadCompleteAction += _OnDownloadFinished;
+                subtitleEntryList.Add(entry);
+            });
 
             return subtitleEntryList;
         }
