@@ -1,8 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using belreren.M3U.Models;
@@ -32,48 +29,24 @@ namespace Player.Tests
         [Fact]
         public async Task LoginSendsTheTokenAndParsesGenresAndCategories()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string address = "http://127.0.0.1:" + port + "/";
-            var listener = new HttpListener();
-            listener.Prefixes.Add(address);
-            listener.Start();
             var tokens = new List<string>();
-            Task server = Task.Run(async () =>
+            await using var server = new LocalListener(context =>
             {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = await listener.GetContextAsync(); }
-                    catch (Exception) { return; }
-                    tokens.Add(context.Request.Headers["Authorization"]);
-                    byte[] answer = Encoding.UTF8.GetBytes(Answers[Math.Min(tokens.Count, Answers.Length) - 1]);
-                    context.Response.OutputStream.Write(answer, 0, answer.Length);
-                    context.Response.Close();
-                }
+                tokens.Add(context.Request.Headers["Authorization"]);
+                return Answers[Math.Min(tokens.Count, Answers.Length) - 1];
             });
-            try
-            {
-                PortalBase portal = PortalClient.GetInstance();
-                portal.SetMacAddress("00:1A:79:00:00:01");
-                portal.SetProxyUrl(string.Empty);
-                PlaylistData data = await portal.LoadPlaylistAsync(address, CancellationToken.None);
+            PortalBase portal = PortalClient.GetInstance();
+            portal.SetMacAddress("00:1A:79:00:00:01");
+            portal.SetProxyUrl(string.Empty);
+            PlaylistData data = await portal.LoadPlaylistAsync(server.Address, CancellationToken.None);
 
-                Assert.Equal(new string[] { null, null, "Bearer T0KEN", "Bearer T0KEN", "Bearer T0KEN", "Bearer T0KEN", "Bearer T0KEN" }, tokens);
-                Assert.Null(data.Msg);
-                Assert.Equal(PortalType.Mac, data.EntryType);
-                Assert.Equal("2026-12-31", data.AccountInfo.exp_date);
-                Assert.Equal("News", Assert.IsType<MagGenre>(Assert.Single(data.Entry)).title);
-                Assert.Equal("Films", Assert.IsType<MagCategory>(Assert.Single(data.VodCategories)).title);
-                Assert.Equal("8", Assert.IsType<MagCategory>(Assert.Single(data.SeriesCategories)).id);
-            }
-            finally
-            {
-                listener.Stop();
-                await server;
-            }
+            Assert.Equal(new string[] { null, null, "Bearer T0KEN", "Bearer T0KEN", "Bearer T0KEN", "Bearer T0KEN", "Bearer T0KEN" }, tokens);
+            Assert.Null(data.Msg);
+            Assert.Equal(PortalType.Mac, data.EntryType);
+            Assert.Equal("2026-12-31", data.AccountInfo.exp_date);
+            Assert.Equal("News", Assert.IsType<MagGenre>(Assert.Single(data.Entry)).title);
+            Assert.Equal("Films", Assert.IsType<MagCategory>(Assert.Single(data.VodCategories)).title);
+            Assert.Equal("8", Assert.IsType<MagCategory>(Assert.Single(data.SeriesCategories)).id);
         }
     }
 }

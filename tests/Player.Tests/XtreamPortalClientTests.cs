@@ -1,8 +1,5 @@
 using System;
 using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using belreren.M3U.Models;
@@ -25,46 +22,28 @@ namespace Player.Tests
         /// Logs the client in to a local listener. The account query is a GET and the other queries
         /// are POSTs; their paths are hidden strings, so each is told apart by its method and body.
         /// </summary>
-        private async Task<(HttpListener, Task, PlaylistData)> LogInAsync()
+        private async Task<(LocalListener, PlaylistData)> LogInAsync()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
-            string address = "http://127.0.0.1:" + port + "/";
-            var listener = new HttpListener();
-            listener.Prefixes.Add(address);
-            listener.Start();
-            Task server = Task.Run(async () =>
+            var server = new LocalListener(context =>
             {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = await listener.GetContextAsync(); }
-                    catch (Exception) { return; }
-                    string body = new StreamReader(context.Request.InputStream).ReadToEnd();
-                    bool post = context.Request.HttpMethod == "POST";
-                    if (post && body.Contains("alice") && body.Contains("secret"))
-                        Interlocked.Increment(ref posts);
-                    string json = !post ? AccountJson : body.Contains("4321") ? EpgJson : CategoriesJson;
-                    byte[] answer = Encoding.UTF8.GetBytes(json);
-                    context.Response.ContentType = "application/json";
-                    context.Response.OutputStream.Write(answer, 0, answer.Length);
-                    context.Response.Close();
-                }
+                string body = new StreamReader(context.Request.InputStream).ReadToEnd();
+                bool post = context.Request.HttpMethod == "POST";
+                if (post && body.Contains("alice") && body.Contains("secret"))
+                    Interlocked.Increment(ref posts);
+                return !post ? AccountJson : body.Contains("4321") ? EpgJson : CategoriesJson;
             });
             PortalClientBase client = XtreamPortalClient.GetInstance();
             client.SetHttpProxy(string.Empty);
             client.SetUserAgent("TestAgent");
-            PlaylistData data = await client.LoadPlaylistAsync(address, string.Empty, "alice", "secret", CancellationToken.None);
-            return (listener, server, data);
+            PlaylistData data = await client.LoadPlaylistAsync(server.Address, string.Empty, "alice", "secret", CancellationToken.None);
+            return (server, data);
         }
 
         [Fact]
         public async Task LoginParsesAccountAndCategoriesFromTheServer()
         {
-            var (listener, server, data) = await LogInAsync();
-            try
+            var (server, data) = await LogInAsync();
+            await using (server)
             {
                 Assert.Equal(PortalType.UserPass, data.EntryType);
                 Assert.Equal("alice", data.AccountInfo.username);
@@ -80,18 +59,13 @@ namespace Player.Tests
                 Assert.Equal(2, data.SeriesCategories.Count);
                 Assert.Equal(3, posts);
             }
-            finally
-            {
-                listener.Stop();
-                await server;
-            }
         }
 
         [Fact]
         public async Task GuideListingsOfAStreamAreParsed()
         {
-            var (listener, server, _) = await LogInAsync();
-            try
+            var (server, _) = await LogInAsync();
+            await using (server)
             {
                 XtreamEpgListings listings = await XtreamPortalClient.GetInstance().GetEpgListingsAsync("4321", CancellationToken.None);
 
@@ -100,11 +74,6 @@ namespace Player.Tests
                 Assert.Equal(1798228800, item.start_timestamp);
                 Assert.Equal(1798230600, item.stop_timestamp);
                 Assert.Equal("2026-12-25 20:30:00", item.end);
-            }
-            finally
-            {
-                listener.Stop();
-                await server;
             }
         }
     }
