@@ -26,6 +26,14 @@ namespace belreren.Settings
 
         public AccountStore(string databaseFile)
         {
+            UseFile(databaseFile);
+        }
+
+        /// <summary>
+        /// Points the store at the file, creating its table when the file has none.
+        /// </summary>
+        private void UseFile(string databaseFile)
+        {
             _connectionString = new SQLiteConnectionStringBuilder { DataSource = databaseFile }.ToString();
             using (var connection = Open())
             using (var command = new SQLiteCommand("CREATE TABLE IF NOT EXISTS Accounts (Name TEXT PRIMARY KEY, Data TEXT NOT NULL)", connection))
@@ -40,8 +48,7 @@ namespace belreren.Settings
         /// </summary>
         public void MoveTo(string folder)
         {
-            string file = Path.GetFileName(new SQLiteConnectionStringBuilder(_connectionString).DataSource);
-            _connectionString = new AccountStore(Path.Combine(folder, file))._connectionString;
+            UseFile(Path.Combine(folder, Path.GetFileName(new SQLiteConnectionStringBuilder(_connectionString).DataSource)));
             Folder = folder;
         }
 
@@ -121,9 +128,9 @@ namespace belreren.Settings
         /// </summary>
         public static Task SaveChannelsAsync(string fileName, List<MagChannel> channels)
         {
-            string folder = Path.Combine(Folder, StringDecoder.DecodeString(-1409452994));
-            Directory.CreateDirectory(folder);
-            return File.WriteAllTextAsync(Path.Combine(folder, fileName + StringDecoder.DecodeString(-1409453010)), JsonConvert.SerializeObject(channels));
+            string path = ChannelsPath(fileName);
+            Directory.CreateDirectory(Path.GetDirectoryName(path));
+            return File.WriteAllTextAsync(path, JsonConvert.SerializeObject(channels));
         }
 
         /// <summary>
@@ -131,8 +138,10 @@ namespace belreren.Settings
         /// </summary>
         public static async Task<List<MagChannel>> LoadChannelsAsync(string fileName)
         {
-            string path = Path.Combine(Folder, StringDecoder.DecodeString(-1409452994), fileName + StringDecoder.DecodeString(-1409453010));
+            string path = ChannelsPath(fileName);
             return File.Exists(path) ? JsonConvert.DeserializeObject<List<MagChannel>>(await File.ReadAllTextAsync(path)) : null;
         }
+
+        private static string ChannelsPath(string fileName) => Path.Combine(Folder, StringDecoder.DecodeString(-1409452994), fileName + StringDecoder.DecodeString(-1409453010));
     }
 }
