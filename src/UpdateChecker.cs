@@ -25,12 +25,10 @@ public sealed class UpdateChecker
         await Task.Run(async () => {
             try
             {
-                // If the first answer is empty or does not start with a brace, the second address
-                // is tried instead.
+                // If the first answer fails, is empty or does not start with a brace, the second
+                // address is tried instead.
                 string httpResult = DownloadText(StringDecoder.DecodeString(-1409452980));
-                // DownloadText returns null on failure, so a failed first download lands in the
-                // catch below and the second address is not tried.
-                if (!httpResult.FirstOrDefault().Equals('{'))
+                if (httpResult?.FirstOrDefault() != '{')
                 {
                     httpResult = DownloadText(StringDecoder.DecodeString(-1409452865));
                 }

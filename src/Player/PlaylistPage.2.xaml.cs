@@ -122,12 +122,13 @@ namespace Player
 					this.scheduleText.Visibility = Visibility.Visible;
 					return;
 				}
-				if (dateTime != null)
-				{
-					SchedulerService.ScheduleRecording(now, dateTime);
-					this.scheduleText.Visibility = Visibility.Visible;
-					this.scheduleTimer.Start();
-				}
+			}
+			// With no start time, or one already past, recording runs from now to the end time.
+			if (dateTime != null)
+			{
+				SchedulerService.ScheduleRecording(now, dateTime);
+				this.scheduleText.Visibility = Visibility.Visible;
+				this.scheduleTimer.Start();
 			}
 		}
 

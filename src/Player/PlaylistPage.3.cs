@@ -297,7 +297,7 @@ namespace Player
                 pendingAction = 1;
                 return;
             }
-            if (libmpv.Extensions.StringExtensions.IsNullOrEmpty(context.Username))
+            if (!libmpv.Extensions.StringExtensions.IsNullOrEmpty(context.Username))
             {
                 NotificationMessage = StringDecoder.DecodeString(-1409462480) + context.Username;
             }

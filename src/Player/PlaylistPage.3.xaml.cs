@@ -113,8 +113,10 @@ namespace Player
                 loadCancellation = null;
             }
 
-            loadCancellation = new CancellationTokenSource();
-            disposableB = new CancellationTokenSource();
+            // This load keeps its own token sources, so a later call that replaces the fields
+            // is neither cancelled nor cleared by this one.
+            var load = loadCancellation = new CancellationTokenSource();
+            var liveLoad = disposableB = new CancellationTokenSource();
 
             var waitView = new PleaseWait();
             // Cancel stops both the playlist request and the live-entry load, then closes the
@@ -122,11 +124,11 @@ namespace Player
             // thread.
             waitView.CancelClick += (sender, e) =>
             {
-                if (loadCancellation != null && !loadCancellation.IsCancellationRequested)
-                    loadCancellation.Cancel();
+                if (!load.IsCancellationRequested)
+                    load.Cancel();
 
-                if (disposableB != null && !disposableB.IsCancellationRequested)
-                    disposableB.Cancel();
+                if (!liveLoad.IsCancellationRequested)
+                    liveLoad.Cancel();
 
                 DispatcherHelper.CheckBeginInvokeOnUI(() =>
                 {
@@ -140,7 +142,7 @@ namespace Player
             liveEntries.Clear();
             // The token passed to Task.Run only prevents the task from starting; cancelling once
             // it runs is up to the portal calls, which receive the same token.
-            await Task.Run(RunLoadAsync, loadCancellation.Token);
+            await Task.Run(RunLoadAsync, load.Token);
             return;
 
             async Task RunLoadAsync()
@@ -150,19 +152,19 @@ namespace Player
                 {
                     if (GetPortalType() == PortalType.UserPass)
                         playlist = await XtreamPortalClient.GetInstance()
-                            .LoadChannelPlaylistAsync(null, loadCancellation.Token);
+                            .LoadChannelPlaylistAsync(null, load.Token);
                     else
                         playlist = await PortalClient.GetInstance()
-                            .LoadChannelPlaylistAsync(source, loadCancellation.Token);
+                            .LoadChannelPlaylistAsync(source, load.Token);
                 }
                 else
                 {
                     if (GetPortalType() == PortalType.UserPass)
                         playlist = await XtreamPortalClient.GetInstance()
-                            .LoadChannelPlaylistAsync(source, loadCancellation.Token);
+                            .LoadChannelPlaylistAsync(source, load.Token);
                     else
                         playlist = await PortalClient.GetInstance()
-                            .LoadSeriesPlaylistAsync(source, loadCancellation.Token);
+                            .LoadSeriesPlaylistAsync(source, load.Token);
                 }
 
                 // Entries are refreshed synchronously on the UI thread at Send priority, so the
@@ -171,25 +173,26 @@ namespace Player
                     DispatcherPriority.Send);
 
                 // The playlist token is cancelled and dropped once the playlist has been applied,
-                // so a later call does not cancel a finished load.
-                if (loadCancellation != null && !loadCancellation.IsCancellationRequested)
+                // so a later call does not cancel a finished load; a newer call's token is left.
+                if (loadCancellation == load && !load.IsCancellationRequested)
                 {
-                    loadCancellation.Cancel();
+                    load.Cancel();
                     loadCancellation = null;
                 }
 
-                // The live load only runs if Cancel was not pressed; otherwise the second source
-                // is cancelled and cleared so the next call starts fresh.
-                if (!isDisposed && disposableB != null && !disposableB.IsCancellationRequested)
+                // The live load only runs if Cancel was not pressed and no newer call took over;
+                // otherwise this load's second source is cancelled and cleared so the next call
+                // starts fresh.
+                if (!isDisposed && disposableB == liveLoad && !liveLoad.IsCancellationRequested)
                 {
-                    await LoadPlaylistAsync(UrlTypeEnum.Live, disposableB.Token);
+                    await LoadPlaylistAsync(UrlTypeEnum.Live, liveLoad.Token);
                 }
                 else
                 {
-                    if (disposableB != null)
+                    if (disposableB == liveLoad)
                     {
-                        if (!disposableB.IsCancellationRequested)
-                            disposableB.Cancel();
+                        if (!liveLoad.IsCancellationRequested)
+                            liveLoad.Cancel();
                         disposableB = null;
                     }
                 }

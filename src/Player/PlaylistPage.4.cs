@@ -88,8 +88,8 @@ namespace Player
             // Failures setting the title properties are swallowed so they never stop playback.
             try
             {
-                mediaPlayer.Api.SetPropertyString("force−media−title", "null");
-                mediaPlayer.Api.SetPropertyString("media−title", "null");
+                mediaPlayer.Api.SetPropertyString("force-media-title", "null");
+                mediaPlayer.Api.SetPropertyString("media-title", "null");
             }
             catch { }
             try
@@ -118,7 +118,7 @@ namespace Player
                             var entryUrl = entry.Url;
                             var urlType = entry.UrlType;
                             var streamType = entry.StreamType;
-                            var streamId = entry.UrlType == UrlTypeEnum.Live ? "17196" : entry.Id;
+                            var streamId = entry.Id;
                             url = client.BuildUrl(entryUrl, urlType, streamType, streamId);
                         }
                         else

@@ -72,13 +72,15 @@ namespace Player
                 // The flag is set before the tokens are cancelled, so code that sees a cancelled
                 // token can also see that the user caused it.
                 Page.loadStatus = 1;
-                if (Page.loadCancellation != null && !Page.loadCancellation.IsCancellationRequested)
+                var load = Page.loadCancellation;
+                if (load != null && !load.IsCancellationRequested)
                 {
-                    Page.loadCancellation.Cancel();
+                    load.Cancel();
                 }
-                if (Page.disposableB != null && !Page.disposableB.IsCancellationRequested)
+                var seriesLoad = Page.disposableB;
+                if (seriesLoad != null && !seriesLoad.IsCancellationRequested)
                 {
-                    Page.disposableB.Cancel();
+                    seriesLoad.Cancel();
                 }
                 // The wait screen may be closed from a thread other than the UI thread, so the
                 // teardown is marshalled through the dispatcher.

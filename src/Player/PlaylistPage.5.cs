@@ -128,7 +128,7 @@ namespace Player
 						}
 						if (loading)
 						{
-							if (Message.IsNullOrEmpty())
+							if (!Message.IsNullOrEmpty())
 							{
 								page.NotificationMessage = StringDecoder.DecodeString(-1409462480) + Message;
 							}

@@ -288,7 +288,13 @@ namespace Player
 				{
 					// At most two logos load at once; the token stops the sweep when loading is
 					// cancelled.
-					await AsyncEnumerableExtensions.ParallelForEachAsync<M3UEntry>(Page.liveEntries, LoadLogoAsync, 2, Token).ConfigureAwait(false);
+					try
+					{
+						await AsyncEnumerableExtensions.ParallelForEachAsync<M3UEntry>(Page.liveEntries, LoadLogoAsync, 2, Token).ConfigureAwait(false);
+					}
+					catch (OperationCanceledException)
+					{
+					}
 				}
 				// Runs after the sweep, so disposableB is released only once every logo task has
 				// finished or the sweep was cancelled.
@@ -306,7 +312,13 @@ namespace Player
 			{
 				if (Page.vodEntries != null && Page.vodEntries.Count > 0)
 				{
-					await AsyncEnumerableExtensions.ParallelForEachAsync<M3UEntry>(Page.vodEntries, LoadIconAsync, 2, Token).ConfigureAwait(false);
+					try
+					{
+						await AsyncEnumerableExtensions.ParallelForEachAsync<M3UEntry>(Page.vodEntries, LoadIconAsync, 2, Token).ConfigureAwait(false);
+					}
+					catch (OperationCanceledException)
+					{
+					}
 				}
 				Page.disposableB?.Dispose();
 				Page.disposableB = null;
@@ -322,7 +334,13 @@ namespace Player
 			{
 				if (Page.seriesEntries != null && Page.seriesEntries.Count > 0)
 				{
-					await AsyncEnumerableExtensions.ParallelForEachAsync<M3UEntry>(Page.seriesEntries, LoadPosterAsync, 2, Token).ConfigureAwait(false);
+					try
+					{
+						await AsyncEnumerableExtensions.ParallelForEachAsync<M3UEntry>(Page.seriesEntries, LoadPosterAsync, 2, Token).ConfigureAwait(false);
+					}
+					catch (OperationCanceledException)
+					{
+					}
 				}
 				Page.disposableB?.Dispose();
 				Page.disposableB = null;

@@ -406,8 +406,10 @@ namespace Player
             DigitalClockFontSize = MainWindow.ConfigMng.Instance.DigitalClockFontSize;
             SetShowLogo(MainWindow.ConfigMng.Instance.IsLogo);
 
+            // The field is written, not MaxVolume, whose setter calls mediaPlayer, which does not
+            // exist yet.
             if (MaxVolume == 0d)
-                MaxVolume = MainWindow.ConfigMng.Instance.MaxVolume;
+                maxVolumeLevel = MainWindow.ConfigMng.Instance.MaxVolume;
 
             // Writes the field and the setting directly instead of using VolumePlayer, whose
             // setter calls mediaPlayer, which does not exist yet. It also shows no volume

@@ -84,6 +84,7 @@ namespace Player
             // Items). It stays disabled unless at least one device is listed and added below.
             IList<AudioDeviceEntry> audioDevices = this.mediaPlayer.AudioDeviceList();
             this.NextChannelMenuItem.IsEnabled = false;
+            this.NextChannelMenuItem.Items.Clear();
             if (audioDevices != null && audioDevices.Count > 0)
             {
                 // With no saved device, the player's current device is adopted, or a fallback name
@@ -159,15 +160,23 @@ namespace Player
             // Resetting the last pointer position and move time to now makes the idle check count
             // from page load rather than from an old value.
             this.lastMousePosition = new Point(0.0, 0.0);
-            // Video mouse down is routed to OnPageMouseClick and mouse up to OnPageMouseDown,
-            // exactly as bound here.
-            this.VideoView.VideoMouseDown += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnPageMouseClick);
-            this.VideoView.VideoMouseUp += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnPageMouseDown);
             this.lastMouseMoveTime = DateTime.UtcNow;
-            this.VideoView.VideoMouseMove += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnPageMouseMove);
-            this.VideoView.VideoMouseLeave += handlers.ResetIdleTimer;
+            // Events are subscribed on the first Loaded only, which is the one that finds no
+            // timer yet; a repeated Loaded would add every handler a second time.
+            bool firstLoad = this.seekTimer2 == null;
+            if (firstLoad)
+            {
+                // Video mouse down is routed to OnPageMouseClick and mouse up to OnPageMouseDown,
+                // exactly as bound here.
+                this.VideoView.VideoMouseDown += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnPageMouseClick);
+                this.VideoView.VideoMouseUp += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnPageMouseDown);
+                this.VideoView.VideoMouseMove += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnPageMouseMove);
+                this.VideoView.VideoMouseLeave += handlers.ResetIdleTimer;
+            }
             // Checks control visibility every 500 ms at background priority, so the checks yield
-            // to input and rendering. It runs whether or not media is loaded.
+            // to input and rendering. It runs whether or not media is loaded. The timers of an
+            // earlier Loaded are stopped before new ones replace them.
+            this.seekTimer2?.Stop();
             this.seekTimer2 = new DispatcherTimer(DispatcherPriority.Background)
             {
                 Interval = TimeSpan.FromMilliseconds(500.0),
@@ -177,6 +186,7 @@ namespace Player
             this.seekTimer2.Start();
             // Created disabled, and started only in the branch below, so with the digital clock
             // turned off UpdateClock never ticks from this setup.
+            this.clockTimer?.Stop();
             this.clockTimer = new DispatcherTimer(DispatcherPriority.Background) {
                 Interval = TimeSpan.FromSeconds(1.0),
                 IsEnabled = false };
@@ -236,37 +246,40 @@ namespace Player
             this.TogglePlaylistPanel();
             this.notifications.Visibility = Visibility.Visible;
 
-            // All four grids use separate double-click handlers because each one reads its own
-            // collection view's current item.
-            this.liveList.MouseDoubleClick += this.OnLiveDoubleClick;
-            this.vodList.MouseDoubleClick += this.OnVodDoubleClick;
-            this.seriesList.MouseDoubleClick += this.OnSeriesDoubleClick;
-            this.favoriteList.MouseDoubleClick += this.OnFavoriteDoubleClick;
+            if (firstLoad)
+            {
+                // All four grids use separate double-click handlers because each one reads its own
+                // collection view's current item.
+                this.liveList.MouseDoubleClick += this.OnLiveDoubleClick;
+                this.vodList.MouseDoubleClick += this.OnVodDoubleClick;
+                this.seriesList.MouseDoubleClick += this.OnSeriesDoubleClick;
+                this.favoriteList.MouseDoubleClick += this.OnFavoriteDoubleClick;
 
-            // One key handler serves every grid and the video surface, so shortcuts behave the
-            // same wherever focus is.
-            this.liveList.PreviewKeyDown += this.OnPreviewKeyDownAsync;
-            this.vodList.PreviewKeyDown += this.OnPreviewKeyDownAsync;
-            this.seriesList.PreviewKeyDown += this.OnPreviewKeyDownAsync;
-            this.favoriteList.PreviewKeyDown += this.OnPreviewKeyDownAsync;
+                // One key handler serves every grid and the video surface, so shortcuts behave the
+                // same wherever focus is.
+                this.liveList.PreviewKeyDown += this.OnPreviewKeyDownAsync;
+                this.vodList.PreviewKeyDown += this.OnPreviewKeyDownAsync;
+                this.seriesList.PreviewKeyDown += this.OnPreviewKeyDownAsync;
+                this.favoriteList.PreviewKeyDown += this.OnPreviewKeyDownAsync;
 
-            this.VideoView.VideoPreviewKeyDown += this.OnPreviewKeyDownAsync;
-            this.VideoView.VideoDragDrop += new VideoMouseEventHandler<MouseDragDropEventArgs>(handlers.OnFilesDropped);
+                this.VideoView.VideoPreviewKeyDown += this.OnPreviewKeyDownAsync;
+                this.VideoView.VideoDragDrop += new VideoMouseEventHandler<MouseDragDropEventArgs>(handlers.OnFilesDropped);
 
-            // Wheel input over the page goes to the shared aspect-ratio menu handler, while wheel
-            // input over the video changes the volume in OnVideoMouseWheel.
-            this.PreviewMouseWheel += AspectRatioMenuCache.Instance.OnPreviewMouseWheel;
-            this.VideoView.VideoMouseWheel += new VideoMouseEventHandler<MouseWheelDeltaEventArgs>(this.OnVideoMouseWheel);
+                // Wheel input over the page goes to the shared aspect-ratio menu handler, while wheel
+                // input over the video changes the volume in OnVideoMouseWheel.
+                this.PreviewMouseWheel += AspectRatioMenuCache.Instance.OnPreviewMouseWheel;
+                this.VideoView.VideoMouseWheel += new VideoMouseEventHandler<MouseWheelDeltaEventArgs>(this.OnVideoMouseWheel);
 
-            // Both the page and the live grid accept file drops, and both go through the same
-            // OnDragEnter/OnDrop pair.
-            this.AllowDrop = true;
-            this.Drop += this.OnDrop;
-            this.DragEnter += this.OnDragEnter;
+                // Both the page and the live grid accept file drops, and both go through the same
+                // OnDragEnter/OnDrop pair.
+                this.AllowDrop = true;
+                this.Drop += this.OnDrop;
+                this.DragEnter += this.OnDragEnter;
 
-            this.liveList.AllowDrop = true;
-            this.liveList.Drop += this.OnDrop;
-            this.liveList.DragEnter += this.OnDragEnter;
+                this.liveList.AllowDrop = true;
+                this.liveList.Drop += this.OnDrop;
+                this.liveList.DragEnter += this.OnDragEnter;
+            }
 
             // Picture sliders are restored from config. Any ValueChanged handlers bound to them
             // will fire with these values.
@@ -353,10 +366,10 @@ namespace Player
 
         private void RemovePage(UIElement element)
         {
-            // The whole overlay grid is collapsed after one removal, even if other pushed frames
-            // are still children.
+            // The overlay grid is collapsed once its last pushed frame is removed.
             this.BufferingGrid.Children.Remove(element);
-            this.BufferingGrid.Visibility = Visibility.Collapsed;
+            if (this.BufferingGrid.Children.Count == 0)
+                this.BufferingGrid.Visibility = Visibility.Collapsed;
             this.playlistList.Focus();
         }
         #endregion /Content

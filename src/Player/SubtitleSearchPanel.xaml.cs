@@ -302,9 +302,8 @@ namespace Player
                 // Now log in
                 await osdb.LogInAsync(language);
 
-                // The query text is passed together with the hash-and-filesize method, so what
-                // counts as a match is decided by that method.
-                subtitles = await osdb.SearchSubtitlesAsync(SearchMethod.Hashandfilesize, query, language);
+                // The typed text is searched as a text query.
+                subtitles = await osdb.SearchSubtitlesAsync(SearchMethod.Query, query, language);
 
                 await osdb.LogOutAsync();
             }

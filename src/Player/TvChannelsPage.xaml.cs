@@ -370,16 +370,20 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
             // Status 1 is set before cancelling, so code that checks loadStatus sees the cancel
             // even if the token was already null or cancelled.
             Page.loadStatus = 1;
-            if (Page.loadCancellation != null && !Page.loadCancellation.IsCancellationRequested)
+            // Each token is read once, as the load may clear its field on a worker thread between
+            // the check and the call.
+            var load = Page.loadCancellation;
+            if (load != null && !load.IsCancellationRequested)
             {
-                Page.loadCancellation.Cancel();
+                load.Cancel();
             }
 
             // Both the load token and the series token are cancelled, so a series follow-up stops
             // too, not only the main fetch.
-            if (Page.disposableB != null && !Page.disposableB.IsCancellationRequested)
+            var seriesLoad = Page.disposableB;
+            if (seriesLoad != null && !seriesLoad.IsCancellationRequested)
             {
-                Page.disposableB.Cancel();
+                seriesLoad.Cancel();
             }
 
             // The dialog is hidden through a UI dispatch, because this handler may run off the UI

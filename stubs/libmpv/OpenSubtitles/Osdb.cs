@@ -12,7 +12,7 @@ using libmpv.OpenSubtitles.Models;
 
 namespace libmpv.OpenSubtitles
 {
-    public enum SearchMethod { Hashandfilesize, Query }
+    public enum SearchMethod { Query }
 
     public interface IOsdb : IDisposable
     {

@@ -306,14 +306,15 @@ namespace belreren.Controls.OpenDialog
             // ShowDialog returns a nullable bool, and only an explicit true loads a poster.
             if (openFileDialog.ShowDialog(MainWindow.Instance).Value)
             {
-                PosterPath = openFileDialog.FileName;
+                var poster = PosterPath = openFileDialog.FileName;
                 // The path is set before the load starts; if the load fails, the else branch
-                // clears it again.
+                // clears it again. A load that a newer pick has overtaken changes nothing.
                 Task.Run(async () =>
                 {
-                    var imageSource = await AccountStore.LoadImageAsync(PosterPath);
+                    var imageSource = await AccountStore.LoadImageAsync(poster);
                     DispatcherHelper.InvokeOnUI(() =>
                     {
+                        if (PosterPath != poster) return;
                         if (imageSource != null)
                         {
                             PosterImage.Source = imageSource;

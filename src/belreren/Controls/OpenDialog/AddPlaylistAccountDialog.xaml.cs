@@ -247,15 +247,17 @@ namespace belreren.Controls.OpenDialog
             if (folderBrowserDialog.ShowDialog(MainWindow.Instance).GetValueOrDefault())
             {
                 // The path is set before loading and is cleared on failure. A failed image
-                // therefore leaves no poster path, not the previous one.
-                PosterPath = folderBrowserDialog.FileName;
+                // therefore leaves no poster path, not the previous one; a load that a newer pick
+                // has overtaken changes nothing.
+                var poster = PosterPath = folderBrowserDialog.FileName;
                Task.Run(async () =>
                 {
-                    var source = await AccountStore.LoadImageAsync(PosterPath);
+                    var source = await AccountStore.LoadImageAsync(poster);
                     if (source != null)
                     {
                         DispatcherHelper.InvokeOnUI(() =>
                         {
+                            if (PosterPath != poster) return;
                             PosterImage.Source = source;
                             PosterImage.Visibility = Visibility.Visible;
                             ViewboxPoster.Visibility = Visibility.Hidden;
@@ -265,6 +267,7 @@ namespace belreren.Controls.OpenDialog
                     {
                         DispatcherHelper.InvokeOnUI(() =>
                         {
+                            if (PosterPath != poster) return;
                             PosterPath = StringExtensions.Empty;
                             PosterImage.Source = null;
                             PosterImage.Visibility = Visibility.Hidden;

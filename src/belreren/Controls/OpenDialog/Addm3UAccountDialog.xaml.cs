@@ -282,14 +282,16 @@ namespace belreren.Controls.OpenDialog
             }
 
             // PosterPath is set before the load finishes, so until then it points at the new file
-            // even if the old image is still on screen.
-            PosterPath = dlg.FileName;
+            // even if the old image is still on screen. A load that a newer pick has overtaken
+            // changes nothing.
+            var poster = PosterPath = dlg.FileName;
             _ = Task.Run(async () =>
             {
-                var img = await AccountStore.LoadImageAsync(PosterPath);
+                var img = await AccountStore.LoadImageAsync(poster);
                 if (img == null)
                 {
                     DispatcherHelper.InvokeOnUI(() => {
+                        if (PosterPath != poster) return;
                         PosterPath = string.Empty;
                         PosterImage.Source = null;
                         PosterImage.Visibility = Visibility.Collapsed;
@@ -299,6 +301,7 @@ namespace belreren.Controls.OpenDialog
                 else
                 {
                     DispatcherHelper.InvokeOnUI(() => {
+                        if (PosterPath != poster) return;
                         this.PosterImage.Source = img;
                     });
                 }

@@ -568,9 +568,10 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
             var move = Path.Combine(result, MainWindow.ConfigMng.SettingsFile);
             var prevPerms = Path.Combine(original, MainWindow.ConfigMng.StateFile);
             var movePerms = Path.Combine(result, MainWindow.ConfigMng.StateFile);
-            // The settings file is moved before the state file. Any failure, such as a file of the
-            // same name already in the new folder, is swallowed by the empty catch; if the first
-            // move throws, the second is skipped and both files stay in the old folder.
+            // The settings file is moved before the state file, each replacing a file of the same
+            // name already in the new folder. Any other failure is swallowed by the empty catch;
+            // if the first move throws, the second is skipped and both files stay in the old
+            // folder.
             try
             {
                 //crea cartella se non esiste
@@ -582,13 +583,13 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
                 var hasSettings = File.Exists(prev);
                 if (hasSettings)
                 {
-                    File.Move(prev, move);
+                    File.Move(prev, move, true);
                 }
 
                 var hasPerms = File.Exists(prevPerms);
                 if (hasPerms)
                 {
-                    File.Move(prevPerms, movePerms);
+                    File.Move(prevPerms, movePerms, true);
                 }
             }
             catch
@@ -697,9 +698,8 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
         }
         catch
         {
-            // The fallback appends the same folder name a second time, so with a temp path of
-            // C:\Temp the dialog starts two levels of that name deep under C:\Temp.
-            original = Path.Combine(Path.GetTempPath(), "Jalteto") + "\\Jalteto";
+            // If creating the folder fails, the dialog starts one level up, in the temp folder.
+            original = Path.GetTempPath();
         }
 
         var openFileDlg = new VistaFolderBrowserDialog
