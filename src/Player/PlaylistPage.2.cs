@@ -258,7 +258,7 @@ namespace Player
         {
             // State 0 shows collapsedElement. Any other value hides it, and the notice text
             // follows the same split.
-            activeTabIndex = (int)MainWindow.SwitchState(MainWindow.SwitchTarget.VolumeUp);
+            activeTabIndex = (int)MainWindow.SwitchState(MainWindow.SwitchTarget.AlwaysOnTop);
             collapsedElement.Visibility = (activeTabIndex == 0) ? Visibility.Visible : Visibility.Collapsed;
             string str = (activeTabIndex == 0) ? StringDecoder.DecodeString(-1409470405) : StringDecoder.DecodeString(-1409470431);
             this.NotificationMessage = StringDecoder.DecodeString(-1409470418) + str;

@@ -29,7 +29,7 @@ namespace belreren
     /// </summary>
     public partial class MainWindow : Window
     {
-        public enum SwitchTarget { ShowMainMenu, FullScreenMode, VolumeUp }
+        public enum SwitchTarget { ShowMainMenu, FullScreenMode, AlwaysOnTop }
 
         public static readonly SettingsMng ConfigMng = CreateConfig();
         public static readonly Logger Log = new Logger(Path.Combine(ConfigMng.RoamingDir, "log.txt"), () => ConfigMng.Instance.IsLogging);
@@ -207,7 +207,7 @@ namespace belreren
                     Instance.WindowStyle = WindowStyle.SingleBorderWindow;
                     Instance.WindowState = Instance._stateBeforeFullScreen;
                     return 2;
-                case SwitchTarget.VolumeUp:
+                case SwitchTarget.AlwaysOnTop:
                     Instance.Topmost = !Instance.Topmost;
                     ConfigMng.Instance.IsAlwaysOnTop = Instance.Topmost;
                     return Instance.Topmost ? 0 : Instance.WindowStyle == WindowStyle.None ? 1 : 2;
