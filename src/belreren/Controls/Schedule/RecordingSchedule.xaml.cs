@@ -73,7 +73,7 @@ namespace belreren.Controls.Schedule
         /// Copies the controls into the properties only on OK, so readers see the last confirmed
         /// values; a null control keeps the previous value rather than zero.
         /// </summary>
-        private void OkCancelButtonOnClick(object sender, RoutedEventArgs e)
+        private void RecOkButtonOnClick(object sender, RoutedEventArgs e)
         {
             if (NumUpDownStartHour.Value != null)
             {
