@@ -137,7 +137,7 @@ namespace belreren.Controls.OpenDialog
 
         private void ChooseButton_OnClick(object sender, RoutedEventArgs e)
         {
-            var folderBrowserDialog = new VistaOpenFileDialog()
+            var openFileDialog = new VistaOpenFileDialog()
             {
                 Multiselect = false,
                 Title = "xtream codes api",
@@ -150,7 +150,7 @@ namespace belreren.Controls.OpenDialog
                 {
                     // Only the folder of the current location is used as a starting point. A
                     // location that is not a valid path is ignored.
-                    folderBrowserDialog.FileName = Path.GetDirectoryName(tbLocation.Text);
+                    openFileDialog.FileName = Path.GetDirectoryName(tbLocation.Text);
                 }
                 catch
                 {
@@ -158,9 +158,9 @@ namespace belreren.Controls.OpenDialog
                 }
             }
             // A null dialog result is treated the same as cancelling.
-            if (folderBrowserDialog.ShowDialog(MainWindow.Instance).GetValueOrDefault())
+            if (openFileDialog.ShowDialog(MainWindow.Instance).GetValueOrDefault())
             {
-                tbLocation.Text = folderBrowserDialog.FileName;
+                tbLocation.Text = openFileDialog.FileName;
             }
         }
 
@@ -236,7 +236,7 @@ namespace belreren.Controls.OpenDialog
 
         private void PosterButton_OnClick(object sender, RoutedEventArgs e)
         {
-           var folderBrowserDialog = new VistaOpenFileDialog()
+           var openFileDialog = new VistaOpenFileDialog()
             {
                 Multiselect = false,
                 Title = "Select Poster file. (Image)",
@@ -244,12 +244,12 @@ namespace belreren.Controls.OpenDialog
                 Filter = "PNG Files (*.png)|*.png|JFIF Files (*.jfif)|*.jfif|JPG Files (*.jpg)|*.jpg|JPEG Files (*.jpeg)|*.jpeg|JPE Files (*.jpe)|*.jpe|JP2 Files (*.jp2)|*.jp2|JXR Files (*.jxr)|*.jxr|WDP Files (*.wdp)|*.wdp|BMP Files (*.bmp)|*.bmp|ICO Files (*.ico)|*.ico|GIF Files (*.gif)|*.gif|TIFF Files (*.tiff)|*.tiff|TIF Files (*.tif)|*.tif|HEIC Files (*.heic)|*.heic|HEIF Files (*.heif)|*.heif"
             };
 
-            if (folderBrowserDialog.ShowDialog(MainWindow.Instance).GetValueOrDefault())
+            if (openFileDialog.ShowDialog(MainWindow.Instance).GetValueOrDefault())
             {
                 // The path is set before loading and is cleared on failure. A failed image
                 // therefore leaves no poster path, not the previous one; a load that a newer pick
                 // has overtaken changes nothing.
-                var poster = PosterPath = folderBrowserDialog.FileName;
+                var poster = PosterPath = openFileDialog.FileName;
                Task.Run(async () =>
                 {
                     var source = await AccountStore.LoadImageAsync(poster);

@@ -547,16 +547,16 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
             Directory.CreateDirectory(original);
         }
 
-        var openFileDlg = new VistaFolderBrowserDialog
+        var folderDialog = new VistaFolderBrowserDialog
         {
             Description = belreren.Resources.Language.lang.SelectFolderText,
             UseDescriptionForTitle = true,
             SelectedPath = original
         };
         // ShowDialog returns a nullable bool; true means the user confirmed a folder.
-        if (openFileDlg.ShowDialog(MainWindow.Instance).Value)
+        if (folderDialog.ShowDialog(MainWindow.Instance).Value)
         {
-            var result = openFileDlg.SelectedPath;
+            var result = folderDialog.SelectedPath;
             ConfigLocation = result;
             // The ConfigLocation setter already assigned RoamingDir; WriteSettings then saves into
             // the chosen folder before the old files are moved.
@@ -625,15 +625,15 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
             original = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Jalteto";
         }
 
-        var openFileDlg = new VistaFolderBrowserDialog
+        var folderDialog = new VistaFolderBrowserDialog
         {
             Description = belreren.Resources.Language.lang.SelectFolderText,
             UseDescriptionForTitle = true,
             SelectedPath = original
         };
-        if (openFileDlg.ShowDialog(MainWindow.Instance).Value)
+        if (folderDialog.ShowDialog(MainWindow.Instance).Value)
         {
-            var result = openFileDlg.SelectedPath;
+            var result = folderDialog.SelectedPath;
             // The RecLocation setter already writes RecordingLocation, so the next line stores the
             // same value again.
             RecLocation = result;
@@ -664,15 +664,15 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
             original = Environment.GetFolderPath(Environment.SpecialFolder.Personal) + "\\Jalteto";
         }
 
-        var openFileDlg = new VistaFolderBrowserDialog
+        var folderDialog = new VistaFolderBrowserDialog
         {
             Description = belreren.Resources.Language.lang.SelectFolderText,
             UseDescriptionForTitle = true,
             SelectedPath = original
         };
-        if (openFileDlg.ShowDialog(MainWindow.Instance).Value)
+        if (folderDialog.ShowDialog(MainWindow.Instance).Value)
         {
-            var result = openFileDlg.SelectedPath;
+            var result = folderDialog.SelectedPath;
             PicturesLocation = result;
             MainWindow.ConfigMng.Instance.SnapshotsLocation = result;
         }
@@ -702,15 +702,15 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
             original = Path.GetTempPath();
         }
 
-        var openFileDlg = new VistaFolderBrowserDialog
+        var folderDialog = new VistaFolderBrowserDialog
         {
             Description = belreren.Resources.Language.lang.SelectFolderText,
             UseDescriptionForTitle = true,
             SelectedPath = original
         };
-        if (openFileDlg.ShowDialog(MainWindow.Instance).Value)
+        if (folderDialog.ShowDialog(MainWindow.Instance).Value)
         {
-            var result = openFileDlg.SelectedPath;
+            var result = folderDialog.SelectedPath;
             SubtitleLocation = result;
             MainWindow.ConfigMng.Instance.SubtitleLocation = result;
         }
