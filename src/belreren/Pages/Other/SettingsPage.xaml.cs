@@ -564,10 +564,10 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
             MainWindow.ConfigMng.WriteSettings(result);
 
             //migra file
-            var prev = Path.Combine(original, MainWindow.ConfigMng.SettingsFile);
-            var move = Path.Combine(result, MainWindow.ConfigMng.SettingsFile);
-            var prevPerms = Path.Combine(original, MainWindow.ConfigMng.StateFile);
-            var movePerms = Path.Combine(result, MainWindow.ConfigMng.StateFile);
+            var oldSettings = Path.Combine(original, MainWindow.ConfigMng.SettingsFile);
+            var newSettings = Path.Combine(result, MainWindow.ConfigMng.SettingsFile);
+            var oldState = Path.Combine(original, MainWindow.ConfigMng.StateFile);
+            var newState = Path.Combine(result, MainWindow.ConfigMng.StateFile);
             // The settings file is moved before the state file, each replacing a file of the same
             // name already in the new folder. Any other failure is swallowed by the empty catch;
             // if the first move throws, the second is skipped and both files stay in the old
@@ -580,16 +580,16 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
                     Directory.CreateDirectory(result);
                 }
 
-                var hasSettings = File.Exists(prev);
+                var hasSettings = File.Exists(oldSettings);
                 if (hasSettings)
                 {
-                    File.Move(prev, move, true);
+                    File.Move(oldSettings, newSettings, true);
                 }
 
-                var hasPerms = File.Exists(prevPerms);
-                if (hasPerms)
+                var hasState = File.Exists(oldState);
+                if (hasState)
                 {
-                    File.Move(prevPerms, movePerms, true);
+                    File.Move(oldState, newState, true);
                 }
             }
             catch
