@@ -580,14 +580,12 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
                     Directory.CreateDirectory(result);
                 }
 
-                var hasSettings = File.Exists(oldSettings);
-                if (hasSettings)
+                if (File.Exists(oldSettings))
                 {
                     File.Move(oldSettings, newSettings, true);
                 }
 
-                var hasState = File.Exists(oldState);
-                if (hasState)
+                if (File.Exists(oldState))
                 {
                     File.Move(oldState, newState, true);
                 }
