@@ -142,13 +142,13 @@ namespace belreren.Pages.Library
         {
             // Animating to 0 collapses the strip; the shorter 200 ms lets it close faster than the
             // 500 ms reveal.
-            var increaseHeightDoubleAnimation = new System.Windows.Media.Animation.DoubleAnimation(0,
+            var decreaseHeightDoubleAnimation = new System.Windows.Media.Animation.DoubleAnimation(0,
                 new Duration(new System.TimeSpan(0, 0, 0, 0, 200)))
             {
                 AccelerationRatio = .5,
                 DecelerationRatio = .5
             };
-            DetailsBorder.BeginAnimation(HeightProperty, increaseHeightDoubleAnimation);
+            DetailsBorder.BeginAnimation(HeightProperty, decreaseHeightDoubleAnimation);
 
         }
         #endregion
@@ -161,19 +161,19 @@ namespace belreren.Pages.Library
         /// </summary>
         private void AccountInLibrary_OnSizeChanged(object sender, SizeChangedEventArgs e)
         {
-            var windowSize = e.NewSize;
+            var size = e.NewSize;
             // Width below 45 or height below 50 gives a negative size, which WPF rejects with an
             // exception.
-            PathAccount.Width = windowSize.Width - 45;
-            PathAccount.Height = windowSize.Height - 50;
-            BlockName.FontSize = windowSize.Width / 10;
-            RemoveIcon.Height = windowSize.Height / 5;
-            EditIcon.Height = windowSize.Height / 5;
-            EditIcon.Margin = new Thickness(0, 0, windowSize.Width / 4, 0);
-            RemovePath.Height = windowSize.Height / 9;
-            RemovePath.Width = windowSize.Width / 6.5;
-            EditPath.Height = windowSize.Height / 9;
-            EditPath.Width = windowSize.Width / 8.3;
+            PathAccount.Width = size.Width - 45;
+            PathAccount.Height = size.Height - 50;
+            BlockName.FontSize = size.Width / 10;
+            RemoveIcon.Height = size.Height / 5;
+            EditIcon.Height = size.Height / 5;
+            EditIcon.Margin = new Thickness(0, 0, size.Width / 4, 0);
+            RemovePath.Height = size.Height / 9;
+            RemovePath.Width = size.Width / 6.5;
+            EditPath.Height = size.Height / 9;
+            EditPath.Width = size.Width / 8.3;
         }
 
         private void RemoveIcon_OnMouseUp(object sender, MouseButtonEventArgs e)
