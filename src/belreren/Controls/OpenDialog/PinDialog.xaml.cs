@@ -16,7 +16,7 @@ namespace belreren.Controls.OpenDialog
     {
         private readonly string _pinPassword;
         private static MsgBoxResult? _result = null;
-        private static PlaylistPage _localPlayer;
+        private static PlaylistPage _page;
         public PinDialog(string password)
         {
             InitializeComponent();
@@ -28,12 +28,12 @@ namespace belreren.Controls.OpenDialog
         /// thread; only one prompt can be pending at a time, since every instance writes the same
         /// field.
         /// </summary>
-        public static async Task<MsgBoxResult> Show(string password, PlaylistPage lp)
+        public static async Task<MsgBoxResult> Show(string password, PlaylistPage page)
         {
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                _localPlayer = lp;
-                _localPlayer.PushPage(new PinDialog(password));
+                _page = page;
+                _page.PushPage(new PinDialog(password));
             });
             await Task.Run(async () =>
             {
@@ -44,8 +44,8 @@ namespace belreren.Controls.OpenDialog
             });
             DispatcherHelper.CheckBeginInvokeOnUI(() =>
             {
-                _localPlayer.PopPage();
-                _localPlayer = null;
+                _page.PopPage();
+                _page = null;
             });
             MsgBoxResult result = _result ?? MsgBoxResult.Cancel;
             // Cleared before returning so the next call waits again instead of seeing this answer.
@@ -55,9 +55,9 @@ namespace belreren.Controls.OpenDialog
 
         private void Unlock_OnClick(object sender, RoutedEventArgs e)
         {
-            string pinPassword = PinBox.Password;
+            string enteredPin = PinBox.Password;
             // An empty entry never unlocks, even when the stored PIN is also empty.
-            if (pinPassword.Any() && pinPassword == _pinPassword)
+            if (enteredPin.Any() && enteredPin == _pinPassword)
             {
                 _result = MsgBoxResult.Yes;
                 return;
