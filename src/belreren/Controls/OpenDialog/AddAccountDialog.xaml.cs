@@ -209,11 +209,11 @@ namespace belreren.Controls.OpenDialog
             {
                 // The error box is awaited inside an async lambda, so Yes_Click returns before the
                 // user dismisses it.
-                DispatcherHelper.InvokeOnUI(new Action(async () =>
+                DispatcherHelper.InvokeOnUI(async () =>
                 {
-                    await MessageBox.MessageBox.Show((Player.PlaylistPage)null, message, "Error");
+                    await MessageBox.MessageBox.Show(null, message, "Error");
                     MainWindow.SetBlurEffect();
-                }), DispatcherPriority.Send);
+                }, DispatcherPriority.Send);
                 return;
             }
 

@@ -182,7 +182,7 @@ namespace belreren.Controls.OpenDialog
             {
                 DispatcherHelper.InvokeOnUI(async () =>
                 {
-                    await MessageBox.MessageBox.Show((PlaylistPage)null, message, StringExtensions.Empty);
+                    await MessageBox.MessageBox.Show(null, message, StringExtensions.Empty);
                     // Blur is reapplied after the message box, since this dialog is still showing
                     // behind it.
                     MainWindow.SetBlurEffect();

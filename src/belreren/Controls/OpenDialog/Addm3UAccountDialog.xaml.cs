@@ -180,7 +180,7 @@ namespace belreren.Controls.OpenDialog
             {
                 DispatcherHelper.InvokeOnUI(async () =>
                 {
-                    await MessageBox.MessageBox.Show((PlaylistPage)null, msg, belreren.Resources.Language.lang.DlgInputError);
+                    await MessageBox.MessageBox.Show(null, msg, belreren.Resources.Language.lang.DlgInputError);
                     MainWindow.SetBlurEffect();
                 }, DispatcherPriority.Send);
                 return;
