@@ -217,11 +217,11 @@ namespace belreren.Controls.OpenDialog
                 return;
             }
 
-            var userAgentEnabled = cbForceUserAgent.IsChecked;
+            var forceUserAgent = cbForceUserAgent.IsChecked;
             // An unchecked, indeterminate or blank-agent state all save as false, so
             // ForceUserAgent is never true without a user agent.
-            if (userAgentEnabled == null || tbUserAgent.Text.IsNullOrEmpty())
-                userAgentEnabled = false;
+            if (forceUserAgent == null || tbUserAgent.Text.IsNullOrEmpty())
+                forceUserAgent = false;
 
             var acc = new Account
             {
@@ -238,7 +238,7 @@ namespace belreren.Controls.OpenDialog
                 StbModel = tbStbModel.Text,
                 TimeZone = tbTimeZone.Text,
                 UserAgent = tbUserAgent.Text,
-                ForceUserAgent = userAgentEnabled.Value
+                ForceUserAgent = forceUserAgent.Value
             };
             _result = new AccountDialogResult(AccountButtonResult.Yes, acc);
         }
