@@ -5,7 +5,7 @@ namespace belreren.M3U
     /// </summary>
     public static class M3UConstants
     {
-        public const string Ext = "#EXTINF";
+        public const string ExtInf = "#EXTINF";
         public const string Title = "#TITLE:";
     }
 }

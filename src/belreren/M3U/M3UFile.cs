@@ -94,9 +94,9 @@ namespace belreren.M3U
                     if (line == null)
                         continue;
 
-                    // An Ext line starts a new entry and replaces any pending one, so a header
+                    // An ExtInf line starts a new entry and replaces any pending one, so a header
                     // with no URL after it is dropped.
-                    if (line.StartsWith(M3UConstants.Ext))
+                    if (line.StartsWith(M3UConstants.ExtInf))
                     {
                         currentEntry = M3UEntry.FromExtInfLine(line);
                         continue;

@@ -8,7 +8,7 @@ namespace belreren.M3U.Lib
         /// <summary>
         /// Header an entry is written under in an M3U file.
         /// </summary>
-        public const string SettingsFileName = "#EXTINF:-1,";
+        public const string EntryHeader = "#EXTINF:-1,";
 
         public const string ListFileName = "Media and playlists|*.m3u;*.m3u8;*.fpl;*.srt;*.sub;*.ass;*.ssa;*.mp4;*.mkv;*.avi;*.ts;*.mov;*.wmv;*.flv;*.webm;*.mp3;*.aac;*.flac;*.wav|All files|*.*";
 

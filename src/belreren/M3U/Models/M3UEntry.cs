@@ -63,7 +63,7 @@ namespace belreren.M3U.Models
         /// </summary>
         public static M3UEntry FromExtInfLine(string line)
         {
-            string text = line.StartsWith(M3UConstants.Ext) ? line.Substring(M3UConstants.Ext.Length).TrimStart(':') : line;
+            string text = line.StartsWith(M3UConstants.ExtInf) ? line.Substring(M3UConstants.ExtInf.Length).TrimStart(':') : line;
             var entry = new M3UEntry { Title = string.Empty };
             bool quoted = false;
             int comma = -1;
@@ -95,7 +95,7 @@ namespace belreren.M3U.Models
         /// </summary>
         public override string ToString()
         {
-            return string.Join(StringExtensions.NewLine, StringTable.SettingsFileName + Title, Url);
+            return string.Join(StringExtensions.NewLine, StringTable.EntryHeader + Title, Url);
         }
     }
 }
