@@ -489,7 +489,7 @@ namespace Player
                 return;
             }
 
-            if (StringTable.KeyTable.AnyEnumerable(holder.Page.MatchesValue))
+            if (StringTable.MediaExtensions.AnyEnumerable(holder.Page.MatchesValue))
             {
                 var builder = new LiveEntryBuilder { Context = holder };
                 builder.Title = builder.Context.Page.Name.SafeFileName();

@@ -371,14 +371,14 @@ namespace Player
         {
             // Opening a file dispatches on its upper-cased extension: two playlist formats load
             // into the live list, four subtitle extensions attach to the playing media, and any
-            // extension listed in StringTable.KeyTable is played directly. Anything else is
+            // extension listed in StringTable.MediaExtensions is played directly. Anything else is
             // ignored without a message.
             VistaOpenFileDialog openFileDialog = new VistaOpenFileDialog
             {
                 Multiselect = false,
                 Title = "Otwórz plik mediów",
                 RestoreDirectory = true,
-                Filter = StringTable.ListFileName
+                Filter = StringTable.OpenFileFilter
             };
             // ShowDialog returns a nullable bool. Value is read directly, so the dialog must yield
             // true or false.
@@ -440,7 +440,7 @@ namespace Player
                 }
                 // The extension match against the known table ignores case. The first hit replaces
                 // the whole live list with a single entry at Index 0.
-                foreach (string known in StringTable.KeyTable)
+                foreach (string known in StringTable.MediaExtensions)
                 {
                     if (string.Equals(known, w, StringComparison.InvariantCultureIgnoreCase))
                     {
