@@ -138,7 +138,7 @@ namespace belreren.M3U
         {
             try
             {
-                var entity = await GetTextFromWebAsync(url, userAgent, ct);
+                var entity = await GetPlayerApiAsync(url, userAgent, ct);
                 if (entity?.user_info != null) return entity.user_info;
             }
             catch
@@ -150,7 +150,7 @@ namespace belreren.M3U
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private async Task<MagPlayerApi> GetTextFromWebAsync(string url, string userAgent, CancellationToken ct)
+        private async Task<MagPlayerApi> GetPlayerApiAsync(string url, string userAgent, CancellationToken ct)
         {
             // The request goes out directly, not through the proxy used for playlists.
             return await Task.Run(() =>
