@@ -162,8 +162,7 @@ namespace belreren.M3U
                        UserAgent = userAgent
                    })
                    {
-                       var items = client.GetString(url).Deserialize<MagPlayerApi>();
-                       return items;
+                       return client.GetString(url).Deserialize<MagPlayerApi>();
                    }
                }
                catch (Exception)

@@ -19,8 +19,7 @@ namespace belreren.M3U.Xtream.Entities
         {
             if (channel == null) return string.Empty;
             // server_info and user_info must be set, or this throws.
-            var sb = $"{protocol}://{this.server_info.url}:{this.server_info.port}/{this.user_info.username}/{user_info.password}/{channel.stream_id}.{outputFormat}";
-            return sb;
+            return $"{protocol}://{this.server_info.url}:{this.server_info.port}/{this.user_info.username}/{user_info.password}/{channel.stream_id}.{outputFormat}";
         }
     }
 }
