@@ -23,8 +23,8 @@ namespace belreren
         /// <summary>
         /// The portable settings folder beside the program; used when it exists.
         /// </summary>
-        public static readonly string TEMP_PATH = Path.Combine(AppContext.BaseDirectory, "Portable");
-        public static readonly string TEMP_RECOURCE = Path.Combine(TEMP_PATH, "Resources");
+        public static readonly string PORTABLE_DIR = Path.Combine(AppContext.BaseDirectory, "Portable");
+        public static readonly string PORTABLE_RESOURCES_DIR = Path.Combine(PORTABLE_DIR, "Resources");
         public const string DEFAULT_USER_AGENT = "Mozilla/5.0 (Windows NT 10.0; Win64; x64)";
         public const string HEADER_SEPARATOR = " ";
 

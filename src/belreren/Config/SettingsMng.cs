@@ -34,29 +34,29 @@ namespace belreren.Config
                     using (FileStream fs = FileStreamExtensions.OpenRead(SettingsPath))
                     {
                         ConfigItem instance = JsonSerializer.DeserializeObject<ConfigItem>(fs);
-                        // Replacing PORTABLE with TEMP_PATH turns a stored portable placeholder
+                        // Replacing PORTABLE with PORTABLE_DIR turns a stored portable placeholder
                         // into a real folder path.
                         if (instance != null && instance.Location.Any())
                         {
-                            RoamingDir = instance.Location.Replace(PORTABLE, TEMP_PATH);
+                            RoamingDir = instance.Location.Replace(PORTABLE, PORTABLE_DIR);
                         }
                     }
                 }
-                // With no usable pointer, TEMP_PATH is tried as the settings folder; when it
+                // With no usable pointer, PORTABLE_DIR is tried as the settings folder; when it
                 // resolves, the pointer is written so later starts find it.
                 if (RoamingDir.IsNullOrEmpty())
                 {
-                    RoamingDir = ProfileLocator.GetLongPathName(TEMP_PATH);
+                    RoamingDir = ProfileLocator.GetLongPathName(PORTABLE_DIR);
                     if (RoamingDir.Any())
                     {
                         WriteSettings(RoamingDir);
-                        ProfileLocator.CreateDirectory(TEMP_RECOURCE);
+                        ProfileLocator.CreateDirectory(PORTABLE_RESOURCES_DIR);
                     }
                 }
             }
             catch
             {
-                // Any failure reading the pointer or resolving TEMP_PATH falls back to the
+                // Any failure reading the pointer or resolving PORTABLE_DIR falls back to the
                 // per-user folder below.
                 RoamingDir = string.Empty;
             }
@@ -118,7 +118,7 @@ namespace belreren.Config
                             }
                             else
                             {
-                                Instance.RecordingLocation = Instance.RecordingLocation.Replace(PORTABLE, TEMP_PATH);
+                                Instance.RecordingLocation = Instance.RecordingLocation.Replace(PORTABLE, PORTABLE_DIR);
                             }
                             if (Instance.SnapshotsLocation.IsNullOrEmpty())
                             {
@@ -126,10 +126,10 @@ namespace belreren.Config
                             }
                             else
                             {
-                                Instance.SnapshotsLocation = Instance.SnapshotsLocation.Replace(PORTABLE, TEMP_PATH);
+                                Instance.SnapshotsLocation = Instance.SnapshotsLocation.Replace(PORTABLE, PORTABLE_DIR);
                             }
                             Instance.SubtitleLocation = Instance.SubtitleLocation.IsNullOrEmpty() ?
-                                Path.Combine(Path.GetTempPath(), "Subtitle") : Instance.SubtitleLocation.Replace(PORTABLE, TEMP_PATH);
+                                Path.Combine(Path.GetTempPath(), "Subtitle") : Instance.SubtitleLocation.Replace(PORTABLE, PORTABLE_DIR);
                             // Returns early so a valid file is not rewritten with the repaired
                             // values.
                             return;
