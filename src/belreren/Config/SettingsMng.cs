@@ -16,7 +16,7 @@ namespace belreren.Config
     {
         public SettingsItem Instance { get; private set; }
         public string RoamingDir { get; set; }
-        public string SettingsPath { get; private set; }
+        public string LocationFilePath { get; private set; }
         public string SettingsFile => CONFIG_CFG;
         public string StateFile => STATE_DB;
         /// <summary>
@@ -26,12 +26,12 @@ namespace belreren.Config
         {
             // The pointer file always sits under the per-user application data folder, even when
             // the settings folder is portable.
-            SettingsPath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), CFG_FILE_PATH);
+            LocationFilePath = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), CFG_FILE_PATH);
             try
             {
-                if (File.Exists(SettingsPath))
+                if (File.Exists(LocationFilePath))
                 {
-                    using (FileStream fs = FileStreamExtensions.OpenRead(SettingsPath))
+                    using (FileStream fs = FileStreamExtensions.OpenRead(LocationFilePath))
                     {
                         ConfigItem instance = JsonSerializer.DeserializeObject<ConfigItem>(fs);
                         // Replacing PORTABLE with PORTABLE_DIR turns a stored portable placeholder
@@ -201,13 +201,13 @@ namespace belreren.Config
         {
             // Overwrites the pointer file with the folder given. Write errors are ignored, so the
             // next start may not find the pointer.
-            if (SettingsPath.IsNullOrEmpty())
+            if (LocationFilePath.IsNullOrEmpty())
             {
                 return;
             }
             try
             {
-                using (FileStream fs = FileStreamExtensions.OpenWrite(SettingsPath))
+                using (FileStream fs = FileStreamExtensions.OpenWrite(LocationFilePath))
                 {
                     Dictionary<string, object> config = new Dictionary<string, object>()
                     {
