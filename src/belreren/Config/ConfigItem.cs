@@ -1,7 +1,7 @@
 namespace belreren.Config
 {
     /// <summary>
-    /// Holds the JSON written by WriteSettings, a single Location naming the folder that holds the
+    /// Holds the JSON written by WriteLocation, a single Location naming the folder that holds the
     /// main configuration file.
     /// </summary>
     public class ConfigItem

@@ -49,7 +49,7 @@ namespace belreren.Config
                     RoamingDir = ProfileLocator.GetLongPathName(PORTABLE_DIR);
                     if (RoamingDir.Any())
                     {
-                        WriteSettings(RoamingDir);
+                        WriteLocation(RoamingDir);
                         ProfileLocator.CreateDirectory(PORTABLE_RESOURCES_DIR);
                     }
                 }
@@ -63,7 +63,7 @@ namespace belreren.Config
             if (RoamingDir.IsNullOrEmpty())
             {
                 RoamingDir = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), App);
-                WriteSettings(RoamingDir);
+                WriteLocation(RoamingDir);
             }
         }
         /// <summary>
@@ -197,7 +197,7 @@ namespace belreren.Config
         /// <summary>
         /// Запись параметров для ConfigItem
         /// </summary>
-        public void WriteSettings(string configLocation)
+        public void WriteLocation(string configLocation)
         {
             // Overwrites the pointer file with the folder given. Write errors are ignored, so the
             // next start may not find the pointer.

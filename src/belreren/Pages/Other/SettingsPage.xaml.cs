@@ -538,7 +538,7 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
             original = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Jalteto");
             ConfigLocation = string.Copy(original);
             MainWindow.ConfigMng.RoamingDir = original;
-            MainWindow.ConfigMng.WriteSettings(original);
+            MainWindow.ConfigMng.WriteLocation(original);
         }
 
         // The dialog is seeded with this folder, so it is created first if missing.
@@ -558,10 +558,10 @@ public partial class SettingsPage : Page, INotifyPropertyChanged
         {
             var result = openFileDlg.SelectedPath;
             ConfigLocation = result;
-            // The ConfigLocation setter already assigned RoamingDir; WriteSettings then saves into
+            // The ConfigLocation setter already assigned RoamingDir; WriteLocation then saves into
             // the chosen folder before the old files are moved.
             MainWindow.ConfigMng.RoamingDir = result;
-            MainWindow.ConfigMng.WriteSettings(result);
+            MainWindow.ConfigMng.WriteLocation(result);
 
             //migra file
             var prev = Path.Combine(original, MainWindow.ConfigMng.SettingsFile);
