@@ -1,6 +1,6 @@
 /*
  * One scheduled action and when it is due. A start and its stop share OperaionId, and ToString
- * labels the entry with the invariant-culture time text held in ReAt or StopAt.
+ * labels the entry with the invariant-culture time text held in StartAt or StopAt.
  */
 using System;
 
@@ -15,7 +15,7 @@ namespace belreren.Scheduling
         public Guid OperaionId { get; set; }
         public ScheduledAction Action { get; set; }
         public DateTime ActionTime { get; set; }
-        public string ReAt { get; set; }
+        public string StartAt { get; set; }
         public string StopAt { get; set; }
 
         public override string ToString()
@@ -23,7 +23,7 @@ namespace belreren.Scheduling
             switch (Action)
             {
                 case ScheduledAction.StartRecording:
-                    return "Recording: " + ReAt;
+                    return "Recording: " + StartAt;
                 case ScheduledAction.StopRecording:
                     return "Stop Recording: " + StopAt;
             }

@@ -28,7 +28,7 @@ namespace belreren.Scheduling
                     OperaionId = operationId,
 						Action = ScheduledAction.StartRecording,
 						ActionTime = startRecording,
-						ReAt = startRecording.ToString(CultureInfo.InvariantCulture)
+						StartAt = startRecording.ToString(CultureInfo.InvariantCulture)
 				});
 			if (endRecording != null)
 			{
