@@ -23,7 +23,7 @@ namespace Player.Tests
         {
             SchedulerService.ClearSchedules();
             SchedulerService.ScheduleRecording(DateTime.Now.AddMinutes(-2), DateTime.Now.AddMinutes(-1));
-            var id = SchedulerService.GetNextEntry().OperaionId;
+            var id = SchedulerService.GetNextEntry().OperationId;
 
             Assert.Equal(2, SchedulerService.RemoveOperation(id));
             Assert.Equal(ScheduledAction.None, SchedulerService.CheckSchedules());

@@ -1,5 +1,5 @@
 /*
- * One scheduled action and when it is due. A start and its stop share OperaionId, and ToString
+ * One scheduled action and when it is due. A start and its stop share OperationId, and ToString
  * labels the entry with the invariant-culture time text held in StartAt or StopAt.
  */
 using System;
@@ -12,7 +12,7 @@ namespace belreren.Scheduling
         {
         }
 
-        public Guid OperaionId { get; set; }
+        public Guid OperationId { get; set; }
         public ScheduledAction Action { get; set; }
         public DateTime ActionTime { get; set; }
         public string StartAt { get; set; }

@@ -25,7 +25,7 @@ namespace belreren.Scheduling
 			var operationId = Guid.NewGuid();
 			Schedules.Add(new ScheduleEntry
                 {
-                    OperaionId = operationId,
+                    OperationId = operationId,
 						Action = ScheduledAction.StartRecording,
 						ActionTime = startRecording,
 						StartAt = startRecording.ToString(CultureInfo.InvariantCulture)
@@ -34,7 +34,7 @@ namespace belreren.Scheduling
 			{
 				Schedules.Add(new ScheduleEntry
                     {
-                        OperaionId = operationId,
+                        OperationId = operationId,
                         Action = ScheduledAction.StopRecording,
                         ActionTime = endRecording.Value,
 						StopAt = endRecording.Value.ToString(CultureInfo.InvariantCulture)
@@ -42,7 +42,7 @@ namespace belreren.Scheduling
 			}
 
 		}
-		public static int RemoveOperation(Guid operationId) => Schedules.RemoveAll(t => t.OperaionId == operationId);
+		public static int RemoveOperation(Guid operationId) => Schedules.RemoveAll(t => t.OperationId == operationId);
 
 	    public static int RemoveAction(ScheduledAction scheduledAction) =>
 	        Schedules.RemoveAll(t => t.Action == scheduledAction);
