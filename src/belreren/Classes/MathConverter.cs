@@ -47,23 +47,23 @@ namespace belreren.Classes
             // catch and leave the target unchanged.
             try
             {
-                var p0 = ToDouble(value);
-                var p1 = ToDouble(parameter);
+                var left = ToDouble(value);
+                var right = ToDouble(parameter);
 
                 switch (operation)
                 {
                     case MathOperation.Add:
-                        return p0 + p1;
+                        return left + right;
                     case MathOperation.Divide:
                         // Only a positive divisor is used, so zero and negative parameters both
                         // leave the target unchanged; 300 / 2 gives 150.
-                        if (p1 > 0)
-                            return p0 / p1;
+                        if (right > 0)
+                            return left / right;
                         return Binding.DoNothing;
                     case MathOperation.Multiply:
-                        return p0 * p1;
+                        return left * right;
                     case MathOperation.Subtract:
-                        return p0 - p1;
+                        return left - right;
                     default:
                         return Binding.DoNothing;
                 }

@@ -77,10 +77,10 @@ namespace belreren.Scheduling
 
 		public static ScheduleEntry GetNextEntry()
 		{
-			int schedules = Schedules.Count;
-			if (schedules > 0)
+			int count = Schedules.Count;
+			if (count > 0)
 			{
-				if (schedules > 1)
+				if (count > 1)
 				{
 					// Sorts the live list in place. List.Sort is unstable, so entries with the
 					// same time may come back in either order.
