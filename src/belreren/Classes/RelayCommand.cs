@@ -84,7 +84,7 @@ namespace belreren.Classes
         private readonly Predicate<T> _canExecute;
 
         public RelayCommand(Action<T> execute)
-            : this(execute, new Predicate<T>(DefaultCanExecute))
+            : this(execute, DefaultCanExecute)
         { }
 
         public RelayCommand(Action<T> execute, Predicate<T> canExecute)
