@@ -237,7 +237,7 @@ namespace Player
         private void ShowPlayerError(MpvErrorEventArgs e)
         {
             NotificationMessage = e.Text;
-            MainWindow.Log.Append(StringDecoder.DecodeString(-1409463528) + e.Text +
+            MainWindow.Log.Error(StringDecoder.DecodeString(-1409463528) + e.Text +
                                   StringDecoder.DecodeString(-1409465586));
             statusText.Text = StringExtensions.Empty;
             ResetPlayerState();

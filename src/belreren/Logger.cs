@@ -22,7 +22,7 @@ namespace belreren
         public void Write(string text) => Append("INFO", text);
         public void Info(string text) => Append("INFO", text);
         public void Debug(string text) => Append("DEBUG", text);
-        public void Append(string text) => Append("ERROR", text);
+        public void Error(string text) => Append("ERROR", text);
 
         private void Append(string level, string text)
         {

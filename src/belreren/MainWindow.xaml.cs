@@ -126,7 +126,7 @@ namespace belreren
             }
             catch (Exception ex)
             {
-                Log.Append(ex.ToString());
+                Log.Error(ex.ToString());
             }
             EventUnBlockUI();
             if (data == null)
