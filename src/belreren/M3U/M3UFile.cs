@@ -94,9 +94,9 @@ namespace belreren.M3U
                     if (line == null)
                         continue;
 
-                    // An Ext line starts a new entry and replaces any pending one, so a header
+                    // An ExtInf line starts a new entry and replaces any pending one, so a header
                     // with no URL after it is dropped.
-                    if (line.StartsWith(M3UConstants.Ext))
+                    if (line.StartsWith(M3UConstants.ExtInf))
                     {
                         currentEntry = M3UEntry.FromExtInfLine(line);
                         continue;
@@ -138,7 +138,7 @@ namespace belreren.M3U
         {
             try
             {
-                var entity = await GetTextFromWebAsync(url, userAgent, ct);
+                var entity = await GetPlayerApiAsync(url, userAgent, ct);
                 if (entity?.user_info != null) return entity.user_info;
             }
             catch
@@ -150,7 +150,7 @@ namespace belreren.M3U
         }
 
         [MethodImpl(MethodImplOptions.AggressiveInlining)]
-        private async Task<MagPlayerApi> GetTextFromWebAsync(string url, string userAgent, CancellationToken ct)
+        private async Task<MagPlayerApi> GetPlayerApiAsync(string url, string userAgent, CancellationToken ct)
         {
             // The request goes out directly, not through the proxy used for playlists.
             return await Task.Run(() =>
@@ -162,8 +162,7 @@ namespace belreren.M3U
                        UserAgent = userAgent
                    })
                    {
-                       var items = client.GetString(url).Deserialize<MagPlayerApi>();
-                       return items;
+                       return client.GetString(url).Deserialize<MagPlayerApi>();
                    }
                }
                catch (Exception)

@@ -25,16 +25,16 @@ namespace belreren.Scheduling
 			var operationId = Guid.NewGuid();
 			Schedules.Add(new ScheduleEntry
                 {
-                    OperaionId = operationId,
+                    OperationId = operationId,
 						Action = ScheduledAction.StartRecording,
 						ActionTime = startRecording,
-						ReAt = startRecording.ToString(CultureInfo.InvariantCulture)
+						StartAt = startRecording.ToString(CultureInfo.InvariantCulture)
 				});
 			if (endRecording != null)
 			{
 				Schedules.Add(new ScheduleEntry
                     {
-                        OperaionId = operationId,
+                        OperationId = operationId,
                         Action = ScheduledAction.StopRecording,
                         ActionTime = endRecording.Value,
 						StopAt = endRecording.Value.ToString(CultureInfo.InvariantCulture)
@@ -42,7 +42,7 @@ namespace belreren.Scheduling
 			}
 
 		}
-		public static int RemoveOperation(Guid operationId) => Schedules.RemoveAll(t => t.OperaionId == operationId);
+		public static int RemoveOperation(Guid operationId) => Schedules.RemoveAll(t => t.OperationId == operationId);
 
 	    public static int RemoveAction(ScheduledAction scheduledAction) =>
 	        Schedules.RemoveAll(t => t.Action == scheduledAction);
@@ -77,10 +77,10 @@ namespace belreren.Scheduling
 
 		public static ScheduleEntry GetNextEntry()
 		{
-			int schedules = Schedules.Count;
-			if (schedules > 0)
+			int count = Schedules.Count;
+			if (count > 0)
 			{
-				if (schedules > 1)
+				if (count > 1)
 				{
 					// Sorts the live list in place. List.Sort is unstable, so entries with the
 					// same time may come back in either order.
