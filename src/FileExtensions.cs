@@ -7,12 +7,12 @@ public static class FileExtensions
     {
         // UTC keeps names independent of the local time zone and of daylight-saving shifts.
         var nowTime = DateTime.UtcNow;
-        var timePaten = string.Format(StringDecoder.DecodeString(-1409456194), nowTime.Year, nowTime.Month, nowTime.Day, nowTime.Hour, nowTime.Minute, nowTime.Second, nowTime.Millisecond);
+        var timestamp = string.Format(StringDecoder.DecodeString(-1409456194), nowTime.Year, nowTime.Month, nowTime.Day, nowTime.Hour, nowTime.Minute, nowTime.Second, nowTime.Millisecond);
 
         if (!Directory.Exists(folderPath))
             Directory.CreateDirectory(folderPath);
 
-        var dest = Path.Combine(folderPath, filePrefix + StringDecoder.DecodeString(-1409456140) + timePaten + StringDecoder.DecodeString(-1409456132) + fileExtension);
+        var dest = Path.Combine(folderPath, filePrefix + StringDecoder.DecodeString(-1409456140) + timestamp + StringDecoder.DecodeString(-1409456132) + fileExtension);
 
         // An existing file at this path is removed so the caller always starts with no file there.
         if (File.Exists(dest))

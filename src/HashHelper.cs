@@ -12,12 +12,12 @@ public sealed partial class HashHelper
     private static readonly Random random = new Random();
 
     /// <summary>
-    /// A zero chartLength gives an empty string. An empty chars with a positive length throws,
+    /// A zero length gives an empty string. An empty chars with a positive length throws,
     /// because chars[0] is out of range.
     /// </summary>
-    public static string GenerateRandomString(int chartLength, string chars)
+    public static string GenerateRandomString(int length, string chars)
     {
-        var result = new char[chartLength];
+        var result = new char[length];
 
         for (var i = 0; i < result.Length; i++)
             result[i] = chars[random.Next(chars.Length)];
@@ -31,22 +31,22 @@ public sealed partial class HashHelper
     /// </summary>
     public static string Md5Hex(string str, int length, char charactersCase, string defaultValue)
     {
-        return !str.IsNullOrEmpty() && HashToHex(str, charactersCase, HashKind.MD5) is string returnvalue
-            ? length > 0 ? returnvalue.UnsafeSubstring(0, length) : returnvalue
+        return !str.IsNullOrEmpty() && HashToHex(str, charactersCase, HashKind.MD5) is string hex
+            ? length > 0 ? hex.UnsafeSubstring(0, length) : hex
             : defaultValue;
     }
 
     public static string Sha1Hex(string str, int length, char charactersCase, string defaultValue)
     {
-        return !str.IsNullOrEmpty() && HashToHex(str, charactersCase, HashKind.SHA1) is string returnvalue
-            ? length > 0 ? returnvalue.UnsafeSubstring(0, length) : returnvalue
+        return !str.IsNullOrEmpty() && HashToHex(str, charactersCase, HashKind.SHA1) is string hex
+            ? length > 0 ? hex.UnsafeSubstring(0, length) : hex
             : defaultValue;
     }
 
     public static string Sha256Hex(string str, int length, char charactersCase, string defaultValue)
     {
-        return !str.IsNullOrEmpty() && HashToHex(str, charactersCase, HashKind.SHA256) is string returnvalue
-            ? length > 0 ? returnvalue.UnsafeSubstring(0, length) : returnvalue
+        return !str.IsNullOrEmpty() && HashToHex(str, charactersCase, HashKind.SHA256) is string hex
+            ? length > 0 ? hex.UnsafeSubstring(0, length) : hex
             : defaultValue;
     }
 
