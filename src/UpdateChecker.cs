@@ -44,20 +44,20 @@ public sealed class UpdateChecker
                 if (parsedJson.ContainsKey(StringDecoder.DecodeString(-1409452259)))
                     AnnouncementText = (string)parsedJson[StringDecoder.DecodeString(-1409452259)];
 
-                if (DateTime.TryParse((string)parsedJson[StringDecoder.DecodeString(-1409452824)], out var iProductVersion))
+                if (DateTime.TryParse((string)parsedJson[StringDecoder.DecodeString(-1409452824)], out var releaseDate))
                 {
                     // The release value is read as a date and is newer only when it is later than
                     // the fixed build date.
-                    if (GetFileCreationDate() < iProductVersion)
+                    if (GetBuildDate() < releaseDate)
                     {
                         // The prompt runs on the UI thread at Send priority, so the dialog comes
                         // before other queued UI work.
                         await DispatcherHelper.InvokeSynchronouslyOnUI<Task>(async () =>
                         {
-                            var adress = (string)parsedJson[StringDecoder.DecodeString(-1409452240)];
-                            MainWindow.Log.Info(StringDecoder.DecodeString(-1409452255) + adress);
+                            var address = (string)parsedJson[StringDecoder.DecodeString(-1409452240)];
+                            MainWindow.Log.Info(StringDecoder.DecodeString(-1409452255) + address);
                             var result = await MessageBox.Show(null,
-                                StringDecoder.DecodeString(-1409452200) + adress +
+                                StringDecoder.DecodeString(-1409452200) + address +
                                 StringDecoder.DecodeString(-1409452170),
                                 StringDecoder.DecodeString(-1409452160), MsgBoxButtons.YesNoCancel);
 
@@ -99,7 +99,7 @@ public sealed class UpdateChecker
         return null;
     }
 
-    private static DateTime GetFileCreationDate()
+    private static DateTime GetBuildDate()
     {
         return DateTime.Parse(StringDecoder.DecodeString(-1409452127));
     }
