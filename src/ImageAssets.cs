@@ -17,11 +17,11 @@ internal static partial class ImageAssets
     public static readonly ImageSource FallbackImage = new BitmapImage(new Uri(StringDecoder.DecodeString(-1409456280), UriKind.Absolute));
 
     [MethodImpl(MethodImplOptions.AggressiveInlining)]
-    public static async Task<ImageSource> LoadImageAsync(this string imageUri, string location, CancellationToken cancellationToken)
+    public static async Task<ImageSource> LoadImageAsync(this string imageUri, string userAgent, CancellationToken cancellationToken)
     {
         var request = new ImageRequest
         {
-            ExtraText = location,
+            UserAgent = userAgent,
             Url = imageUri,
             Cancellation = cancellationToken
         };
@@ -57,19 +57,19 @@ internal static partial class ImageAssets
 
     private sealed partial class ImageRequest
     {
-        public string ExtraText;
+        public string UserAgent;
         public string Url;
         public CancellationToken Cancellation;
 
         /// <summary>
-        /// Downloads the picture, sending ExtraText as the user agent; a failed download or an
+        /// Downloads the picture, sending UserAgent as the user agent; a failed download or an
         /// unreadable picture gives the default picture.
         /// </summary>
         public ImageSource LoadImage()
         {
             try
             {
-                using (var client = new HttpWebClient { UserAgent = ExtraText })
+                using (var client = new HttpWebClient { UserAgent = UserAgent })
                 using (var stream = client.GetStream(Url))
                 {
                     var image = new BitmapImage();
