@@ -375,16 +375,16 @@ public sealed partial class PortalClient : PortalBase
         string portalUrl = null;
         // The index into portalPaths picks a known layout. -1 means no known path is in the link,
         // so the probe chain below tries each layout in turn.
-        int num = link.IndexOfAnyArray(this.portalPaths);
+        int pathIndex = link.IndexOfAnyArray(this.portalPaths);
         // Hash is derived from the MAC here and again in FetchTokenAsync, so MacAddress must be
         // set before this call.
         this.Hash = HashHelper.Sha1Hex(this.MacAddress, 32, 'a', StringDecoder.DecodeString(-1409454653));
         try
         {
             string path = StringDecoder.DecodeString(-1409454620);
-            if (num != -1)
+            if (pathIndex != -1)
             {
-                switch (num)
+                switch (pathIndex)
                 {
                     case 0:
                         path = StringDecoder.DecodeString(-1409454620);
@@ -469,7 +469,7 @@ public sealed partial class PortalClient : PortalBase
             // checking it. Only index 5 switches to Extended here.
             if (portalUrl.IsNullOrEmpty())
             {
-                switch (num)
+                switch (pathIndex)
                 {
                     case 0:
                         portalUrl = string.Format(StringDecoder.DecodeString(-1409454176), uri.Scheme, uri.Host, uri.Port);
@@ -557,7 +557,7 @@ public sealed partial class PortalClient : PortalBase
         MagUserInfo magUserInfo = null;
         List<MagGenre> genres = new List<MagGenre>();
         List<MagCategory> vodCategories = new List<MagCategory>();
-        List<MagCategory> serieCategories = new List<MagCategory>();
+        List<MagCategory> seriesCategories = new List<MagCategory>();
         // A null result means the request or parsing failed, so one retry is made before giving
         // up.
         MagToken magToken = await this.FetchTokenAsync(ct);
@@ -583,7 +583,7 @@ public sealed partial class PortalClient : PortalBase
                     magUserInfo.exp_date = await this.FetchAccountExpiryAsync(ct);
                     genres = await this.FetchGenresAsync(ct);
                     vodCategories = await this.FetchVodCategoriesAsync(ct);
-                    serieCategories = await this.FetchSeriesCategoriesAsync(ct);
+                    seriesCategories = await this.FetchSeriesCategoriesAsync(ct);
                 }
                 else if (message == StringDecoder.DecodeString(-1409462168))
                 {
@@ -595,7 +595,7 @@ public sealed partial class PortalClient : PortalBase
                 message = magToken.cut_off_msg;
             }
         }
-        return new PlaylistData(message, genres, vodCategories, serieCategories, null, PortalType.Mac, magUserInfo);
+        return new PlaylistData(message, genres, vodCategories, seriesCategories, null, PortalType.Mac, magUserInfo);
     }
 
     /// <summary>
@@ -805,13 +805,13 @@ public sealed partial class PortalClient : PortalBase
         {
             if (url.IsHttp())
             {
-                string[] array = url.Split('/');
+                string[] segments = url.Split('/');
                 // A length check of more than 2 guarantees both segments exist, but on a short URL
                 // they may be the scheme or host.
-                if (array.Length > 2)
+                if (segments.Length > 2)
                 {
-                    string user = array[array.Length - 3];
-                    string password = array[array.Length - 2];
+                    string user = segments[segments.Length - 3];
+                    string password = segments[segments.Length - 2];
                     Uri uri = new Uri(url);
                     string queryString = StringDecoder.DecodeString(-1409460110) + user + StringDecoder.DecodeString(-1409455798) + password;
                     string address = string.Format(StringDecoder.DecodeString(-1409454680), uri.Scheme, uri.Host, uri.Port);
@@ -939,9 +939,9 @@ public sealed partial class PortalClient : PortalBase
                         return null;
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    message = ex2.Message;
+                    message = ex.Message;
                 }
             }
             // Reached after a Standard attempt fails or throws, and also when the mode was already
@@ -958,9 +958,9 @@ public sealed partial class PortalClient : PortalBase
                     return null;
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                message = ex3.Message;
+                message = ex.Message;
             }
         }
         // Builds the failure text from the last response received. A block message comes first and
@@ -985,9 +985,9 @@ public sealed partial class PortalClient : PortalBase
                 }
             }
         }
-        catch (Exception ex4)
+        catch (Exception ex)
         {
-            message = ex4.Message;
+            message = ex.Message;
         }
         // A failed check always leaves the client in Basic mode, whichever mode was tried.
         this.protocolMode = ProtocolMode.Basic;
@@ -1046,9 +1046,9 @@ public sealed partial class PortalClient : PortalBase
             this.ClientId = HashHelper.GenerateRandomString(40, StringDecoder.DecodeString(-1409460603));
             this.Hash = HashHelper.Sha1Hex(this.MacAddress, 32, 'a', StringDecoder.DecodeString(-1409454653));
             string requestId = HashHelper.GenerateRandomString(32, StringDecoder.DecodeString(-1409460546));
-            string link = (this.protocolMode == ProtocolMode.Extended) ? (StringDecoder.DecodeString(-1409454846) + this.AccountLogin + StringDecoder.DecodeString(-1409454798) + this.MacAddress + StringDecoder.DecodeString(-1409454816) + this.ServerPath + StringDecoder.DecodeString(-1409454763) + this.ApiBaseUrl + StringDecoder.DecodeString(-1409460504) + requestId + StringDecoder.DecodeString(-1409460488) + this.ClientId + StringDecoder.DecodeString(-1409461248)) : (StringDecoder.DecodeString(-1409460521) + requestId + StringDecoder.DecodeString(-1409460488) + this.ClientId + StringDecoder.DecodeString(-1409461248));
+            string tokenQuery = (this.protocolMode == ProtocolMode.Extended) ? (StringDecoder.DecodeString(-1409454846) + this.AccountLogin + StringDecoder.DecodeString(-1409454798) + this.MacAddress + StringDecoder.DecodeString(-1409454816) + this.ServerPath + StringDecoder.DecodeString(-1409454763) + this.ApiBaseUrl + StringDecoder.DecodeString(-1409460504) + requestId + StringDecoder.DecodeString(-1409460488) + this.ClientId + StringDecoder.DecodeString(-1409461248)) : (StringDecoder.DecodeString(-1409460521) + requestId + StringDecoder.DecodeString(-1409460488) + this.ClientId + StringDecoder.DecodeString(-1409461248));
             this.Token = StringExtensions.Empty;
-            MagResponse<MagToken> magResponse = await this.FetchJsonAsync<MagResponse<MagToken>>(this.ServerUrl, link, ct);
+            MagResponse<MagToken> magResponse = await this.FetchJsonAsync<MagResponse<MagToken>>(this.ServerUrl, tokenQuery, ct);
             if (magResponse?.Payload == null || magResponse.Payload.token.IsNullOrEmpty())
             {
                 string queryString = (this.protocolMode == ProtocolMode.Extended) ? (StringDecoder.DecodeString(-1409454846) + this.AccountLogin + StringDecoder.DecodeString(-1409454798) + this.MacAddress + StringDecoder.DecodeString(-1409454816) + this.ServerPath + StringDecoder.DecodeString(-1409454763) + this.ApiBaseUrl + StringDecoder.DecodeString(-1409459900)) : StringDecoder.DecodeString(-1409459920);
@@ -1066,11 +1066,11 @@ public sealed partial class PortalClient : PortalBase
                 {
                     this.RandomHash = HashHelper.Sha256Hex(this.ServerRandom, -1, 'A', StringDecoder.DecodeString(-1409459809));
                 }
-                string value = StringDecoder.DecodeString(-1409459776) + this.MacAddress + StringDecoder.DecodeString(-1409459719) + this.AccountLogin + StringDecoder.DecodeString(-1409459734) + this.DeviceModel + StringDecoder.DecodeString(-1409460219) + this.ServerRandom + StringDecoder.DecodeString(-1409460166);
+                string signatureInput = StringDecoder.DecodeString(-1409459776) + this.MacAddress + StringDecoder.DecodeString(-1409459719) + this.AccountLogin + StringDecoder.DecodeString(-1409459734) + this.DeviceModel + StringDecoder.DecodeString(-1409460219) + this.ServerRandom + StringDecoder.DecodeString(-1409460166);
                 // The signature covers the MAC, login, model and server random, with the random
                 // appended a second time. Changing any of those fields after the token is fetched
                 // makes the signature stale.
-                this.ClientSignature = HashHelper.Sha1Hex(value + this.ServerRandom, -1, 'a', StringDecoder.DecodeString(-1409460191));
+                this.ClientSignature = HashHelper.Sha1Hex(signatureInput + this.ServerRandom, -1, 'a', StringDecoder.DecodeString(-1409460191));
             }
         }
         catch
@@ -1361,23 +1361,23 @@ public sealed partial class PortalClient : PortalBase
     private async Task<string> CreateStreamLinkAsync(UrlTypeEnum type, string command, string series, CancellationToken ct)
     {
         string kind = (type == UrlTypeEnum.Vod || type == UrlTypeEnum.Series) ? StringDecoder.DecodeString(-1409454400) : StringDecoder.DecodeString(-1409454374);
-        string text = null;
+        string link = null;
         try
         {
             string queryString = (this.protocolMode == ProtocolMode.Extended) ? (StringDecoder.DecodeString(-1409454846) + this.AccountLogin + StringDecoder.DecodeString(-1409454798) + this.MacAddress + StringDecoder.DecodeString(-1409454816) + this.ServerPath + StringDecoder.DecodeString(-1409454763) + this.ApiBaseUrl + StringDecoder.DecodeString(-1409461918) + kind + StringDecoder.DecodeString(-1409454342) + command + StringDecoder.DecodeString(-1409461989) + series + StringDecoder.DecodeString(-1409462012)) : (StringDecoder.DecodeString(-1409454386) + kind + StringDecoder.DecodeString(-1409454342) + command + StringDecoder.DecodeString(-1409461989) + series + StringDecoder.DecodeString(-1409462012));
             MagResponse<MagChannel> magResponse = await this.FetchJsonAsync<MagResponse<MagChannel>>(this.ServerUrl, queryString, ct);
             if (magResponse?.Payload != null && magResponse.Payload.cmd.Any())
             {
-                string st = magResponse.Payload.cmd.Replace(StringDecoder.DecodeString(-1409452033), StringExtensions.Empty);
-                string[] array = st.Split(' ');
-                string text3 = ((array.Length > 1) ? array[1].TrimFast(' ') : st.TrimFast(' '));
-                text = text3;
+                string cmd = magResponse.Payload.cmd.Replace(StringDecoder.DecodeString(-1409452033), StringExtensions.Empty);
+                string[] parts = cmd.Split(' ');
+                string text3 = ((parts.Length > 1) ? parts[1].TrimFast(' ') : cmd.TrimFast(' '));
+                link = text3;
             }
         }
         catch
         {
         }
-        return text;
+        return link;
     }
 
     /// <summary>
