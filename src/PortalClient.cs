@@ -976,8 +976,7 @@ public sealed partial class PortalClient : PortalBase
                 }
                 if (magResponse.Payload.msg.Any())
                 {
-                    string text = ((!message.IsNullOrEmpty() && message != StringDecoder.DecodeString(-1409462168)) ? (message + magResponse.Payload.msg) : magResponse.Payload.msg);
-                    message = text;
+                    message = ((!message.IsNullOrEmpty() && message != StringDecoder.DecodeString(-1409462168)) ? (message + magResponse.Payload.msg) : magResponse.Payload.msg);
                 }
                 if (message.Any())
                 {
@@ -1370,8 +1369,7 @@ public sealed partial class PortalClient : PortalBase
             {
                 string cmd = magResponse.Payload.cmd.Replace(StringDecoder.DecodeString(-1409452033), StringExtensions.Empty);
                 string[] parts = cmd.Split(' ');
-                string text3 = ((parts.Length > 1) ? parts[1].TrimFast(' ') : cmd.TrimFast(' '));
-                link = text3;
+                link = ((parts.Length > 1) ? parts[1].TrimFast(' ') : cmd.TrimFast(' '));
             }
         }
         catch
