@@ -1303,7 +1303,7 @@ public sealed partial class PortalClient : PortalBase
     /// </summary>
     private async Task<List<M3UEntry>> FetchSeriesPageAsync(string title, string seasonId, string movieId, CancellationToken ct)
     {
-        ChannelPageState state = new ChannelPageState();
+        SeriesPageState state = new SeriesPageState();
         state.Title = title;
         state.Cancellation = ct;
         state.Entries = new List<M3UEntry>(1024);
@@ -1329,7 +1329,7 @@ public sealed partial class PortalClient : PortalBase
                         break;
                     }
                     // A fresh context per page resets Stopped, so a stop applies to one page only.
-                    ChannelPageContext context = new ChannelPageContext();
+                    SeriesPageContext context = new SeriesPageContext();
                     context.Page = state;
                     int total = FastNumber.Ceiling(response.Payload.total_items.GetValueOrDefault(), response.Payload.max_page_items);
                     context.Stopped = false;
@@ -1508,7 +1508,7 @@ public sealed partial class PortalClient : PortalBase
     {
         public MagSeries series;
 
-        public ChannelPageContext context;
+        public SeriesPageContext context;
 
         /// <summary>
         /// Each call takes the next shared index from the page state, so entries stay numbered in
@@ -1646,7 +1646,7 @@ public sealed partial class PortalClient : PortalBase
         }
     }
 
-    private sealed class ChannelPageState
+    private sealed class SeriesPageState
     {
         public string Title;
 
@@ -1661,11 +1661,11 @@ public sealed partial class PortalClient : PortalBase
         public Visibility LogoVisibility;
     }
 
-    private sealed partial class ChannelPageContext
+    private sealed partial class SeriesPageContext
     {
         public bool Stopped;
 
-        public ChannelPageState Page;
+        public SeriesPageState Page;
 
         /// <summary>
         /// Adds one entry per episode number of a season; a cancelled page stops the rest.
