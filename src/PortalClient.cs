@@ -703,9 +703,9 @@ public sealed partial class PortalClient : PortalBase
         return (!link.IsNullOrEmpty()) ? new PlayEntry(link, epg) : null;
     }
 
-    public async Task<PlaylistData> LoadVodPageAsync(string url, int page, CancellationToken ct)
+    public async Task<PlaylistData> LoadVodPageAsync(string category, int page, CancellationToken ct)
     {
-        if (!this.ServerUrl.IsHttp() || url.IsNullOrEmpty())
+        if (!this.ServerUrl.IsHttp() || category.IsNullOrEmpty())
         {
             return new PlaylistData(null, null, null, null, null, PortalType.Mac, null);
         }
@@ -722,7 +722,7 @@ public sealed partial class PortalClient : PortalBase
             }
             if (this.Token.Any() && await this.GetProfileStatusAsync(ct) == null)
             {
-                items = await this.FetchVodListAsync(url, ct);
+                items = await this.FetchVodListAsync(category, ct);
             }
         }
         catch
@@ -770,9 +770,9 @@ public sealed partial class PortalClient : PortalBase
         return new PlaylistData(null, items, null, null, null, PortalType.Mac, null);
     }
 
-    public async Task<PlaylistData> LoadSeriesPlaylistAsync(string url, CancellationToken ct)
+    public async Task<PlaylistData> LoadSeriesPlaylistAsync(string genre, CancellationToken ct)
     {
-        if (!this.ServerUrl.IsHttp() || url.IsNullOrEmpty())
+        if (!this.ServerUrl.IsHttp() || genre.IsNullOrEmpty())
         {
             return new PlaylistData(null, null, null, null, null, PortalType.Mac, null);
         }
@@ -787,7 +787,7 @@ public sealed partial class PortalClient : PortalBase
         }
         if (this.Token.Any() && await this.GetProfileStatusAsync(ct) == null)
         {
-            items = await this.FetchLiveChannelsAsync(url, ct);
+            items = await this.FetchLiveChannelsAsync(genre, ct);
         }
         return new PlaylistData(null, items, null, null, null, PortalType.Mac, null);
     }
