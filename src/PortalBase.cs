@@ -52,7 +52,7 @@ public interface PortalBase
 	Task<PlayEntry> BuildPlayEntryAsync(UrlTypeEnum urlType, string cmd, string series, string channelId, CancellationToken cancellationToken);
 	Task<PlaylistData> LoadVodPageAsync(string category, int page, CancellationToken token);
 	Task<PlaylistData> LoadPlaylistPageAsync(string title, string movieId, string category, int depth, CancellationToken token);
-	Task<PlaylistData> LoadSeriesPlaylistAsync(string genre, CancellationToken token);
+	Task<PlaylistData> LoadGenrePlaylistAsync(string genre, CancellationToken token);
 	Task<PlaylistData> LoadChannelPlaylistAsync(string url, CancellationToken token);
 	Task<string> ResolvePortalUrlAsync(string link, CancellationToken token);
 	Task<MagUserInfo> GetUserInfoAsync(string url, CancellationToken token);

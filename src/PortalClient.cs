@@ -770,7 +770,7 @@ public sealed partial class PortalClient : PortalBase
         return new PlaylistData(null, items, null, null, null, PortalType.Mac, null);
     }
 
-    public async Task<PlaylistData> LoadSeriesPlaylistAsync(string genre, CancellationToken ct)
+    public async Task<PlaylistData> LoadGenrePlaylistAsync(string genre, CancellationToken ct)
     {
         if (!this.ServerUrl.IsHttp() || genre.IsNullOrEmpty())
         {

@@ -164,7 +164,7 @@ namespace Player
                             .LoadChannelPlaylistAsync(source, load.Token);
                     else
                         playlist = await PortalClient.GetInstance()
-                            .LoadSeriesPlaylistAsync(source, load.Token);
+                            .LoadGenrePlaylistAsync(source, load.Token);
                 }
 
                 // Entries are refreshed synchronously on the UI thread at Send priority, so the
