@@ -174,7 +174,7 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 
 	public async Task<PlaylistData> LoadPlaylistByCategoryAsync(string categoryId, CancellationToken token)
 	{
-		SeriesListState state = new SeriesListState();
+		VodListState state = new VodListState();
 		if (string.IsNullOrEmpty(PortalUrl()))
 		{
 			return new PlaylistData(null, null, null, null, null, PortalType.UserPass, null);
@@ -522,7 +522,7 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 		};
 	}
 
-	private sealed partial class SeriesListState
+	private sealed partial class VodListState
 	{
 		public List<M3UEntry> Entries;
 
@@ -599,7 +599,7 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 		}
 	}
 
-	private sealed class JsonHttpFetcher<T0>
+	private sealed class JsonHttpFetcher<T>
 	{
 		public string Url;
 
@@ -608,15 +608,15 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 		public string PostData;
 
 		/// <summary>
-		/// Swallows every failure and returns default(T0), so a network error, a timeout, bad JSON
+		/// Swallows every failure and returns default(T), so a network error, a timeout, bad JSON
 		/// and an empty body all look alike to callers; each load method turns that null into an
 		/// empty or null list.
 		/// </summary>
-		internal T0 Fetch()
+		internal T Fetch()
 		{
 			try
 			{
-				T0 result = default(T0);
+				T result = default(T);
 				Uri uri = new Uri(Url);
 				using (HttpWebClient httpWebClient = new HttpWebClient())
 				{
@@ -633,7 +633,7 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 					// A blank reply skips deserialisation and leaves the default value.
 					if (text.Any())
 					{
-						result = JsonSerializer.DeserializeObject<T0>(text);
+						result = JsonSerializer.DeserializeObject<T>(text);
 					}
 				}
 				return result;
@@ -641,7 +641,7 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 			catch
 			{
 			}
-			return default(T0);
+			return default(T);
 		}
 	}
 }
