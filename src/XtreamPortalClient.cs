@@ -262,7 +262,7 @@ public sealed partial class XtreamPortalClient : PortalClientBase
 				state.LogoSize = belreren.MainWindow.ConfigMng.Instance.LogoSize;
 				state.LogoVisibility = (belreren.MainWindow.ConfigMng.Instance.IsLogo ? Visibility.Visible : Visibility.Collapsed);
 				state.Entries = new List<M3UEntry>(seriesInfo.episodes.Count);
-				((IEnumerable<KeyValuePair<string, List<XtreamSeriesEpisode>>>)seriesInfo.episodes).ForEachEnumerable(new Action<KeyValuePair<string, List<XtreamSeriesEpisode>>>(state.AddSeason), state.Token);
+				seriesInfo.episodes.ForEachEnumerable(new Action<KeyValuePair<string, List<XtreamSeriesEpisode>>>(state.AddSeason), state.Token);
 			}
 		}
 		catch
