@@ -72,8 +72,7 @@ namespace libmpv.HttpWeb
         {
             HttpResponseMessage response = Client().GetAsync(url).GetAwaiter().GetResult();
             response.EnsureSuccessStatusCode();
-            var body = new MemoryStream(response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult());
-            return body;
+            return new MemoryStream(response.Content.ReadAsByteArrayAsync().GetAwaiter().GetResult());
         }
 
         public void Dispose() => _client?.Dispose();
