@@ -419,50 +419,50 @@ public sealed partial class PortalClient : PortalBase
                 // The probe reads a page under the chosen path and builds the endpoint from the
                 // script reference it finds. An empty result falls through to the fixed fallbacks
                 // below.
-                portalUrl = await this.ResolveRedirectAsync(portalUrl, path + StringDecoder.DecodeString(-1409454858), ct);
+                portalUrl = await this.ProbeEndpointAsync(portalUrl, path + StringDecoder.DecodeString(-1409454858), ct);
             }
             else
             {
                 portalUrl = string.Format(StringDecoder.DecodeString(-1409454680), uri.Scheme, uri.Host, uri.Port);
                 this.BaseUrl = string.Format(StringDecoder.DecodeString(-1409454979), uri.Scheme, uri.Host, uri.Port);
-                portalUrl = await this.ResolveRedirectAsync(portalUrl, StringDecoder.DecodeString(-1409454865), ct);
+                portalUrl = await this.ProbeEndpointAsync(portalUrl, StringDecoder.DecodeString(-1409454865), ct);
                 // Each probe runs only if the ones before it found nothing. BaseUrl is overwritten
                 // on each attempt, so it always matches the last layout tried.
                 if (portalUrl.IsNullOrEmpty())
                 {
                     portalUrl = string.Format(StringDecoder.DecodeString(-1409454680), uri.Scheme, uri.Host, uri.Port);
                     this.BaseUrl = string.Format(StringDecoder.DecodeString(-1409454886), uri.Scheme, uri.Host, uri.Port);
-                    portalUrl = await this.ResolveRedirectAsync(portalUrl, StringDecoder.DecodeString(-1409454329), ct);
+                    portalUrl = await this.ProbeEndpointAsync(portalUrl, StringDecoder.DecodeString(-1409454329), ct);
                 }
                 if (portalUrl.IsNullOrEmpty())
                 {
                     portalUrl = string.Format(StringDecoder.DecodeString(-1409454680), uri.Scheme, uri.Host, uri.Port);
                     this.BaseUrl = string.Format(StringDecoder.DecodeString(-1409454941), uri.Scheme, uri.Host, uri.Port);
-                    portalUrl = await this.ResolveRedirectAsync(portalUrl, StringDecoder.DecodeString(-1409454302), ct);
+                    portalUrl = await this.ProbeEndpointAsync(portalUrl, StringDecoder.DecodeString(-1409454302), ct);
                 }
                 if (portalUrl.IsNullOrEmpty())
                 {
                     portalUrl = string.Format(StringDecoder.DecodeString(-1409454680), uri.Scheme, uri.Host, uri.Port);
                     this.BaseUrl = string.Format(StringDecoder.DecodeString(-1409454947), uri.Scheme, uri.Host, uri.Port);
-                    portalUrl = await this.ResolveRedirectAsync(portalUrl, StringDecoder.DecodeString(-1409454248), ct);
+                    portalUrl = await this.ProbeEndpointAsync(portalUrl, StringDecoder.DecodeString(-1409454248), ct);
                 }
                 if (portalUrl.IsNullOrEmpty())
                 {
                     portalUrl = string.Format(StringDecoder.DecodeString(-1409454612), uri.Scheme, uri.Host, uri.Port);
                     this.BaseUrl = string.Format(StringDecoder.DecodeString(-1409455056), uri.Scheme, uri.Host, uri.Port);
-                    portalUrl = await this.ResolveRedirectAsync(portalUrl, StringDecoder.DecodeString(-1409454865), ct);
+                    portalUrl = await this.ProbeEndpointAsync(portalUrl, StringDecoder.DecodeString(-1409454865), ct);
                 }
                 if (portalUrl.IsNullOrEmpty())
                 {
                     portalUrl = string.Format(StringDecoder.DecodeString(-1409454612), uri.Scheme, uri.Host, uri.Port);
                     this.BaseUrl = string.Format(StringDecoder.DecodeString(-1409454217), uri.Scheme, uri.Host, uri.Port);
-                    portalUrl = await this.ResolveRedirectAsync(portalUrl, StringDecoder.DecodeString(-1409454248), ct);
+                    portalUrl = await this.ProbeEndpointAsync(portalUrl, StringDecoder.DecodeString(-1409454248), ct);
                 }
                 if (portalUrl.IsNullOrEmpty())
                 {
                     portalUrl = string.Format(StringDecoder.DecodeString(-1409454612), uri.Scheme, uri.Host, uri.Port);
                     this.BaseUrl = string.Format(StringDecoder.DecodeString(-1409454184), uri.Scheme, uri.Host, uri.Port);
-                    portalUrl = await this.ResolveRedirectAsync(portalUrl, StringDecoder.DecodeString(-1409454302), ct);
+                    portalUrl = await this.ProbeEndpointAsync(portalUrl, StringDecoder.DecodeString(-1409454302), ct);
                 }
             }
             // When every probe fails, a fixed endpoint for the matched layout is assumed without
@@ -501,9 +501,9 @@ public sealed partial class PortalClient : PortalBase
     /// Returns null when the page is empty, has no match, or the request throws. A path with the
     /// Extended prefix also switches protocolMode as a side effect.
     /// </summary>
-    private async Task<string> ResolveRedirectAsync(string url, string path, CancellationToken ct)
+    private async Task<string> ProbeEndpointAsync(string url, string path, CancellationToken ct)
     {
-        string redirectUrl = null;
+        string endpointUrl = null;
         try
         {
             string content = await this.FetchStringAsync(url + path, null, ct);
@@ -520,15 +520,15 @@ public sealed partial class PortalClient : PortalBase
                         if (path.StartsWithQuick(StringDecoder.DecodeString(-1409455464)))
                         {
                             this.protocolMode = ProtocolMode.Extended;
-                            redirectUrl = url + value + StringDecoder.DecodeString(-1409455477);
+                            endpointUrl = url + value + StringDecoder.DecodeString(-1409455477);
                         }
                         else if (url.FastIndexOfString(StringDecoder.DecodeString(-1409455437)) == -1 && match.Groups[0].Value.FastIndexOfString(StringDecoder.DecodeString(-1409455450)) != -1)
                         {
-                            redirectUrl = url + StringDecoder.DecodeString(-1409455404) + value + StringDecoder.DecodeString(-1409455477);
+                            endpointUrl = url + StringDecoder.DecodeString(-1409455404) + value + StringDecoder.DecodeString(-1409455477);
                         }
                         else
                         {
-                            redirectUrl = url + value + StringDecoder.DecodeString(-1409455477);
+                            endpointUrl = url + value + StringDecoder.DecodeString(-1409455477);
                         }
                     }
                 }
@@ -537,7 +537,7 @@ public sealed partial class PortalClient : PortalBase
         catch
         {
         }
-        return redirectUrl;
+        return endpointUrl;
     }
 
     /// <summary>
