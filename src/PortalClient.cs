@@ -375,16 +375,16 @@ public sealed partial class PortalClient : PortalBase
         string portalUrl = null;
         // The index into portalPaths picks a known layout. -1 means no known path is in the link,
         // so the probe chain below tries each layout in turn.
-        int num = link.IndexOfAnyArray(this.portalPaths);
+        int pathIndex = link.IndexOfAnyArray(this.portalPaths);
         // Hash is derived from the MAC here and again in FetchTokenAsync, so MacAddress must be
         // set before this call.
         this.Hash = HashHelper.Sha1Hex(this.MacAddress, 32, 'a', StringDecoder.DecodeString(-1409454653));
         try
         {
             string path = StringDecoder.DecodeString(-1409454620);
-            if (num != -1)
+            if (pathIndex != -1)
             {
-                switch (num)
+                switch (pathIndex)
                 {
                     case 0:
                         path = StringDecoder.DecodeString(-1409454620);
@@ -419,57 +419,57 @@ public sealed partial class PortalClient : PortalBase
                 // The probe reads a page under the chosen path and builds the endpoint from the
                 // script reference it finds. An empty result falls through to the fixed fallbacks
                 // below.
-                portalUrl = await this.ResolveRedirectAsync(portalUrl, path + StringDecoder.DecodeString(-1409454858), ct);
+                portalUrl = await this.ProbeEndpointAsync(portalUrl, path + StringDecoder.DecodeString(-1409454858), ct);
             }
             else
             {
                 portalUrl = string.Format(StringDecoder.DecodeString(-1409454680), uri.Scheme, uri.Host, uri.Port);
                 this.BaseUrl = string.Format(StringDecoder.DecodeString(-1409454979), uri.Scheme, uri.Host, uri.Port);
-                portalUrl = await this.ResolveRedirectAsync(portalUrl, StringDecoder.DecodeString(-1409454865), ct);
+                portalUrl = await this.ProbeEndpointAsync(portalUrl, StringDecoder.DecodeString(-1409454865), ct);
                 // Each probe runs only if the ones before it found nothing. BaseUrl is overwritten
                 // on each attempt, so it always matches the last layout tried.
                 if (portalUrl.IsNullOrEmpty())
                 {
                     portalUrl = string.Format(StringDecoder.DecodeString(-1409454680), uri.Scheme, uri.Host, uri.Port);
                     this.BaseUrl = string.Format(StringDecoder.DecodeString(-1409454886), uri.Scheme, uri.Host, uri.Port);
-                    portalUrl = await this.ResolveRedirectAsync(portalUrl, StringDecoder.DecodeString(-1409454329), ct);
+                    portalUrl = await this.ProbeEndpointAsync(portalUrl, StringDecoder.DecodeString(-1409454329), ct);
                 }
                 if (portalUrl.IsNullOrEmpty())
                 {
                     portalUrl = string.Format(StringDecoder.DecodeString(-1409454680), uri.Scheme, uri.Host, uri.Port);
                     this.BaseUrl = string.Format(StringDecoder.DecodeString(-1409454941), uri.Scheme, uri.Host, uri.Port);
-                    portalUrl = await this.ResolveRedirectAsync(portalUrl, StringDecoder.DecodeString(-1409454302), ct);
+                    portalUrl = await this.ProbeEndpointAsync(portalUrl, StringDecoder.DecodeString(-1409454302), ct);
                 }
                 if (portalUrl.IsNullOrEmpty())
                 {
                     portalUrl = string.Format(StringDecoder.DecodeString(-1409454680), uri.Scheme, uri.Host, uri.Port);
                     this.BaseUrl = string.Format(StringDecoder.DecodeString(-1409454947), uri.Scheme, uri.Host, uri.Port);
-                    portalUrl = await this.ResolveRedirectAsync(portalUrl, StringDecoder.DecodeString(-1409454248), ct);
+                    portalUrl = await this.ProbeEndpointAsync(portalUrl, StringDecoder.DecodeString(-1409454248), ct);
                 }
                 if (portalUrl.IsNullOrEmpty())
                 {
                     portalUrl = string.Format(StringDecoder.DecodeString(-1409454612), uri.Scheme, uri.Host, uri.Port);
                     this.BaseUrl = string.Format(StringDecoder.DecodeString(-1409455056), uri.Scheme, uri.Host, uri.Port);
-                    portalUrl = await this.ResolveRedirectAsync(portalUrl, StringDecoder.DecodeString(-1409454865), ct);
+                    portalUrl = await this.ProbeEndpointAsync(portalUrl, StringDecoder.DecodeString(-1409454865), ct);
                 }
                 if (portalUrl.IsNullOrEmpty())
                 {
                     portalUrl = string.Format(StringDecoder.DecodeString(-1409454612), uri.Scheme, uri.Host, uri.Port);
                     this.BaseUrl = string.Format(StringDecoder.DecodeString(-1409454217), uri.Scheme, uri.Host, uri.Port);
-                    portalUrl = await this.ResolveRedirectAsync(portalUrl, StringDecoder.DecodeString(-1409454248), ct);
+                    portalUrl = await this.ProbeEndpointAsync(portalUrl, StringDecoder.DecodeString(-1409454248), ct);
                 }
                 if (portalUrl.IsNullOrEmpty())
                 {
                     portalUrl = string.Format(StringDecoder.DecodeString(-1409454612), uri.Scheme, uri.Host, uri.Port);
                     this.BaseUrl = string.Format(StringDecoder.DecodeString(-1409454184), uri.Scheme, uri.Host, uri.Port);
-                    portalUrl = await this.ResolveRedirectAsync(portalUrl, StringDecoder.DecodeString(-1409454302), ct);
+                    portalUrl = await this.ProbeEndpointAsync(portalUrl, StringDecoder.DecodeString(-1409454302), ct);
                 }
             }
             // When every probe fails, a fixed endpoint for the matched layout is assumed without
             // checking it. Only index 5 switches to Extended here.
             if (portalUrl.IsNullOrEmpty())
             {
-                switch (num)
+                switch (pathIndex)
                 {
                     case 0:
                         portalUrl = string.Format(StringDecoder.DecodeString(-1409454176), uri.Scheme, uri.Host, uri.Port);
@@ -501,9 +501,9 @@ public sealed partial class PortalClient : PortalBase
     /// Returns null when the page is empty, has no match, or the request throws. A path with the
     /// Extended prefix also switches protocolMode as a side effect.
     /// </summary>
-    private async Task<string> ResolveRedirectAsync(string url, string path, CancellationToken ct)
+    private async Task<string> ProbeEndpointAsync(string url, string path, CancellationToken ct)
     {
-        string redirectUrl = null;
+        string endpointUrl = null;
         try
         {
             string content = await this.FetchStringAsync(url + path, null, ct);
@@ -520,15 +520,15 @@ public sealed partial class PortalClient : PortalBase
                         if (path.StartsWithQuick(StringDecoder.DecodeString(-1409455464)))
                         {
                             this.protocolMode = ProtocolMode.Extended;
-                            redirectUrl = url + value + StringDecoder.DecodeString(-1409455477);
+                            endpointUrl = url + value + StringDecoder.DecodeString(-1409455477);
                         }
                         else if (url.FastIndexOfString(StringDecoder.DecodeString(-1409455437)) == -1 && match.Groups[0].Value.FastIndexOfString(StringDecoder.DecodeString(-1409455450)) != -1)
                         {
-                            redirectUrl = url + StringDecoder.DecodeString(-1409455404) + value + StringDecoder.DecodeString(-1409455477);
+                            endpointUrl = url + StringDecoder.DecodeString(-1409455404) + value + StringDecoder.DecodeString(-1409455477);
                         }
                         else
                         {
-                            redirectUrl = url + value + StringDecoder.DecodeString(-1409455477);
+                            endpointUrl = url + value + StringDecoder.DecodeString(-1409455477);
                         }
                     }
                 }
@@ -537,7 +537,7 @@ public sealed partial class PortalClient : PortalBase
         catch
         {
         }
-        return redirectUrl;
+        return endpointUrl;
     }
 
     /// <summary>
@@ -557,7 +557,7 @@ public sealed partial class PortalClient : PortalBase
         MagUserInfo magUserInfo = null;
         List<MagGenre> genres = new List<MagGenre>();
         List<MagCategory> vodCategories = new List<MagCategory>();
-        List<MagCategory> serieCategories = new List<MagCategory>();
+        List<MagCategory> seriesCategories = new List<MagCategory>();
         // A null result means the request or parsing failed, so one retry is made before giving
         // up.
         MagToken magToken = await this.FetchTokenAsync(ct);
@@ -583,7 +583,7 @@ public sealed partial class PortalClient : PortalBase
                     magUserInfo.exp_date = await this.FetchAccountExpiryAsync(ct);
                     genres = await this.FetchGenresAsync(ct);
                     vodCategories = await this.FetchVodCategoriesAsync(ct);
-                    serieCategories = await this.FetchSeriesCategoriesAsync(ct);
+                    seriesCategories = await this.FetchSeriesCategoriesAsync(ct);
                 }
                 else if (message == StringDecoder.DecodeString(-1409462168))
                 {
@@ -595,7 +595,7 @@ public sealed partial class PortalClient : PortalBase
                 message = magToken.cut_off_msg;
             }
         }
-        return new PlaylistData(message, genres, vodCategories, serieCategories, null, PortalType.Mac, magUserInfo);
+        return new PlaylistData(message, genres, vodCategories, seriesCategories, null, PortalType.Mac, magUserInfo);
     }
 
     /// <summary>
@@ -703,9 +703,9 @@ public sealed partial class PortalClient : PortalBase
         return (!link.IsNullOrEmpty()) ? new PlayEntry(link, epg) : null;
     }
 
-    public async Task<PlaylistData> LoadVodPageAsync(string url, int page, CancellationToken ct)
+    public async Task<PlaylistData> LoadVodPageAsync(string category, int page, CancellationToken ct)
     {
-        if (!this.ServerUrl.IsHttp() || url.IsNullOrEmpty())
+        if (!this.ServerUrl.IsHttp() || category.IsNullOrEmpty())
         {
             return new PlaylistData(null, null, null, null, null, PortalType.Mac, null);
         }
@@ -722,7 +722,7 @@ public sealed partial class PortalClient : PortalBase
             }
             if (this.Token.Any() && await this.GetProfileStatusAsync(ct) == null)
             {
-                items = await this.FetchVodListAsync(url, ct);
+                items = await this.FetchVodListAsync(category, ct);
             }
         }
         catch
@@ -770,9 +770,9 @@ public sealed partial class PortalClient : PortalBase
         return new PlaylistData(null, items, null, null, null, PortalType.Mac, null);
     }
 
-    public async Task<PlaylistData> LoadSeriesPlaylistAsync(string url, CancellationToken ct)
+    public async Task<PlaylistData> LoadGenrePlaylistAsync(string genre, CancellationToken ct)
     {
-        if (!this.ServerUrl.IsHttp() || url.IsNullOrEmpty())
+        if (!this.ServerUrl.IsHttp() || genre.IsNullOrEmpty())
         {
             return new PlaylistData(null, null, null, null, null, PortalType.Mac, null);
         }
@@ -787,7 +787,7 @@ public sealed partial class PortalClient : PortalBase
         }
         if (this.Token.Any() && await this.GetProfileStatusAsync(ct) == null)
         {
-            items = await this.FetchLiveChannelsAsync(url, ct);
+            items = await this.FetchLiveChannelsAsync(genre, ct);
         }
         return new PlaylistData(null, items, null, null, null, PortalType.Mac, null);
     }
@@ -805,13 +805,13 @@ public sealed partial class PortalClient : PortalBase
         {
             if (url.IsHttp())
             {
-                string[] array = url.Split('/');
+                string[] segments = url.Split('/');
                 // A length check of more than 2 guarantees both segments exist, but on a short URL
                 // they may be the scheme or host.
-                if (array.Length > 2)
+                if (segments.Length > 2)
                 {
-                    string user = array[array.Length - 3];
-                    string password = array[array.Length - 2];
+                    string user = segments[segments.Length - 3];
+                    string password = segments[segments.Length - 2];
                     Uri uri = new Uri(url);
                     string queryString = StringDecoder.DecodeString(-1409460110) + user + StringDecoder.DecodeString(-1409455798) + password;
                     string address = string.Format(StringDecoder.DecodeString(-1409454680), uri.Scheme, uri.Host, uri.Port);
@@ -939,9 +939,9 @@ public sealed partial class PortalClient : PortalBase
                         return null;
                     }
                 }
-                catch (Exception ex2)
+                catch (Exception ex)
                 {
-                    message = ex2.Message;
+                    message = ex.Message;
                 }
             }
             // Reached after a Standard attempt fails or throws, and also when the mode was already
@@ -958,9 +958,9 @@ public sealed partial class PortalClient : PortalBase
                     return null;
                 }
             }
-            catch (Exception ex3)
+            catch (Exception ex)
             {
-                message = ex3.Message;
+                message = ex.Message;
             }
         }
         // Builds the failure text from the last response received. A block message comes first and
@@ -976,8 +976,7 @@ public sealed partial class PortalClient : PortalBase
                 }
                 if (magResponse.Payload.msg.Any())
                 {
-                    string text = ((!message.IsNullOrEmpty() && message != StringDecoder.DecodeString(-1409462168)) ? (message + magResponse.Payload.msg) : magResponse.Payload.msg);
-                    message = text;
+                    message = ((!message.IsNullOrEmpty() && message != StringDecoder.DecodeString(-1409462168)) ? (message + magResponse.Payload.msg) : magResponse.Payload.msg);
                 }
                 if (message.Any())
                 {
@@ -985,9 +984,9 @@ public sealed partial class PortalClient : PortalBase
                 }
             }
         }
-        catch (Exception ex4)
+        catch (Exception ex)
         {
-            message = ex4.Message;
+            message = ex.Message;
         }
         // A failed check always leaves the client in Basic mode, whichever mode was tried.
         this.protocolMode = ProtocolMode.Basic;
@@ -1046,9 +1045,9 @@ public sealed partial class PortalClient : PortalBase
             this.ClientId = HashHelper.GenerateRandomString(40, StringDecoder.DecodeString(-1409460603));
             this.Hash = HashHelper.Sha1Hex(this.MacAddress, 32, 'a', StringDecoder.DecodeString(-1409454653));
             string requestId = HashHelper.GenerateRandomString(32, StringDecoder.DecodeString(-1409460546));
-            string link = (this.protocolMode == ProtocolMode.Extended) ? (StringDecoder.DecodeString(-1409454846) + this.AccountLogin + StringDecoder.DecodeString(-1409454798) + this.MacAddress + StringDecoder.DecodeString(-1409454816) + this.ServerPath + StringDecoder.DecodeString(-1409454763) + this.ApiBaseUrl + StringDecoder.DecodeString(-1409460504) + requestId + StringDecoder.DecodeString(-1409460488) + this.ClientId + StringDecoder.DecodeString(-1409461248)) : (StringDecoder.DecodeString(-1409460521) + requestId + StringDecoder.DecodeString(-1409460488) + this.ClientId + StringDecoder.DecodeString(-1409461248));
+            string tokenQuery = (this.protocolMode == ProtocolMode.Extended) ? (StringDecoder.DecodeString(-1409454846) + this.AccountLogin + StringDecoder.DecodeString(-1409454798) + this.MacAddress + StringDecoder.DecodeString(-1409454816) + this.ServerPath + StringDecoder.DecodeString(-1409454763) + this.ApiBaseUrl + StringDecoder.DecodeString(-1409460504) + requestId + StringDecoder.DecodeString(-1409460488) + this.ClientId + StringDecoder.DecodeString(-1409461248)) : (StringDecoder.DecodeString(-1409460521) + requestId + StringDecoder.DecodeString(-1409460488) + this.ClientId + StringDecoder.DecodeString(-1409461248));
             this.Token = StringExtensions.Empty;
-            MagResponse<MagToken> magResponse = await this.FetchJsonAsync<MagResponse<MagToken>>(this.ServerUrl, link, ct);
+            MagResponse<MagToken> magResponse = await this.FetchJsonAsync<MagResponse<MagToken>>(this.ServerUrl, tokenQuery, ct);
             if (magResponse?.Payload == null || magResponse.Payload.token.IsNullOrEmpty())
             {
                 string queryString = (this.protocolMode == ProtocolMode.Extended) ? (StringDecoder.DecodeString(-1409454846) + this.AccountLogin + StringDecoder.DecodeString(-1409454798) + this.MacAddress + StringDecoder.DecodeString(-1409454816) + this.ServerPath + StringDecoder.DecodeString(-1409454763) + this.ApiBaseUrl + StringDecoder.DecodeString(-1409459900)) : StringDecoder.DecodeString(-1409459920);
@@ -1066,11 +1065,11 @@ public sealed partial class PortalClient : PortalBase
                 {
                     this.RandomHash = HashHelper.Sha256Hex(this.ServerRandom, -1, 'A', StringDecoder.DecodeString(-1409459809));
                 }
-                string value = StringDecoder.DecodeString(-1409459776) + this.MacAddress + StringDecoder.DecodeString(-1409459719) + this.AccountLogin + StringDecoder.DecodeString(-1409459734) + this.DeviceModel + StringDecoder.DecodeString(-1409460219) + this.ServerRandom + StringDecoder.DecodeString(-1409460166);
+                string signatureInput = StringDecoder.DecodeString(-1409459776) + this.MacAddress + StringDecoder.DecodeString(-1409459719) + this.AccountLogin + StringDecoder.DecodeString(-1409459734) + this.DeviceModel + StringDecoder.DecodeString(-1409460219) + this.ServerRandom + StringDecoder.DecodeString(-1409460166);
                 // The signature covers the MAC, login, model and server random, with the random
                 // appended a second time. Changing any of those fields after the token is fetched
                 // makes the signature stale.
-                this.ClientSignature = HashHelper.Sha1Hex(value + this.ServerRandom, -1, 'a', StringDecoder.DecodeString(-1409460191));
+                this.ClientSignature = HashHelper.Sha1Hex(signatureInput + this.ServerRandom, -1, 'a', StringDecoder.DecodeString(-1409460191));
             }
         }
         catch
@@ -1304,7 +1303,7 @@ public sealed partial class PortalClient : PortalBase
     /// </summary>
     private async Task<List<M3UEntry>> FetchSeriesPageAsync(string title, string seasonId, string movieId, CancellationToken ct)
     {
-        ChannelPageState state = new ChannelPageState();
+        SeriesPageState state = new SeriesPageState();
         state.Title = title;
         state.Cancellation = ct;
         state.Entries = new List<M3UEntry>(1024);
@@ -1330,7 +1329,7 @@ public sealed partial class PortalClient : PortalBase
                         break;
                     }
                     // A fresh context per page resets Stopped, so a stop applies to one page only.
-                    ChannelPageContext context = new ChannelPageContext();
+                    SeriesPageContext context = new SeriesPageContext();
                     context.Page = state;
                     int total = FastNumber.Ceiling(response.Payload.total_items.GetValueOrDefault(), response.Payload.max_page_items);
                     context.Stopped = false;
@@ -1361,23 +1360,22 @@ public sealed partial class PortalClient : PortalBase
     private async Task<string> CreateStreamLinkAsync(UrlTypeEnum type, string command, string series, CancellationToken ct)
     {
         string kind = (type == UrlTypeEnum.Vod || type == UrlTypeEnum.Series) ? StringDecoder.DecodeString(-1409454400) : StringDecoder.DecodeString(-1409454374);
-        string text = null;
+        string link = null;
         try
         {
             string queryString = (this.protocolMode == ProtocolMode.Extended) ? (StringDecoder.DecodeString(-1409454846) + this.AccountLogin + StringDecoder.DecodeString(-1409454798) + this.MacAddress + StringDecoder.DecodeString(-1409454816) + this.ServerPath + StringDecoder.DecodeString(-1409454763) + this.ApiBaseUrl + StringDecoder.DecodeString(-1409461918) + kind + StringDecoder.DecodeString(-1409454342) + command + StringDecoder.DecodeString(-1409461989) + series + StringDecoder.DecodeString(-1409462012)) : (StringDecoder.DecodeString(-1409454386) + kind + StringDecoder.DecodeString(-1409454342) + command + StringDecoder.DecodeString(-1409461989) + series + StringDecoder.DecodeString(-1409462012));
             MagResponse<MagChannel> magResponse = await this.FetchJsonAsync<MagResponse<MagChannel>>(this.ServerUrl, queryString, ct);
             if (magResponse?.Payload != null && magResponse.Payload.cmd.Any())
             {
-                string st = magResponse.Payload.cmd.Replace(StringDecoder.DecodeString(-1409452033), StringExtensions.Empty);
-                string[] array = st.Split(' ');
-                string text3 = ((array.Length > 1) ? array[1].TrimFast(' ') : st.TrimFast(' '));
-                text = text3;
+                string cmd = magResponse.Payload.cmd.Replace(StringDecoder.DecodeString(-1409452033), StringExtensions.Empty);
+                string[] parts = cmd.Split(' ');
+                link = ((parts.Length > 1) ? parts[1].TrimFast(' ') : cmd.TrimFast(' '));
             }
         }
         catch
         {
         }
-        return text;
+        return link;
     }
 
     /// <summary>
@@ -1510,7 +1508,7 @@ public sealed partial class PortalClient : PortalBase
     {
         public MagSeries series;
 
-        public ChannelPageContext context;
+        public SeriesPageContext context;
 
         /// <summary>
         /// Each call takes the next shared index from the page state, so entries stay numbered in
@@ -1648,7 +1646,7 @@ public sealed partial class PortalClient : PortalBase
         }
     }
 
-    private sealed class ChannelPageState
+    private sealed class SeriesPageState
     {
         public string Title;
 
@@ -1663,11 +1661,11 @@ public sealed partial class PortalClient : PortalBase
         public Visibility LogoVisibility;
     }
 
-    private sealed partial class ChannelPageContext
+    private sealed partial class SeriesPageContext
     {
         public bool Stopped;
 
-        public ChannelPageState Page;
+        public SeriesPageState Page;
 
         /// <summary>
         /// Adds one entry per episode number of a season; a cancelled page stops the rest.
