@@ -256,10 +256,10 @@ namespace Player
 
         private void OnSwitchStateClick(object e, RoutedEventArgs s)
         {
-            // State 0 shows collapsedElement. Any other value hides it, and the notice text
+            // State 0 shows resizeGrip. Any other value hides it, and the notice text
             // follows the same split.
             activeTabIndex = (int)MainWindow.SwitchState(MainWindow.SwitchTarget.VolumeUp);
-            collapsedElement.Visibility = (activeTabIndex == 0) ? Visibility.Visible : Visibility.Collapsed;
+            resizeGrip.Visibility = (activeTabIndex == 0) ? Visibility.Visible : Visibility.Collapsed;
             string str = (activeTabIndex == 0) ? StringDecoder.DecodeString(-1409470405) : StringDecoder.DecodeString(-1409470431);
             this.NotificationMessage = StringDecoder.DecodeString(-1409470418) + str;
         }
@@ -276,7 +276,7 @@ namespace Player
 
         private void ShowOverlayAnimation(object e, RoutedEventArgs s)
         {
-            this.FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409464179)).Begin(overlayElement);
+            this.FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409464179)).Begin(keyboardControl);
         }
 
         /// <summary>
@@ -285,11 +285,11 @@ namespace Player
         /// </summary>
         private void ToggleOverlayVisibility(object e, RoutedEventArgs s)
         {
-            if (overlayElement.Visibility != Visibility.Visible)
+            if (keyboardControl.Visibility != Visibility.Visible)
             {
-                this.FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409470074)).Begin(overlayElement);
+                this.FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409470074)).Begin(keyboardControl);
             }
-            else if (overlayElement.Visibility == Visibility.Visible)
+            else if (keyboardControl.Visibility == Visibility.Visible)
             {
                 this.ShowOverlayAnimation(e, new RoutedEventArgs());
             }
@@ -588,7 +588,7 @@ namespace Player
                     }
                 }
             }
-            playlistList.Focus();
+            playlistPage.Focus();
         }
 
         private void OnCopyUrlClick(object e, RoutedEventArgs s)
@@ -734,7 +734,7 @@ namespace Player
                 infoTimer.Stop();
                 mediaPlayer.ShowText("", StringDecoder.DecodeString(-1409469992));
             }
-            controlsPanel2.IsEnabled = false;
+            subtitleSearchMenuItem.IsEnabled = false;
             IsBuffering = false;
             EpgNotification = null;
             channelLogo.Visibility = Visibility.Collapsed;
@@ -751,7 +751,7 @@ namespace Player
             progressBar.Value = 0.0;
             DurationPlayer = 0.0;
             MediaLoadedVisibility = Visibility.Collapsed;
-            recordButton.IsEnabled = false;
+            recordMenu.IsEnabled = false;
             recordMenuItem.IsChecked = false;
             // A missing brush resource must not abort the reset, so the lookup failure is
             // swallowed.

@@ -28,9 +28,9 @@ namespace Player
             switch (e)
             {
                 case 1:
-                    playlistList = (PlaylistPage)s;
-                    playlistList.PreviewKeyDown += new System.Windows.Input.KeyEventHandler(OnPreviewKeyDownAsync);
-                    playlistList.SizeChanged += new System.Windows.SizeChangedEventHandler(UpdateControlVisibility);
+                    playlistPage = (PlaylistPage)s;
+                    playlistPage.PreviewKeyDown += new System.Windows.Input.KeyEventHandler(OnPreviewKeyDownAsync);
+                    playlistPage.SizeChanged += new System.Windows.SizeChangedEventHandler(UpdateControlVisibility);
                     return;
                 case 2:
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnClockAlignmentClick);
@@ -62,8 +62,8 @@ namespace Player
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnPasteUrlClick);
                     return;
                 case 11:
-                    OpenMenuItem = (System.Windows.Controls.MenuItem)s;
-                    OpenMenuItem.Click += new System.Windows.RoutedEventHandler(OnCopyUrlClick);
+                    copyUrlMenuItem = (System.Windows.Controls.MenuItem)s;
+                    copyUrlMenuItem.Click += new System.Windows.RoutedEventHandler(OnCopyUrlClick);
                     return;
                 case 12:
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ShowPlaylist);
@@ -114,7 +114,7 @@ namespace Player
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnCycleAspectRatioClick);
                     return;
                 case 28:
-                    recordButton = (System.Windows.Controls.MenuItem)s;
+                    recordMenu = (System.Windows.Controls.MenuItem)s;
                     return;
                 case 29:
                     recordMenuItem = (System.Windows.Controls.MenuItem)s;
@@ -127,7 +127,7 @@ namespace Player
                     audioTrackMenu = (System.Windows.Controls.MenuItem)s;
                     return;
                 case 32:
-                    NextChannelMenuItem = (System.Windows.Controls.MenuItem)s;
+                    audioDeviceMenu = (System.Windows.Controls.MenuItem)s;
                     return;
                 case 33:
                     videoTrackMenu = (System.Windows.Controls.MenuItem)s;
@@ -148,8 +148,8 @@ namespace Player
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ToggleDigitalClock);
                     return;
                 case 39:
-                    controlsPanel2 = (System.Windows.Controls.MenuItem)s;
-                    controlsPanel2.Click += new System.Windows.RoutedEventHandler(ShowPlaybackOverlay);
+                    subtitleSearchMenuItem = (System.Windows.Controls.MenuItem)s;
+                    subtitleSearchMenuItem.Click += new System.Windows.RoutedEventHandler(ShowPlaybackOverlay);
                     return;
                 case 40:
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ToggleOverlayVisibility);
@@ -171,15 +171,15 @@ namespace Player
                     statusText = (System.Windows.Controls.TextBlock)s;
                     return;
                 case 46:
-                    CloseLiveButton = (System.Windows.Controls.Button)s;
-                    CloseLiveButton.Click += new System.Windows.RoutedEventHandler(SyncPosition);
+                    syncButton = (System.Windows.Controls.Button)s;
+                    syncButton.Click += new System.Windows.RoutedEventHandler(SyncPosition);
                     return;
                 case 47:
                     playlistBorder = (System.Windows.Controls.Border)s;
                     playlistBorder.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(OnPlaylistHandleClick);
                     return;
                 case 48:
-                    SearchIconPath = (System.Windows.Shapes.Path)s;
+                    playlistHandleIcon = (System.Windows.Shapes.Path)s;
                     return;
                 case 49:
                     playlistGrid = (System.Windows.Controls.Grid)s;
@@ -195,8 +195,8 @@ namespace Player
                     ChannelNameText = (System.Windows.Controls.TextBlock)s;
                     return;
                 case 53:
-                    FavoriteToggleButton = (System.Windows.Controls.Button)s;
-                    FavoriteToggleButton.Click += (sender, e) => AddCurrentToFavorites();
+                    addFavoriteButton = (System.Windows.Controls.Button)s;
+                    addFavoriteButton.Click += (sender, e) => AddCurrentToFavorites();
                     return;
                 case 54:
                     FavoriteIconPath = (System.Windows.Shapes.Path)s;
@@ -297,8 +297,8 @@ namespace Player
                     previousButton.Click += new System.Windows.RoutedEventHandler(OnPreviousItemClick);
                     return;
                 case 84:
-                    playlistButton = (System.Windows.Controls.Button)s;
-                    playlistButton.Click += new System.Windows.RoutedEventHandler(OnPlayPauseClick);
+                    playPauseButton = (System.Windows.Controls.Button)s;
+                    playPauseButton.Click += new System.Windows.RoutedEventHandler(OnPlayPauseClick);
                     return;
                 case 85:
                     nextButton = (System.Windows.Controls.Button)s;
@@ -309,22 +309,22 @@ namespace Player
                     resetButton.Click += new System.Windows.RoutedEventHandler(ResetPlaybackClick);
                     return;
                 case 87:
-                    controlButtonOne = (System.Windows.Controls.Button)s;
-                    controlButtonOne.Click += new System.Windows.RoutedEventHandler(ToggleRepeatMode);
+                    repeatButton = (System.Windows.Controls.Button)s;
+                    repeatButton.Click += new System.Windows.RoutedEventHandler(ToggleRepeatMode);
                     return;
                 case 88:
                     repeatIcon = (System.Windows.Shapes.Path)s;
                     return;
                 case 89:
-                    controlButtonTwo = (System.Windows.Controls.Button)s;
-                    controlButtonTwo.Click += new System.Windows.RoutedEventHandler(ToggleRecording);
+                    recordToggleButton = (System.Windows.Controls.Button)s;
+                    recordToggleButton.Click += new System.Windows.RoutedEventHandler(ToggleRecording);
                     return;
                 case 90:
                     recordIcon = (System.Windows.Shapes.Path)s;
                     return;
                 case 91:
-                    controlButtonThree = (System.Windows.Controls.Button)s;
-                    controlButtonThree.Click += new System.Windows.RoutedEventHandler(ToggleSettingsPopup);
+                    pictureButton = (System.Windows.Controls.Button)s;
+                    pictureButton.Click += new System.Windows.RoutedEventHandler(ToggleSettingsPopup);
                     return;
                 case 92:
                     settingsPopup = (System.Windows.Controls.Primitives.Popup)s;
@@ -358,18 +358,18 @@ namespace Player
                     ((System.Windows.Controls.Button)s).Click += new System.Windows.RoutedEventHandler(ResetHue);
                     return;
                 case 101:
-                    controlButtonFour = (System.Windows.Controls.Button)s;
-                    controlButtonFour.Click += new System.Windows.RoutedEventHandler(OnSwitchStateClick);
+                    alwaysOnTopButton = (System.Windows.Controls.Button)s;
+                    alwaysOnTopButton.Click += new System.Windows.RoutedEventHandler(OnSwitchStateClick);
                     return;
                 case 102:
-                    controlButtonFive = (System.Windows.Controls.Button)s;
-                    controlButtonFive.Click += new System.Windows.RoutedEventHandler(OnReloadClick);
+                    reloadButton = (System.Windows.Controls.Button)s;
+                    reloadButton.Click += new System.Windows.RoutedEventHandler(OnReloadClick);
                     return;
                 case 103:
-                    collapsedElement = (System.Windows.Controls.Grid)s;
-                    collapsedElement.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(BeginWindowDrag);
-                    collapsedElement.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(EndWindowDrag);
-                    collapsedElement.MouseMove += new System.Windows.Input.MouseEventHandler(ResizeWindowOnDrag);
+                    resizeGrip = (System.Windows.Controls.Grid)s;
+                    resizeGrip.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(BeginWindowDrag);
+                    resizeGrip.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(EndWindowDrag);
+                    resizeGrip.MouseMove += new System.Windows.Input.MouseEventHandler(ResizeWindowOnDrag);
                     return;
                 case 104:
                     digitalClock = (belreren.Controls.Clock.DigitalClock)s;
@@ -378,7 +378,7 @@ namespace Player
                     notifications = (belreren.Controls.Notification.PlayerNotifications)s;
                     return;
                 case 106:
-                    overlayElement = (belreren.Controls.Notification.KeyboardControl)s;
+                    keyboardControl = (belreren.Controls.Notification.KeyboardControl)s;
                     return;
                 case 107:
                     ChannelGuideView = (belreren.Controls.Epg.GuideChannelView)s;
@@ -394,15 +394,15 @@ namespace Player
                     recordingSchedule.CancelRecClick += new System.Windows.RoutedEventHandler(OnScheduleStopRequested);
                     return;
                 case 110:
-                    playbackOverlayControl = (SubtitleSearchPanel)s;
-                    playbackOverlayControl.DownloadFinished += new belreren.Controls.Subtitles.DownloadedSubEventHandler(OnSubtitleDownloaded);
-                    playbackOverlayControl.CancelSubDownloaderClick += new System.Windows.RoutedEventHandler(HidePlaybackOverlay);
+                    subtitleSearchPanel = (SubtitleSearchPanel)s;
+                    subtitleSearchPanel.DownloadFinished += new belreren.Controls.Subtitles.DownloadedSubEventHandler(OnSubtitleDownloaded);
+                    subtitleSearchPanel.CancelSubDownloaderClick += new System.Windows.RoutedEventHandler(HidePlaybackOverlay);
                     return;
                 case 111:
                     BufferingIndicator = (libthemes.Controls.Loaders.LoadingIndicator)s;
                     return;
                 case 112:
-                    BufferingGrid = (System.Windows.Controls.Grid)s;
+                    overlayGrid = (System.Windows.Controls.Grid)s;
                     return;
                 default:
                     isInitialized = true;
@@ -596,7 +596,7 @@ namespace Player
 
         private void DisableAndPlayCurrent()
         {
-            controlsPanel2.IsEnabled = false;
+            subtitleSearchMenuItem.IsEnabled = false;
             CheckAspectRatioMenu(currentAspectRatio);
             PlayEntry(GetSelectedEntry());
             NotificationMessage = StringDecoder.DecodeString(-1409463513);
@@ -614,15 +614,15 @@ namespace Player
 
         private void DisableAndPlayOnce()
         {
-            controlsPanel2.IsEnabled = false;
+            subtitleSearchMenuItem.IsEnabled = false;
             SelectNextSourceItem(true);
             NotificationMessage = StringDecoder.DecodeString(-1409463467);
         }
 
         private void OnMediaLoaded()
         {
-            recordButton.IsEnabled = true;
-            OpenMenuItem.IsEnabled = true;
+            recordMenu.IsEnabled = true;
+            copyUrlMenuItem.IsEnabled = true;
             MediaLoadedVisibility = Visibility.Visible;
             if (currentEpgItem != null)
             {
@@ -630,7 +630,7 @@ namespace Player
             }
 
             NotificationMessage = (StringDecoder.DecodeString(-1409469047) + mediaPlayer.MediaTitle);
-            controlsPanel2.IsEnabled = true;
+            subtitleSearchMenuItem.IsEnabled = true;
             Log.Write(StringDecoder.DecodeString(-1409468998) + mediaPlayer.MediaTitle + StringDecoder.DecodeString(-1409468985) + StringDecoder.DecodeString(-1409465586));
         }
 
@@ -781,7 +781,7 @@ namespace Player
         private void HideVideoOverlay(object e, EventArgs s)
         {
             playlistBorder.Visibility = Visibility.Collapsed;
-            playlistList.Focus();
+            playlistPage.Focus();
         }
 
         private void ShowPlaylist(object e, EventArgs s)

@@ -100,7 +100,7 @@ namespace Player
                         item.IsChecked = true;
                     }
                     item.Click += Context.Page.OnAudioDeviceClick;
-                    Context.Page.NextChannelMenuItem.Items.Add(item);
+                    Context.Page.audioDeviceMenu.Items.Add(item);
                 }
             }
         }

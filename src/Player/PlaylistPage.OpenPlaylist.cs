@@ -212,7 +212,7 @@ namespace Player
             Storyboard storyboard = FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409462523));
             // A clone is started because resource storyboards can be shared and frozen.
             if (storyboard != null)
-                storyboard.Clone().Begin(BufferingGrid);
+                storyboard.Clone().Begin(overlayGrid);
 
             await PortalClient.GetInstance().EnsureTokenAsync(default(CancellationToken));
 
@@ -245,14 +245,14 @@ namespace Player
 
         private void ShowLoadingMessage()
         {
-            controlsPanel2.IsEnabled = false;
+            subtitleSearchMenuItem.IsEnabled = false;
             CheckAspectRatioMenu(currentAspectRatio);
             NotificationMessage = StringDecoder.DecodeString(-1409463513);
         }
 
         private void ShowEmptyMessage()
         {
-            controlsPanel2.IsEnabled = false;
+            subtitleSearchMenuItem.IsEnabled = false;
             SelectNextSourceItem(true);
             NotificationMessage = StringDecoder.DecodeString(-1409463467);
         }

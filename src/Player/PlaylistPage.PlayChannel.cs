@@ -32,7 +32,7 @@ namespace Player
             if (IsLoadingEntry()) return;
             IsBuffering = false;
             SetLoadingEntry(true);
-            controlsPanel2.IsEnabled = false;
+            subtitleSearchMenuItem.IsEnabled = false;
             // Event handlers and network options are attached only once per player; without the
             // flag each selection would subscribe the handlers again and fire them several times.
             if (!IsPlayerInitialized())

@@ -149,13 +149,13 @@ namespace Player
 		{
 			if (this.mediaPlayer.IsMediaLoaded)
 			{
-				((Storyboard)base.FindResource(StringDecoder.DecodeString(-1409470128))).Clone().Begin(this.playbackOverlayControl);
+				((Storyboard)base.FindResource(StringDecoder.DecodeString(-1409470128))).Clone().Begin(this.subtitleSearchPanel);
 			}
 		}
 
 		private void HidePlaybackOverlay(object sender, RoutedEventArgs e)
 		{
-			((Storyboard)base.FindResource(StringDecoder.DecodeString(-1409464179))).Clone().Begin(this.playbackOverlayControl);
+			((Storyboard)base.FindResource(StringDecoder.DecodeString(-1409464179))).Clone().Begin(this.subtitleSearchPanel);
 		}
 
 		private void OnSubtitleDownloaded(object sender, DownloadedSubEventArgs e)
@@ -319,7 +319,7 @@ namespace Player
 				ThicknessAnimation animation = new ThicknessAnimation(new Thickness(0.0, 0.0, num, 0.0), this.slideDuration);
 				this.playlistGrid.BeginAnimation(FrameworkElement.MarginProperty, animation);
 				this.NotificationMessage = StringDecoder.DecodeString(-1409469765);
-				this.playlistList.Focus();
+				this.playlistPage.Focus();
 			}
 			catch
 			{
@@ -337,11 +337,11 @@ namespace Player
 			{
 				this.controlsPanel.Margin = new Thickness(0.0, 0.0, 0.0, 10.0);
 			}
-			this.controlButtonOne.Visibility = ((width < 640.0) ? Visibility.Collapsed : Visibility.Visible);
-			this.controlButtonTwo.Visibility = ((width < 555.0) ? Visibility.Collapsed : Visibility.Visible);
-			this.controlButtonThree.Visibility = ((width < 475.0) ? Visibility.Collapsed : Visibility.Visible);
-			this.controlButtonFour.Visibility = ((width < 395.0) ? Visibility.Collapsed : Visibility.Visible);
-			this.controlButtonFive.Visibility = ((width < 305.0) ? Visibility.Collapsed : Visibility.Visible);
+			this.repeatButton.Visibility = ((width < 640.0) ? Visibility.Collapsed : Visibility.Visible);
+			this.recordToggleButton.Visibility = ((width < 555.0) ? Visibility.Collapsed : Visibility.Visible);
+			this.pictureButton.Visibility = ((width < 475.0) ? Visibility.Collapsed : Visibility.Visible);
+			this.alwaysOnTopButton.Visibility = ((width < 395.0) ? Visibility.Collapsed : Visibility.Visible);
+			this.reloadButton.Visibility = ((width < 305.0) ? Visibility.Collapsed : Visibility.Visible);
 			this.volumeButton.Visibility = ((width < 590.0) ? Visibility.Collapsed : Visibility.Visible);
 			this.volumeSlider.Visibility = ((width < 495.0) ? Visibility.Collapsed : Visibility.Visible);
 		}

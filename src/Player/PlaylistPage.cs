@@ -251,7 +251,7 @@ namespace Player
         /// Elements named in the page's XAML, assigned by InitializeComponent before the
         /// constructor body uses them.
         /// </summary>
-        internal PlaylistPage playlistList;
+        internal PlaylistPage playlistPage;
 
         internal Grid MainGrid;
 
@@ -259,23 +259,23 @@ namespace Player
 
         internal ContextMenu PlayerContextMenu;
 
-        internal MenuItem OpenMenuItem;
+        internal MenuItem copyUrlMenuItem;
 
         internal MenuItem aspectRatioMenu;
 
-        internal MenuItem recordButton;
+        internal MenuItem recordMenu;
 
         internal MenuItem recordMenuItem;
 
         internal MenuItem audioTrackMenu;
 
-        internal MenuItem NextChannelMenuItem;
+        internal MenuItem audioDeviceMenu;
 
         internal MenuItem videoTrackMenu;
 
         internal MenuItem subtitleTrackMenu;
 
-        internal MenuItem controlsPanel2;
+        internal MenuItem subtitleSearchMenuItem;
 
         internal Grid HeaderGrid;
 
@@ -285,11 +285,11 @@ namespace Player
 
         internal TextBlock statusText;
 
-        internal Button CloseLiveButton;
+        internal Button syncButton;
 
         internal Border playlistBorder;
 
-        internal Path SearchIconPath;
+        internal Path playlistHandleIcon;
 
         internal Grid playlistGrid;
 
@@ -299,7 +299,7 @@ namespace Player
 
         internal TextBlock ChannelNameText;
 
-        internal Button FavoriteToggleButton;
+        internal Button addFavoriteButton;
 
         internal Path FavoriteIconPath;
 
@@ -341,21 +341,21 @@ namespace Player
 
         internal Button previousButton;
 
-        internal Button playlistButton;
+        internal Button playPauseButton;
 
         internal Button nextButton;
 
         internal Button resetButton;
 
-        internal Button controlButtonOne;
+        internal Button repeatButton;
 
         internal Path repeatIcon;
 
-        internal Button controlButtonTwo;
+        internal Button recordToggleButton;
 
         internal Path recordIcon;
 
-        internal Button controlButtonThree;
+        internal Button pictureButton;
 
         internal Popup settingsPopup;
 
@@ -367,17 +367,17 @@ namespace Player
 
         internal Slider hueSlider;
 
-        internal Button controlButtonFour;
+        internal Button alwaysOnTopButton;
 
-        internal Button controlButtonFive;
+        internal Button reloadButton;
 
-        internal Grid collapsedElement;
+        internal Grid resizeGrip;
 
         internal DigitalClock digitalClock;
 
         internal PlayerNotifications notifications;
 
-        internal KeyboardControl overlayElement;
+        internal KeyboardControl keyboardControl;
 
         internal GuideChannelView ChannelGuideView;
 
@@ -385,11 +385,11 @@ namespace Player
 
         internal RecordingSchedule recordingSchedule;
 
-        internal SubtitleSearchPanel playbackOverlayControl;
+        internal SubtitleSearchPanel subtitleSearchPanel;
 
         internal LoadingIndicator BufferingIndicator;
 
-        internal Grid BufferingGrid;
+        internal Grid overlayGrid;
 
         #endregion Controls
 
@@ -488,7 +488,7 @@ namespace Player
 
                         // Hidden rather than Collapsed for UserPass, so the button keeps its
                         // layout space while staying invisible; portal (Mac) playlists show it.
-                        FavoriteToggleButton.Visibility = GetPortalType() == PortalType.UserPass ? Visibility.Hidden : Visibility.Visible;
+                        addFavoriteButton.Visibility = GetPortalType() == PortalType.UserPass ? Visibility.Hidden : Visibility.Visible;
                         break;
 
                     default: // Xtream codes or Stalker - still need to populate collections.
@@ -508,8 +508,8 @@ namespace Player
                         LiveHeaderButton.Visibility = Visibility.Collapsed;
                         VodHeaderButton.Visibility = Visibility.Collapsed;
                         SeriesHeaderButton.Visibility = Visibility.Collapsed;
-                        CloseLiveButton.Visibility = Visibility.Collapsed;
-                        FavoriteToggleButton.Visibility = Visibility.Hidden;
+                        syncButton.Visibility = Visibility.Collapsed;
+                        addFavoriteButton.Visibility = Visibility.Hidden;
                         // Logos are switched off for these portal types after favourites start
                         // loading; LoadFavorites reads no logo setting, so its loader is
                         // unaffected.
@@ -528,13 +528,13 @@ namespace Player
                 SetPlaybackUrl(string.Empty);
                 LiveHeaderText.Visibility = Visibility.Collapsed;
                 ChannelNameText.Visibility = Visibility.Collapsed;
-                FavoriteToggleButton.Visibility = Visibility.Collapsed;
+                addFavoriteButton.Visibility = Visibility.Collapsed;
                 LiveHeaderButton.Visibility = Visibility.Collapsed;
                 VodTab.Visibility = Visibility.Collapsed;
                 SeriesTab.Visibility = Visibility.Collapsed;
                 favoriteTab.Visibility = Visibility.Collapsed;
                 SeriesHeaderButton.Visibility = Visibility.Collapsed;
-                CloseLiveButton.Visibility = Visibility.Collapsed;
+                syncButton.Visibility = Visibility.Collapsed;
                 VodHeaderButton.Visibility = Visibility.Collapsed;
                 SetShowLogo(false);
                 forceUserAgent = false;
@@ -547,7 +547,7 @@ namespace Player
             videoTrackMenu.IsEnabled = false;
             audioTrackMenu.IsEnabled = false;
             subtitleTrackMenu.IsEnabled = false;
-            controlsPanel2.IsEnabled = false;
+            subtitleSearchMenuItem.IsEnabled = false;
 
             // Creates an empty collection and view for any section that was not loaded above. For
             // example, an M3U playlist with no VOD categories still gets an empty

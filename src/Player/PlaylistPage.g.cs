@@ -86,7 +86,7 @@ namespace Player {
                         e.Handled = true;
                         break;
                     case Key.C:
-                        if (OpenMenuItem.IsEnabled)
+                        if (copyUrlMenuItem.IsEnabled)
                         {
                             OnCopyUrlClick(null, new RoutedEventArgs());
                         }

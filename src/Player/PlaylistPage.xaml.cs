@@ -7,7 +7,7 @@
  * M3UEntry either straight to PlayEntry or, when it has no URL, to async loaders. The totalPages
  * and currentPage counters track those drill-downs, and OnClearSearchClick resets them. Player
  * events are moved onto the UI thread through DispatcherHelper, and overlay pages stack in
- * BufferingGrid with the last child on top.
+ * overlayGrid with the last child on top.
  */
 using libmpv.Extensions;
 using libmpv.Host;
@@ -47,7 +47,7 @@ namespace Player
             handlers.Sender = sender;
             // The video and notification views stay hidden while setup runs, and are shown again
             // near the end of this method once the player, clock and panel are in place.
-            this.OpenMenuItem.IsEnabled = false;
+            this.copyUrlMenuItem.IsEnabled = false;
             this.VideoView.Visibility = Visibility.Hidden;
             this.notifications.Visibility = Visibility.Collapsed;
 
@@ -80,11 +80,11 @@ namespace Player
                 this.VideoView.Player = this.mediaPlayer;
             }
 
-            // NextChannelMenuItem holds the output-device submenu (OnAudioDeviceClick walks its
+            // audioDeviceMenu holds the output-device submenu (OnAudioDeviceClick walks its
             // Items). It stays disabled unless at least one device is listed and added below.
             IList<AudioDeviceEntry> audioDevices = this.mediaPlayer.AudioDeviceList();
-            this.NextChannelMenuItem.IsEnabled = false;
-            this.NextChannelMenuItem.Items.Clear();
+            this.audioDeviceMenu.IsEnabled = false;
+            this.audioDeviceMenu.Items.Clear();
             if (audioDevices != null && audioDevices.Count > 0)
             {
                 // With no saved device, the player's current device is adopted, or a fallback name
@@ -115,7 +115,7 @@ namespace Player
                     Context = handlers
                 };
                 audioDevices.ForEachEnumerable(new Action<AudioDeviceEntry>(audioMenuBuilder.AddDeviceMenuItem), default(CancellationToken));
-                this.NextChannelMenuItem.IsEnabled = true;
+                this.audioDeviceMenu.IsEnabled = true;
             }
 
             // Each grid's second column is 50 units narrower than the panel, for example a 320
@@ -311,7 +311,7 @@ namespace Player
             // Volume is left alone while the pointer is over the playlist, playback overlay,
             // on-screen keyboard or guide, so scrolling those panels does not also change
             // loudness.
-            if (!this.playlistGrid.IsMouseOver && !this.playbackOverlayControl.IsMouseOver && !this.overlayElement.IsMouseOver && !this.ChannelGuideView.IsMouseOver)
+            if (!this.playlistGrid.IsMouseOver && !this.subtitleSearchPanel.IsMouseOver && !this.keyboardControl.IsMouseOver && !this.ChannelGuideView.IsMouseOver)
             {
                 // Each wheel event moves the volume by a fixed 5 whatever the delta size: Delta
                 // 120 adds 5, and Delta -240 subtracts only 5.
@@ -330,10 +330,10 @@ namespace Player
             frame.Opacity = 0.0;
             frame.Content = page;
             Storyboard storyboard = this.hideStoryboard.Clone();
-            this.BufferingGrid.Visibility = Visibility.Visible;
+            this.overlayGrid.Visibility = Visibility.Visible;
             // New frames are appended, which makes the newest page the last child. PopPage relies
             // on that order to find the top page.
-            this.BufferingGrid.Children.Add(frame);
+            this.overlayGrid.Children.Add(frame);
             storyboard.Begin(frame);
         }
 
@@ -346,9 +346,9 @@ namespace Player
             context.Page = this;
             try
             {
-                if (this.BufferingGrid.Children.Count > 0)
+                if (this.overlayGrid.Children.Count > 0)
                 {
-                    UIElement uielement = this.BufferingGrid.Children[this.BufferingGrid.Children.Count - 1];
+                    UIElement uielement = this.overlayGrid.Children[this.overlayGrid.Children.Count - 1];
                     context.Element = uielement as System.Windows.FrameworkElement;
                     if (context.Element != null)
                     {
@@ -357,7 +357,7 @@ namespace Player
                         storyboard.Begin(context.Element);
                     }
                 }
-                this.playlistList.Focus();
+                this.playlistPage.Focus();
             }
             catch
             {
@@ -367,10 +367,10 @@ namespace Player
         private void RemovePage(UIElement element)
         {
             // The overlay grid is collapsed once its last pushed frame is removed.
-            this.BufferingGrid.Children.Remove(element);
-            if (this.BufferingGrid.Children.Count == 0)
-                this.BufferingGrid.Visibility = Visibility.Collapsed;
-            this.playlistList.Focus();
+            this.overlayGrid.Children.Remove(element);
+            if (this.overlayGrid.Children.Count == 0)
+                this.overlayGrid.Visibility = Visibility.Collapsed;
+            this.playlistPage.Focus();
         }
         #endregion /Content
 
@@ -560,7 +560,7 @@ namespace Player
             // Output devices are matched by Uid rather than header text. The choice is saved to
             // config before it is applied, so it persists even if applying fails.
             context.Uid = menuItem.Uid;
-            this.NextChannelMenuItem.Items.ForEachEnumerable(new Action<object>(context.UpdateChecked), default(CancellationToken));
+            this.audioDeviceMenu.Items.ForEachEnumerable(new Action<object>(context.UpdateChecked), default(CancellationToken));
             belreren.MainWindow.ConfigMng.Instance.AudioDevice = context.Uid;
             DispatcherHelper.CheckBeginInvokeOnUI(new Action(context.ApplyAudioDevice));
         }
@@ -653,7 +653,7 @@ namespace Player
 
         private void ToggleFullscreen()
         {
-            this.collapsedElement.Visibility = Visibility.Collapsed;
+            this.resizeGrip.Visibility = Visibility.Collapsed;
             // The message is picked from the state before switching. The new state comes from
             // SwitchState's result: a mode of 1 counts as fullscreen, and the value is also kept
             // in activeTabIndex.
