@@ -274,7 +274,7 @@ namespace Player
             this.ClosePlayerPage();
         }
 
-        private void ShowOverlayAnimation(object e, RoutedEventArgs s)
+        private void HideKeyboardControl(object e, RoutedEventArgs s)
         {
             this.FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409464179)).Begin(keyboardControl);
         }
@@ -283,7 +283,7 @@ namespace Player
         /// A hidden or collapsed overlay plays the show storyboard. A visible one runs the other
         /// animation.
         /// </summary>
-        private void ToggleOverlayVisibility(object e, RoutedEventArgs s)
+        private void ToggleKeyboardControl(object e, RoutedEventArgs s)
         {
             if (keyboardControl.Visibility != Visibility.Visible)
             {
@@ -291,7 +291,7 @@ namespace Player
             }
             else if (keyboardControl.Visibility == Visibility.Visible)
             {
-                this.ShowOverlayAnimation(e, new RoutedEventArgs());
+                this.HideKeyboardControl(e, new RoutedEventArgs());
             }
         }
 

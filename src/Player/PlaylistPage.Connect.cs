@@ -30,7 +30,7 @@ namespace Player
                 case 1:
                     playlistPage = (PlaylistPage)s;
                     playlistPage.PreviewKeyDown += new System.Windows.Input.KeyEventHandler(OnPreviewKeyDownAsync);
-                    playlistPage.SizeChanged += new System.Windows.SizeChangedEventHandler(UpdateControlVisibility);
+                    playlistPage.SizeChanged += new System.Windows.SizeChangedEventHandler(OnPageSizeChanged);
                     return;
                 case 2:
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnClockAlignmentClick);
@@ -66,7 +66,7 @@ namespace Player
                     copyUrlMenuItem.Click += new System.Windows.RoutedEventHandler(OnCopyUrlClick);
                     return;
                 case 12:
-                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ShowPlaylist);
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ShowPlaylistHandle);
                     return;
                 case 13:
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ResetPlaybackClick);
@@ -149,10 +149,10 @@ namespace Player
                     return;
                 case 39:
                     subtitleSearchMenuItem = (System.Windows.Controls.MenuItem)s;
-                    subtitleSearchMenuItem.Click += new System.Windows.RoutedEventHandler(ShowPlaybackOverlay);
+                    subtitleSearchMenuItem.Click += new System.Windows.RoutedEventHandler(ShowSubtitleSearch);
                     return;
                 case 40:
-                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ToggleOverlayVisibility);
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ToggleKeyboardControl);
                     return;
                 case 41:
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnStopClick);
@@ -396,7 +396,7 @@ namespace Player
                 case 110:
                     subtitleSearchPanel = (SubtitleSearchPanel)s;
                     subtitleSearchPanel.DownloadFinished += new belreren.Controls.Subtitles.DownloadedSubEventHandler(OnSubtitleDownloaded);
-                    subtitleSearchPanel.CancelSubDownloaderClick += new System.Windows.RoutedEventHandler(HidePlaybackOverlay);
+                    subtitleSearchPanel.CancelSubDownloaderClick += new System.Windows.RoutedEventHandler(HideSubtitleSearch);
                     return;
                 case 111:
                     BufferingIndicator = (libthemes.Controls.Loaders.LoadingIndicator)s;
@@ -430,7 +430,7 @@ namespace Player
             return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(filterText) == -1);
         }
 
-        private void UpdatePlaybackOverlay()
+        private void UpdateNotifications()
         {
             if (notificationText.IsNullOrEmpty())
             {
@@ -778,13 +778,13 @@ namespace Player
             }
         }
 
-        private void HideVideoOverlay(object e, EventArgs s)
+        private void HidePlaylistHandle(object e, EventArgs s)
         {
             playlistBorder.Visibility = Visibility.Collapsed;
             playlistPage.Focus();
         }
 
-        private void ShowPlaylist(object e, EventArgs s)
+        private void ShowPlaylistHandle(object e, EventArgs s)
         {
             playlistGrid.Visibility = Visibility.Collapsed;
             TogglePlaylist = false;

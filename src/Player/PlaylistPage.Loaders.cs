@@ -59,9 +59,9 @@ namespace Player
             public PlaylistPage Page;
             public object Sender;
 
-            internal void OnPageMouseClick(object sender, libmpv.Host.Types.MouseStateEventArgs e) => Page.OnPageMouseClick(sender, e);
-            internal void OnPageMouseDown(object sender, libmpv.Host.Types.MouseStateEventArgs e) => Page.OnPageMouseDown(sender, e);
-            internal void OnPageMouseMove(object sender, libmpv.Host.Types.MouseStateEventArgs e) => Page.OnPageMouseMove(sender, e);
+            internal void OnVideoMouseDown(object sender, libmpv.Host.Types.MouseStateEventArgs e) => Page.OnVideoMouseDown(sender, e);
+            internal void OnVideoMouseUp(object sender, libmpv.Host.Types.MouseStateEventArgs e) => Page.OnVideoMouseUp(sender, e);
+            internal void OnVideoMouseMove(object sender, libmpv.Host.Types.MouseStateEventArgs e) => Page.OnVideoMouseMove(sender, e);
             internal void ResetIdleTimer(object sender, System.EventArgs e) => Page.ResetIdleTimer(sender, e);
             internal void UpdateControlsVisibility(object sender, System.EventArgs e) => Page.UpdateControlsVisibility(sender, e);
             internal void UpdateClock(object sender, System.EventArgs e) => Page.UpdateClock(sender, e);

@@ -282,7 +282,7 @@ namespace Player
             digitalClock.Seconds = now.Second;
         }
 
-        private void OnPageMouseMove(object sender, MouseStateEventArgs e)
+        private void OnVideoMouseMove(object sender, MouseStateEventArgs e)
         {
             Point position = PointToScreen(e.Location);
 
@@ -297,7 +297,7 @@ namespace Player
             lastMousePosition = position;
         }
 
-        private void OnPageMouseDown(object sender, MouseStateEventArgs e)
+        private void OnVideoMouseUp(object sender, MouseStateEventArgs e)
         {
             if (e.Button == MouseInput.Right)
             {
@@ -308,7 +308,7 @@ namespace Player
             }
         }
 
-        private void OnPageMouseClick(object sender, MouseStateEventArgs e)
+        private void OnVideoMouseDown(object sender, MouseStateEventArgs e)
         {
             if (e.Button == MouseInput.Left)
             {

@@ -145,7 +145,7 @@ namespace Player
 			}
 		}
 
-		private void ShowPlaybackOverlay(object sender, RoutedEventArgs e)
+		private void ShowSubtitleSearch(object sender, RoutedEventArgs e)
 		{
 			if (this.mediaPlayer.IsMediaLoaded)
 			{
@@ -153,7 +153,7 @@ namespace Player
 			}
 		}
 
-		private void HidePlaybackOverlay(object sender, RoutedEventArgs e)
+		private void HideSubtitleSearch(object sender, RoutedEventArgs e)
 		{
 			((Storyboard)base.FindResource(StringDecoder.DecodeString(-1409464179))).Clone().Begin(this.subtitleSearchPanel);
 		}
@@ -263,7 +263,7 @@ namespace Player
 			{
 				Storyboard storyboard = this.playlistSlideStoryboard.Clone();
 				storyboard.Begin(this.playlistBorder);
-				storyboard.Completed += this.HideVideoOverlay;
+				storyboard.Completed += this.HidePlaylistHandle;
 				double value = -40.0;
 				ThicknessAnimation animation = new ThicknessAnimation(new Thickness(0.0, 0.0, value, 0.0), this.slideDuration);
 				this.playlistBorder.BeginAnimation(FrameworkElement.MarginProperty, animation);
@@ -313,7 +313,7 @@ namespace Player
 			try
 			{
 				Storyboard storyboard = this.playlistSlideStoryboard.Clone();
-				storyboard.Completed += this.ShowPlaylist;
+				storyboard.Completed += this.ShowPlaylistHandle;
 				storyboard.Begin(this.playlistGrid);
 				double num = MainWindow.ConfigMng.Instance.PlaylistWidth - MainWindow.ConfigMng.Instance.PlaylistWidth * 2.0;
 				ThicknessAnimation animation = new ThicknessAnimation(new Thickness(0.0, 0.0, num, 0.0), this.slideDuration);
@@ -326,7 +326,7 @@ namespace Player
 			}
 		}
 
-		private void UpdateControlVisibility(object sender, SizeChangedEventArgs e)
+		private void OnPageSizeChanged(object sender, SizeChangedEventArgs e)
 		{
 			double width = e.NewSize.Width;
 			if (width < 770.0)

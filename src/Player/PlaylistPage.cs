@@ -938,10 +938,10 @@ namespace Player
             get => notificationText;
             set
             {
-                // Stores the text and hands UpdatePlaybackOverlay to the dispatcher helper for the
+                // Stores the text and hands UpdateNotifications to the dispatcher helper for the
                 // UI thread. Unlike the other properties, it raises no PropertyChanged.
                 notificationText = value;
-                DispatcherHelper.CheckBeginInvokeOnUI(UpdatePlaybackOverlay);
+                DispatcherHelper.CheckBeginInvokeOnUI(UpdateNotifications);
             }
         }
 

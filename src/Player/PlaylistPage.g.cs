@@ -109,11 +109,11 @@ namespace Player {
                         e.Handled = true;
                         break;
                     case Key.K:
-                        ToggleOverlayVisibility(null, new RoutedEventArgs());
+                        ToggleKeyboardControl(null, new RoutedEventArgs());
                         e.Handled = true;
                         break;
                     case Key.D:
-                        ShowPlaybackOverlay(null, new RoutedEventArgs());
+                        ShowSubtitleSearch(null, new RoutedEventArgs());
                         e.Handled = true;
                         break;
                     case Key.F:

@@ -166,11 +166,11 @@ namespace Player
             bool firstLoad = this.seekTimer2 == null;
             if (firstLoad)
             {
-                // Video mouse down is routed to OnPageMouseClick and mouse up to OnPageMouseDown,
+                // Video mouse down is routed to OnVideoMouseDown and mouse up to OnVideoMouseUp,
                 // exactly as bound here.
-                this.VideoView.VideoMouseDown += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnPageMouseClick);
-                this.VideoView.VideoMouseUp += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnPageMouseDown);
-                this.VideoView.VideoMouseMove += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnPageMouseMove);
+                this.VideoView.VideoMouseDown += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnVideoMouseDown);
+                this.VideoView.VideoMouseUp += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnVideoMouseUp);
+                this.VideoView.VideoMouseMove += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnVideoMouseMove);
                 this.VideoView.VideoMouseLeave += handlers.ResetIdleTimer;
             }
             // Checks control visibility every 500 ms at background priority, so the checks yield
