@@ -296,10 +296,10 @@ namespace Player
 					{
 					}
 				}
-				// Runs after the sweep, so disposableB is released only once every logo task has
+				// Runs after the sweep, so logoCancellation is released only once every logo task has
 				// finished or the sweep was cancelled.
-				Page.disposableB?.Dispose();
-				Page.disposableB = null;
+				Page.logoCancellation?.Dispose();
+				Page.logoCancellation = null;
 			}
 
 			internal async Task LoadLogoAsync(M3UEntry e, CancellationToken s)
@@ -320,8 +320,8 @@ namespace Player
 					{
 					}
 				}
-				Page.disposableB?.Dispose();
-				Page.disposableB = null;
+				Page.logoCancellation?.Dispose();
+				Page.logoCancellation = null;
 			}
 
 			internal async Task LoadIconAsync(M3UEntry e, CancellationToken s)
@@ -342,8 +342,8 @@ namespace Player
 					{
 					}
 				}
-				Page.disposableB?.Dispose();
-				Page.disposableB = null;
+				Page.logoCancellation?.Dispose();
+				Page.logoCancellation = null;
 			}
 
 			internal async Task LoadPosterAsync(M3UEntry e, CancellationToken s)

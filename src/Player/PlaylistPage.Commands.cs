@@ -258,9 +258,9 @@ namespace Player
         {
             // State 0 shows resizeGrip. Any other value hides it, and the notice text
             // follows the same split.
-            activeTabIndex = (int)MainWindow.SwitchState(MainWindow.SwitchTarget.VolumeUp);
-            resizeGrip.Visibility = (activeTabIndex == 0) ? Visibility.Visible : Visibility.Collapsed;
-            string str = (activeTabIndex == 0) ? StringDecoder.DecodeString(-1409470405) : StringDecoder.DecodeString(-1409470431);
+            windowMode = (int)MainWindow.SwitchState(MainWindow.SwitchTarget.VolumeUp);
+            resizeGrip.Visibility = (windowMode == 0) ? Visibility.Visible : Visibility.Collapsed;
+            string str = (windowMode == 0) ? StringDecoder.DecodeString(-1409470405) : StringDecoder.DecodeString(-1409470431);
             this.NotificationMessage = StringDecoder.DecodeString(-1409470418) + str;
         }
 
@@ -393,13 +393,13 @@ namespace Player
                     liveEntries.Clear();
                     loadCancellation = new CancellationTokenSource();
                     var pleaseWait = new PleaseWait();
-                    // Cancel first signals the load token and stops disposableB. It then waits 400
+                    // Cancel first signals the load token and stops logoCancellation. It then waits 400
                     // ms on the UI context before sending the player command, so the stop has time
                     // to take effect.
                     pleaseWait.CancelClick += async (e2, s2) =>
                     {
                         loadCancellation?.Cancel();
-                        disposableB?.Cancel();
+                        logoCancellation?.Cancel();
                         await Task.Delay(400).ConfigureAwait(true);
                         mediaPlayer.Command(StringDecoder.DecodeString(-1409455444));
                     };
@@ -492,7 +492,7 @@ namespace Player
                         wait2.CancelClick += async (e2, s2) =>
                         {
                             loadCancellation?.Cancel();
-                            disposableB?.Cancel();
+                            logoCancellation?.Cancel();
                             await Task.Delay(400).ConfigureAwait(true);
                             mediaPlayer.Command(StringDecoder.DecodeString(-1409455444));
                         };
@@ -774,16 +774,16 @@ namespace Player
         private void ClosePlayerPage()
         {
             isDisposed = true;
-            disposableA?.Dispose();
-            disposableA = null;
+            playCancellation?.Dispose();
+            playCancellation = null;
             loadCancellation?.Dispose();
             loadCancellation = null;
-            disposableB?.Dispose();
-            disposableB = null;
+            logoCancellation?.Dispose();
+            logoCancellation = null;
             clockTimer?.Stop();
-            hideControlsTimer?.Stop();
+            seekSyncTimer?.Stop();
             statusTimer?.Stop();
-            seekTimer2?.Stop();
+            controlsVisibilityTimer?.Stop();
             infoTimer?.Stop();
             this.SetRepeatMode(RepeatMode.None);
             this.SetSelectedEntry(null);

@@ -405,7 +405,7 @@ namespace Player
                     overlayGrid = (System.Windows.Controls.Grid)s;
                     return;
                 default:
-                    isInitialized = true;
+                    contentLoaded = true;
                     return;
             }
         }

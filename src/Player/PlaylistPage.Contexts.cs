@@ -77,7 +77,7 @@ namespace Player
                 {
                     load.Cancel();
                 }
-                var seriesLoad = Page.disposableB;
+                var seriesLoad = Page.logoCancellation;
                 if (seriesLoad != null && !seriesLoad.IsCancellationRequested)
                 {
                     seriesLoad.Cancel();
@@ -125,19 +125,19 @@ namespace Player
                     Page.loadCancellation = null;
                 }
 
-                // Categories load only when VOD applies and disposableB is still live. Otherwise
+                // Categories load only when VOD applies and logoCancellation is still live. Otherwise
                 // that source is cancelled and nulled so nothing keeps waiting on it.
-                if (!Page.isDisposed && Page.disposableB != null && !Page.disposableB.IsCancellationRequested)
+                if (!Page.isDisposed && Page.logoCancellation != null && !Page.logoCancellation.IsCancellationRequested)
                 {
-                    await Page.LoadPlaylistAsync(UrlTypeEnum.Vod, Page.disposableB.Token);
+                    await Page.LoadPlaylistAsync(UrlTypeEnum.Vod, Page.logoCancellation.Token);
                 }
-                else if (Page.disposableB != null)
+                else if (Page.logoCancellation != null)
                 {
-                    if (!Page.disposableB.IsCancellationRequested)
+                    if (!Page.logoCancellation.IsCancellationRequested)
                     {
-                        Page.disposableB.Cancel();
+                        Page.logoCancellation.Cancel();
                     }
-                    Page.disposableB = null;
+                    Page.logoCancellation = null;
                 }
             }
         }

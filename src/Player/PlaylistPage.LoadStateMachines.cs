@@ -380,7 +380,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
             // Both the load token and the series token are cancelled, so a series follow-up stops
             // too, not only the main fetch.
-            var seriesLoad = Page.disposableB;
+            var seriesLoad = Page.logoCancellation;
             if (seriesLoad != null && !seriesLoad.IsCancellationRequested)
             {
                 seriesLoad.Cancel();
@@ -531,9 +531,9 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                         // Only a series request loads series category entries here; any other
                         // request fetches per-entry info for the existing series list instead, two
                         // at a time.
-                        if (isSeriesRequested && !owner.Page.isDisposed && owner.Page.disposableB != null && !owner.Page.disposableB.IsCancellationRequested)
+                        if (isSeriesRequested && !owner.Page.isDisposed && owner.Page.logoCancellation != null && !owner.Page.logoCancellation.IsCancellationRequested)
                         {
-                            taskAwaiter = owner.Page.LoadPlaylistAsync(UrlTypeEnum.Series, owner.Page.disposableB.Token).GetAwaiter();
+                            taskAwaiter = owner.Page.LoadPlaylistAsync(UrlTypeEnum.Series, owner.Page.logoCancellation.Token).GetAwaiter();
                             if (!taskAwaiter.IsCompleted)
                             {
                                 num = (state = 3);
@@ -544,11 +544,11 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
                             num = 3;
                         }
-                        else if (!owner.Page.isDisposed && owner.Page.disposableB != null && !owner.Page.disposableB.IsCancellationRequested)
+                        else if (!owner.Page.isDisposed && owner.Page.logoCancellation != null && !owner.Page.logoCancellation.IsCancellationRequested)
                         {
                             // ConfigureAwait(false) lets the rest of this method, including
                             // cancelling and clearing the series token, run off the UI thread.
-                            parallelAwaiter = AsyncEnumerableExtensions.ParallelForEachAsync<M3UEntry>(owner.Page.seriesEntries, AspectRatioMenuCache.EntrySearchFunc ?? (AspectRatioMenuCache.EntrySearchFunc = new Func<M3UEntry, CancellationToken, Task>(AspectRatioMenuCache.Instance.LoadEntryInfoAsync)), 2, owner.Page.disposableB.Token).ConfigureAwait(false).GetAwaiter();
+                            parallelAwaiter = AsyncEnumerableExtensions.ParallelForEachAsync<M3UEntry>(owner.Page.seriesEntries, AspectRatioMenuCache.EntrySearchFunc ?? (AspectRatioMenuCache.EntrySearchFunc = new Func<M3UEntry, CancellationToken, Task>(AspectRatioMenuCache.Instance.LoadEntryInfoAsync)), 2, owner.Page.logoCancellation.Token).ConfigureAwait(false).GetAwaiter();
                             if (!parallelAwaiter.IsCompleted)
                             {
                                 num = (state = 4);
@@ -572,14 +572,14 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                             parallelAwaiter.GetResult();
                         }
 
-                        if (owner.Page.disposableB != null)
+                        if (owner.Page.logoCancellation != null)
                         {
-                            if (!owner.Page.disposableB.IsCancellationRequested)
+                            if (!owner.Page.logoCancellation.IsCancellationRequested)
                             {
-                                owner.Page.disposableB.Cancel();
+                                owner.Page.logoCancellation.Cancel();
                             }
 
-                            owner.Page.disposableB = null;
+                            owner.Page.logoCancellation = null;
                         }
                     }
                 }

@@ -281,10 +281,10 @@ namespace Player
             context.Password = password;
             // A load still running is cancelled and dropped before a new one starts, so two portal
             // loads never write to the page together.
-            if (disposableB != null && !disposableB.IsCancellationRequested)
+            if (logoCancellation != null && !logoCancellation.IsCancellationRequested)
             {
-                disposableB.Cancel();
-                disposableB = null;
+                logoCancellation.Cancel();
+                logoCancellation = null;
             }
             if (libmpv.Extensions.StringExtensions.Any(FilterText))
             {
@@ -304,7 +304,7 @@ namespace Player
             // Fresh token sources are made for every load, since the earlier ones may already be
             // cancelled.
             loadCancellation = new System.Threading.CancellationTokenSource();
-            disposableB = new System.Threading.CancellationTokenSource();
+            logoCancellation = new System.Threading.CancellationTokenSource();
             context.Dialog = new belreren.Pages.Other.PleaseWait();
             // The dialog's cancel button is wired before the overlay is shown, so the user can
             // cancel at any point of the load.

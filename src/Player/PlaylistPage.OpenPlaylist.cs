@@ -63,10 +63,10 @@ namespace Player
         {
             // A second call cancels the live-entry load still running from the previous call
             // before anything else, so two loads never fill liveEntries at once.
-            if (disposableB != null && !disposableB.IsCancellationRequested)
+            if (logoCancellation != null && !logoCancellation.IsCancellationRequested)
             {
-                disposableB.Cancel();
-                disposableB = null;
+                logoCancellation.Cancel();
+                logoCancellation = null;
             }
 
             // A null or empty source is replaced by the same default value that later selects the
@@ -116,7 +116,7 @@ namespace Player
             // This load keeps its own token sources, so a later call that replaces the fields
             // is neither cancelled nor cleared by this one.
             var load = loadCancellation = new CancellationTokenSource();
-            var liveLoad = disposableB = new CancellationTokenSource();
+            var liveLoad = logoCancellation = new CancellationTokenSource();
 
             var waitView = new PleaseWait();
             // Cancel stops both the playlist request and the live-entry load, then closes the
@@ -183,17 +183,17 @@ namespace Player
                 // The live load only runs if Cancel was not pressed and no newer call took over;
                 // otherwise this load's second source is cancelled and cleared so the next call
                 // starts fresh.
-                if (!isDisposed && disposableB == liveLoad && !liveLoad.IsCancellationRequested)
+                if (!isDisposed && logoCancellation == liveLoad && !liveLoad.IsCancellationRequested)
                 {
                     await LoadPlaylistAsync(UrlTypeEnum.Live, liveLoad.Token);
                 }
                 else
                 {
-                    if (disposableB == liveLoad)
+                    if (logoCancellation == liveLoad)
                     {
                         if (!liveLoad.IsCancellationRequested)
                             liveLoad.Cancel();
-                        disposableB = null;
+                        logoCancellation = null;
                     }
                 }
             }
@@ -267,8 +267,8 @@ namespace Player
 
         private void RefreshList()
         {
-            // The copy is taken so that later edits to vodEntries do not change vodEntries2.
-            vodEntries2 = vodEntries.Count > 0
+            // The copy is taken so that later edits to vodEntries do not change vodSnapshot.
+            vodSnapshot = vodEntries.Count > 0
                 ? new List<M3UEntry>(vodEntries)
                 : new List<M3UEntry>();
             VodTab.IsEnabled = true;
@@ -327,8 +327,8 @@ namespace Player
                 }
 
                 // Any other left click starts a window drag from the current screen point, unless
-                // activeTabIndex is 1.
-                if (activeTabIndex != 1)
+                // windowMode is 1.
+                if (windowMode != 1)
                 {
                     lastMousePosition = PointToScreen(e.Location);
                     SysCommands.CaptionDragMove(MainWindow.Instance, lastMousePosition);
@@ -357,7 +357,7 @@ namespace Player
                 // the bars are already hidden.
                 if (!FastNumber.AboutEquals(HeaderGrid.Opacity, 0d))
                 {
-                    Storyboard hideStoryboard = playlistSlideStoryboard.Clone();
+                    Storyboard hideStoryboard = fadeOutStoryboard.Clone();
 
                     // The cursor is hidden and the playlist collapsed only after the fade
                     // finishes. The handler runs once for each Begin call on the shared clone.
@@ -375,7 +375,7 @@ namespace Player
             }
             else if (!FastNumber.AboutEquals(HeaderGrid.Opacity, 1d))
             {
-                Storyboard showStoryboard = hideStoryboard.Clone();
+                Storyboard showStoryboard = fadeInStoryboard.Clone();
 
                 showStoryboard.Begin(controlsGrid);
                 showStoryboard.Begin(HeaderGrid);

@@ -99,8 +99,8 @@ namespace Player
                     SetSelectedEntry(entry);
                     // Each selection gets a fresh cancellation source, which is passed to every
                     // portal, guide and logo request that follows.
-                    disposableA?.Dispose();
-                    disposableA = new CancellationTokenSource();
+                    playCancellation?.Dispose();
+                    playCancellation = new CancellationTokenSource();
                     PlayEntry playEntry = null;
                     string url = null;
                     // Link resolution by portal type. For non-Mac portals the link is built
@@ -130,17 +130,17 @@ namespace Player
                     {
                         if (entry.UseHttpTmpLink != 0 || (entry.Url.IndexOfAnyArray(new[] { "/play/live.php", "/live/", "ch_" }) != -1))
                         {
-                            playEntry = await PortalClient.GetInstance().BuildPlayEntryAsync(UrlTypeEnum.Live, entry.Url, "Live TV", entry.Id, disposableA.Token);
+                            playEntry = await PortalClient.GetInstance().BuildPlayEntryAsync(UrlTypeEnum.Live, entry.Url, "Live TV", entry.Id, playCancellation.Token);
                             if (playEntry != null)
                             {
                                 url = playEntry.Link;
                             }
                             else
                             {
-                                disposableA?.Dispose();
-                                disposableA = new CancellationTokenSource();
-                                await PortalClient.GetInstance().EnsureTokenAsync(disposableA.Token);
-                                playEntry = await PortalClient.GetInstance().BuildPlayEntryAsync(UrlTypeEnum.Live, entry.Url, "Live TV", entry.Id, disposableA.Token);
+                                playCancellation?.Dispose();
+                                playCancellation = new CancellationTokenSource();
+                                await PortalClient.GetInstance().EnsureTokenAsync(playCancellation.Token);
+                                playEntry = await PortalClient.GetInstance().BuildPlayEntryAsync(UrlTypeEnum.Live, entry.Url, "Live TV", entry.Id, playCancellation.Token);
                                 // Live is the only branch with a fallback: if the second request
                                 // also fails, the entry's own link is normalised and used.
                                 url = playEntry != null ? playEntry.Link : TrimLeadingToken(entry.Url);
@@ -152,20 +152,20 @@ namespace Player
                             // Direct live links still ask the portal for the guide. A PlayEntry is
                             // made only when the guide has items, so an empty guide leaves
                             // playEntry null.
-                            var epgItems = await PortalClient.GetInstance().FetchEpgAsync(entry.Id, disposableA.Token);
+                            var epgItems = await PortalClient.GetInstance().FetchEpgAsync(entry.Id, playCancellation.Token);
                             if (epgItems != null && epgItems.Count > 0)
                                 playEntry = new PlayEntry(url, epgItems);
                         }
                     }
                     else if (entry.UrlType == UrlTypeEnum.Vod && !entry.Url.IsHttp())
                     {
-                        playEntry = await PortalClient.GetInstance().BuildPlayEntryAsync(UrlTypeEnum.Vod, entry.Url, "Live TV", entry.Id, disposableA.Token);
+                        playEntry = await PortalClient.GetInstance().BuildPlayEntryAsync(UrlTypeEnum.Vod, entry.Url, "Live TV", entry.Id, playCancellation.Token);
                         if (playEntry != null)
                             url = playEntry.Link;
                         else
                         {
-                            await PortalClient.GetInstance().EnsureTokenAsync(disposableA.Token);
-                            playEntry = await PortalClient.GetInstance().BuildPlayEntryAsync(UrlTypeEnum.Vod, entry.Url, "Live TV", entry.Id, disposableA.Token);
+                            await PortalClient.GetInstance().EnsureTokenAsync(playCancellation.Token);
+                            playEntry = await PortalClient.GetInstance().BuildPlayEntryAsync(UrlTypeEnum.Vod, entry.Url, "Live TV", entry.Id, playCancellation.Token);
                             // For films and episodes a second failure leaves url null, so the
                             // playback block below is skipped silently without an error message.
                             if (playEntry != null)
@@ -174,15 +174,15 @@ namespace Player
                     }
                     else if (entry.UrlType == UrlTypeEnum.Series && !entry.Url.IsHttp())
                     {
-                        playEntry = await PortalClient.GetInstance().BuildPlayEntryAsync(UrlTypeEnum.Series, entry.Url, entry.Id, entry.Id, disposableA.Token);
+                        playEntry = await PortalClient.GetInstance().BuildPlayEntryAsync(UrlTypeEnum.Series, entry.Url, entry.Id, entry.Id, playCancellation.Token);
                         if (playEntry != null)
                         {
                             url = playEntry.Link;
                         }
                         else
                         {
-                            await PortalClient.GetInstance().EnsureTokenAsync(disposableA.Token);
-                            playEntry = await PortalClient.GetInstance().BuildPlayEntryAsync(UrlTypeEnum.Series, entry.Url, entry.Id, entry.Id, disposableA.Token);
+                            await PortalClient.GetInstance().EnsureTokenAsync(playCancellation.Token);
+                            playEntry = await PortalClient.GetInstance().BuildPlayEntryAsync(UrlTypeEnum.Series, entry.Url, entry.Id, entry.Id, playCancellation.Token);
                             if (playEntry != null)
                                 url = playEntry.Link;
                         }
@@ -240,7 +240,7 @@ namespace Player
                         if (GetShowLogo())
                         {
                             channelLogo.Visibility = Visibility.Visible;
-                            channelLogo.Source = await ImageAssets.LoadImageAsync(entry.LogoUrl, userAgent, disposableA.Token);
+                            channelLogo.Source = await ImageAssets.LoadImageAsync(entry.LogoUrl, userAgent, playCancellation.Token);
                             GuideView.LogoImage.Source = channelLogo.Source;
                             GuideView.LogoImage.Visibility = Visibility.Visible;
                             ChannelGuideView.LogoChannelView.Source = channelLogo.Source;
@@ -260,11 +260,11 @@ namespace Player
                             }
                             else if (GetPortalType() == PortalType.UserPass)
                             {
-                                var listings = await XtreamPortalClient.GetInstance().GetEpgListingsAsync(entry.Url, disposableA.Token);
+                                var listings = await XtreamPortalClient.GetInstance().GetEpgListingsAsync(entry.Url, playCancellation.Token);
                                 if (listings != null)
                                 {
                                     EpgListItems = new System.Collections.ObjectModel.ObservableCollection<MagEpgItem>();
-                                    listings.epg_listings.ForEachEnumerable(AddEpgItem, disposableA.Token);
+                                    listings.epg_listings.ForEachEnumerable(AddEpgItem, playCancellation.Token);
                                     if (EpgListItems != null && EpgListItems.Count > 0) currentEpgItem = EpgListItems[0];
                                 }
                             }
@@ -276,10 +276,10 @@ namespace Player
                         }
                         // The cancellation source is disposed only after the last awaited request
                         // for this entry has finished.
-                        if (disposableA != null)
+                        if (playCancellation != null)
                         {
-                            disposableA.Dispose();
-                            disposableA = null;
+                            playCancellation.Dispose();
+                            playCancellation = null;
                         }
                         playEntry = null;
                         url = null;
@@ -386,7 +386,7 @@ namespace Player
             /// </summary>
             internal void SnapshotEntries()
             {
-                Page.seriesEntries2 = Page.seriesEntries.Count > 0 ? new System.Collections.Generic.List<M3UEntry>(Page.seriesEntries) : new System.Collections.Generic.List<M3UEntry>();
+                Page.seriesSnapshot = Page.seriesEntries.Count > 0 ? new System.Collections.Generic.List<M3UEntry>(Page.seriesEntries) : new System.Collections.Generic.List<M3UEntry>();
                 Page.SeriesTab.IsEnabled = true;
             }
         }

@@ -261,7 +261,7 @@ namespace Player
 		{
 			if (this.playlistGrid.Visibility != Visibility.Visible)
 			{
-				Storyboard storyboard = this.playlistSlideStoryboard.Clone();
+				Storyboard storyboard = this.fadeOutStoryboard.Clone();
 				storyboard.Begin(this.playlistBorder);
 				storyboard.Completed += this.HidePlaylistHandle;
 				double value = -40.0;
@@ -312,7 +312,7 @@ namespace Player
 		{
 			try
 			{
-				Storyboard storyboard = this.playlistSlideStoryboard.Clone();
+				Storyboard storyboard = this.fadeOutStoryboard.Clone();
 				storyboard.Completed += this.ShowPlaylistHandle;
 				storyboard.Begin(this.playlistGrid);
 				double num = MainWindow.ConfigMng.Instance.PlaylistWidth - MainWindow.ConfigMng.Instance.PlaylistWidth * 2.0;
@@ -411,11 +411,11 @@ namespace Player
 		[GeneratedCode("PresentationBuildTasks", "4.0.0.0")]
 		public void InitializeComponent()
 		{
-			if (this.isInitialized)
+			if (this.contentLoaded)
 			{
 				return;
 			}
-			this.isInitialized = true;
+			this.contentLoaded = true;
 			Uri resourceLocator = new Uri(StringDecoder.DecodeString(-1409469777), UriKind.Relative);
 			Application.LoadComponent(this, resourceLocator);
 		}

@@ -70,10 +70,10 @@ namespace Player
 							Context.PageNumber = Index;
 							// A still-running earlier request is cancelled and dropped first, so
 							// two loads never feed the same page.
-							if (page.disposableB != null && !page.disposableB.IsCancellationRequested)
+							if (page.logoCancellation != null && !page.logoCancellation.IsCancellationRequested)
 							{
-								page.disposableB.Cancel();
-								page.disposableB = null;
+								page.logoCancellation.Cancel();
+								page.logoCancellation = null;
 							}
 							// A null or empty caption takes the same decoded default name that the
 							// PIN rule below compares against, so an unnamed playlist always
@@ -140,7 +140,7 @@ namespace Player
 								page.loadCancellation = null;
 							}
 							page.loadCancellation = new CancellationTokenSource();
-							page.disposableB = new CancellationTokenSource();
+							page.logoCancellation = new CancellationTokenSource();
 							Context.WaitScreen = new PleaseWait();
 							// The wait screen's cancel button is wired to the context before the
 							// page is shown, so a click during the load reaches it.
@@ -387,7 +387,7 @@ namespace Player
 						awaiter.GetResult();
 						PlaylistPage page = owner.Context.Page;
 						// The list is replaced only when the fetch produced at least one entry. A
-						// null or empty result keeps the old list and sets playlistState to 1.
+						// null or empty result keeps the old list and sets repeatMode to 1.
 						if (owner.Data?.Entry != null && owner.Data.Entry.Count > 0)
 						{
 							page.vodEntries.Clear();
@@ -398,7 +398,7 @@ namespace Player
 						}
 						else
 						{
-							page.playlistState = (RepeatMode)1;
+							page.repeatMode = (RepeatMode)1;
 						}
 						// The wait screen is stopped and closed on both branches, and the playlist
 						// panel is forced visible. An empty result still leaves the spinner off.
@@ -692,7 +692,7 @@ namespace Player
 						{
 							// Each URL type starts its own sweep on the UI thread at Background
 							// priority, so the list stays responsive. Unknown types dispose
-							// disposableB and finish without awaiting.
+							// logoCancellation and finish without awaiting.
 							switch (UrlType)
 							{
 							case UrlTypeEnum.Live:
@@ -708,8 +708,8 @@ namespace Player
 								num = 2;
 								break;
 							default:
-								page.disposableB?.Dispose();
-								page.disposableB = null;
+								page.logoCancellation?.Dispose();
+								page.logoCancellation = null;
 								num = -1;
 								break;
 							}
@@ -808,7 +808,7 @@ namespace Player
 			/// </summary>
 			internal void CompleteCategoryLoad()
 			{
-				Page.liveEntries2 = Page.liveEntries.Count > 0 ? new List<M3UEntry>(Page.liveEntries) : new List<M3UEntry>();
+				Page.liveSnapshot = Page.liveEntries.Count > 0 ? new List<M3UEntry>(Page.liveEntries) : new List<M3UEntry>();
 				Page.LiveTab.IsEnabled = true;
 			}
 

@@ -69,7 +69,7 @@ namespace Player
         /// The DispatcherTimer fields below are created disabled where they are built here, so they
         /// tick only after other code enables them.
         /// </summary>
-        private DispatcherTimer hideControlsTimer;
+        private DispatcherTimer seekSyncTimer;
 
         private DispatcherTimer statusTimer;
 
@@ -81,25 +81,25 @@ namespace Player
 
         private Point lastMousePosition;
 
-        private DispatcherTimer seekTimer2;
+        private DispatcherTimer controlsVisibilityTimer;
 
         private DispatcherTimer scheduleTimer;
 
         private CancellationTokenSource loadCancellation;
 
-        private CancellationTokenSource vodCancellation;
+        private CancellationTokenSource restoreCancellation;
 
-        private CancellationTokenSource disposableB;
+        private CancellationTokenSource logoCancellation;
 
-        private CancellationTokenSource disposableA;
+        private CancellationTokenSource playCancellation;
 
         private MagEpgItem currentEpgItem;
 
-        private IList<M3UEntry> liveEntries2;
+        private IList<M3UEntry> liveSnapshot;
 
-        private IList<M3UEntry> vodEntries2;
+        private IList<M3UEntry> vodSnapshot;
 
-        private IList<M3UEntry> seriesEntries2;
+        private IList<M3UEntry> seriesSnapshot;
 
         private ManualObservableCollection<M3UEntry> liveEntries;
 
@@ -109,20 +109,20 @@ namespace Player
 
         private ManualObservableCollection<M3UEntry> favoriteEntries;
 
-        private Storyboard playlistSlideStoryboard;
+        private Storyboard fadeOutStoryboard;
 
-        private Storyboard hideStoryboard;
+        private Storyboard fadeInStoryboard;
 
         /// <summary>
         /// Initial text, taken from a decoded string constant.
         /// </summary>
         private string currentAspectRatio = StringDecoder.DecodeString(-1409462489);
 
-        private int currentPage = 1;
+        private int seriesDepth = 1;
 
-        private int totalPages = 1;
+        private int vodPage = 1;
 
-        private int activeTabIndex;
+        private int windowMode;
 
         private bool isDisposed;
 
@@ -150,7 +150,7 @@ namespace Player
 
         private readonly IRelayCommand clearSearchCommand;
 
-        private RepeatMode playlistState;
+        private RepeatMode repeatMode;
 
         private MagUserInfo userInfo;
 
@@ -229,7 +229,7 @@ namespace Player
 
         private PropertyChangedEventHandler propertyChangedHandler;
 
-        private bool isInitialized;
+        private bool contentLoaded;
 
         /// <summary>
         /// Set to 1 when a load finds no host to load from, and when a load is cancelled.
@@ -423,8 +423,8 @@ namespace Player
 
             // FindResource throws when the key is missing, and the cast throws when the resource
             // is not a Storyboard, so both keys must exist in the page's resources.
-            playlistSlideStoryboard = FindTypedResource<Storyboard>(@"FadeOutAnimation");
-            hideStoryboard = FindTypedResource<Storyboard>(@"FadeInAnimation");
+            fadeOutStoryboard = FindTypedResource<Storyboard>(@"FadeOutAnimation");
+            fadeInStoryboard = FindTypedResource<Storyboard>(@"FadeInAnimation");
 
             if (acc != null)
             {
@@ -540,7 +540,7 @@ namespace Player
                 forceUserAgent = false;
             }
 
-            activeTabIndex = 2;
+            windowMode = 2;
 
             clearSearchCommand = new RelayCommand(ClearFilter);
 
@@ -605,9 +605,9 @@ namespace Player
 
         private void SetPortalType(PortalType value) => portalType = value;
 
-        private RepeatMode GetRepeatMode() => playlistState;
+        private RepeatMode GetRepeatMode() => repeatMode;
 
-        private void SetRepeatMode(RepeatMode value) => playlistState = value;
+        private void SetRepeatMode(RepeatMode value) => repeatMode = value;
 
         private MagUserInfo GetUserInfo() => userInfo;
 

@@ -189,7 +189,7 @@ namespace Player {
                         e.Handled = true;
                         break;
                     case Key.Escape:
-                        if (activeTabIndex != 2)
+                        if (windowMode != 2)
                         {
                             ToggleFullscreen();
                         }
@@ -302,7 +302,7 @@ namespace Player {
                         e.Handled = true;
                         break;
                     case Key.S:
-                        if (activeTabIndex != 2)
+                        if (windowMode != 2)
                         {
                             ToggleFullscreen();
                         }

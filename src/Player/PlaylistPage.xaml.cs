@@ -4,8 +4,8 @@
  * picture sliders and menu checks from the shared ConfigMng settings. It then wires mouse,
  * keyboard, wheel and drag-drop events, with most mouse and timer work going to a single
  * ControlsVisibilityHandlers object. Grid double-clicks and PlaySelectedItem send the current
- * M3UEntry either straight to PlayEntry or, when it has no URL, to async loaders. The totalPages
- * and currentPage counters track those drill-downs, and OnClearSearchClick resets them. Player
+ * M3UEntry either straight to PlayEntry or, when it has no URL, to async loaders. The vodPage
+ * and seriesDepth counters track those drill-downs, and OnClearSearchClick resets them. Player
  * events are moved onto the UI thread through DispatcherHelper, and overlay pages stack in
  * overlayGrid with the last child on top.
  */
@@ -163,7 +163,7 @@ namespace Player
             this.lastMouseMoveTime = DateTime.UtcNow;
             // Events are subscribed on the first Loaded only, which is the one that finds no
             // timer yet; a repeated Loaded would add every handler a second time.
-            bool firstLoad = this.seekTimer2 == null;
+            bool firstLoad = this.controlsVisibilityTimer == null;
             if (firstLoad)
             {
                 // Video mouse down is routed to OnVideoMouseDown and mouse up to OnVideoMouseUp,
@@ -176,14 +176,14 @@ namespace Player
             // Checks control visibility every 500 ms at background priority, so the checks yield
             // to input and rendering. It runs whether or not media is loaded. The timers of an
             // earlier Loaded are stopped before new ones replace them.
-            this.seekTimer2?.Stop();
-            this.seekTimer2 = new DispatcherTimer(DispatcherPriority.Background)
+            this.controlsVisibilityTimer?.Stop();
+            this.controlsVisibilityTimer = new DispatcherTimer(DispatcherPriority.Background)
             {
                 Interval = TimeSpan.FromMilliseconds(500.0),
                 IsEnabled = true
             };
-            this.seekTimer2.Tick += handlers.UpdateControlsVisibility;
-            this.seekTimer2.Start();
+            this.controlsVisibilityTimer.Tick += handlers.UpdateControlsVisibility;
+            this.controlsVisibilityTimer.Start();
             // Created disabled, and started only in the branch below, so with the digital clock
             // turned off UpdateClock never ticks from this setup.
             this.clockTimer?.Stop();
@@ -323,13 +323,13 @@ namespace Player
         public void PushPage(Page page)
         {
             // Each pushed page gets its own Frame spanning two rows, starting fully transparent. A
-            // clone of hideStoryboard is started on that frame, so the shared storyboard resource
+            // clone of fadeInStoryboard is started on that frame, so the shared storyboard resource
             // itself is never targeted.
             System.Windows.Controls.Frame frame = new System.Windows.Controls.Frame();
             Grid.SetRowSpan(frame, 2);
             frame.Opacity = 0.0;
             frame.Content = page;
-            Storyboard storyboard = this.hideStoryboard.Clone();
+            Storyboard storyboard = this.fadeInStoryboard.Clone();
             this.overlayGrid.Visibility = Visibility.Visible;
             // New frames are appended, which makes the newest page the last child. PopPage relies
             // on that order to find the top page.
@@ -339,7 +339,7 @@ namespace Player
 
         public void PopPage()
         {
-            // Only the topmost child is animated, using a clone of playlistSlideStoryboard. Its
+            // Only the topmost child is animated, using a clone of fadeOutStoryboard. Its
             // Completed event goes to the context, which carries the element. With no children the
             // method only refocuses the playlist. Errors are swallowed.
             ElementClickContext context = new ElementClickContext();
@@ -352,7 +352,7 @@ namespace Player
                     context.Element = uielement as System.Windows.FrameworkElement;
                     if (context.Element != null)
                     {
-                        Storyboard storyboard = this.playlistSlideStoryboard.Clone();
+                        Storyboard storyboard = this.fadeOutStoryboard.Clone();
                         storyboard.Completed += context.OnElementClicked;
                         storyboard.Begin(context.Element);
                     }
@@ -409,10 +409,10 @@ namespace Player
         {
             // Any unfinished list reload is cancelled and the field cleared, so the reload below
             // runs with a fresh token that a later clear can cancel in turn.
-            if (this.vodCancellation != null && !this.vodCancellation.IsCancellationRequested)
+            if (this.restoreCancellation != null && !this.restoreCancellation.IsCancellationRequested)
             {
-                this.vodCancellation.Cancel();
-                this.vodCancellation = null;
+                this.restoreCancellation.Cancel();
+                this.restoreCancellation = null;
             }
 
             if (this.FilterText.Any())
@@ -420,40 +420,40 @@ namespace Player
                 this.ClearFilter();
             }
 
-            // The active tab's full list is restored from its Entries2 snapshot. The list is
+            // The active tab's full list is restored from its snapshot. The list is
             // emptied first so that ReplaceRange rebuilds it from scratch under the new token.
             if (this.LiveTab.IsSelected)
             {
-                if (this.liveEntries2 != null && this.liveEntries2.Count > 0)
+                if (this.liveSnapshot != null && this.liveSnapshot.Count > 0)
                 {
-                    this.vodCancellation = new CancellationTokenSource();
+                    this.restoreCancellation = new CancellationTokenSource();
                     this.liveEntries.Clear();
-                    this.liveEntries.ReplaceRange(this.liveEntries2, this.vodCancellation.Token);
+                    this.liveEntries.ReplaceRange(this.liveSnapshot, this.restoreCancellation.Token);
                 }
             }
             else if (this.VodTab.IsSelected)
             {
-                if (this.vodEntries2 != null && this.vodEntries2.Count > 0)
+                if (this.vodSnapshot != null && this.vodSnapshot.Count > 0)
                 {
-                    this.vodCancellation = new CancellationTokenSource();
+                    this.restoreCancellation = new CancellationTokenSource();
                     this.vodEntries.Clear();
-                    this.vodEntries.ReplaceRange(this.vodEntries2, this.vodCancellation.Token);
+                    this.vodEntries.ReplaceRange(this.vodSnapshot, this.restoreCancellation.Token);
                 }
                 // Going back to the full VOD list resets the drill-down counter to 1, even when
                 // the snapshot was empty and no reload took place.
-                this.totalPages = 1;
+                this.vodPage = 1;
             }
             else if (this.SeriesTab.IsSelected)
             {
-                if (this.seriesEntries2 != null && this.seriesEntries2.Count > 0)
+                if (this.seriesSnapshot != null && this.seriesSnapshot.Count > 0)
                 {
-                    this.vodCancellation = new CancellationTokenSource();
+                    this.restoreCancellation = new CancellationTokenSource();
                     this.seriesEntries.Clear();
-                    this.seriesEntries.ReplaceRange(this.seriesEntries2, this.vodCancellation.Token);
+                    this.seriesEntries.ReplaceRange(this.seriesSnapshot, this.restoreCancellation.Token);
                 }
                 // The series drill-down counter is reset here the same way. Live has no counter to
                 // reset.
-                this.currentPage = 1;
+                this.seriesDepth = 1;
             }
         }
         #endregion /FindSource
@@ -656,10 +656,10 @@ namespace Player
             this.resizeGrip.Visibility = Visibility.Collapsed;
             // The message is picked from the state before switching. The new state comes from
             // SwitchState's result: a mode of 1 counts as fullscreen, and the value is also kept
-            // in activeTabIndex.
+            // in windowMode.
             this.NotificationMessage = (!this.ToggleFullscreenState ? StringDecoder.DecodeString(-1409470107) : StringDecoder.DecodeString(-1409470093));
-            this.activeTabIndex = (int)belreren.MainWindow.SwitchState(belreren.MainWindow.SwitchTarget.FullScreenMode);
-            this.ToggleFullscreenState = (this.activeTabIndex == 1);
+            this.windowMode = (int)belreren.MainWindow.SwitchState(belreren.MainWindow.SwitchTarget.FullScreenMode);
+            this.ToggleFullscreenState = (this.windowMode == 1);
             // The page is refocused after the switch so keyboard shortcuts keep working in the new
             // window mode.
             FocusManager.SetIsFocusScope(this, true);
@@ -776,13 +776,13 @@ namespace Player
                     M3UEntry M3UEntry = this.VodSourceCollectionView.CurrentItem as M3UEntry;
                     if (M3UEntry != null)
                     {
-                        // A URL-less VOD entry is opened with the current totalPages, which is
+                        // A URL-less VOD entry is opened with the current vodPage, which is
                         // then incremented. For example the first open passes 1 and the next
                         // passes 2, until clearing the search resets it to 1.
                         if (M3UEntry.Url.IsNullOrEmpty())
                         {
-                            this.OpenVodItem(M3UEntry.Id, M3UEntry.Title, this.totalPages);
-                            this.totalPages++;
+                            this.OpenVodItem(M3UEntry.Id, M3UEntry.Title, this.vodPage);
+                            this.vodPage++;
                         }
                         else
                         {
@@ -808,23 +808,23 @@ namespace Player
 
                     if (M3UEntry != null)
                     {
-                        // UserPass portals open a URL-less entry only while currentPage is below
+                        // UserPass portals open a URL-less entry only while seriesDepth is below
                         // 3. At 3 the entry is played even without a URL. The entry Id fills both
                         // of the first two arguments.
-                        if (this.GetPortalType() == PortalType.UserPass && M3UEntry.Url.IsNullOrEmpty() && this.currentPage < 3)
+                        if (this.GetPortalType() == PortalType.UserPass && M3UEntry.Url.IsNullOrEmpty() && this.seriesDepth < 3)
                         {
-                            this.OpenSeriesItem(M3UEntry.Id, M3UEntry.Id, M3UEntry.Title, this.currentPage);
-                            this.currentPage++;
+                            this.OpenSeriesItem(M3UEntry.Id, M3UEntry.Id, M3UEntry.Title, this.seriesDepth);
+                            this.seriesDepth++;
                         }
                         else if (this.GetPortalType() == PortalType.Mac)
                         {
-                            // Mag portals open the entry with its StreamType while currentPage is
-                            // below 4, or whenever it has no URL. For example currentPage 4 with a
-                            // URL plays it, and currentPage 4 without a URL still opens it.
-                            if (M3UEntry.Url.IsNullOrEmpty() || this.currentPage < 4)
+                            // Mag portals open the entry with its StreamType while seriesDepth is
+                            // below 4, or whenever it has no URL. For example seriesDepth 4 with a
+                            // URL plays it, and seriesDepth 4 without a URL still opens it.
+                            if (M3UEntry.Url.IsNullOrEmpty() || this.seriesDepth < 4)
                             {
-                                this.OpenSeriesItem(M3UEntry.Id, M3UEntry.StreamType, M3UEntry.Title, this.currentPage);
-                                this.currentPage++;
+                                this.OpenSeriesItem(M3UEntry.Id, M3UEntry.StreamType, M3UEntry.Title, this.seriesDepth);
+                                this.seriesDepth++;
                             }
                             else
                             {
@@ -853,21 +853,21 @@ namespace Player
             // updates from fighting the drag. The 500 ms SyncPosition timer is created once and
             // reused, and is stopped first if it already exists.
             this.statusTimer.Stop();
-            if (this.hideControlsTimer == null)
+            if (this.seekSyncTimer == null)
             {
-                this.hideControlsTimer = new DispatcherTimer
+                this.seekSyncTimer = new DispatcherTimer
                 {
                     Interval = new TimeSpan(0, 0, 0, 0, 500),
                     IsEnabled = false
                 };
-                this.hideControlsTimer.Tick += this.SyncPosition;
+                this.seekSyncTimer.Tick += this.SyncPosition;
             }
             else
             {
-                this.hideControlsTimer.Stop();
+                this.seekSyncTimer.Stop();
             }
             this.mediaPlayer.Pause();
-            this.hideControlsTimer.Start();
+            this.seekSyncTimer.Start();
         }
 
         private void OnSeekBarMouseUp(object sender, MouseButtonEventArgs e)
@@ -875,7 +875,7 @@ namespace Player
             // The dragged position is applied before resuming, so playback continues from where
             // the thumb was released and not from where it was grabbed.
             this.mediaPlayer.Position = this.PositionPlayer;
-            DispatcherTimer dispatcherTimer = this.hideControlsTimer;
+            DispatcherTimer dispatcherTimer = this.seekSyncTimer;
             if (dispatcherTimer != null)
             {
                 dispatcherTimer.Stop();
@@ -939,8 +939,8 @@ namespace Player
                         {
                             // Same VOD drill-down as double-click: the counter is passed and then
                             // incremented.
-                            this.OpenVodItem(M3UEntry.Id, M3UEntry.Title, this.totalPages);
-                            this.totalPages++;
+                            this.OpenVodItem(M3UEntry.Id, M3UEntry.Title, this.vodPage);
+                            this.vodPage++;
                             return;
                         }
                         this.PlayEntry(M3UEntry);
@@ -954,20 +954,20 @@ namespace Player
 
                 if (M3UEntry != null && (this.GetSelectedEntry() == null || M3UEntry.Index != this.GetSelectedEntry().Index || (M3UEntry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
                 {
-                    // Same rules as series double-click. A UserPass entry at currentPage 3 or
+                    // Same rules as series double-click. A UserPass entry at seriesDepth 3 or
                     // above, and a Mag entry with a URL at 4 or above, fall through to PlayEntry.
-                    if (this.GetPortalType() == PortalType.UserPass && this.currentPage < 3 && M3UEntry.Url.IsNullOrEmpty())
+                    if (this.GetPortalType() == PortalType.UserPass && this.seriesDepth < 3 && M3UEntry.Url.IsNullOrEmpty())
                     {
-                        this.OpenSeriesItem(M3UEntry.Id, M3UEntry.Id, M3UEntry.Title, this.currentPage);
-                        this.currentPage++;
+                        this.OpenSeriesItem(M3UEntry.Id, M3UEntry.Id, M3UEntry.Title, this.seriesDepth);
+                        this.seriesDepth++;
                         return;
                     }
                     if (this.GetPortalType() == PortalType.Mac)
                     {
-                        if (M3UEntry.Url.IsNullOrEmpty() || this.currentPage < 4)
+                        if (M3UEntry.Url.IsNullOrEmpty() || this.seriesDepth < 4)
                         {
-                            this.OpenSeriesItem(M3UEntry.Id, M3UEntry.StreamType, M3UEntry.Title, this.currentPage);
-                            this.currentPage++;
+                            this.OpenSeriesItem(M3UEntry.Id, M3UEntry.StreamType, M3UEntry.Title, this.seriesDepth);
+                            this.seriesDepth++;
                             return;
                         }
                     }
