@@ -24,9 +24,9 @@ namespace Player
 			internal void ReplaceEntries()
 			{
 				// The load token lets a cancelled load stop the replacement partway through.
-				Owner.Page.Page.liveEntries.ReplaceRange(Entries, Owner.Page.Page.loadCancellation.Token);
-				Owner.Page.Page.VodTab.IsEnabled = false;
-				Owner.Page.Page.BufferingIndicator.Visibility = Visibility.Collapsed;
+				Owner.Media.Page.liveEntries.ReplaceRange(Entries, Owner.Media.Page.loadCancellation.Token);
+				Owner.Media.Page.VodTab.IsEnabled = false;
+				Owner.Media.Page.BufferingIndicator.Visibility = Visibility.Collapsed;
 			}
 		}
 
@@ -180,13 +180,13 @@ namespace Player
 			}
 		}
 
-		private sealed class ChannelItemContext
+		private sealed class XtreamLiveEntryBuilder
 		{
 			public int Index;
 
 			public XtreamCategory Category;
 
-			public CategoryHost Context;
+			public LiveCategoryLoader Context;
 
 			internal void AddEntry()
 			{
@@ -196,9 +196,9 @@ namespace Player
 					Title = Category.category_name,
 					Url = null,
 					LogoUrl = null,
-					LogoSize = Context.Opacity,
-					Logo = Context.Image,
-					LogoVisible = Context.Visibility,
+					LogoSize = Context.LogoSize,
+					Logo = Context.Logo,
+					LogoVisible = Context.LogoVisibility,
 					Id = Category.category_id.ToString(),
 					Series = null,
 					StreamType = null,
@@ -209,13 +209,13 @@ namespace Player
 			}
 		}
 
-		private sealed class MagEntryBuilder
+		private sealed class MagSeriesEntryBuilder
 		{
 			public int Index;
 
 			public MagCategory Category;
 
-			public CategoryLoader2 Context;
+			public SeriesCategoryLoader Context;
 
 			internal void AddEntry()
 			{
@@ -227,9 +227,9 @@ namespace Player
 					Title = Category.title,
 					Url = null,
 					LogoUrl = null,
-					LogoSize = Context.Offset,
+					LogoSize = Context.LogoSize,
 					Logo = Context.Logo,
-					LogoVisible = Context.Visibility,
+					LogoVisible = Context.LogoVisibility,
 					Id = null,
 					Series = null,
 					StreamType = Category.id,
@@ -250,15 +250,15 @@ namespace Player
 
 			public Visibility LogoVisible;
 
-			public ChannelSourceHolder Context;
+			public PlaylistFileLoader Context;
 
 			internal void AddLiveEntry()
 			{
-				Context.Page.Page.liveEntries.Add(new M3UEntry
+				Context.Media.Page.liveEntries.Add(new M3UEntry
 				{
-					Index = Context.Page.Position,
+					Index = Context.Media.Index,
 					Title = Title,
-					Url = Context.Page.Name,
+					Url = Context.Media.FilePath,
 					LogoUrl = null,
 					LogoSize = LogoSize,
 					Logo = Logo,
@@ -376,7 +376,7 @@ namespace Player
 			}
 		}
 
-		private sealed class PlaylistLoadContext2
+		private sealed class FileEntriesContext
 		{
 			public List<M3UEntry> Entries;
 
@@ -461,7 +461,7 @@ namespace Player
 
 			internal async Task LoadPlaylistAsync()
 			{
-				PlaylistLoadContext2 loadContext = new PlaylistLoadContext2();
+				FileEntriesContext loadContext = new FileEntriesContext();
 				loadContext.Host = this;
 				loadContext.Entries = await M3UFile.Instance.LoadFromFileAsync(Context.FileName, Context.Page.loadCancellation.Token);
 				// A null or empty file result leaves the live list unchanged; the wait state is
@@ -483,7 +483,7 @@ namespace Player
 		}
 
 		[StructLayout(LayoutKind.Auto)]
-		private partial struct PlayAsyncState : IAsyncStateMachine
+		private partial struct RestartUiState : IAsyncStateMachine
 		{
 			public int State;
 

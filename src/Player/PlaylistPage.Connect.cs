@@ -448,35 +448,35 @@ namespace Player
             OnPropertyChanged(StringDecoder.DecodeString(-1409469177));
         }
 
-        private void OpenMedia(string e, int s)
+        private void OpenMedia(string path, int index)
         {
-            var context = new FilterContext();
+            var context = new OpenMediaContext();
             context.Page = this;
-            context.Name = e;
-            context.Position = s;
-            context.Value = context.Name.SafeExtension().FastToUpper();
-            var holder = new ChannelSourceHolder();
-            holder.Page = context;
-            var ct = holder.Page.Value;
+            context.FilePath = path;
+            context.Index = index;
+            context.Extension = context.FilePath.SafeExtension().FastToUpper();
+            var loader = new PlaylistFileLoader();
+            loader.Media = context;
+            var extension = loader.Media.Extension;
 
-            if (ct == StringDecoder.DecodeString(-1409470396)
-                || ct == StringDecoder.DecodeString(-1409470351))
+            if (extension == StringDecoder.DecodeString(-1409470396)
+                || extension == StringDecoder.DecodeString(-1409470351))
             {
                 loadCancellation = new CancellationTokenSource();
-                holder.WaitDialog = new PleaseWait();
-                holder.WaitDialog.CancelClick += holder.OnCancelClicked;
-                PushPage(holder.WaitDialog);
+                loader.WaitDialog = new PleaseWait();
+                loader.WaitDialog.CancelClick += loader.OnCancelClicked;
+                PushPage(loader.WaitDialog);
                 liveEntries.Clear();
-                Task.Run(new Func<Task>(holder.LoadEntriesAsync), loadCancellation.Token);
+                Task.Run(new Func<Task>(loader.LoadEntriesAsync), loadCancellation.Token);
                 return;
             }
 
-            if (ct == StringDecoder.DecodeString(-1409470339)
-                || ct == StringDecoder.DecodeString(-1409470358)
-                || ct == StringDecoder.DecodeString(-1409470313)
-                || ct == StringDecoder.DecodeString(-1409470308)
-                || ct == StringDecoder.DecodeString(-1409469123)
-                || ct == StringDecoder.DecodeString(-1409469142))
+            if (extension == StringDecoder.DecodeString(-1409470339)
+                || extension == StringDecoder.DecodeString(-1409470358)
+                || extension == StringDecoder.DecodeString(-1409470313)
+                || extension == StringDecoder.DecodeString(-1409470308)
+                || extension == StringDecoder.DecodeString(-1409469123)
+                || extension == StringDecoder.DecodeString(-1409469142))
             {
                 if (!mediaPlayer.IsMediaLoaded)
                 {
@@ -484,15 +484,15 @@ namespace Player
                 }
 
                 mediaPlayer.RemoveSubtitle();
-                mediaPlayer.AddSubtitle(holder.Page.Name);
-                NotificationMessage = (StringDecoder.DecodeString(-1409463436) + holder.Page.Name.SafeFileName());
+                mediaPlayer.AddSubtitle(loader.Media.FilePath);
+                NotificationMessage = (StringDecoder.DecodeString(-1409463436) + loader.Media.FilePath.SafeFileName());
                 return;
             }
 
-            if (StringTable.KeyTable.AnyEnumerable(holder.Page.MatchesValue))
+            if (StringTable.KeyTable.AnyEnumerable(loader.Media.MatchesExtension))
             {
-                var builder = new LiveEntryBuilder { Context = holder };
-                builder.Title = builder.Context.Page.Name.SafeFileName();
+                var builder = new LiveEntryBuilder { Context = loader };
+                builder.Title = builder.Context.Media.FilePath.SafeFileName();
                 builder.LogoSize = ConfigMng.Instance.LogoSize;
                 builder.LogoVisible = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;
                 builder.Logo = !GetShowLogo() ? null : ImageAssets.FallbackImage;
@@ -508,7 +508,7 @@ namespace Player
             {
                 if (trackList.TryGetValue(TrackType.Video, out var value) && value != null && value.Count > 1)
                 {
-                    var videoItems = new MenuItemFactory();
+                    var videoItems = new VideoTrackMenuBuilder();
                     videoItems.Page = this;
                     videoItems.SelectedValue = mediaPlayer.VideoTrack;
                     value.ForEachEnumerable(videoItems.AddMenuItem);
@@ -518,7 +518,7 @@ namespace Player
 
                 if (trackList.TryGetValue(TrackType.Audio, out var value2) && value2 != null && value2.Count > 1)
                 {
-                    var audioItems = new AudioTrackContext();
+                    var audioItems = new AudioTrackMenuBuilder();
                     audioItems.Page = this;
                     audioItems.SelectedValue = mediaPlayer.AudioTrack;
                     value2.ForEachEnumerable(audioItems.AddTrackMenuItem);
@@ -528,7 +528,7 @@ namespace Player
 
                 if (trackList.TryGetValue(TrackType.Subtitle, out var value3) && value3 != null && value3.Count > 1)
                 {
-                    var subtitleItems = new MenuItemBuilder();
+                    var subtitleItems = new SubtitleTrackMenuBuilder();
                     subtitleItems.Page = this;
                     subtitleItems.SelectedValue = mediaPlayer.SubtitleTrack;
                     value3.ForEachEnumerable(subtitleItems.AddMenuItem);

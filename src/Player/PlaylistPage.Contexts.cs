@@ -18,11 +18,11 @@ namespace Player
 {
     public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, IComponentConnector
     {
-        private sealed class CategoryEntryBuilder
+        private sealed class XtreamVodEntryBuilder
         {
             public int EntryIndex;
             public XtreamCategory Category;
-            public CategoryLoader Context;
+            public VodCategoryLoader Context;
 
             /// <summary>
             /// Category rows carry no URL, logo URL or stream type. Only the category id, turned
@@ -36,7 +36,7 @@ namespace Player
                     Title = Category.category_name,
                     Url = null,
                     LogoUrl = null,
-                    LogoSize = Context.Scale,
+                    LogoSize = Context.LogoSize,
                     Logo = Context.Logo,
                     LogoVisible = Context.LogoVisibility,
                     Id = Category.category_id.ToString(),
@@ -64,7 +64,7 @@ namespace Player
         {
             public PlaylistPage Page;
             public PleaseWait WaitScreen;
-            public string UserName;
+            public string CategoryId;
             public int PageNumber;
 
             internal void OnCancelClicked(object sender, RoutedEventArgs e)
@@ -104,11 +104,11 @@ namespace Player
                 fetchContext.Context = this;
                 if (Page.GetPortalType() == PortalType.UserPass)
                 {
-                    fetchContext.Data = await XtreamPortalClient.GetInstance().LoadPlaylistByCategoryAsync(UserName, Page.loadCancellation.Token);
+                    fetchContext.Data = await XtreamPortalClient.GetInstance().LoadPlaylistByCategoryAsync(CategoryId, Page.loadCancellation.Token);
                 }
                 else
                 {
-                    fetchContext.Data = await PortalClient.GetInstance().LoadVodPageAsync(UserName, PageNumber, Page.loadCancellation.Token);
+                    fetchContext.Data = await PortalClient.GetInstance().LoadVodPageAsync(CategoryId, PageNumber, Page.loadCancellation.Token);
                 }
 
                 // The fetched data is applied on the UI thread at Send priority, and the load does
@@ -146,7 +146,7 @@ namespace Player
         /// Adds the video tracks to their menu through the page's AddMenuItem, checking the one
         /// that is playing.
         /// </summary>
-        private sealed class MenuItemFactory
+        private sealed class VideoTrackMenuBuilder
         {
             public string SelectedValue;
             public PlaylistPage Page;
@@ -154,7 +154,7 @@ namespace Player
             internal void AddMenuItem(KeyValuePair<string, string> item) => Page.AddMenuItem(item, SelectedValue);
         }
 
-        private sealed class MenuItemBuilder
+        private sealed class SubtitleTrackMenuBuilder
         {
             public string SelectedValue;
             public PlaylistPage Page;

@@ -22,14 +22,14 @@ namespace Player;
 
 public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, IComponentConnector
 {
-    private sealed partial class CategoryLoader2
+    private sealed partial class SeriesCategoryLoader
     {
         internal partial struct CategoryLoadState : IAsyncStateMachine
         {
             void IAsyncStateMachine.MoveNext()
             {
                 int num = State;
-                CategoryLoader2 owner = Owner;
+                SeriesCategoryLoader owner = Owner;
                 try
                 {
                     TaskAwaiter taskAwaiter;
@@ -97,7 +97,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
             public AsyncTaskMethodBuilder Builder;
 
-            public CategoryLoader2 Owner;
+            public SeriesCategoryLoader Owner;
 
             public int CategoryIndex;
 
@@ -108,7 +108,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
             void IAsyncStateMachine.MoveNext()
             {
                 int num = State;
-                CategoryLoader2 owner = Owner;
+                SeriesCategoryLoader owner = Owner;
                 try
                 {
                     TaskAwaiter taskAwaiter;
@@ -117,7 +117,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                         // Each category entry is added on the UI thread at Send priority; the
                         // awaiting loader takes the next category only after this add has
                         // finished.
-                        taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(new XtreamCategoryEntryContext { Owner = owner, Index = CategoryIndex, Category = Category }.AddEntry), DispatcherPriority.Send).GetAwaiter();
+                        taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(new XtreamSeriesEntryBuilder { Owner = owner, Index = CategoryIndex, Category = Category }.AddEntry), DispatcherPriority.Send).GetAwaiter();
                         if (!taskAwaiter.IsCompleted)
                         {
                             num = (State = 0);
@@ -160,7 +160,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
             public AsyncTaskMethodBuilder Builder;
 
-            public CategoryLoader2 Owner;
+            public SeriesCategoryLoader Owner;
 
             public int CategoryIndex;
 
@@ -171,13 +171,13 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
             void IAsyncStateMachine.MoveNext()
             {
                 int num = State;
-                CategoryLoader2 owner = Owner;
+                SeriesCategoryLoader owner = Owner;
                 try
                 {
                     TaskAwaiter taskAwaiter;
                     if (num != 0)
                     {
-                        taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(new MagEntryBuilder { Context = owner, Index = CategoryIndex, Category = Category }.AddEntry), DispatcherPriority.Send).GetAwaiter();
+                        taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(new MagSeriesEntryBuilder { Context = owner, Index = CategoryIndex, Category = Category }.AddEntry), DispatcherPriority.Send).GetAwaiter();
                         if (!taskAwaiter.IsCompleted)
                         {
                             num = (State = 0);
@@ -214,25 +214,25 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
         }
     }
 
-    private sealed class ChannelSourceHolder
+    private sealed class PlaylistFileLoader
     {
         public belreren.Pages.Other.PleaseWait WaitDialog;
 
-        public PlaylistPage.FilterContext Page;
+        public PlaylistPage.OpenMediaContext Media;
 
         internal void OnCancelClicked(object sender, RoutedEventArgs e)
         {
             // Cancel is skipped when the token is null or already cancelled, so a second click
             // does nothing to the token but still hides the dialog.
-            if (Page.Page.loadCancellation != null && !Page.Page.loadCancellation.IsCancellationRequested)
+            if (Media.Page.loadCancellation != null && !Media.Page.loadCancellation.IsCancellationRequested)
             {
-                Page.Page.loadCancellation.Cancel();
+                Media.Page.loadCancellation.Cancel();
             }
 
             belreren.Helpers.DispatcherHelper.CheckBeginInvokeOnUI(delegate
             {
                 WaitDialog.IsArcsActive = false;
-                Page.Page.PopPage();
+                Media.Page.PopPage();
             });
         }
 
@@ -250,7 +250,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
         internal void ResetAfterCancel()
         {
             WaitDialog.IsArcsActive = false;
-            Page.Page.PopPage();
+            Media.Page.PopPage();
         }
 
         [StructLayout(LayoutKind.Auto)]
@@ -260,7 +260,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
             public AsyncTaskMethodBuilder Builder;
 
-            public ChannelSourceHolder Owner;
+            public PlaylistFileLoader Owner;
 
             private ReplaceEntriesClosure context;
 
@@ -271,7 +271,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
             void IAsyncStateMachine.MoveNext()
             {
                 int num = state;
-                ChannelSourceHolder owner = Owner;
+                PlaylistFileLoader owner = Owner;
                 try
                 {
                     TaskAwaiter taskAwaiter;
@@ -282,9 +282,9 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                         {
                             context = new ReplaceEntriesClosure();
                             context.Owner = owner;
-                            // The playlist file path is taken from the filter context's Name, and
+                            // The playlist file path is taken from the media context's FilePath, and
                             // the page's load token lets the cancel button stop the read.
-                            listAwaiter = M3UFile.Instance.LoadFromFileAsync(owner.Page.Name, owner.Page.Page.loadCancellation.Token).GetAwaiter();
+                            listAwaiter = M3UFile.Instance.LoadFromFileAsync(owner.Media.FilePath, owner.Media.Page.loadCancellation.Token).GetAwaiter();
                             if (!listAwaiter.IsCompleted)
                             {
                                 num = (state = 0);
@@ -357,13 +357,13 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
         public belreren.Pages.Other.PleaseWait Dialog;
 
-        public int AuthMode;
+        public int Depth;
 
-        public string Host;
+        public string CategoryId;
 
-        public string Username;
+        public string Title;
 
-        public string Password;
+        public string EntryId;
 
         internal void OnCancelClicked(object sender, RoutedEventArgs e)
         {
@@ -462,11 +462,11 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                                 context.Owner = owner;
                                 if (owner.Page.GetPortalType() == PortalType.UserPass)
                                 {
-                                    // For the UserPass portal only mode 2 counts as a series
-                                    // request; for the other portal type any mode of 3 or more
+                                    // For the UserPass portal only depth 2 counts as a series
+                                    // request; for the other portal type any depth of 3 or more
                                     // does.
-                                    isSeriesRequested = owner.AuthMode == 2;
-                                    playlistAwaiter = XtreamPortalClient.GetInstance().LoadPlaylistByTypeAsync(owner.Host, owner.AuthMode, owner.Page.loadCancellation.Token).GetAwaiter();
+                                    isSeriesRequested = owner.Depth == 2;
+                                    playlistAwaiter = XtreamPortalClient.GetInstance().LoadPlaylistByTypeAsync(owner.CategoryId, owner.Depth, owner.Page.loadCancellation.Token).GetAwaiter();
                                     if (!playlistAwaiter.IsCompleted)
                                     {
                                         num = (state = 0);
@@ -477,10 +477,10 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                                 }
                                 else
                                 {
-                                    // The second client is given username and password as well as
-                                    // the host; the UserPass client gets the host and mode only.
-                                    isSeriesRequested = owner.AuthMode >= 3;
-                                    playlistAwaiter = PortalClient.GetInstance().LoadPlaylistPageAsync(owner.Username, owner.Password, owner.Host, owner.AuthMode, owner.Page.loadCancellation.Token).GetAwaiter();
+                                    // The second client is given the title and entry id as well as
+                                    // the category id; the UserPass client gets the category id and depth only.
+                                    isSeriesRequested = owner.Depth >= 3;
+                                    playlistAwaiter = PortalClient.GetInstance().LoadPlaylistPageAsync(owner.Title, owner.EntryId, owner.CategoryId, owner.Depth, owner.Page.loadCancellation.Token).GetAwaiter();
                                     if (!playlistAwaiter.IsCompleted)
                                     {
                                         num = (state = 1);
@@ -792,7 +792,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
     }
 
     [StructLayout(LayoutKind.Auto)]
-    private partial struct MessageBoxPromptState : IAsyncStateMachine
+    private partial struct OpenVodItemState : IAsyncStateMachine
     {
         public int State;
 
@@ -800,11 +800,11 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
         public PlaylistPage Page;
 
-        public string Caption;
+        public string CategoryId;
 
-        public int Index;
+        public int PageNumber;
 
-        public string Message;
+        public string Title;
 
         private LoadPlaylistContext Context;
 

@@ -2,11 +2,11 @@ namespace Player
 {
     public sealed partial class PlaylistPage : System.Windows.Controls.Page, System.ComponentModel.INotifyPropertyChanged
     {
-        private sealed partial class CategoryLoader
+        private sealed partial class VodCategoryLoader
         {
             public PlaylistPage Page;
             public System.Collections.IList Items;
-            public double Scale;
+            public double LogoSize;
             public System.Windows.Media.ImageSource Logo;
             public System.Windows.Visibility LogoVisibility;
 
@@ -31,7 +31,7 @@ namespace Player
             {
                 // Each category entry is built on the UI thread, since the list it feeds belongs
                 // to that thread.
-                await belreren.Helpers.DispatcherHelper.RunAsyncOnUI(new System.Action(new PlaylistPage.CategoryEntryBuilder
+                await belreren.Helpers.DispatcherHelper.RunAsyncOnUI(new System.Action(new PlaylistPage.XtreamVodEntryBuilder
                 {
                     Context = this,
                     EntryIndex = index,
@@ -41,7 +41,7 @@ namespace Player
 
             internal async System.Threading.Tasks.Task StartMagCategoryLoad(belreren.M3U.Xtream.Entities.MagCategory category, int index)
             {
-                await belreren.Helpers.DispatcherHelper.RunAsyncOnUI(new System.Action(new PlaylistPage.CategoryEntryBuilder2
+                await belreren.Helpers.DispatcherHelper.RunAsyncOnUI(new System.Action(new PlaylistPage.MagVodEntryBuilder
                 {
                     Owner = this,
                     Index = index,
@@ -75,11 +75,11 @@ namespace Player
             public belreren.Pages.Other.PleaseWait WaitView;
         }
 
-        private sealed class AudioMenuBuilder
+        private sealed class AudioDeviceMenuBuilder
         {
             public string CurrentDevice;
             public PlaylistPage.ControlsVisibilityHandlers Context;
-            public AudioMenuBuilder()
+            public AudioDeviceMenuBuilder()
             {
             }
 
@@ -137,12 +137,12 @@ namespace Player
             }
         }
 
-        private sealed class AudioTrackContext
+        private sealed class AudioTrackMenuBuilder
         {
             public string SelectedValue;
             public PlaylistPage Page;
 
-            public AudioTrackContext()
+            public AudioTrackMenuBuilder()
             {
             }
 
@@ -271,14 +271,14 @@ namespace Player
             }
         }
 
-        private async void ReloadPlaylist(int mode, string host, string username, string password)
+        private async void ReloadPlaylist(int depth, string categoryId, string title, string entryId)
         {
             PlaylistPage.PlaylistDataContext context = new PlaylistPage.PlaylistDataContext();
             context.Page = this;
-            context.AuthMode = mode;
-            context.Host = host;
-            context.Username = username;
-            context.Password = password;
+            context.Depth = depth;
+            context.CategoryId = categoryId;
+            context.Title = title;
+            context.EntryId = entryId;
             // A load still running is cancelled and dropped before a new one starts, so two portal
             // loads never write to the page together.
             if (logoCancellation != null && !logoCancellation.IsCancellationRequested)
@@ -290,16 +290,16 @@ namespace Player
             {
                 ClearFilter();
             }
-            // Without a host nothing is loaded; the pending action is recorded and no wait overlay
+            // Without a category id nothing is loaded; the pending action is recorded and no wait overlay
             // is shown.
-            if (libmpv.Extensions.StringExtensions.IsNullOrEmpty(context.Host))
+            if (libmpv.Extensions.StringExtensions.IsNullOrEmpty(context.CategoryId))
             {
                 pendingAction = 1;
                 return;
             }
-            if (!libmpv.Extensions.StringExtensions.IsNullOrEmpty(context.Username))
+            if (!libmpv.Extensions.StringExtensions.IsNullOrEmpty(context.Title))
             {
-                NotificationMessage = StringDecoder.DecodeString(-1409462480) + context.Username;
+                NotificationMessage = StringDecoder.DecodeString(-1409462480) + context.Title;
             }
             // Fresh token sources are made for every load, since the earlier ones may already be
             // cancelled.
@@ -315,12 +315,12 @@ namespace Player
             await System.Threading.Tasks.Task.Run(new System.Func<System.Threading.Tasks.Task>(context.LoadPortalDataAsync), loadCancellation.Token);
         }
 
-        private sealed partial class CategoryRefresher
+        private sealed partial class FavoriteChannelLoader
         {
             public PlaylistPage Page;
             public System.Collections.IList Channels;
 
-            public CategoryRefresher()
+            public FavoriteChannelLoader()
             {
             }
 
@@ -328,10 +328,10 @@ namespace Player
             {
                 PlaylistPage.ChannelLoadContext context = new PlaylistPage.ChannelLoadContext();
                 context.Source = this;
-                context.Opacity = belreren.MainWindow.ConfigMng.Instance.LogoSize;
+                context.LogoSize = belreren.MainWindow.ConfigMng.Instance.LogoSize;
                 // Logo visibility is read once, so every channel in this batch shares the same
                 // setting.
-                context.Visibility = (!Page.GetShowLogo() ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible);
+                context.LogoVisibility = (!Page.GetShowLogo() ? System.Windows.Visibility.Collapsed : System.Windows.Visibility.Visible);
                 // Channels are added one at a time to keep their indexes in order.
                 await libmpv.Extensions.AsyncEnumerableExtensions.ForEachAsync<belreren.M3U.Xtream.Entities.MagChannel>(Channels, new System.Func<belreren.M3U.Xtream.Entities.MagChannel, int, System.Threading.Tasks.Task>(context.AddChannelItemAsync), 1, default(System.Threading.CancellationToken));
                 belreren.Helpers.DispatcherHelper.InvokeOnUI(Page.RefreshUi);

@@ -323,23 +323,23 @@ namespace Player
             /// </summary>
             internal void AddEntry()
             {
-                Scope.Source.Page.favoriteEntries.Add(PortalClient.NewChannelEntry(Channel, Index, Scope.Opacity, Scope.Visibility));
+                Scope.Source.Page.favoriteEntries.Add(PortalClient.NewChannelEntry(Channel, Index, Scope.LogoSize, Scope.LogoVisibility));
             }
         }
 
-        private sealed partial class CategoryLoader2
+        private sealed partial class SeriesCategoryLoader
         {
             public PlaylistPage Page;
             public System.Collections.IList Items;
-            public double Offset;
+            public double LogoSize;
             public ImageSource Logo;
-            public Visibility Visibility;
+            public Visibility LogoVisibility;
 
             internal partial struct CategoryLoadState
             {
                 public int State;
                 public System.Runtime.CompilerServices.AsyncTaskMethodBuilder Builder;
-                public CategoryLoader2 Owner;
+                public SeriesCategoryLoader Owner;
                 private System.Runtime.CompilerServices.TaskAwaiter awaiter;
             }
 

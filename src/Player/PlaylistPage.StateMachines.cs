@@ -27,7 +27,7 @@ namespace Player
 {
 	public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, IComponentConnector
 	{
-		private partial struct MessageBoxPromptState : IAsyncStateMachine
+		private partial struct OpenVodItemState : IAsyncStateMachine
 		{
 			/// <summary>
 			/// Resumes the PIN-check-then-load flow. State 0 means the PIN dialog has answered,
@@ -66,8 +66,8 @@ namespace Player
 						{
 							Context = new LoadPlaylistContext();
 							Context.Page = Page;
-							Context.UserName = Caption;
-							Context.PageNumber = Index;
+							Context.CategoryId = CategoryId;
+							Context.PageNumber = PageNumber;
 							// A still-running earlier request is cancelled and dropped first, so
 							// two loads never feed the same page.
 							if (page.logoCancellation != null && !page.logoCancellation.IsCancellationRequested)
@@ -75,12 +75,12 @@ namespace Player
 								page.logoCancellation.Cancel();
 								page.logoCancellation = null;
 							}
-							// A null or empty caption takes the same decoded default name that the
+							// A null or empty category id takes the same decoded default name that the
 							// PIN rule below compares against, so an unnamed playlist always
 							// counts as protected.
-							if (Context.UserName.IsNullOrEmpty())
+							if (Context.CategoryId.IsNullOrEmpty())
 							{
-								Context.UserName = StringDecoder.DecodeString(-1409463536);
+								Context.CategoryId = StringDecoder.DecodeString(-1409463536);
 							}
 							if (page.FilterText.Any())
 							{
@@ -88,10 +88,10 @@ namespace Player
 							}
 							string pin = ConfigMng.Instance.Pin;
 							// The PIN is asked only when a PIN is configured and the name equals
-							// that default or the message contains one of the listed markers,
+							// that default or the title contains one of the listed markers,
 							// matched case-insensitively. Every other request goes straight to
 							// loading.
-							if (pin.Any() && (Context.UserName == StringDecoder.DecodeString(-1409463536) || Message.IndexOfAnyArrayInsensitive(new string[]
+							if (pin.Any() && (Context.CategoryId == StringDecoder.DecodeString(-1409463536) || Title.IndexOfAnyArrayInsensitive(new string[]
 							{
 								StringDecoder.DecodeString(-1409463369),
 								StringDecoder.DecodeString(-1409463363),
@@ -128,9 +128,9 @@ namespace Player
 						}
 						if (loading)
 						{
-							if (!Message.IsNullOrEmpty())
+							if (!Title.IsNullOrEmpty())
 							{
-								page.NotificationMessage = StringDecoder.DecodeString(-1409462480) + Message;
+								page.NotificationMessage = StringDecoder.DecodeString(-1409462480) + Title;
 							}
 							// The previous load token is cancelled before a new one replaces it,
 							// so work still holding the old token stops.
@@ -187,11 +187,11 @@ namespace Player
 
 		private sealed class ChannelLoadContext
 		{
-			public double Opacity;
+			public double LogoSize;
 
-			public Visibility Visibility;
+			public Visibility LogoVisibility;
 
-			public CategoryRefresher Source;
+			public FavoriteChannelLoader Source;
 
 			[AsyncStateMachine(typeof(ChannelItemStateMachine))]
 			internal Task AddChannelItemAsync(MagChannel channel, int index)
@@ -271,13 +271,13 @@ namespace Player
 			}
 		}
 
-		private sealed class CategoryEntryBuilder2
+		private sealed class MagVodEntryBuilder
 		{
 			public int Index;
 
 			public MagCategory Category;
 
-			public CategoryLoader Owner;
+			public VodCategoryLoader Owner;
 
 			internal void AddEntry()
 			{
@@ -287,7 +287,7 @@ namespace Player
 					Title = Category.title,
 					Url = null,
 					LogoUrl = null,
-					LogoSize = Owner.Scale,
+					LogoSize = Owner.LogoSize,
 					Logo = Owner.Logo,
 					LogoVisible = Owner.LogoVisibility,
 					Id = Category.id,
@@ -300,22 +300,22 @@ namespace Player
 			}
 		}
 
-		private sealed class FilterContext
+		private sealed class OpenMediaContext
 		{
-			public string Name;
+			public string FilePath;
 
-			public string Value;
+			public string Extension;
 
-			public int Position;
+			public int Index;
 
 			public PlaylistPage Page;
 
 			/// <summary>
-			/// Plain ordinal, case-sensitive equality. A null Value matches only a null argument.
+			/// Plain ordinal, case-sensitive equality. A null Extension matches only a null argument.
 			/// </summary>
-			internal bool MatchesValue(string value)
+			internal bool MatchesExtension(string value)
 			{
-				return value == Value;
+				return value == Extension;
 			}
 		}
 
@@ -753,17 +753,17 @@ namespace Player
 			}
 		}
 
-		private sealed partial class CategoryHost
+		private sealed partial class LiveCategoryLoader
 		{
 			public PlaylistPage Page;
 
 			public System.Collections.IList Items;
 
-			public double Opacity;
+			public double LogoSize;
 
-			public ImageSource Image;
+			public ImageSource Logo;
 
-			public Visibility Visibility;
+			public Visibility LogoVisibility;
 
 			[AsyncStateMachine(typeof(CategoryLoopStateMachine))]
 			internal Task LoadAsync()
@@ -819,14 +819,14 @@ namespace Player
 
 				public AsyncTaskMethodBuilder Builder;
 
-				public CategoryHost Owner;
+				public LiveCategoryLoader Owner;
 
 				private TaskAwaiter Awaiter;
 
 				void IAsyncStateMachine.MoveNext()
 				{
 					int num = State;
-					CategoryHost owner = Owner;
+					LiveCategoryLoader owner = Owner;
 					try
 					{
 						TaskAwaiter awaiter;
@@ -891,7 +891,7 @@ namespace Player
 
 				public AsyncTaskMethodBuilder Builder;
 
-				public CategoryHost Owner;
+				public LiveCategoryLoader Owner;
 
 				public int Index;
 
@@ -902,13 +902,13 @@ namespace Player
 				void IAsyncStateMachine.MoveNext()
 				{
 					int num = State;
-					CategoryHost owner = Owner;
+					LiveCategoryLoader owner = Owner;
 					try
 					{
 						TaskAwaiter awaiter;
 						if (num != 0)
 						{
-							ChannelItemContext context = new ChannelItemContext { Context = owner, Index = Index, Category = Category };
+							XtreamLiveEntryBuilder context = new XtreamLiveEntryBuilder { Context = owner, Index = Index, Category = Category };
 							awaiter = DispatcherHelper.RunAsyncOnUI(new Action(context.AddEntry), DispatcherPriority.Send).GetAwaiter();
 							if (!awaiter.IsCompleted)
 							{
@@ -950,7 +950,7 @@ namespace Player
 
 				public AsyncTaskMethodBuilder Builder;
 
-				public CategoryHost Owner;
+				public LiveCategoryLoader Owner;
 
 				public int Index;
 
@@ -961,13 +961,13 @@ namespace Player
 				void IAsyncStateMachine.MoveNext()
 				{
 					int num = State;
-					CategoryHost owner = Owner;
+					LiveCategoryLoader owner = Owner;
 					try
 					{
 						TaskAwaiter awaiter;
 						if (num != 0)
 						{
-							GenreChannelContext context = new GenreChannelContext { Host = owner, Index = Index, Genre = Genre };
+							MagLiveEntryBuilder context = new MagLiveEntryBuilder { Host = owner, Index = Index, Genre = Genre };
 							awaiter = DispatcherHelper.RunAsyncOnUI(new Action(context.AddEntry), DispatcherPriority.Send).GetAwaiter();
 							if (!awaiter.IsCompleted)
 							{
@@ -1003,27 +1003,27 @@ namespace Player
 			}
 		}
 
-		private sealed class GenreChannelContext
+		private sealed class MagLiveEntryBuilder
 		{
 			public int Index;
 
 			public MagGenre Genre;
 
-			public CategoryHost Host;
+			public LiveCategoryLoader Host;
 
 			internal void AddEntry()
 			{
-				Host.Page.AddEntry(Index, Genre, Host.Opacity, Host.Image, Host.Visibility);
+				Host.Page.AddEntry(Index, Genre, Host.LogoSize, Host.Logo, Host.LogoVisibility);
 			}
 		}
 
-		private sealed class XtreamCategoryEntryContext
+		private sealed class XtreamSeriesEntryBuilder
 		{
 			public int Index;
 
 			public XtreamCategory Category;
 
-			public CategoryLoader2 Owner;
+			public SeriesCategoryLoader Owner;
 
 			internal void AddEntry()
 			{
@@ -1033,9 +1033,9 @@ namespace Player
 					Title = Category.category_name,
 					Url = null,
 					LogoUrl = null,
-					LogoSize = Owner.Offset,
+					LogoSize = Owner.LogoSize,
 					Logo = Owner.Logo,
-					LogoVisible = Owner.Visibility,
+					LogoVisible = Owner.LogoVisibility,
 					Id = Category.category_id.ToString(),
 					Series = null,
 					StreamType = null,
@@ -1050,7 +1050,7 @@ namespace Player
 		{
 			public List<M3UEntry> Entries;
 
-			public ChannelSourceHolder Owner;
+			public PlaylistFileLoader Owner;
 		}
 	}
 }

@@ -997,7 +997,7 @@ namespace Player
         /// </summary>
         public void LoadFavorites(IList channels)
         {
-            var refresher = new CategoryRefresher { Page = this, Channels = channels };
+            var refresher = new FavoriteChannelLoader { Page = this, Channels = channels };
 
             if (favoriteEntries == null) FavoriteSourceCollectionView = new ListCollectionView(favoriteEntries = new ManualObservableCollection<M3UEntry>());
             else favoriteEntries.Clear();
@@ -1007,28 +1007,28 @@ namespace Player
 
         public void LoadLiveChannels(IList channels)
         {
-            var host = new CategoryHost { Page = this, Items = channels };
+            var host = new LiveCategoryLoader { Page = this, Items = channels };
 
             if (liveEntries == null) LiveSourceCollectionView = new ListCollectionView(liveEntries = new ManualObservableCollection<M3UEntry>());
             else liveEntries.Clear();
 
             // Logo size, visibility and fallback image are read now, so a later change to the logo
             // setting affects only later loads.
-            host.Opacity = MainWindow.ConfigMng.Instance.LogoSize;
-            host.Visibility = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;
-            host.Image = !GetShowLogo() ? null : ImageAssets.FallbackImage;
+            host.LogoSize = MainWindow.ConfigMng.Instance.LogoSize;
+            host.LogoVisibility = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;
+            host.Logo = !GetShowLogo() ? null : ImageAssets.FallbackImage;
 
             Task.Run(() => host.LoadAsync());
         }
 
         public void LoadVodItems(IList categories)
         {
-            var loader = new CategoryLoader { Page = this, Items = categories };
+            var loader = new VodCategoryLoader { Page = this, Items = categories };
 
             if (vodEntries == null) VodSourceCollectionView = new ListCollectionView(vodEntries = new ManualObservableCollection<M3UEntry>());
             else vodEntries.Clear();
 
-            loader.Scale = MainWindow.ConfigMng.Instance.LogoSize;
+            loader.LogoSize = MainWindow.ConfigMng.Instance.LogoSize;
             loader.LogoVisibility = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;
             loader.Logo = !GetShowLogo() ? null : ImageAssets.FallbackImage;
 
@@ -1038,13 +1038,13 @@ namespace Player
 
         public void LoadSeriesItems(IList categories)
         {
-            var loader = new CategoryLoader2 { Page = this, Items = categories };
+            var loader = new SeriesCategoryLoader { Page = this, Items = categories };
 
             if (seriesEntries == null) SeriesSourceCollectionView = new ListCollectionView(seriesEntries = new ManualObservableCollection<M3UEntry>());
             else seriesEntries.Clear();
 
-            loader.Offset = MainWindow.ConfigMng.Instance.LogoSize;
-            loader.Visibility = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;
+            loader.LogoSize = MainWindow.ConfigMng.Instance.LogoSize;
+            loader.LogoVisibility = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;
             loader.Logo = !GetShowLogo() ? null : ImageAssets.FallbackImage;
 
             Task.Run(() => loader.LoadAsync());

@@ -109,7 +109,7 @@ namespace Player
 
                 // The builder receives the chosen device so it can compare each listed entry with
                 // it while AddDeviceMenuItem runs once per device, in list order.
-                AudioMenuBuilder audioMenuBuilder = new AudioMenuBuilder
+                AudioDeviceMenuBuilder audioMenuBuilder = new AudioDeviceMenuBuilder
                 {
                     CurrentDevice = selectedAudioDevice,
                     Context = handlers
@@ -467,25 +467,25 @@ namespace Player
             OpenPlaylist(source, keyword);
         }
 
-        private void OpenVodItem(string caption, string message, int index)
+        private void OpenVodItem(string categoryId, string title, int pageNumber)
         {
-            // Same async-void pattern: caption, message and index are carried into the state
+            // Same async-void pattern: category id, title and page number are carried into the state
             // machine, and the caller does not wait for it.
-            MessageBoxPromptState stateMachine = default(MessageBoxPromptState);
+            OpenVodItemState stateMachine = default(OpenVodItemState);
             stateMachine.Builder = AsyncVoidMethodBuilder.Create();
             stateMachine.Page = this;
-            stateMachine.Caption = caption;
-            stateMachine.Message = message;
-            stateMachine.Index = index;
+            stateMachine.CategoryId = categoryId;
+            stateMachine.Title = title;
+            stateMachine.PageNumber = pageNumber;
             stateMachine.State = -1;
             stateMachine.Builder.Start(ref stateMachine);
         }
 
-        private void OpenSeriesItem(string password, string username, string server, int mode)
+        private void OpenSeriesItem(string entryId, string categoryId, string title, int depth)
         {
             // Callers pass an entry's Id, its category (Id or StreamType) and its Title; the
-            // category is the host the clients ask for, the Title the username and the Id the password.
-            ReloadPlaylist(mode, username, server, password);
+            // category is what the clients ask for, at the given depth.
+            ReloadPlaylist(depth, categoryId, title, entryId);
         }
 
         private Task LoadPlaylistAsync(UrlTypeEnum urlType, CancellationToken token)
@@ -506,7 +506,7 @@ namespace Player
         {
             // Async-void start with no inputs besides the page. Exceptions surface on the
             // synchronization context rather than to the caller.
-            PlayAsyncState stateMachine = default(PlayAsyncState);
+            RestartUiState stateMachine = default(RestartUiState);
             stateMachine.Builder = AsyncVoidMethodBuilder.Create();
             stateMachine.Page = this;
             stateMachine.State = -1;
