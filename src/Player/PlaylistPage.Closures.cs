@@ -72,9 +72,9 @@ namespace Player
 
 			public PlaylistPage Page;
 
-			internal void UpdateChecked(object e)
+			internal void UpdateChecked(object item)
 			{
-				MenuItem menuItem = e as MenuItem;
+				MenuItem menuItem = item as MenuItem;
 				if (menuItem != null)
 				{
 					// Exactly one item, the one whose Uid equals the chosen device, ends up
@@ -97,9 +97,9 @@ namespace Player
 
 			public string Target;
 
-			internal bool Matches(string e)
+			internal bool Matches(string value)
 			{
-				return e == Target;
+				return value == Target;
 			}
 		}
 
@@ -174,9 +174,9 @@ namespace Player
 				Builder.SetResult();
 			}
 
-			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine e)
+			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
 			{
-				Builder.SetStateMachine(e);
+				Builder.SetStateMachine(stateMachine);
 			}
 		}
 
@@ -359,9 +359,9 @@ namespace Player
 
 			public PlaylistPage Page;
 
-			internal void UpdateChecked(object e)
+			internal void UpdateChecked(object item)
 			{
-				MenuItem menuItem = e as MenuItem;
+				MenuItem menuItem = item as MenuItem;
 				if (menuItem != null)
 				{
 					// Matching is by menu header text, so two tracks with the same header are both
@@ -440,7 +440,7 @@ namespace Player
 
 			public FileNameMatcher Context;
 
-			internal void OnCancelClick(object e, RoutedEventArgs s)
+			internal void OnCancelClick(object sender, RoutedEventArgs e)
 			{
 				// Cancel is skipped when there is no source or it was already cancelled, so
 				// repeated clicks do nothing more.

@@ -28,9 +28,9 @@ namespace Player
     {
         /// <summary>
         /// Moves to the next entry in whichever tab is selected and wraps from the last entry to
-        /// the first. When e is true, the entry is also played. An empty list does nothing.
+        /// the first. When play is true, the entry is also played. An empty list does nothing.
         /// </summary>
-        private void SelectNextSourceItem(bool e)
+        private void SelectNextSourceItem(bool play)
         {
             if (LiveTab.IsSelected)
             {
@@ -52,7 +52,7 @@ namespace Player
                     if (currentItem != null)
                     {
                         liveList.ScrollIntoView(currentItem);
-                        if (e)
+                        if (play)
                         {
                             this.PlayEntry(currentItem);
                         }
@@ -71,13 +71,13 @@ namespace Player
                     {
                         VodSourceCollectionView.MoveCurrentToFirst();
                     }
-                    M3UEntry entry2 = VodSourceCollectionView.CurrentItem as M3UEntry;
-                    if (entry2 != null)
+                    M3UEntry entry = VodSourceCollectionView.CurrentItem as M3UEntry;
+                    if (entry != null)
                     {
-                        vodList.ScrollIntoView(entry2);
-                        if (e)
+                        vodList.ScrollIntoView(entry);
+                        if (play)
                         {
-                            this.PlayEntry(entry2);
+                            this.PlayEntry(entry);
                         }
                     }
                 }
@@ -94,13 +94,13 @@ namespace Player
                     {
                         SeriesSourceCollectionView.MoveCurrentToFirst();
                     }
-                    M3UEntry entry3 = SeriesSourceCollectionView.CurrentItem as M3UEntry;
-                    if (entry3 != null)
+                    M3UEntry entry = SeriesSourceCollectionView.CurrentItem as M3UEntry;
+                    if (entry != null)
                     {
-                        seriesList.ScrollIntoView(entry3);
-                        if (e)
+                        seriesList.ScrollIntoView(entry);
+                        if (play)
                         {
-                            this.PlayEntry(entry3);
+                            this.PlayEntry(entry);
                         }
                     }
                 }
@@ -115,13 +115,13 @@ namespace Player
                 {
                     FavoriteSourceCollectionView.MoveCurrentToFirst();
                 }
-                M3UEntry entry4 = FavoriteSourceCollectionView.CurrentItem as M3UEntry;
-                if (entry4 != null)
+                M3UEntry entry = FavoriteSourceCollectionView.CurrentItem as M3UEntry;
+                if (entry != null)
                 {
-                    favoriteList.ScrollIntoView(entry4);
-                    if (e)
+                    favoriteList.ScrollIntoView(entry);
+                    if (play)
                     {
-                        this.PlayEntry(entry4);
+                        this.PlayEntry(entry);
                     }
                 }
             }
@@ -131,7 +131,7 @@ namespace Player
         /// Unlike the next-item move, this one does not wrap. At position 0, or with position -1
         /// when nothing is current, it does nothing.
         /// </summary>
-        private void SelectPreviousSourceItem(bool e)
+        private void SelectPreviousSourceItem(bool play)
         {
             if (LiveTab.IsSelected)
             {
@@ -142,7 +142,7 @@ namespace Player
                     if (currentItem != null)
                     {
                         liveList.ScrollIntoView(currentItem);
-                        if (e)
+                        if (play)
                         {
                             this.PlayEntry(currentItem);
                         }
@@ -154,13 +154,13 @@ namespace Player
                 if ((vodList.Items.Count > 0) && (VodSourceCollectionView.CurrentPosition > 0))
                 {
                     VodSourceCollectionView.MoveCurrentToPrevious();
-                    M3UEntry entry2 = VodSourceCollectionView.CurrentItem as M3UEntry;
-                    if (entry2 != null)
+                    M3UEntry entry = VodSourceCollectionView.CurrentItem as M3UEntry;
+                    if (entry != null)
                     {
-                        vodList.ScrollIntoView(entry2);
-                        if (e)
+                        vodList.ScrollIntoView(entry);
+                        if (play)
                         {
-                            this.PlayEntry(entry2);
+                            this.PlayEntry(entry);
                         }
                     }
                 }
@@ -170,13 +170,13 @@ namespace Player
                 if ((seriesList.Items.Count > 0) && (SeriesSourceCollectionView.CurrentPosition > 0))
                 {
                     SeriesSourceCollectionView.MoveCurrentToPrevious();
-                    M3UEntry entry3 = SeriesSourceCollectionView.CurrentItem as M3UEntry;
-                    if (entry3 != null)
+                    M3UEntry entry = SeriesSourceCollectionView.CurrentItem as M3UEntry;
+                    if (entry != null)
                     {
-                        seriesList.ScrollIntoView(entry3);
-                        if (e)
+                        seriesList.ScrollIntoView(entry);
+                        if (play)
                         {
-                            this.PlayEntry(entry3);
+                            this.PlayEntry(entry);
                         }
                     }
                 }
@@ -184,24 +184,24 @@ namespace Player
             else if (favoriteTab.IsSelected && ((favoriteList.Items.Count > 0) && (FavoriteSourceCollectionView.CurrentPosition > 0)))
             {
                 FavoriteSourceCollectionView.MoveCurrentToPrevious();
-                M3UEntry entry4 = FavoriteSourceCollectionView.CurrentItem as M3UEntry;
-                if (entry4 != null)
+                M3UEntry entry = FavoriteSourceCollectionView.CurrentItem as M3UEntry;
+                if (entry != null)
                 {
-                    favoriteList.ScrollIntoView(entry4);
-                    if (e)
+                    favoriteList.ScrollIntoView(entry);
+                    if (play)
                     {
-                        this.PlayEntry(entry4);
+                        this.PlayEntry(entry);
                     }
                 }
             }
         }
 
-        private void OnNextItemClick(object e, RoutedEventArgs s)
+        private void OnNextItemClick(object sender, RoutedEventArgs e)
         {
             this.SelectNextSourceItem(true);
         }
 
-        private void OnPreviousItemClick(object e, RoutedEventArgs s)
+        private void OnPreviousItemClick(object sender, RoutedEventArgs e)
         {
             this.SelectPreviousSourceItem(true);
         }
@@ -210,7 +210,7 @@ namespace Player
         /// Recording is stopped before the player state is reset, because the reset stops the
         /// player and disables the record button.
         /// </summary>
-        private void ResetPlaybackClick(object e, RoutedEventArgs s)
+        private void ResetPlaybackClick(object sender, RoutedEventArgs e)
         {
             this.SetRepeatMode(RepeatMode.None);
             this.SetSelectedEntry(null);
@@ -249,32 +249,32 @@ namespace Player
             EpgListItems?.Clear();
         }
 
-        private void OnReloadClick(object e, RoutedEventArgs s)
+        private void OnReloadClick(object sender, RoutedEventArgs e)
         {
             this.RefreshPortalToken();
         }
 
-        private void OnSwitchStateClick(object e, RoutedEventArgs s)
+        private void OnSwitchStateClick(object sender, RoutedEventArgs e)
         {
             // State 0 shows resizeGrip. Any other value hides it, and the notice text
             // follows the same split.
             windowMode = (int)MainWindow.SwitchState(MainWindow.SwitchTarget.VolumeUp);
             resizeGrip.Visibility = (windowMode == 0) ? Visibility.Visible : Visibility.Collapsed;
-            string str = (windowMode == 0) ? StringDecoder.DecodeString(-1409470405) : StringDecoder.DecodeString(-1409470431);
-            this.NotificationMessage = StringDecoder.DecodeString(-1409470418) + str;
+            string stateText = (windowMode == 0) ? StringDecoder.DecodeString(-1409470405) : StringDecoder.DecodeString(-1409470431);
+            this.NotificationMessage = StringDecoder.DecodeString(-1409470418) + stateText;
         }
 
-        private void OnPlayerMouseDown(object e, MouseButtonEventArgs s)
+        private void OnPlayerMouseDown(object sender, MouseButtonEventArgs e)
         {
             this.ClosePlayerPage();
         }
 
-        private void OnStopClick(object e, RoutedEventArgs s)
+        private void OnStopClick(object sender, RoutedEventArgs e)
         {
             this.ClosePlayerPage();
         }
 
-        private void HideKeyboardControl(object e, RoutedEventArgs s)
+        private void HideKeyboardControl(object sender, RoutedEventArgs e)
         {
             this.FindTypedResource<Storyboard>(StringDecoder.DecodeString(-1409464179)).Begin(keyboardControl);
         }
@@ -283,7 +283,7 @@ namespace Player
         /// A hidden or collapsed overlay plays the show storyboard. A visible one runs the other
         /// animation.
         /// </summary>
-        private void ToggleKeyboardControl(object e, RoutedEventArgs s)
+        private void ToggleKeyboardControl(object sender, RoutedEventArgs e)
         {
             if (keyboardControl.Visibility != Visibility.Visible)
             {
@@ -291,20 +291,20 @@ namespace Player
             }
             else if (keyboardControl.Visibility == Visibility.Visible)
             {
-                this.HideKeyboardControl(e, new RoutedEventArgs());
+                this.HideKeyboardControl(sender, new RoutedEventArgs());
             }
         }
 
-        private void OnRemoveFavoriteClick(object e, RoutedEventArgs s)
+        private void OnRemoveFavoriteClick(object sender, RoutedEventArgs e)
         {
             // An entry is removed by reference, so duplicates with equal values stay. The Refresh
             // call updates the view, which does not always track a direct RemoveAt.
             if ((FavoriteSourceCollectionView.CurrentItem is M3UEntry current) && (favoriteEntries.Count > 0))
             {
-                int num = AsyncEnumerableExtensions.IndexOfEnumerable<M3UEntry>(favoriteEntries, w => w == current);
-                if (num != -1)
+                int index = AsyncEnumerableExtensions.IndexOfEnumerable<M3UEntry>(favoriteEntries, w => w == current);
+                if (index != -1)
                 {
-                    favoriteEntries.RemoveAt(num);
+                    favoriteEntries.RemoveAt(index);
                     FavoriteSourceCollectionView.Refresh();
                 }
                 // Once the last favourite is gone, the saved list file is deleted and the tab is
@@ -328,7 +328,7 @@ namespace Player
         /// These handlers remove only the current item from the backing collection. Clear empties
         /// the whole tab and touches no file on disk.
         /// </summary>
-        private void OnRemoveLiveClick(object e, RoutedEventArgs s)
+        private void OnRemoveLiveClick(object sender, RoutedEventArgs e)
         {
             if (LiveSourceCollectionView.CurrentItem is M3UEntry item)
             {
@@ -336,12 +336,12 @@ namespace Player
             }
         }
 
-        private void OnClearLiveClick(object e, RoutedEventArgs s)
+        private void OnClearLiveClick(object sender, RoutedEventArgs e)
         {
             liveEntries.Clear();
         }
 
-        private void OnRemoveVodClick(object e, RoutedEventArgs s)
+        private void OnRemoveVodClick(object sender, RoutedEventArgs e)
         {
             if (VodSourceCollectionView.CurrentItem is M3UEntry item)
             {
@@ -349,12 +349,12 @@ namespace Player
             }
         }
 
-        private void OnClearVodClick(object e, RoutedEventArgs s)
+        private void OnClearVodClick(object sender, RoutedEventArgs e)
         {
             vodEntries.Clear();
         }
 
-        private void OnRemoveSeriesClick(object e, RoutedEventArgs s)
+        private void OnRemoveSeriesClick(object sender, RoutedEventArgs e)
         {
             if (SeriesSourceCollectionView.CurrentItem is M3UEntry item)
             {
@@ -362,12 +362,12 @@ namespace Player
             }
         }
 
-        private void OnClearSeriesClick(object e, RoutedEventArgs s)
+        private void OnClearSeriesClick(object sender, RoutedEventArgs e)
         {
             seriesEntries.Clear();
         }
 
-        private void OnOpenFileClick(object e, RoutedEventArgs s)
+        private void OnOpenFileClick(object sender, RoutedEventArgs e)
         {
             // Opening a file dispatches on its upper-cased extension: two playlist formats load
             // into the live list, four subtitle extensions attach to the playing media, and any
@@ -385,8 +385,8 @@ namespace Player
             if (openFileDialog.ShowDialog(MainWindow.Instance).Value)
             {
                 string fileName = openFileDialog.FileName;
-                string w = fileName.SafeExtension().FastToUpper();
-                if (w == StringDecoder.DecodeString(-1409470396) || w == StringDecoder.DecodeString(-1409470351))
+                string extension = fileName.SafeExtension().FastToUpper();
+                if (extension == StringDecoder.DecodeString(-1409470396) || extension == StringDecoder.DecodeString(-1409470351))
                 {
                     // The live list is emptied before the load starts. A cancelled load therefore
                     // leaves only what was read so far.
@@ -396,7 +396,7 @@ namespace Player
                     // Cancel first signals the load token and stops logoCancellation. It then waits 400
                     // ms on the UI context before sending the player command, so the stop has time
                     // to take effect.
-                    pleaseWait.CancelClick += async (e2, s2) =>
+                    pleaseWait.CancelClick += async (_, _) =>
                     {
                         loadCancellation?.Cancel();
                         logoCancellation?.Cancel();
@@ -425,7 +425,7 @@ namespace Player
                     }, loadCancellation.Token);
                     return;
                 }
-                if (w == StringDecoder.DecodeString(-1409470339) || w == StringDecoder.DecodeString(-1409470358) || w == StringDecoder.DecodeString(-1409470313) || w == StringDecoder.DecodeString(-1409470308))
+                if (extension == StringDecoder.DecodeString(-1409470339) || extension == StringDecoder.DecodeString(-1409470358) || extension == StringDecoder.DecodeString(-1409470313) || extension == StringDecoder.DecodeString(-1409470308))
                 {
                     // A subtitle is only attached while media is loaded. Otherwise the chosen file
                     // is silently dropped. The old track is removed first, so only one external
@@ -442,14 +442,14 @@ namespace Player
                 // the whole live list with a single entry at Index 0.
                 foreach (string known in StringTable.KeyTable)
                 {
-                    if (string.Equals(known, w, StringComparison.InvariantCultureIgnoreCase))
+                    if (string.Equals(known, extension, StringComparison.InvariantCultureIgnoreCase))
                     {
-                        string y = fileName.SafeFileName();
+                        string title = fileName.SafeFileName();
                         liveEntries.Clear();
                         M3UEntry item = new M3UEntry
                         {
                             Index = 0,
-                            Title = y,
+                            Title = title,
                             Url = fileName,
                             LogoUrl = null,
                             LogoSize = MainWindow.ConfigMng.Instance.LogoSize,
@@ -470,7 +470,7 @@ namespace Player
             }
         }
 
-        private void OnPasteUrlClick(object e, RoutedEventArgs s)
+        private void OnPasteUrlClick(object sender, RoutedEventArgs e)
         {
             // Only text that contains one of the two markers counts as a link. Other clipboard
             // text is ignored, but the list still gets focus.
@@ -482,21 +482,21 @@ namespace Player
                     // A pasted link that contains ".m3u8" anywhere is given a fixed substitute
                     // extension, because a stream URL often carries query text after the
                     // extension.
-                    string str = (text.FastIndexOfIgnoreCase(".m3u8") != -1) ? StringDecoder.DecodeString(-1409463002) : text.SafeExtension();
-                    string str2 = str.FastToUpper();
-                    if (str2 == StringDecoder.DecodeString(-1409470396))
+                    string rawExtension = (text.FastIndexOfIgnoreCase(".m3u8") != -1) ? StringDecoder.DecodeString(-1409463002) : text.SafeExtension();
+                    string extension = rawExtension.FastToUpper();
+                    if (extension == StringDecoder.DecodeString(-1409470396))
                     {
                         liveEntries.Clear();
                         loadCancellation = new CancellationTokenSource();
-                        PleaseWait wait2 = new PleaseWait();
-                        wait2.CancelClick += async (e2, s2) =>
+                        PleaseWait pleaseWait = new PleaseWait();
+                        pleaseWait.CancelClick += async (_, _) =>
                         {
                             loadCancellation?.Cancel();
                             logoCancellation?.Cancel();
                             await Task.Delay(400).ConfigureAwait(true);
                             mediaPlayer.Command(StringDecoder.DecodeString(-1409455444));
                         };
-                        this.PushPage(wait2);
+                        this.PushPage(pleaseWait);
                         // The load starts on a pool thread, yet it runs against the bound
                         // collection and view. The current position is captured before the load
                         // and restored after it, so the selection survives the refill.
@@ -520,13 +520,13 @@ namespace Player
                             }
                         }, loadCancellation.Token);
                     }
-                    else if (str2 == StringDecoder.DecodeString(-1409470339) || str2 == StringDecoder.DecodeString(-1409470358) || str2 == StringDecoder.DecodeString(-1409470313) || str2 == StringDecoder.DecodeString(-1409470308))
+                    else if (extension == StringDecoder.DecodeString(-1409470339) || extension == StringDecoder.DecodeString(-1409470358) || extension == StringDecoder.DecodeString(-1409470313) || extension == StringDecoder.DecodeString(-1409470308))
                     {
                         if (mediaPlayer.IsMediaLoaded)
                         {
-                            PleaseWait wait3 = new PleaseWait();
-                            wait3.CancelButton.Visibility = Visibility.Collapsed;
-                            this.PushPage(wait3);
+                            PleaseWait pleaseWait = new PleaseWait();
+                            pleaseWait.CancelButton.Visibility = Visibility.Collapsed;
+                            this.PushPage(pleaseWait);
                             // A subtitle added from a link runs off the UI thread, behind a wait
                             // page that cannot be cancelled.
                             Task.Run(delegate
@@ -539,21 +539,21 @@ namespace Player
                     }
                     else
                     {
-                        string str3 = text.SafeFileName();
+                        string title = text.SafeFileName();
                         var logoSize = MainWindow.ConfigMng.Instance.LogoSize;
                         Visibility logoVisibility = GetShowLogo() ? Visibility.Visible : Visibility.Collapsed;
                         var logo = GetShowLogo() ? ImageAssets.FallbackImage : null;
                         // The new entry is numbered one past the current count. For example, it
                         // becomes 4 when three entries are already listed.
-                        int num = liveEntries.Count + 1;
+                        int index = liveEntries.Count + 1;
                         // The list insert is marshalled to the UI thread because the collection is
                         // bound to a list view.
                         DispatcherHelper.CheckBeginInvokeOnUI(delegate
                         {
                             liveEntries.Add(new M3UEntry
                             {
-                                Index = num,
-                                Title = str3,
+                                Index = index,
+                                Title = title,
                                 Url = text,
                                 LogoUrl = null,
                                 LogoSize = logoSize,
@@ -571,8 +571,8 @@ namespace Player
                         // added to the list.
                         this.PlayEntry(new M3UEntry
                         {
-                            Index = num,
-                            Title = str3,
+                            Index = index,
+                            Title = title,
                             Url = text,
                             LogoUrl = null,
                             LogoSize = logoSize,
@@ -591,7 +591,7 @@ namespace Player
             playlistPage.Focus();
         }
 
-        private void OnCopyUrlClick(object e, RoutedEventArgs s)
+        private void OnCopyUrlClick(object sender, RoutedEventArgs e)
         {
             // The copy is skipped when no URL is playing. The notice is shown only after a copy.
             if (mediaPlayer.CurrentUrl.Any())
@@ -601,11 +601,11 @@ namespace Player
             }
         }
 
-        private void OnAspectRatioMenuClick(object e, RoutedEventArgs s)
+        private void OnAspectRatioMenuClick(object sender, RoutedEventArgs e)
         {
             // The header text is the aspect value that is sent to the player. An empty header
             // falls back to a fixed default value.
-            if (e is MenuItem item)
+            if (sender is MenuItem item)
             {
                 currentAspectRatio = item.Header.ToString();
                 if (currentAspectRatio.IsNullOrEmpty())
@@ -619,7 +619,7 @@ namespace Player
             }
         }
 
-        private void OnCycleAspectRatioClick(object e, RoutedEventArgs s)
+        private void OnCycleAspectRatioClick(object sender, RoutedEventArgs e)
         {
             // Cycling covers every menu item except the last three. With 8 items and item 4
             // checked, item 5 becomes checked. With item 5 checked, 5 < 8 - 3 is false, so the
@@ -662,9 +662,9 @@ namespace Player
         /// bottom-left. Bottom corners use a 110 px bottom margin and top corners a 50 px top
         /// margin.
         /// </summary>
-        private void OnClockAlignmentClick(object e, RoutedEventArgs s)
+        private void OnClockAlignmentClick(object sender, RoutedEventArgs e)
         {
-            if (e is MenuItem item)
+            if (sender is MenuItem item)
             {
                 int alignment = FastNumber.ParseInt(item.Uid);
                 // Any other value leaves the clock where it is, but the value is still saved
@@ -708,17 +708,17 @@ namespace Player
         }
 
         /// <summary>
-        /// Exactly one item ends up checked, the one whose header equals e. If no header matches,
+        /// Exactly one item ends up checked, the one whose header equals aspectRatio. If no header matches,
         /// none is checked.
         /// </summary>
-        private void CheckAspectRatioMenu(string e)
+        private void CheckAspectRatioMenu(string aspectRatio)
         {
             for (int i = 0; i < aspectRatioMenu.Items.Count; i++)
             {
                 if (aspectRatioMenu.Items[i] is MenuItem)
                 {
-                    string str = ((MenuItem) aspectRatioMenu.Items[i]).Header.ToString();
-                    ((MenuItem) aspectRatioMenu.Items[i]).IsChecked = str == e;
+                    string header = ((MenuItem) aspectRatioMenu.Items[i]).Header.ToString();
+                    ((MenuItem) aspectRatioMenu.Items[i]).IsChecked = header == aspectRatio;
                 }
             }
         }
@@ -851,13 +851,13 @@ namespace Player
         /// Clicking the page makes it its own focus scope and focuses it, so keyboard shortcuts
         /// reach the page instead of a list.
         /// </summary>
-        private void OnPageMouseDown(object e, MouseButtonEventArgs s)
+        private void OnPageMouseDown(object sender, MouseButtonEventArgs e)
         {
             FocusManager.SetIsFocusScope(this, true);
             FocusManager.SetFocusedElement(this, this);
         }
 
-        private void OnInfoClick(object e, RoutedEventArgs s)
+        private void OnInfoClick(object sender, RoutedEventArgs e)
         {
             // Info toggles on and off. It shows only while media is loaded, but it can always be
             // hidden.
@@ -873,7 +873,7 @@ namespace Player
             }
         }
 
-        private void OnSnapshotClick(object e, RoutedEventArgs s)
+        private void OnSnapshotClick(object sender, RoutedEventArgs e)
         {
             // The busy flag blocks overlapping snapshots. It is cleared in finally, so a failure
             // cannot leave snapshots locked.
@@ -903,7 +903,7 @@ namespace Player
             }
         }
 
-        private void OnLoadSubtitleClick(object e, RoutedEventArgs s)
+        private void OnLoadSubtitleClick(object sender, RoutedEventArgs e)
         {
             // A subtitle needs loaded media, and only .srt files are offered.
             if ((mediaPlayer != null) && mediaPlayer.IsMediaLoaded)
@@ -928,7 +928,7 @@ namespace Player
         /// When no tasks remain, the timer stops itself and the stopped state is reported. Every
         /// result is handled on the UI thread, because the handlers touch controls.
         /// </summary>
-        private void OnScheduleTick(object e, EventArgs s)
+        private void OnScheduleTick(object sender, EventArgs e)
         {
             if (!SchedulerService.HasScheduledTasks())
             {

@@ -410,24 +410,24 @@ namespace Player
             }
         }
 
-        private bool IsMatchingEntry(object e)
+        private bool IsMatchingLive(object item)
         {
-            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(filterText) == -1);
+            return !(((M3UEntry)item).Title.FastIndexOfIgnoreCase(filterText) == -1);
         }
 
-        private bool IsMatchingChannel(object e)
+        private bool IsMatchingVod(object item)
         {
-            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(filterText) == -1);
+            return !(((M3UEntry)item).Title.FastIndexOfIgnoreCase(filterText) == -1);
         }
 
-        private bool IsMatchingGuide(object e)
+        private bool IsMatchingSeries(object item)
         {
-            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(filterText) == -1);
+            return !(((M3UEntry)item).Title.FastIndexOfIgnoreCase(filterText) == -1);
         }
 
-        private bool IsMatchingRecording(object e)
+        private bool IsMatchingFavorite(object item)
         {
-            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(filterText) == -1);
+            return !(((M3UEntry)item).Title.FastIndexOfIgnoreCase(filterText) == -1);
         }
 
         private void UpdateNotifications()
@@ -506,32 +506,32 @@ namespace Player
             var trackList = mediaPlayer.TrackList;
             if (trackList != null && trackList.Count > 0)
             {
-                if (trackList.TryGetValue(TrackType.Video, out var value) && value != null && value.Count > 1)
+                if (trackList.TryGetValue(TrackType.Video, out var videoTracks) && videoTracks != null && videoTracks.Count > 1)
                 {
                     var videoItems = new VideoTrackMenuBuilder();
                     videoItems.Page = this;
                     videoItems.SelectedValue = mediaPlayer.VideoTrack;
-                    value.ForEachEnumerable(videoItems.AddMenuItem);
+                    videoTracks.ForEachEnumerable(videoItems.AddMenuItem);
 
                     videoTrackMenu.IsEnabled = true;
                 }
 
-                if (trackList.TryGetValue(TrackType.Audio, out var value2) && value2 != null && value2.Count > 1)
+                if (trackList.TryGetValue(TrackType.Audio, out var audioTracks) && audioTracks != null && audioTracks.Count > 1)
                 {
                     var audioItems = new AudioTrackMenuBuilder();
                     audioItems.Page = this;
                     audioItems.SelectedValue = mediaPlayer.AudioTrack;
-                    value2.ForEachEnumerable(audioItems.AddTrackMenuItem);
+                    audioTracks.ForEachEnumerable(audioItems.AddTrackMenuItem);
 
                     audioTrackMenu.IsEnabled = true;
                 }
 
-                if (trackList.TryGetValue(TrackType.Subtitle, out var value3) && value3 != null && value3.Count > 1)
+                if (trackList.TryGetValue(TrackType.Subtitle, out var subtitleTracks) && subtitleTracks != null && subtitleTracks.Count > 1)
                 {
                     var subtitleItems = new SubtitleTrackMenuBuilder();
                     subtitleItems.Page = this;
                     subtitleItems.SelectedValue = mediaPlayer.SubtitleTrack;
-                    value3.ForEachEnumerable(subtitleItems.AddMenuItem);
+                    subtitleTracks.ForEachEnumerable(subtitleItems.AddMenuItem);
 
                     subtitleTrackMenu.IsEnabled = true;
                 }
@@ -681,28 +681,28 @@ namespace Player
             }
         }
 
-        private void AddEpgItem(XtreamEpgItems e)
+        private void AddEpgItem(XtreamEpgItems item)
         {
-            if (e.description.TryGetFromBase64String(out var result))
+            if (item.description.TryGetFromBase64String(out var description))
             {
-                var num = result.FastIndexOfString(StringDecoder.DecodeString(-1409469411));
-                if (num != -1)
+                var cut = description.FastIndexOfString(StringDecoder.DecodeString(-1409469411));
+                if (cut != -1)
                 {
-                    result = result.UnsafeSubstring(0, num);
+                    description = description.UnsafeSubstring(0, cut);
                 }
 
-                e.description = result;
+                item.description = description;
             }
 
-            if (e.title.TryGetFromBase64String(out var result2))
+            if (item.title.TryGetFromBase64String(out var title))
             {
-                e.title = result2;
+                item.title = title;
             }
 
-            EpgListItems.Add(new MagEpgItem() { name = e.title, descr = e.description, start_timestamp = e.start_timestamp, stop_timestamp = e.stop_timestamp, t_time = e.start, t_time_to = e.end });
+            EpgListItems.Add(new MagEpgItem() { name = item.title, descr = item.description, start_timestamp = item.start_timestamp, stop_timestamp = item.stop_timestamp, t_time = item.start, t_time_to = item.end });
         }
 
-        private void SyncPosition(object e, EventArgs s)
+        private void SyncPosition(object sender, EventArgs e)
         {
             DispatcherHelper.CheckBeginInvokeOnUI(this.SeekToPosition);
         }
@@ -778,13 +778,13 @@ namespace Player
             }
         }
 
-        private void HidePlaylistHandle(object e, EventArgs s)
+        private void HidePlaylistHandle(object sender, EventArgs e)
         {
             playlistBorder.Visibility = Visibility.Collapsed;
             playlistPage.Focus();
         }
 
-        private void ShowPlaylistHandle(object e, EventArgs s)
+        private void ShowPlaylistHandle(object sender, EventArgs e)
         {
             playlistGrid.Visibility = Visibility.Collapsed;
             TogglePlaylist = false;

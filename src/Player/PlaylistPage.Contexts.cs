@@ -77,10 +77,10 @@ namespace Player
                 {
                     load.Cancel();
                 }
-                var seriesLoad = Page.logoCancellation;
-                if (seriesLoad != null && !seriesLoad.IsCancellationRequested)
+                var logoLoad = Page.logoCancellation;
+                if (logoLoad != null && !logoLoad.IsCancellationRequested)
                 {
-                    seriesLoad.Cancel();
+                    logoLoad.Cancel();
                 }
                 // The wait screen may be closed from a thread other than the UI thread, so the
                 // teardown is marshalled through the dispatcher.

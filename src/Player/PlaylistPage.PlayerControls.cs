@@ -102,31 +102,31 @@ namespace Player
 				SchedulerService.ClearSchedules();
 			}
 			DateTime now = DateTime.Now;
-			DateTime? dateTime = null;
+			DateTime? stopTime = null;
 			if (this.recordingSchedule.IsEnd)
 			{
 				DateTime endTime = new DateTime(endDate.Year, endDate.Month, endDate.Day, this.recordingSchedule.EndHour, this.recordingSchedule.EndMinute, 0);
 				if (endTime > now)
 				{
-					dateTime = new DateTime?(endTime);
+					stopTime = new DateTime?(endTime);
 				}
 			}
 			if (this.recordingSchedule.IsStart)
 			{
-				DateTime dateTime2 = new DateTime(startDate.Year, startDate.Month, startDate.Day, this.recordingSchedule.StartHour, this.recordingSchedule.StartMinute, 0);
-				if (dateTime2.AddMinutes(1.0) > now)
+				DateTime startTime = new DateTime(startDate.Year, startDate.Month, startDate.Day, this.recordingSchedule.StartHour, this.recordingSchedule.StartMinute, 0);
+				if (startTime.AddMinutes(1.0) > now)
 				{
-					SchedulerService.ScheduleRecording(dateTime2, dateTime);
-					this.scheduleText.Text = StringDecoder.DecodeString(-1409469883) + dateTime2.ToString(CultureInfo.InvariantCulture);
+					SchedulerService.ScheduleRecording(startTime, stopTime);
+					this.scheduleText.Text = StringDecoder.DecodeString(-1409469883) + startTime.ToString(CultureInfo.InvariantCulture);
 					this.scheduleTimer.Start();
 					this.scheduleText.Visibility = Visibility.Visible;
 					return;
 				}
 			}
 			// With no start time, or one already past, recording runs from now to the end time.
-			if (dateTime != null)
+			if (stopTime != null)
 			{
-				SchedulerService.ScheduleRecording(now, dateTime);
+				SchedulerService.ScheduleRecording(now, stopTime);
 				this.scheduleText.Visibility = Visibility.Visible;
 				this.scheduleTimer.Start();
 			}
@@ -265,12 +265,12 @@ namespace Player
 				storyboard.Begin(this.playlistBorder);
 				storyboard.Completed += this.HidePlaylistHandle;
 				double value = -40.0;
-				ThicknessAnimation animation = new ThicknessAnimation(new Thickness(0.0, 0.0, value, 0.0), this.slideDuration);
-				this.playlistBorder.BeginAnimation(FrameworkElement.MarginProperty, animation);
+				ThicknessAnimation borderAnimation = new ThicknessAnimation(new Thickness(0.0, 0.0, value, 0.0), this.slideDuration);
+				this.playlistBorder.BeginAnimation(FrameworkElement.MarginProperty, borderAnimation);
 				this.playlistGrid.Visibility = Visibility.Visible;
 				((Storyboard)base.FindResource(StringDecoder.DecodeString(-1409469842))).Begin(this.playlistGrid);
-				ThicknessAnimation animation2 = new ThicknessAnimation(new Thickness(0.0, 0.0, 0.0, 0.0), this.slideDuration);
-				this.playlistGrid.BeginAnimation(FrameworkElement.MarginProperty, animation2);
+				ThicknessAnimation gridAnimation = new ThicknessAnimation(new Thickness(0.0, 0.0, 0.0, 0.0), this.slideDuration);
+				this.playlistGrid.BeginAnimation(FrameworkElement.MarginProperty, gridAnimation);
 				base.Cursor = Cursors.Arrow;
 				this.NotificationMessage = StringDecoder.DecodeString(-1409469818);
 				this.TogglePlaylist = true;
@@ -315,8 +315,8 @@ namespace Player
 				Storyboard storyboard = this.fadeOutStoryboard.Clone();
 				storyboard.Completed += this.ShowPlaylistHandle;
 				storyboard.Begin(this.playlistGrid);
-				double num = MainWindow.ConfigMng.Instance.PlaylistWidth - MainWindow.ConfigMng.Instance.PlaylistWidth * 2.0;
-				ThicknessAnimation animation = new ThicknessAnimation(new Thickness(0.0, 0.0, num, 0.0), this.slideDuration);
+				double hiddenMargin = MainWindow.ConfigMng.Instance.PlaylistWidth - MainWindow.ConfigMng.Instance.PlaylistWidth * 2.0;
+				ThicknessAnimation animation = new ThicknessAnimation(new Thickness(0.0, 0.0, hiddenMargin, 0.0), this.slideDuration);
 				this.playlistGrid.BeginAnimation(FrameworkElement.MarginProperty, animation);
 				this.NotificationMessage = StringDecoder.DecodeString(-1409469765);
 				this.playlistPage.Focus();
@@ -382,18 +382,18 @@ namespace Player
 				if (grid != null)
 				{
 					Point position = e.GetPosition(MainWindow.Instance);
-					double num = position.X;
-					double num2 = position.Y;
+					double width = position.X;
+					double height = position.Y;
 					grid.CaptureMouse();
-					num += 5.0;
-					if (num > 5.0)
+					width += 5.0;
+					if (width > 5.0)
 					{
-						MainWindow.Instance.Width = num;
+						MainWindow.Instance.Width = width;
 					}
-					num2 += 5.0;
-					if (num2 > 5.0)
+					height += 5.0;
+					if (height > 5.0)
 					{
-						MainWindow.Instance.Height = num2;
+						MainWindow.Instance.Height = height;
 					}
 				}
 			}

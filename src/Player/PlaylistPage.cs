@@ -758,14 +758,14 @@ namespace Player
                 else
                 {
                     // Each tab has its own predicate, chosen by which tab is currently selected.
-                    if (LiveTab.IsSelected) LiveSourceCollectionView.Filter = IsMatchingEntry;
+                    if (LiveTab.IsSelected) LiveSourceCollectionView.Filter = IsMatchingLive;
                     else
                     {
-                        if (VodTab.IsSelected) VodSourceCollectionView.Filter = IsMatchingChannel;
+                        if (VodTab.IsSelected) VodSourceCollectionView.Filter = IsMatchingVod;
                         else
                         {
-                            if (SeriesTab.IsSelected) SeriesSourceCollectionView.Filter = IsMatchingGuide;
-                            else FavoriteSourceCollectionView.Filter = IsMatchingRecording;
+                            if (SeriesTab.IsSelected) SeriesSourceCollectionView.Filter = IsMatchingSeries;
+                            else FavoriteSourceCollectionView.Filter = IsMatchingFavorite;
                         }
                     }
                 }

@@ -126,11 +126,11 @@ namespace Player
             this.vodList.Columns[1].Width = new DataGridLength(playlistWidth - 50.0);
             this.seriesList.Columns[1].Width = new DataGridLength(playlistWidth - 50.0);
             this.favoriteList.Columns[1].Width = new DataGridLength(playlistWidth - 50.0);
-            // dm works out to minus the width, for example 320 gives -320, so the panel gets a
+            // hiddenMargin works out to minus the width, for example 320 gives -320, so the panel gets a
             // negative right margin equal to its own width.
-            double dm = playlistWidth - (playlistWidth * 2.0);
+            double hiddenMargin = playlistWidth - (playlistWidth * 2.0);
 
-            this.playlistGrid.Margin = new Thickness(0.0, 0.0, dm, 0.0);
+            this.playlistGrid.Margin = new Thickness(0.0, 0.0, hiddenMargin, 0.0);
 
             try
             {
@@ -207,8 +207,8 @@ namespace Player
             // Alignment codes: 0 is top-right, 1 bottom-right, 2 top-left, 3 bottom-left. Bottom
             // placements use a 110 bottom margin against 50 at the top, which keeps the clock
             // clear of the lower area. Any other code leaves the XAML placement unchanged.
-            var dca = belreren.MainWindow.ConfigMng.Instance.DigitalClockAlignment;
-            switch (dca)
+            var clockAlignment = belreren.MainWindow.ConfigMng.Instance.DigitalClockAlignment;
+            switch (clockAlignment)
             {
                 case 0:
                     this.digitalClock.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
@@ -234,9 +234,9 @@ namespace Player
 
             // The clock's context menu items are assumed to follow the same 0 to 3 order as the
             // codes. The range check stops an out-of-range saved code from indexing past them.
-            if (this.digitalClock.ContextMenu != null && dca >= 0 && dca < 4)
+            if (this.digitalClock.ContextMenu != null && clockAlignment >= 0 && clockAlignment < 4)
             {
-                ((MenuItem)this.digitalClock.ContextMenu.Items[dca]).IsChecked = true;
+                ((MenuItem)this.digitalClock.ContextMenu.Items[clockAlignment]).IsChecked = true;
             }
 
             // The playlist is collapsed before TogglePlaylistPanel runs, so the toggle always
@@ -699,12 +699,12 @@ namespace Player
         {
             // Drops everything before the first space and trims the rest: "101 News HD" becomes
             // "News HD". Text with no space is only trimmed, so "News" stays "News".
-            int num = text.IndexOfQuick(' ', 0);
-            if (num == -1)
+            int spaceIndex = text.IndexOfQuick(' ', 0);
+            if (spaceIndex == -1)
             {
                 return text.TrimFast();
             }
-            return text.UnsafeSubstring(num, text.Length - num).TrimFast();
+            return text.UnsafeSubstring(spaceIndex, text.Length - spaceIndex).TrimFast();
         }
 
         private void PlayEntry(M3UEntry entry)
@@ -723,11 +723,11 @@ namespace Player
                 // directly, and any exception is swallowed.
                 if (dataGrid != null && dataGrid.SelectedItems.Count == 1)
                 {
-                    M3UEntry M3UEntry = this.FavoriteSourceCollectionView.CurrentItem as M3UEntry;
+                    M3UEntry entry = this.FavoriteSourceCollectionView.CurrentItem as M3UEntry;
 
-                    if (M3UEntry != null)
+                    if (entry != null)
                     {
-                        this.PlayEntry(M3UEntry);
+                        this.PlayEntry(entry);
                     }
                 }
             }
@@ -743,19 +743,19 @@ namespace Player
                 DataGrid dataGrid = sender as DataGrid;
                 if (dataGrid != null && dataGrid.SelectedItems.Count == 1)
                 {
-                    M3UEntry M3UEntry = this.LiveSourceCollectionView.CurrentItem as M3UEntry;
+                    M3UEntry entry = this.LiveSourceCollectionView.CurrentItem as M3UEntry;
 
-                    if (M3UEntry != null)
+                    if (entry != null)
                     {
                         // A live entry with no URL is resolved through OpenLiveChannel using its
                         // Id and Title. Otherwise it plays at once.
-                        if (M3UEntry.Url.IsNullOrEmpty())
+                        if (entry.Url.IsNullOrEmpty())
                         {
-                            this.OpenLiveChannel(M3UEntry.Id, M3UEntry.Title);
+                            this.OpenLiveChannel(entry.Id, entry.Title);
                         }
                         else
                         {
-                            this.PlayEntry(M3UEntry);
+                            this.PlayEntry(entry);
                         }
                     }
                 }
@@ -773,20 +773,20 @@ namespace Player
 
                 if (dataGrid != null && dataGrid.SelectedItems.Count == 1)
                 {
-                    M3UEntry M3UEntry = this.VodSourceCollectionView.CurrentItem as M3UEntry;
-                    if (M3UEntry != null)
+                    M3UEntry entry = this.VodSourceCollectionView.CurrentItem as M3UEntry;
+                    if (entry != null)
                     {
                         // A URL-less VOD entry is opened with the current vodPage, which is
                         // then incremented. For example the first open passes 1 and the next
                         // passes 2, until clearing the search resets it to 1.
-                        if (M3UEntry.Url.IsNullOrEmpty())
+                        if (entry.Url.IsNullOrEmpty())
                         {
-                            this.OpenVodItem(M3UEntry.Id, M3UEntry.Title, this.vodPage);
+                            this.OpenVodItem(entry.Id, entry.Title, this.vodPage);
                             this.vodPage++;
                         }
                         else
                         {
-                            this.PlayEntry(M3UEntry);
+                            this.PlayEntry(entry);
                         }
                     }
                 }
@@ -804,16 +804,16 @@ namespace Player
 
                 if (dataGrid != null && dataGrid.SelectedItems.Count == 1)
                 {
-                    M3UEntry M3UEntry = this.SeriesSourceCollectionView.CurrentItem as M3UEntry;
+                    M3UEntry entry = this.SeriesSourceCollectionView.CurrentItem as M3UEntry;
 
-                    if (M3UEntry != null)
+                    if (entry != null)
                     {
                         // UserPass portals open a URL-less entry only while seriesDepth is below
                         // 3. At 3 the entry is played even without a URL. The entry Id fills both
                         // of the first two arguments.
-                        if (this.GetPortalType() == PortalType.UserPass && M3UEntry.Url.IsNullOrEmpty() && this.seriesDepth < 3)
+                        if (this.GetPortalType() == PortalType.UserPass && entry.Url.IsNullOrEmpty() && this.seriesDepth < 3)
                         {
-                            this.OpenSeriesItem(M3UEntry.Id, M3UEntry.Id, M3UEntry.Title, this.seriesDepth);
+                            this.OpenSeriesItem(entry.Id, entry.Id, entry.Title, this.seriesDepth);
                             this.seriesDepth++;
                         }
                         else if (this.GetPortalType() == PortalType.Mac)
@@ -821,19 +821,19 @@ namespace Player
                             // Mag portals open the entry with its StreamType while seriesDepth is
                             // below 4, or whenever it has no URL. For example seriesDepth 4 with a
                             // URL plays it, and seriesDepth 4 without a URL still opens it.
-                            if (M3UEntry.Url.IsNullOrEmpty() || this.seriesDepth < 4)
+                            if (entry.Url.IsNullOrEmpty() || this.seriesDepth < 4)
                             {
-                                this.OpenSeriesItem(M3UEntry.Id, M3UEntry.StreamType, M3UEntry.Title, this.seriesDepth);
+                                this.OpenSeriesItem(entry.Id, entry.StreamType, entry.Title, this.seriesDepth);
                                 this.seriesDepth++;
                             }
                             else
                             {
-                                this.PlayEntry(M3UEntry);
+                                this.PlayEntry(entry);
                             }
                         }
                         else
                         {
-                            this.PlayEntry(M3UEntry);
+                            this.PlayEntry(entry);
                         }
                     }
                 }
@@ -910,19 +910,19 @@ namespace Player
             {
                 if (this.liveList.Items.Count > 0)
                 {
-                    M3UEntry M3UEntry = this.LiveSourceCollectionView.CurrentItem as M3UEntry;
+                    M3UEntry entry = this.LiveSourceCollectionView.CurrentItem as M3UEntry;
 
                     // Runs only when the current row differs by Index from GetSelectedEntry, or is
                     // the same entry while not playing. For example, if entry 5 is already
                     // playing, Enter on it does nothing, but if it is paused it is reopened.
-                    if (M3UEntry != null && (this.GetSelectedEntry() == null || M3UEntry.Index != this.GetSelectedEntry().Index || (M3UEntry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
+                    if (entry != null && (this.GetSelectedEntry() == null || entry.Index != this.GetSelectedEntry().Index || (entry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
                     {
-                        if (M3UEntry.Url.IsNullOrEmpty())
+                        if (entry.Url.IsNullOrEmpty())
                         {
-                            this.OpenLiveChannel(M3UEntry.Id, M3UEntry.Title);
+                            this.OpenLiveChannel(entry.Id, entry.Title);
                             return;
                         }
-                        this.PlayEntry(M3UEntry);
+                        this.PlayEntry(entry);
                         return;
                     }
                 }
@@ -931,59 +931,59 @@ namespace Player
             {
                 if (this.vodList.Items.Count > 0)
                 {
-                    M3UEntry M3UEntry = this.VodSourceCollectionView.CurrentItem as M3UEntry;
+                    M3UEntry entry = this.VodSourceCollectionView.CurrentItem as M3UEntry;
 
-                    if (M3UEntry != null && (this.GetSelectedEntry() == null || M3UEntry.Index != this.GetSelectedEntry().Index || (M3UEntry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
+                    if (entry != null && (this.GetSelectedEntry() == null || entry.Index != this.GetSelectedEntry().Index || (entry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
                     {
-                        if (M3UEntry.Url.IsNullOrEmpty())
+                        if (entry.Url.IsNullOrEmpty())
                         {
                             // Same VOD drill-down as double-click: the counter is passed and then
                             // incremented.
-                            this.OpenVodItem(M3UEntry.Id, M3UEntry.Title, this.vodPage);
+                            this.OpenVodItem(entry.Id, entry.Title, this.vodPage);
                             this.vodPage++;
                             return;
                         }
-                        this.PlayEntry(M3UEntry);
+                        this.PlayEntry(entry);
                         return;
                     }
                 }
             }
             else if (this.SeriesTab.IsSelected && this.seriesList.Items.Count > 0)
             {
-                M3UEntry M3UEntry = this.SeriesSourceCollectionView.CurrentItem as M3UEntry;
+                M3UEntry entry = this.SeriesSourceCollectionView.CurrentItem as M3UEntry;
 
-                if (M3UEntry != null && (this.GetSelectedEntry() == null || M3UEntry.Index != this.GetSelectedEntry().Index || (M3UEntry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
+                if (entry != null && (this.GetSelectedEntry() == null || entry.Index != this.GetSelectedEntry().Index || (entry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
                 {
                     // Same rules as series double-click. A UserPass entry at seriesDepth 3 or
                     // above, and a Mag entry with a URL at 4 or above, fall through to PlayEntry.
-                    if (this.GetPortalType() == PortalType.UserPass && this.seriesDepth < 3 && M3UEntry.Url.IsNullOrEmpty())
+                    if (this.GetPortalType() == PortalType.UserPass && this.seriesDepth < 3 && entry.Url.IsNullOrEmpty())
                     {
-                        this.OpenSeriesItem(M3UEntry.Id, M3UEntry.Id, M3UEntry.Title, this.seriesDepth);
+                        this.OpenSeriesItem(entry.Id, entry.Id, entry.Title, this.seriesDepth);
                         this.seriesDepth++;
                         return;
                     }
                     if (this.GetPortalType() == PortalType.Mac)
                     {
-                        if (M3UEntry.Url.IsNullOrEmpty() || this.seriesDepth < 4)
+                        if (entry.Url.IsNullOrEmpty() || this.seriesDepth < 4)
                         {
-                            this.OpenSeriesItem(M3UEntry.Id, M3UEntry.StreamType, M3UEntry.Title, this.seriesDepth);
+                            this.OpenSeriesItem(entry.Id, entry.StreamType, entry.Title, this.seriesDepth);
                             this.seriesDepth++;
                             return;
                         }
                     }
-                    this.PlayEntry(M3UEntry);
+                    this.PlayEntry(entry);
                     return;
                 }
             }
             else if (this.favoriteTab.IsSelected && this.favoriteList.Items.Count > 0)
             {
-                M3UEntry M3UEntry = this.FavoriteSourceCollectionView.CurrentItem as M3UEntry;
+                M3UEntry entry = this.FavoriteSourceCollectionView.CurrentItem as M3UEntry;
 
                 // Favourites skip all drill-down checks and always go to PlayEntry once the index
                 // and playing test passes.
-                if (M3UEntry != null && (this.GetSelectedEntry() == null || M3UEntry.Index != this.GetSelectedEntry().Index || (M3UEntry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
+                if (entry != null && (this.GetSelectedEntry() == null || entry.Index != this.GetSelectedEntry().Index || (entry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
                 {
-                    this.PlayEntry(M3UEntry);
+                    this.PlayEntry(entry);
                 }
             }
         }
