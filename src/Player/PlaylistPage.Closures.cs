@@ -302,10 +302,9 @@ namespace Player
 				Page.logoCancellation = null;
 			}
 
-			internal async Task LoadLogoAsync(M3UEntry e, CancellationToken s)
+			internal async Task LoadLogoAsync(M3UEntry entry, CancellationToken token)
 			{
-				M3UEntry entry = e;
-				entry.Logo = await ImageAssets.LoadImageAsync(e.LogoUrl, Page.userAgent, s);
+				entry.Logo = await ImageAssets.LoadImageAsync(entry.LogoUrl, Page.userAgent, token);
 			}
 
 			internal async void StartIconSweep()
@@ -324,10 +323,9 @@ namespace Player
 				Page.logoCancellation = null;
 			}
 
-			internal async Task LoadIconAsync(M3UEntry e, CancellationToken s)
+			internal async Task LoadIconAsync(M3UEntry entry, CancellationToken token)
 			{
-				M3UEntry entry = e;
-				entry.Logo = await ImageAssets.LoadImageAsync(e.LogoUrl, Page.userAgent, s);
+				entry.Logo = await ImageAssets.LoadImageAsync(entry.LogoUrl, Page.userAgent, token);
 			}
 
 			internal async void StartPosterSweep()
@@ -346,10 +344,9 @@ namespace Player
 				Page.logoCancellation = null;
 			}
 
-			internal async Task LoadPosterAsync(M3UEntry e, CancellationToken s)
+			internal async Task LoadPosterAsync(M3UEntry entry, CancellationToken token)
 			{
-				M3UEntry entry = e;
-				entry.Logo = await ImageAssets.LoadImageAsync(e.LogoUrl, Page.userAgent, s);
+				entry.Logo = await ImageAssets.LoadImageAsync(entry.LogoUrl, Page.userAgent, token);
 			}
 		}
 

@@ -258,7 +258,7 @@ namespace Player
         {
             // State 0 shows resizeGrip. Any other value hides it, and the notice text
             // follows the same split.
-            windowMode = (int)MainWindow.SwitchState(MainWindow.SwitchTarget.VolumeUp);
+            windowMode = MainWindow.SwitchState(MainWindow.SwitchTarget.VolumeUp);
             resizeGrip.Visibility = (windowMode == 0) ? Visibility.Visible : Visibility.Collapsed;
             string stateText = (windowMode == 0) ? StringDecoder.DecodeString(-1409470405) : StringDecoder.DecodeString(-1409470431);
             this.NotificationMessage = StringDecoder.DecodeString(-1409470418) + stateText;

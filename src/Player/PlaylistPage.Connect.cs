@@ -49,8 +49,8 @@ namespace Player
                     return;
                 case 7:
                     VideoView = (libmpv.Host.VideoView)s;
-                    ((System.Windows.FrameworkElement)VideoView).Loaded += new System.Windows.RoutedEventHandler(PlaylistPage_Loaded);
-                    ((System.Windows.UIElement)VideoView).PreviewKeyDown += new System.Windows.Input.KeyEventHandler(OnPreviewKeyDownAsync);
+                    VideoView.Loaded += new System.Windows.RoutedEventHandler(PlaylistPage_Loaded);
+                    VideoView.PreviewKeyDown += new System.Windows.Input.KeyEventHandler(OnPreviewKeyDownAsync);
                     return;
                 case 8:
                     PlayerContextMenu = (System.Windows.Controls.ContextMenu)s;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
@@ -30,7 +29,7 @@ namespace Player
             /// </summary>
             internal void AddCategoryEntry()
             {
-                ((Collection<M3UEntry>)Context.Page.vodEntries).Add(new M3UEntry
+                Context.Page.vodEntries.Add(new M3UEntry
                 {
                     Index = EntryIndex,
                     Title = Category.category_name,

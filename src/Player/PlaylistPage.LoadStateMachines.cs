@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -39,7 +38,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                         // loader that matches the portal type.
                         if (owner.Page.GetPortalType() == PortalType.UserPass)
                         {
-                            taskAwaiter = AsyncEnumerableExtensions.ForEachAsync<XtreamCategory>((IEnumerable)owner.Items, new Func<XtreamCategory, int, Task>(owner.LoadAsync), 1, default(CancellationToken)).GetAwaiter();
+                            taskAwaiter = AsyncEnumerableExtensions.ForEachAsync<XtreamCategory>(owner.Items, new Func<XtreamCategory, int, Task>(owner.LoadAsync), 1, default(CancellationToken)).GetAwaiter();
                             if (!taskAwaiter.IsCompleted)
                             {
                                 num = (State = 0);
@@ -50,7 +49,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                         }
                         else
                         {
-                            taskAwaiter = AsyncEnumerableExtensions.ForEachAsync<MagCategory>((IEnumerable)owner.Items, new Func<MagCategory, int, Task>(owner.LoadAsync), 1, default(CancellationToken)).GetAwaiter();
+                            taskAwaiter = AsyncEnumerableExtensions.ForEachAsync<MagCategory>(owner.Items, new Func<MagCategory, int, Task>(owner.LoadAsync), 1, default(CancellationToken)).GetAwaiter();
                             if (!taskAwaiter.IsCompleted)
                             {
                                 num = (State = 1);
@@ -300,8 +299,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                             num = (state = -1);
                         }
 
-                        List<M3UEntry> entries = listAwaiter.GetResult();
-                        context.Entries = entries;
+                        context.Entries = listAwaiter.GetResult();
                         // A null or empty list leaves the current entries unchanged; the wait
                         // dialog is still reset below.
                         if (context.Entries != null && context.Entries.Count > 0)
@@ -497,8 +495,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                                 num = (state = -1);
                             }
 
-                            PlaylistData data = playlistAwaiter.GetResult();
-                            context.Data = data;
+                            context.Data = playlistAwaiter.GetResult();
                             // The apply step is started on the UI thread at Send priority and
                             // returns a Task; the state machine then waits on that Task, so later
                             // steps run only after the UI has taken the data.

@@ -28,10 +28,7 @@ namespace Player
     {
         private async Task LoadDefaultLogoAsync(M3UEntry entry, CancellationToken token)
         {
-            ImageSource logo =
-                await ImageAssets.LoadDefaultImageAsync(token);
-
-            entry.Logo = logo;
+            entry.Logo = await ImageAssets.LoadDefaultImageAsync(token);
         }
 
         private void AddEntry(int index, MagGenre genre, double logoSize, ImageSource logo,

@@ -114,12 +114,7 @@ namespace Player
                         // because they are not portal streams.
                         if (GetPortalType() == PortalType.UserPass && entry.UrlType != UrlTypeEnum.Clipboard)
                         {
-                            var client = XtreamPortalClient.GetInstance();
-                            var entryUrl = entry.Url;
-                            var urlType = entry.UrlType;
-                            var streamType = entry.StreamType;
-                            var streamId = entry.Id;
-                            url = client.BuildUrl(entryUrl, urlType, streamType, streamId);
+                            url = XtreamPortalClient.GetInstance().BuildUrl(entry.Url, entry.UrlType, entry.StreamType, entry.Id);
                         }
                         else
                         {

@@ -264,8 +264,7 @@ namespace Player
 				Storyboard storyboard = this.fadeOutStoryboard.Clone();
 				storyboard.Begin(this.playlistBorder);
 				storyboard.Completed += this.HidePlaylistHandle;
-				double value = -40.0;
-				ThicknessAnimation borderAnimation = new ThicknessAnimation(new Thickness(0.0, 0.0, value, 0.0), this.slideDuration);
+				ThicknessAnimation borderAnimation = new ThicknessAnimation(new Thickness(0.0, 0.0, -40.0, 0.0), this.slideDuration);
 				this.playlistBorder.BeginAnimation(FrameworkElement.MarginProperty, borderAnimation);
 				this.playlistGrid.Visibility = Visibility.Visible;
 				((Storyboard)base.FindResource(StringDecoder.DecodeString(-1409469842))).Begin(this.playlistGrid);

@@ -387,7 +387,7 @@ namespace Player
 						awaiter.GetResult();
 						PlaylistPage page = owner.Context.Page;
 						// The list is replaced only when the fetch produced at least one entry. A
-						// null or empty result keeps the old list and sets repeatMode to 1.
+						// null or empty result keeps the old list and sets repeatMode to One.
 						if (owner.Data?.Entry != null && owner.Data.Entry.Count > 0)
 						{
 							page.vodEntries.Clear();
@@ -398,7 +398,7 @@ namespace Player
 						}
 						else
 						{
-							page.repeatMode = (RepeatMode)1;
+							page.repeatMode = RepeatMode.One;
 						}
 						// The wait screen is stopped and closed on both branches, and the playlist
 						// panel is forced visible. An empty result still leaves the spinner off.

@@ -442,23 +442,21 @@ namespace Player
                 SetUserInfo(entries.AccountInfo);
                 SetPortalType(entries.EntryType);
 
-                long expier;
+                long timestamp;
                 // An all-digit exp_date is treated as a Unix timestamp and replaced in place by
                 // its formatted text. A value of 0 is left as it is. The change is made on the
                 // MagUserInfo object received from the playlist data.
                 if (GetUserInfo() != null && GetUserInfo().exp_date.IsDigit())
                 {
-                    expier = GetUserInfo().exp_date.ParseLong();
-                    if (expier > 0) GetUserInfo().exp_date = expier.UnixTimeStampToString();
+                    timestamp = GetUserInfo().exp_date.ParseLong();
+                    if (timestamp > 0) GetUserInfo().exp_date = timestamp.UnixTimeStampToString();
                 }
-
-                var currentPortalType = GetPortalType();
 
                 // Portal (Mac) and UserPass playlists start a loader for each section that has data and
                 // hide the tab or header button of each empty section. Every other portal type
                 // gets only its live entries, wrapped without a loader, with the film and series
                 // tabs hidden.
-                switch (currentPortalType)
+                switch (GetPortalType())
                 {
                     case PortalType.Mac:
                     case PortalType.UserPass: // Process the playlist...

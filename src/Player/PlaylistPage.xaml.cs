@@ -348,8 +348,7 @@ namespace Player
             {
                 if (this.overlayGrid.Children.Count > 0)
                 {
-                    UIElement uielement = this.overlayGrid.Children[this.overlayGrid.Children.Count - 1];
-                    context.Element = uielement as System.Windows.FrameworkElement;
+                    context.Element = this.overlayGrid.Children[this.overlayGrid.Children.Count - 1] as System.Windows.FrameworkElement;
                     if (context.Element != null)
                     {
                         Storyboard storyboard = this.fadeOutStoryboard.Clone();
@@ -386,8 +385,7 @@ namespace Player
             // Drops are ignored until the player exists, because opening media needs it.
             if (this.mediaPlayer != null && e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                string[] array = e.Data.GetData(DataFormats.FileDrop) as string[];
-                this.AddDroppedFiles(array);
+                this.AddDroppedFiles(e.Data.GetData(DataFormats.FileDrop) as string[]);
                 e.Handled = true;
             }
         }
@@ -658,7 +656,7 @@ namespace Player
             // SwitchState's result: a mode of 1 counts as fullscreen, and the value is also kept
             // in windowMode.
             this.NotificationMessage = (!this.ToggleFullscreenState ? StringDecoder.DecodeString(-1409470107) : StringDecoder.DecodeString(-1409470093));
-            this.windowMode = (int)belreren.MainWindow.SwitchState(belreren.MainWindow.SwitchTarget.FullScreenMode);
+            this.windowMode = belreren.MainWindow.SwitchState(belreren.MainWindow.SwitchTarget.FullScreenMode);
             this.ToggleFullscreenState = (this.windowMode == 1);
             // The page is refocused after the switch so keyboard shortcuts keep working in the new
             // window mode.
@@ -875,11 +873,7 @@ namespace Player
             // The dragged position is applied before resuming, so playback continues from where
             // the thumb was released and not from where it was grabbed.
             this.mediaPlayer.Position = this.PositionPlayer;
-            DispatcherTimer dispatcherTimer = this.seekSyncTimer;
-            if (dispatcherTimer != null)
-            {
-                dispatcherTimer.Stop();
-            }
+            this.seekSyncTimer?.Stop();
             this.mediaPlayer.Resume();
             this.statusTimer.Start();
         }
