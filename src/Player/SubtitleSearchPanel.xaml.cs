@@ -331,7 +331,7 @@ namespace Player
             // while typing.
             if (sender is ComboBox cb)
             {
-                ((ComboBox)sender).IsDropDownOpen = true;
+                cb.IsDropDownOpen = true;
             }
         }
 
@@ -348,7 +348,7 @@ namespace Player
 
         #endregion
 
-        #region 2
+        #region DownloadFinished handler
 
         /// <summary>
         /// Raises a bubbling DownloadFinished with the file name, so a parent can load the
@@ -397,14 +397,14 @@ namespace Player
 
         #endregion
 
-        #region 7
+        #region CancelSubDownloaderClick handler
 
         /// <summary>
         /// Handles the click on the panel's close area.
         /// </summary>
         /// <param name="sender">The source of the event.</param>
         /// <param name="e">The <see cref="RoutedEventArgs"/> instance containing the event data.</param>
-        private void _SfSubtitleDownloaderClicked(object sender, RoutedEventArgs e)
+        private void _CancelSubDownloaderClicked(object sender, RoutedEventArgs e)
         {
             // The cancel event is raised before the list is cleared, so bubbling handlers still
             // see the old results.
@@ -415,7 +415,7 @@ namespace Player
 
         #endregion
 
-        #region a
+        #region Clear
 
         /// <summary>
         /// Meant to run on the UI thread, since the bound ListBox watches this collection.
