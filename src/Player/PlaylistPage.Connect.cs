@@ -612,7 +612,7 @@ namespace Player
             return next < list.Items.Count ? list.Items.GetItemAt(next) as M3UEntry : null;
         }
 
-        private void DisableAndPlayOnce()
+        private void DisableAndPlayNext()
         {
             subtitleSearchMenuItem.IsEnabled = false;
             SelectNextSourceItem(true);

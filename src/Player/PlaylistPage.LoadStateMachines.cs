@@ -737,7 +737,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                 if (num == 1)
                 {
                     taskAwaiter.GetResult();
-                    taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(page.DisableAndPlayOnce)).GetAwaiter();
+                    taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(page.DisableAndPlayNext)).GetAwaiter();
                     if (!taskAwaiter.IsCompleted)
                     {
                         state = 2;

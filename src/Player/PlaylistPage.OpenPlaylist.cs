@@ -247,7 +247,7 @@ namespace Player
             NotificationMessage = StringDecoder.DecodeString(-1409463513);
         }
 
-        private void ShowEmptyMessage()
+        private void DisableAndPlayNextAfterError()
         {
             subtitleSearchMenuItem.IsEnabled = false;
             SelectNextSourceItem(true);

@@ -619,7 +619,7 @@ namespace Player
 					if (num == 3)
 					{
 						awaiter.GetResult();
-						awaiter = DispatcherHelper.RunAsyncOnUI(new Action(page.ShowEmptyMessage)).GetAwaiter();
+						awaiter = DispatcherHelper.RunAsyncOnUI(new Action(page.DisableAndPlayNextAfterError)).GetAwaiter();
 						if (!awaiter.IsCompleted)
 						{
 							State = 4;
