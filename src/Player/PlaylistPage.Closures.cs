@@ -24,9 +24,9 @@ namespace Player
 			internal void ReplaceEntries()
 			{
 				// The load token lets a cancelled load stop the replacement partway through.
-				Owner.Page.Page.liveEntries.ReplaceRange(Entries, Owner.Page.Page.loadCancellation.Token);
-				Owner.Page.Page.VodTab.IsEnabled = false;
-				Owner.Page.Page.BufferingIndicator.Visibility = Visibility.Collapsed;
+				Owner.Media.Page.liveEntries.ReplaceRange(Entries, Owner.Media.Page.loadCancellation.Token);
+				Owner.Media.Page.VodTab.IsEnabled = false;
+				Owner.Media.Page.BufferingIndicator.Visibility = Visibility.Collapsed;
 			}
 		}
 
@@ -72,9 +72,9 @@ namespace Player
 
 			public PlaylistPage Page;
 
-			internal void UpdateChecked(object e)
+			internal void UpdateChecked(object item)
 			{
-				MenuItem menuItem = e as MenuItem;
+				MenuItem menuItem = item as MenuItem;
 				if (menuItem != null)
 				{
 					// Exactly one item, the one whose Uid equals the chosen device, ends up
@@ -97,9 +97,9 @@ namespace Player
 
 			public string Target;
 
-			internal bool Matches(string e)
+			internal bool Matches(string value)
 			{
-				return e == Target;
+				return value == Target;
 			}
 		}
 
@@ -174,19 +174,19 @@ namespace Player
 				Builder.SetResult();
 			}
 
-			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine e)
+			void IAsyncStateMachine.SetStateMachine(IAsyncStateMachine stateMachine)
 			{
-				Builder.SetStateMachine(e);
+				Builder.SetStateMachine(stateMachine);
 			}
 		}
 
-		private sealed class ChannelItemContext
+		private sealed class XtreamLiveEntryBuilder
 		{
 			public int Index;
 
 			public XtreamCategory Category;
 
-			public CategoryHost Context;
+			public LiveCategoryLoader Context;
 
 			internal void AddEntry()
 			{
@@ -196,9 +196,9 @@ namespace Player
 					Title = Category.category_name,
 					Url = null,
 					LogoUrl = null,
-					LogoSize = Context.Opacity,
-					Logo = Context.Image,
-					LogoVisible = Context.Visibility,
+					LogoSize = Context.LogoSize,
+					Logo = Context.Logo,
+					LogoVisible = Context.LogoVisibility,
 					Id = Category.category_id.ToString(),
 					Series = null,
 					StreamType = null,
@@ -209,13 +209,13 @@ namespace Player
 			}
 		}
 
-		private sealed class MagEntryBuilder
+		private sealed class MagSeriesEntryBuilder
 		{
 			public int Index;
 
 			public MagCategory Category;
 
-			public CategoryLoader2 Context;
+			public SeriesCategoryLoader Context;
 
 			internal void AddEntry()
 			{
@@ -227,9 +227,9 @@ namespace Player
 					Title = Category.title,
 					Url = null,
 					LogoUrl = null,
-					LogoSize = Context.Offset,
+					LogoSize = Context.LogoSize,
 					Logo = Context.Logo,
-					LogoVisible = Context.Visibility,
+					LogoVisible = Context.LogoVisibility,
 					Id = null,
 					Series = null,
 					StreamType = Category.id,
@@ -250,15 +250,15 @@ namespace Player
 
 			public Visibility LogoVisible;
 
-			public ChannelSourceHolder Context;
+			public PlaylistFileLoader Context;
 
 			internal void AddLiveEntry()
 			{
-				Context.Page.Page.liveEntries.Add(new M3UEntry
+				Context.Media.Page.liveEntries.Add(new M3UEntry
 				{
-					Index = Context.Page.Position,
+					Index = Context.Media.Index,
 					Title = Title,
-					Url = Context.Page.Name,
+					Url = Context.Media.FilePath,
 					LogoUrl = null,
 					LogoSize = LogoSize,
 					Logo = Logo,
@@ -296,16 +296,15 @@ namespace Player
 					{
 					}
 				}
-				// Runs after the sweep, so disposableB is released only once every logo task has
+				// Runs after the sweep, so logoCancellation is released only once every logo task has
 				// finished or the sweep was cancelled.
-				Page.disposableB?.Dispose();
-				Page.disposableB = null;
+				Page.logoCancellation?.Dispose();
+				Page.logoCancellation = null;
 			}
 
-			internal async Task LoadLogoAsync(M3UEntry e, CancellationToken s)
+			internal async Task LoadLogoAsync(M3UEntry entry, CancellationToken token)
 			{
-				M3UEntry entry = e;
-				entry.Logo = await ImageAssets.LoadImageAsync(e.LogoUrl, Page.userAgent, s);
+				entry.Logo = await ImageAssets.LoadImageAsync(entry.LogoUrl, Page.userAgent, token);
 			}
 
 			internal async void StartIconSweep()
@@ -320,14 +319,13 @@ namespace Player
 					{
 					}
 				}
-				Page.disposableB?.Dispose();
-				Page.disposableB = null;
+				Page.logoCancellation?.Dispose();
+				Page.logoCancellation = null;
 			}
 
-			internal async Task LoadIconAsync(M3UEntry e, CancellationToken s)
+			internal async Task LoadIconAsync(M3UEntry entry, CancellationToken token)
 			{
-				M3UEntry entry = e;
-				entry.Logo = await ImageAssets.LoadImageAsync(e.LogoUrl, Page.userAgent, s);
+				entry.Logo = await ImageAssets.LoadImageAsync(entry.LogoUrl, Page.userAgent, token);
 			}
 
 			internal async void StartPosterSweep()
@@ -342,14 +340,13 @@ namespace Player
 					{
 					}
 				}
-				Page.disposableB?.Dispose();
-				Page.disposableB = null;
+				Page.logoCancellation?.Dispose();
+				Page.logoCancellation = null;
 			}
 
-			internal async Task LoadPosterAsync(M3UEntry e, CancellationToken s)
+			internal async Task LoadPosterAsync(M3UEntry entry, CancellationToken token)
 			{
-				M3UEntry entry = e;
-				entry.Logo = await ImageAssets.LoadImageAsync(e.LogoUrl, Page.userAgent, s);
+				entry.Logo = await ImageAssets.LoadImageAsync(entry.LogoUrl, Page.userAgent, token);
 			}
 		}
 
@@ -359,9 +356,9 @@ namespace Player
 
 			public PlaylistPage Page;
 
-			internal void UpdateChecked(object e)
+			internal void UpdateChecked(object item)
 			{
-				MenuItem menuItem = e as MenuItem;
+				MenuItem menuItem = item as MenuItem;
 				if (menuItem != null)
 				{
 					// Matching is by menu header text, so two tracks with the same header are both
@@ -376,7 +373,7 @@ namespace Player
 			}
 		}
 
-		private sealed class PlaylistLoadContext2
+		private sealed class FileEntriesContext
 		{
 			public List<M3UEntry> Entries;
 
@@ -440,7 +437,7 @@ namespace Player
 
 			public FileNameMatcher Context;
 
-			internal void OnCancelClick(object e, RoutedEventArgs s)
+			internal void OnCancelClick(object sender, RoutedEventArgs e)
 			{
 				// Cancel is skipped when there is no source or it was already cancelled, so
 				// repeated clicks do nothing more.
@@ -461,7 +458,7 @@ namespace Player
 
 			internal async Task LoadPlaylistAsync()
 			{
-				PlaylistLoadContext2 loadContext = new PlaylistLoadContext2();
+				FileEntriesContext loadContext = new FileEntriesContext();
 				loadContext.Host = this;
 				loadContext.Entries = await M3UFile.Instance.LoadFromFileAsync(Context.FileName, Context.Page.loadCancellation.Token);
 				// A null or empty file result leaves the live list unchanged; the wait state is
@@ -483,7 +480,7 @@ namespace Player
 		}
 
 		[StructLayout(LayoutKind.Auto)]
-		private partial struct PlayAsyncState : IAsyncStateMachine
+		private partial struct RestartUiState : IAsyncStateMachine
 		{
 			public int State;
 

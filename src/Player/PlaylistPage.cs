@@ -69,7 +69,7 @@ namespace Player
         /// The DispatcherTimer fields below are created disabled where they are built here, so they
         /// tick only after other code enables them.
         /// </summary>
-        private DispatcherTimer hideControlsTimer;
+        private DispatcherTimer seekSyncTimer;
 
         private DispatcherTimer statusTimer;
 
@@ -81,25 +81,25 @@ namespace Player
 
         private Point lastMousePosition;
 
-        private DispatcherTimer seekTimer2;
+        private DispatcherTimer controlsVisibilityTimer;
 
         private DispatcherTimer scheduleTimer;
 
         private CancellationTokenSource loadCancellation;
 
-        private CancellationTokenSource vodCancellation;
+        private CancellationTokenSource restoreCancellation;
 
-        private CancellationTokenSource disposableB;
+        private CancellationTokenSource logoCancellation;
 
-        private CancellationTokenSource disposableA;
+        private CancellationTokenSource playCancellation;
 
         private MagEpgItem currentEpgItem;
 
-        private IList<M3UEntry> liveEntries2;
+        private IList<M3UEntry> liveSnapshot;
 
-        private IList<M3UEntry> vodEntries2;
+        private IList<M3UEntry> vodSnapshot;
 
-        private IList<M3UEntry> seriesEntries2;
+        private IList<M3UEntry> seriesSnapshot;
 
         private ManualObservableCollection<M3UEntry> liveEntries;
 
@@ -109,20 +109,20 @@ namespace Player
 
         private ManualObservableCollection<M3UEntry> favoriteEntries;
 
-        private Storyboard playlistSlideStoryboard;
+        private Storyboard fadeOutStoryboard;
 
-        private Storyboard hideStoryboard;
+        private Storyboard fadeInStoryboard;
 
         /// <summary>
         /// Initial text, taken from a decoded string constant.
         /// </summary>
         private string currentAspectRatio = StringDecoder.DecodeString(-1409462489);
 
-        private int currentPage = 1;
+        private int seriesDepth = 1;
 
-        private int totalPages = 1;
+        private int vodPage = 1;
 
-        private int activeTabIndex;
+        private int windowMode;
 
         private bool isDisposed;
 
@@ -150,7 +150,7 @@ namespace Player
 
         private readonly IRelayCommand clearSearchCommand;
 
-        private RepeatMode playlistState;
+        private RepeatMode repeatMode;
 
         private MagUserInfo userInfo;
 
@@ -229,7 +229,7 @@ namespace Player
 
         private PropertyChangedEventHandler propertyChangedHandler;
 
-        private bool isInitialized;
+        private bool contentLoaded;
 
         /// <summary>
         /// Set to 1 when a load finds no host to load from, and when a load is cancelled.
@@ -251,7 +251,7 @@ namespace Player
         /// Elements named in the page's XAML, assigned by InitializeComponent before the
         /// constructor body uses them.
         /// </summary>
-        internal PlaylistPage playlistList;
+        internal PlaylistPage playlistPage;
 
         internal Grid MainGrid;
 
@@ -259,23 +259,23 @@ namespace Player
 
         internal ContextMenu PlayerContextMenu;
 
-        internal MenuItem OpenMenuItem;
+        internal MenuItem copyUrlMenuItem;
 
         internal MenuItem aspectRatioMenu;
 
-        internal MenuItem recordButton;
+        internal MenuItem recordMenu;
 
         internal MenuItem recordMenuItem;
 
         internal MenuItem audioTrackMenu;
 
-        internal MenuItem NextChannelMenuItem;
+        internal MenuItem audioDeviceMenu;
 
         internal MenuItem videoTrackMenu;
 
         internal MenuItem subtitleTrackMenu;
 
-        internal MenuItem controlsPanel2;
+        internal MenuItem subtitleSearchMenuItem;
 
         internal Grid HeaderGrid;
 
@@ -285,11 +285,11 @@ namespace Player
 
         internal TextBlock statusText;
 
-        internal Button CloseLiveButton;
+        internal Button syncButton;
 
         internal Border playlistBorder;
 
-        internal Path SearchIconPath;
+        internal Path playlistHandleIcon;
 
         internal Grid playlistGrid;
 
@@ -299,7 +299,7 @@ namespace Player
 
         internal TextBlock ChannelNameText;
 
-        internal Button FavoriteToggleButton;
+        internal Button addFavoriteButton;
 
         internal Path FavoriteIconPath;
 
@@ -341,21 +341,21 @@ namespace Player
 
         internal Button previousButton;
 
-        internal Button playlistButton;
+        internal Button playPauseButton;
 
         internal Button nextButton;
 
         internal Button resetButton;
 
-        internal Button controlButtonOne;
+        internal Button repeatButton;
 
         internal Path repeatIcon;
 
-        internal Button controlButtonTwo;
+        internal Button recordToggleButton;
 
         internal Path recordIcon;
 
-        internal Button controlButtonThree;
+        internal Button pictureButton;
 
         internal Popup settingsPopup;
 
@@ -367,17 +367,17 @@ namespace Player
 
         internal Slider hueSlider;
 
-        internal Button controlButtonFour;
+        internal Button alwaysOnTopButton;
 
-        internal Button controlButtonFive;
+        internal Button reloadButton;
 
-        internal Grid collapsedElement;
+        internal Grid resizeGrip;
 
         internal DigitalClock digitalClock;
 
         internal PlayerNotifications notifications;
 
-        internal KeyboardControl overlayElement;
+        internal KeyboardControl keyboardControl;
 
         internal GuideChannelView ChannelGuideView;
 
@@ -385,11 +385,11 @@ namespace Player
 
         internal RecordingSchedule recordingSchedule;
 
-        internal SubtitleSearchPanel playbackOverlayControl;
+        internal SubtitleSearchPanel subtitleSearchPanel;
 
         internal LoadingIndicator BufferingIndicator;
 
-        internal Grid BufferingGrid;
+        internal Grid overlayGrid;
 
         #endregion Controls
 
@@ -423,8 +423,8 @@ namespace Player
 
             // FindResource throws when the key is missing, and the cast throws when the resource
             // is not a Storyboard, so both keys must exist in the page's resources.
-            playlistSlideStoryboard = FindTypedResource<Storyboard>(@"FadeOutAnimation");
-            hideStoryboard = FindTypedResource<Storyboard>(@"FadeInAnimation");
+            fadeOutStoryboard = FindTypedResource<Storyboard>(@"FadeOutAnimation");
+            fadeInStoryboard = FindTypedResource<Storyboard>(@"FadeInAnimation");
 
             if (acc != null)
             {
@@ -442,23 +442,21 @@ namespace Player
                 SetUserInfo(entries.AccountInfo);
                 SetPortalType(entries.EntryType);
 
-                long expier;
+                long timestamp;
                 // An all-digit exp_date is treated as a Unix timestamp and replaced in place by
                 // its formatted text. A value of 0 is left as it is. The change is made on the
                 // MagUserInfo object received from the playlist data.
                 if (GetUserInfo() != null && GetUserInfo().exp_date.IsDigit())
                 {
-                    expier = GetUserInfo().exp_date.ParseLong();
-                    if (expier > 0) GetUserInfo().exp_date = expier.UnixTimeStampToString();
+                    timestamp = GetUserInfo().exp_date.ParseLong();
+                    if (timestamp > 0) GetUserInfo().exp_date = timestamp.UnixTimeStampToString();
                 }
-
-                var currentPortalType = GetPortalType();
 
                 // Portal (Mac) and UserPass playlists start a loader for each section that has data and
                 // hide the tab or header button of each empty section. Every other portal type
                 // gets only its live entries, wrapped without a loader, with the film and series
                 // tabs hidden.
-                switch (currentPortalType)
+                switch (GetPortalType())
                 {
                     case PortalType.Mac:
                     case PortalType.UserPass: // Process the playlist...
@@ -488,7 +486,7 @@ namespace Player
 
                         // Hidden rather than Collapsed for UserPass, so the button keeps its
                         // layout space while staying invisible; portal (Mac) playlists show it.
-                        FavoriteToggleButton.Visibility = GetPortalType() == PortalType.UserPass ? Visibility.Hidden : Visibility.Visible;
+                        addFavoriteButton.Visibility = GetPortalType() == PortalType.UserPass ? Visibility.Hidden : Visibility.Visible;
                         break;
 
                     default: // Xtream codes or Stalker - still need to populate collections.
@@ -508,8 +506,8 @@ namespace Player
                         LiveHeaderButton.Visibility = Visibility.Collapsed;
                         VodHeaderButton.Visibility = Visibility.Collapsed;
                         SeriesHeaderButton.Visibility = Visibility.Collapsed;
-                        CloseLiveButton.Visibility = Visibility.Collapsed;
-                        FavoriteToggleButton.Visibility = Visibility.Hidden;
+                        syncButton.Visibility = Visibility.Collapsed;
+                        addFavoriteButton.Visibility = Visibility.Hidden;
                         // Logos are switched off for these portal types after favourites start
                         // loading; LoadFavorites reads no logo setting, so its loader is
                         // unaffected.
@@ -528,26 +526,26 @@ namespace Player
                 SetPlaybackUrl(string.Empty);
                 LiveHeaderText.Visibility = Visibility.Collapsed;
                 ChannelNameText.Visibility = Visibility.Collapsed;
-                FavoriteToggleButton.Visibility = Visibility.Collapsed;
+                addFavoriteButton.Visibility = Visibility.Collapsed;
                 LiveHeaderButton.Visibility = Visibility.Collapsed;
                 VodTab.Visibility = Visibility.Collapsed;
                 SeriesTab.Visibility = Visibility.Collapsed;
                 favoriteTab.Visibility = Visibility.Collapsed;
                 SeriesHeaderButton.Visibility = Visibility.Collapsed;
-                CloseLiveButton.Visibility = Visibility.Collapsed;
+                syncButton.Visibility = Visibility.Collapsed;
                 VodHeaderButton.Visibility = Visibility.Collapsed;
                 SetShowLogo(false);
                 forceUserAgent = false;
             }
 
-            activeTabIndex = 2;
+            windowMode = 2;
 
             clearSearchCommand = new RelayCommand(ClearFilter);
 
             videoTrackMenu.IsEnabled = false;
             audioTrackMenu.IsEnabled = false;
             subtitleTrackMenu.IsEnabled = false;
-            controlsPanel2.IsEnabled = false;
+            subtitleSearchMenuItem.IsEnabled = false;
 
             // Creates an empty collection and view for any section that was not loaded above. For
             // example, an M3U playlist with no VOD categories still gets an empty
@@ -605,9 +603,9 @@ namespace Player
 
         private void SetPortalType(PortalType value) => portalType = value;
 
-        private RepeatMode GetRepeatMode() => playlistState;
+        private RepeatMode GetRepeatMode() => repeatMode;
 
-        private void SetRepeatMode(RepeatMode value) => playlistState = value;
+        private void SetRepeatMode(RepeatMode value) => repeatMode = value;
 
         private MagUserInfo GetUserInfo() => userInfo;
 
@@ -758,14 +756,14 @@ namespace Player
                 else
                 {
                     // Each tab has its own predicate, chosen by which tab is currently selected.
-                    if (LiveTab.IsSelected) LiveSourceCollectionView.Filter = IsMatchingEntry;
+                    if (LiveTab.IsSelected) LiveSourceCollectionView.Filter = IsMatchingLive;
                     else
                     {
-                        if (VodTab.IsSelected) VodSourceCollectionView.Filter = IsMatchingChannel;
+                        if (VodTab.IsSelected) VodSourceCollectionView.Filter = IsMatchingVod;
                         else
                         {
-                            if (SeriesTab.IsSelected) SeriesSourceCollectionView.Filter = IsMatchingGuide;
-                            else FavoriteSourceCollectionView.Filter = IsMatchingRecording;
+                            if (SeriesTab.IsSelected) SeriesSourceCollectionView.Filter = IsMatchingSeries;
+                            else FavoriteSourceCollectionView.Filter = IsMatchingFavorite;
                         }
                     }
                 }
@@ -938,10 +936,10 @@ namespace Player
             get => notificationText;
             set
             {
-                // Stores the text and hands UpdatePlaybackOverlay to the dispatcher helper for the
+                // Stores the text and hands UpdateNotifications to the dispatcher helper for the
                 // UI thread. Unlike the other properties, it raises no PropertyChanged.
                 notificationText = value;
-                DispatcherHelper.CheckBeginInvokeOnUI(UpdatePlaybackOverlay);
+                DispatcherHelper.CheckBeginInvokeOnUI(UpdateNotifications);
             }
         }
 
@@ -997,7 +995,7 @@ namespace Player
         /// </summary>
         public void LoadFavorites(IList channels)
         {
-            var refresher = new CategoryRefresher { Page = this, Channels = channels };
+            var refresher = new FavoriteChannelLoader { Page = this, Channels = channels };
 
             if (favoriteEntries == null) FavoriteSourceCollectionView = new ListCollectionView(favoriteEntries = new ManualObservableCollection<M3UEntry>());
             else favoriteEntries.Clear();
@@ -1007,28 +1005,28 @@ namespace Player
 
         public void LoadLiveChannels(IList channels)
         {
-            var host = new CategoryHost { Page = this, Items = channels };
+            var host = new LiveCategoryLoader { Page = this, Items = channels };
 
             if (liveEntries == null) LiveSourceCollectionView = new ListCollectionView(liveEntries = new ManualObservableCollection<M3UEntry>());
             else liveEntries.Clear();
 
             // Logo size, visibility and fallback image are read now, so a later change to the logo
             // setting affects only later loads.
-            host.Opacity = MainWindow.ConfigMng.Instance.LogoSize;
-            host.Visibility = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;
-            host.Image = !GetShowLogo() ? null : ImageAssets.FallbackImage;
+            host.LogoSize = MainWindow.ConfigMng.Instance.LogoSize;
+            host.LogoVisibility = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;
+            host.Logo = !GetShowLogo() ? null : ImageAssets.FallbackImage;
 
             Task.Run(() => host.LoadAsync());
         }
 
         public void LoadVodItems(IList categories)
         {
-            var loader = new CategoryLoader { Page = this, Items = categories };
+            var loader = new VodCategoryLoader { Page = this, Items = categories };
 
             if (vodEntries == null) VodSourceCollectionView = new ListCollectionView(vodEntries = new ManualObservableCollection<M3UEntry>());
             else vodEntries.Clear();
 
-            loader.Scale = MainWindow.ConfigMng.Instance.LogoSize;
+            loader.LogoSize = MainWindow.ConfigMng.Instance.LogoSize;
             loader.LogoVisibility = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;
             loader.Logo = !GetShowLogo() ? null : ImageAssets.FallbackImage;
 
@@ -1038,13 +1036,13 @@ namespace Player
 
         public void LoadSeriesItems(IList categories)
         {
-            var loader = new CategoryLoader2 { Page = this, Items = categories };
+            var loader = new SeriesCategoryLoader { Page = this, Items = categories };
 
             if (seriesEntries == null) SeriesSourceCollectionView = new ListCollectionView(seriesEntries = new ManualObservableCollection<M3UEntry>());
             else seriesEntries.Clear();
 
-            loader.Offset = MainWindow.ConfigMng.Instance.LogoSize;
-            loader.Visibility = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;
+            loader.LogoSize = MainWindow.ConfigMng.Instance.LogoSize;
+            loader.LogoVisibility = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;
             loader.Logo = !GetShowLogo() ? null : ImageAssets.FallbackImage;
 
             Task.Run(() => loader.LoadAsync());

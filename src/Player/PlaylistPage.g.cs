@@ -86,7 +86,7 @@ namespace Player {
                         e.Handled = true;
                         break;
                     case Key.C:
-                        if (OpenMenuItem.IsEnabled)
+                        if (copyUrlMenuItem.IsEnabled)
                         {
                             OnCopyUrlClick(null, new RoutedEventArgs());
                         }
@@ -109,11 +109,11 @@ namespace Player {
                         e.Handled = true;
                         break;
                     case Key.K:
-                        ToggleOverlayVisibility(null, new RoutedEventArgs());
+                        ToggleKeyboardControl(null, new RoutedEventArgs());
                         e.Handled = true;
                         break;
                     case Key.D:
-                        ShowPlaybackOverlay(null, new RoutedEventArgs());
+                        ShowSubtitleSearch(null, new RoutedEventArgs());
                         e.Handled = true;
                         break;
                     case Key.F:
@@ -189,7 +189,7 @@ namespace Player {
                         e.Handled = true;
                         break;
                     case Key.Escape:
-                        if (activeTabIndex != 2)
+                        if (windowMode != 2)
                         {
                             ToggleFullscreen();
                         }
@@ -302,7 +302,7 @@ namespace Player {
                         e.Handled = true;
                         break;
                     case Key.S:
-                        if (activeTabIndex != 2)
+                        if (windowMode != 2)
                         {
                             ToggleFullscreen();
                         }

@@ -4,10 +4,10 @@
  * picture sliders and menu checks from the shared ConfigMng settings. It then wires mouse,
  * keyboard, wheel and drag-drop events, with most mouse and timer work going to a single
  * ControlsVisibilityHandlers object. Grid double-clicks and PlaySelectedItem send the current
- * M3UEntry either straight to PlayEntry or, when it has no URL, to async loaders. The totalPages
- * and currentPage counters track those drill-downs, and OnClearSearchClick resets them. Player
+ * M3UEntry either straight to PlayEntry or, when it has no URL, to async loaders. The vodPage
+ * and seriesDepth counters track those drill-downs, and OnClearSearchClick resets them. Player
  * events are moved onto the UI thread through DispatcherHelper, and overlay pages stack in
- * BufferingGrid with the last child on top.
+ * overlayGrid with the last child on top.
  */
 using libmpv.Extensions;
 using libmpv.Host;
@@ -47,7 +47,7 @@ namespace Player
             handlers.Sender = sender;
             // The video and notification views stay hidden while setup runs, and are shown again
             // near the end of this method once the player, clock and panel are in place.
-            this.OpenMenuItem.IsEnabled = false;
+            this.copyUrlMenuItem.IsEnabled = false;
             this.VideoView.Visibility = Visibility.Hidden;
             this.notifications.Visibility = Visibility.Collapsed;
 
@@ -80,11 +80,11 @@ namespace Player
                 this.VideoView.Player = this.mediaPlayer;
             }
 
-            // NextChannelMenuItem holds the output-device submenu (OnAudioDeviceClick walks its
+            // audioDeviceMenu holds the output-device submenu (OnAudioDeviceClick walks its
             // Items). It stays disabled unless at least one device is listed and added below.
             IList<AudioDeviceEntry> audioDevices = this.mediaPlayer.AudioDeviceList();
-            this.NextChannelMenuItem.IsEnabled = false;
-            this.NextChannelMenuItem.Items.Clear();
+            this.audioDeviceMenu.IsEnabled = false;
+            this.audioDeviceMenu.Items.Clear();
             if (audioDevices != null && audioDevices.Count > 0)
             {
                 // With no saved device, the player's current device is adopted, or a fallback name
@@ -109,13 +109,13 @@ namespace Player
 
                 // The builder receives the chosen device so it can compare each listed entry with
                 // it while AddDeviceMenuItem runs once per device, in list order.
-                AudioMenuBuilder audioMenuBuilder = new AudioMenuBuilder
+                AudioDeviceMenuBuilder audioMenuBuilder = new AudioDeviceMenuBuilder
                 {
                     CurrentDevice = selectedAudioDevice,
                     Context = handlers
                 };
                 audioDevices.ForEachEnumerable(new Action<AudioDeviceEntry>(audioMenuBuilder.AddDeviceMenuItem), default(CancellationToken));
-                this.NextChannelMenuItem.IsEnabled = true;
+                this.audioDeviceMenu.IsEnabled = true;
             }
 
             // Each grid's second column is 50 units narrower than the panel, for example a 320
@@ -126,11 +126,11 @@ namespace Player
             this.vodList.Columns[1].Width = new DataGridLength(playlistWidth - 50.0);
             this.seriesList.Columns[1].Width = new DataGridLength(playlistWidth - 50.0);
             this.favoriteList.Columns[1].Width = new DataGridLength(playlistWidth - 50.0);
-            // dm works out to minus the width, for example 320 gives -320, so the panel gets a
+            // hiddenMargin works out to minus the width, for example 320 gives -320, so the panel gets a
             // negative right margin equal to its own width.
-            double dm = playlistWidth - (playlistWidth * 2.0);
+            double hiddenMargin = playlistWidth - (playlistWidth * 2.0);
 
-            this.playlistGrid.Margin = new Thickness(0.0, 0.0, dm, 0.0);
+            this.playlistGrid.Margin = new Thickness(0.0, 0.0, hiddenMargin, 0.0);
 
             try
             {
@@ -163,27 +163,27 @@ namespace Player
             this.lastMouseMoveTime = DateTime.UtcNow;
             // Events are subscribed on the first Loaded only, which is the one that finds no
             // timer yet; a repeated Loaded would add every handler a second time.
-            bool firstLoad = this.seekTimer2 == null;
+            bool firstLoad = this.controlsVisibilityTimer == null;
             if (firstLoad)
             {
-                // Video mouse down is routed to OnPageMouseClick and mouse up to OnPageMouseDown,
+                // Video mouse down is routed to OnVideoMouseDown and mouse up to OnVideoMouseUp,
                 // exactly as bound here.
-                this.VideoView.VideoMouseDown += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnPageMouseClick);
-                this.VideoView.VideoMouseUp += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnPageMouseDown);
-                this.VideoView.VideoMouseMove += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnPageMouseMove);
+                this.VideoView.VideoMouseDown += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnVideoMouseDown);
+                this.VideoView.VideoMouseUp += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnVideoMouseUp);
+                this.VideoView.VideoMouseMove += new VideoMouseEventHandler<MouseStateEventArgs>(handlers.OnVideoMouseMove);
                 this.VideoView.VideoMouseLeave += handlers.ResetIdleTimer;
             }
             // Checks control visibility every 500 ms at background priority, so the checks yield
             // to input and rendering. It runs whether or not media is loaded. The timers of an
             // earlier Loaded are stopped before new ones replace them.
-            this.seekTimer2?.Stop();
-            this.seekTimer2 = new DispatcherTimer(DispatcherPriority.Background)
+            this.controlsVisibilityTimer?.Stop();
+            this.controlsVisibilityTimer = new DispatcherTimer(DispatcherPriority.Background)
             {
                 Interval = TimeSpan.FromMilliseconds(500.0),
                 IsEnabled = true
             };
-            this.seekTimer2.Tick += handlers.UpdateControlsVisibility;
-            this.seekTimer2.Start();
+            this.controlsVisibilityTimer.Tick += handlers.UpdateControlsVisibility;
+            this.controlsVisibilityTimer.Start();
             // Created disabled, and started only in the branch below, so with the digital clock
             // turned off UpdateClock never ticks from this setup.
             this.clockTimer?.Stop();
@@ -207,8 +207,8 @@ namespace Player
             // Alignment codes: 0 is top-right, 1 bottom-right, 2 top-left, 3 bottom-left. Bottom
             // placements use a 110 bottom margin against 50 at the top, which keeps the clock
             // clear of the lower area. Any other code leaves the XAML placement unchanged.
-            var dca = belreren.MainWindow.ConfigMng.Instance.DigitalClockAlignment;
-            switch (dca)
+            var clockAlignment = belreren.MainWindow.ConfigMng.Instance.DigitalClockAlignment;
+            switch (clockAlignment)
             {
                 case 0:
                     this.digitalClock.HorizontalAlignment = System.Windows.HorizontalAlignment.Right;
@@ -234,9 +234,9 @@ namespace Player
 
             // The clock's context menu items are assumed to follow the same 0 to 3 order as the
             // codes. The range check stops an out-of-range saved code from indexing past them.
-            if (this.digitalClock.ContextMenu != null && dca >= 0 && dca < 4)
+            if (this.digitalClock.ContextMenu != null && clockAlignment >= 0 && clockAlignment < 4)
             {
-                ((MenuItem)this.digitalClock.ContextMenu.Items[dca]).IsChecked = true;
+                ((MenuItem)this.digitalClock.ContextMenu.Items[clockAlignment]).IsChecked = true;
             }
 
             // The playlist is collapsed before TogglePlaylistPanel runs, so the toggle always
@@ -311,7 +311,7 @@ namespace Player
             // Volume is left alone while the pointer is over the playlist, playback overlay,
             // on-screen keyboard or guide, so scrolling those panels does not also change
             // loudness.
-            if (!this.playlistGrid.IsMouseOver && !this.playbackOverlayControl.IsMouseOver && !this.overlayElement.IsMouseOver && !this.ChannelGuideView.IsMouseOver)
+            if (!this.playlistGrid.IsMouseOver && !this.subtitleSearchPanel.IsMouseOver && !this.keyboardControl.IsMouseOver && !this.ChannelGuideView.IsMouseOver)
             {
                 // Each wheel event moves the volume by a fixed 5 whatever the delta size: Delta
                 // 120 adds 5, and Delta -240 subtracts only 5.
@@ -323,41 +323,40 @@ namespace Player
         public void PushPage(Page page)
         {
             // Each pushed page gets its own Frame spanning two rows, starting fully transparent. A
-            // clone of hideStoryboard is started on that frame, so the shared storyboard resource
+            // clone of fadeInStoryboard is started on that frame, so the shared storyboard resource
             // itself is never targeted.
             System.Windows.Controls.Frame frame = new System.Windows.Controls.Frame();
             Grid.SetRowSpan(frame, 2);
             frame.Opacity = 0.0;
             frame.Content = page;
-            Storyboard storyboard = this.hideStoryboard.Clone();
-            this.BufferingGrid.Visibility = Visibility.Visible;
+            Storyboard storyboard = this.fadeInStoryboard.Clone();
+            this.overlayGrid.Visibility = Visibility.Visible;
             // New frames are appended, which makes the newest page the last child. PopPage relies
             // on that order to find the top page.
-            this.BufferingGrid.Children.Add(frame);
+            this.overlayGrid.Children.Add(frame);
             storyboard.Begin(frame);
         }
 
         public void PopPage()
         {
-            // Only the topmost child is animated, using a clone of playlistSlideStoryboard. Its
+            // Only the topmost child is animated, using a clone of fadeOutStoryboard. Its
             // Completed event goes to the context, which carries the element. With no children the
             // method only refocuses the playlist. Errors are swallowed.
             ElementClickContext context = new ElementClickContext();
             context.Page = this;
             try
             {
-                if (this.BufferingGrid.Children.Count > 0)
+                if (this.overlayGrid.Children.Count > 0)
                 {
-                    UIElement uielement = this.BufferingGrid.Children[this.BufferingGrid.Children.Count - 1];
-                    context.Element = uielement as System.Windows.FrameworkElement;
+                    context.Element = this.overlayGrid.Children[this.overlayGrid.Children.Count - 1] as System.Windows.FrameworkElement;
                     if (context.Element != null)
                     {
-                        Storyboard storyboard = this.playlistSlideStoryboard.Clone();
+                        Storyboard storyboard = this.fadeOutStoryboard.Clone();
                         storyboard.Completed += context.OnElementClicked;
                         storyboard.Begin(context.Element);
                     }
                 }
-                this.playlistList.Focus();
+                this.playlistPage.Focus();
             }
             catch
             {
@@ -367,10 +366,10 @@ namespace Player
         private void RemovePage(UIElement element)
         {
             // The overlay grid is collapsed once its last pushed frame is removed.
-            this.BufferingGrid.Children.Remove(element);
-            if (this.BufferingGrid.Children.Count == 0)
-                this.BufferingGrid.Visibility = Visibility.Collapsed;
-            this.playlistList.Focus();
+            this.overlayGrid.Children.Remove(element);
+            if (this.overlayGrid.Children.Count == 0)
+                this.overlayGrid.Visibility = Visibility.Collapsed;
+            this.playlistPage.Focus();
         }
         #endregion /Content
 
@@ -386,8 +385,7 @@ namespace Player
             // Drops are ignored until the player exists, because opening media needs it.
             if (this.mediaPlayer != null && e.Data.GetDataPresent(DataFormats.FileDrop))
             {
-                string[] array = e.Data.GetData(DataFormats.FileDrop) as string[];
-                this.AddDroppedFiles(array);
+                this.AddDroppedFiles(e.Data.GetData(DataFormats.FileDrop) as string[]);
                 e.Handled = true;
             }
         }
@@ -409,10 +407,10 @@ namespace Player
         {
             // Any unfinished list reload is cancelled and the field cleared, so the reload below
             // runs with a fresh token that a later clear can cancel in turn.
-            if (this.vodCancellation != null && !this.vodCancellation.IsCancellationRequested)
+            if (this.restoreCancellation != null && !this.restoreCancellation.IsCancellationRequested)
             {
-                this.vodCancellation.Cancel();
-                this.vodCancellation = null;
+                this.restoreCancellation.Cancel();
+                this.restoreCancellation = null;
             }
 
             if (this.FilterText.Any())
@@ -420,40 +418,40 @@ namespace Player
                 this.ClearFilter();
             }
 
-            // The active tab's full list is restored from its Entries2 snapshot. The list is
+            // The active tab's full list is restored from its snapshot. The list is
             // emptied first so that ReplaceRange rebuilds it from scratch under the new token.
             if (this.LiveTab.IsSelected)
             {
-                if (this.liveEntries2 != null && this.liveEntries2.Count > 0)
+                if (this.liveSnapshot != null && this.liveSnapshot.Count > 0)
                 {
-                    this.vodCancellation = new CancellationTokenSource();
+                    this.restoreCancellation = new CancellationTokenSource();
                     this.liveEntries.Clear();
-                    this.liveEntries.ReplaceRange(this.liveEntries2, this.vodCancellation.Token);
+                    this.liveEntries.ReplaceRange(this.liveSnapshot, this.restoreCancellation.Token);
                 }
             }
             else if (this.VodTab.IsSelected)
             {
-                if (this.vodEntries2 != null && this.vodEntries2.Count > 0)
+                if (this.vodSnapshot != null && this.vodSnapshot.Count > 0)
                 {
-                    this.vodCancellation = new CancellationTokenSource();
+                    this.restoreCancellation = new CancellationTokenSource();
                     this.vodEntries.Clear();
-                    this.vodEntries.ReplaceRange(this.vodEntries2, this.vodCancellation.Token);
+                    this.vodEntries.ReplaceRange(this.vodSnapshot, this.restoreCancellation.Token);
                 }
                 // Going back to the full VOD list resets the drill-down counter to 1, even when
                 // the snapshot was empty and no reload took place.
-                this.totalPages = 1;
+                this.vodPage = 1;
             }
             else if (this.SeriesTab.IsSelected)
             {
-                if (this.seriesEntries2 != null && this.seriesEntries2.Count > 0)
+                if (this.seriesSnapshot != null && this.seriesSnapshot.Count > 0)
                 {
-                    this.vodCancellation = new CancellationTokenSource();
+                    this.restoreCancellation = new CancellationTokenSource();
                     this.seriesEntries.Clear();
-                    this.seriesEntries.ReplaceRange(this.seriesEntries2, this.vodCancellation.Token);
+                    this.seriesEntries.ReplaceRange(this.seriesSnapshot, this.restoreCancellation.Token);
                 }
                 // The series drill-down counter is reset here the same way. Live has no counter to
                 // reset.
-                this.currentPage = 1;
+                this.seriesDepth = 1;
             }
         }
         #endregion /FindSource
@@ -467,25 +465,25 @@ namespace Player
             OpenPlaylist(source, keyword);
         }
 
-        private void OpenVodItem(string caption, string message, int index)
+        private void OpenVodItem(string categoryId, string title, int pageNumber)
         {
-            // Same async-void pattern: caption, message and index are carried into the state
+            // Same async-void pattern: category id, title and page number are carried into the state
             // machine, and the caller does not wait for it.
-            MessageBoxPromptState stateMachine = default(MessageBoxPromptState);
+            OpenVodItemState stateMachine = default(OpenVodItemState);
             stateMachine.Builder = AsyncVoidMethodBuilder.Create();
             stateMachine.Page = this;
-            stateMachine.Caption = caption;
-            stateMachine.Message = message;
-            stateMachine.Index = index;
+            stateMachine.CategoryId = categoryId;
+            stateMachine.Title = title;
+            stateMachine.PageNumber = pageNumber;
             stateMachine.State = -1;
             stateMachine.Builder.Start(ref stateMachine);
         }
 
-        private void OpenSeriesItem(string password, string username, string server, int mode)
+        private void OpenSeriesItem(string entryId, string categoryId, string title, int depth)
         {
             // Callers pass an entry's Id, its category (Id or StreamType) and its Title; the
-            // category is the host the clients ask for, the Title the username and the Id the password.
-            ReloadPlaylist(mode, username, server, password);
+            // category is what the clients ask for, at the given depth.
+            ReloadPlaylist(depth, categoryId, title, entryId);
         }
 
         private Task LoadPlaylistAsync(UrlTypeEnum urlType, CancellationToken token)
@@ -506,7 +504,7 @@ namespace Player
         {
             // Async-void start with no inputs besides the page. Exceptions surface on the
             // synchronization context rather than to the caller.
-            PlayAsyncState stateMachine = default(PlayAsyncState);
+            RestartUiState stateMachine = default(RestartUiState);
             stateMachine.Builder = AsyncVoidMethodBuilder.Create();
             stateMachine.Page = this;
             stateMachine.State = -1;
@@ -560,7 +558,7 @@ namespace Player
             // Output devices are matched by Uid rather than header text. The choice is saved to
             // config before it is applied, so it persists even if applying fails.
             context.Uid = menuItem.Uid;
-            this.NextChannelMenuItem.Items.ForEachEnumerable(new Action<object>(context.UpdateChecked), default(CancellationToken));
+            this.audioDeviceMenu.Items.ForEachEnumerable(new Action<object>(context.UpdateChecked), default(CancellationToken));
             belreren.MainWindow.ConfigMng.Instance.AudioDevice = context.Uid;
             DispatcherHelper.CheckBeginInvokeOnUI(new Action(context.ApplyAudioDevice));
         }
@@ -653,13 +651,13 @@ namespace Player
 
         private void ToggleFullscreen()
         {
-            this.collapsedElement.Visibility = Visibility.Collapsed;
+            this.resizeGrip.Visibility = Visibility.Collapsed;
             // The message is picked from the state before switching. The new state comes from
             // SwitchState's result: a mode of 1 counts as fullscreen, and the value is also kept
-            // in activeTabIndex.
+            // in windowMode.
             this.NotificationMessage = (!this.ToggleFullscreenState ? StringDecoder.DecodeString(-1409470107) : StringDecoder.DecodeString(-1409470093));
-            this.activeTabIndex = (int)belreren.MainWindow.SwitchState(belreren.MainWindow.SwitchTarget.FullScreenMode);
-            this.ToggleFullscreenState = (this.activeTabIndex == 1);
+            this.windowMode = belreren.MainWindow.SwitchState(belreren.MainWindow.SwitchTarget.FullScreenMode);
+            this.ToggleFullscreenState = (this.windowMode == 1);
             // The page is refocused after the switch so keyboard shortcuts keep working in the new
             // window mode.
             FocusManager.SetIsFocusScope(this, true);
@@ -699,12 +697,12 @@ namespace Player
         {
             // Drops everything before the first space and trims the rest: "101 News HD" becomes
             // "News HD". Text with no space is only trimmed, so "News" stays "News".
-            int num = text.IndexOfQuick(' ', 0);
-            if (num == -1)
+            int spaceIndex = text.IndexOfQuick(' ', 0);
+            if (spaceIndex == -1)
             {
                 return text.TrimFast();
             }
-            return text.UnsafeSubstring(num, text.Length - num).TrimFast();
+            return text.UnsafeSubstring(spaceIndex, text.Length - spaceIndex).TrimFast();
         }
 
         private void PlayEntry(M3UEntry entry)
@@ -723,11 +721,11 @@ namespace Player
                 // directly, and any exception is swallowed.
                 if (dataGrid != null && dataGrid.SelectedItems.Count == 1)
                 {
-                    M3UEntry M3UEntry = this.FavoriteSourceCollectionView.CurrentItem as M3UEntry;
+                    M3UEntry entry = this.FavoriteSourceCollectionView.CurrentItem as M3UEntry;
 
-                    if (M3UEntry != null)
+                    if (entry != null)
                     {
-                        this.PlayEntry(M3UEntry);
+                        this.PlayEntry(entry);
                     }
                 }
             }
@@ -743,19 +741,19 @@ namespace Player
                 DataGrid dataGrid = sender as DataGrid;
                 if (dataGrid != null && dataGrid.SelectedItems.Count == 1)
                 {
-                    M3UEntry M3UEntry = this.LiveSourceCollectionView.CurrentItem as M3UEntry;
+                    M3UEntry entry = this.LiveSourceCollectionView.CurrentItem as M3UEntry;
 
-                    if (M3UEntry != null)
+                    if (entry != null)
                     {
                         // A live entry with no URL is resolved through OpenLiveChannel using its
                         // Id and Title. Otherwise it plays at once.
-                        if (M3UEntry.Url.IsNullOrEmpty())
+                        if (entry.Url.IsNullOrEmpty())
                         {
-                            this.OpenLiveChannel(M3UEntry.Id, M3UEntry.Title);
+                            this.OpenLiveChannel(entry.Id, entry.Title);
                         }
                         else
                         {
-                            this.PlayEntry(M3UEntry);
+                            this.PlayEntry(entry);
                         }
                     }
                 }
@@ -773,20 +771,20 @@ namespace Player
 
                 if (dataGrid != null && dataGrid.SelectedItems.Count == 1)
                 {
-                    M3UEntry M3UEntry = this.VodSourceCollectionView.CurrentItem as M3UEntry;
-                    if (M3UEntry != null)
+                    M3UEntry entry = this.VodSourceCollectionView.CurrentItem as M3UEntry;
+                    if (entry != null)
                     {
-                        // A URL-less VOD entry is opened with the current totalPages, which is
+                        // A URL-less VOD entry is opened with the current vodPage, which is
                         // then incremented. For example the first open passes 1 and the next
                         // passes 2, until clearing the search resets it to 1.
-                        if (M3UEntry.Url.IsNullOrEmpty())
+                        if (entry.Url.IsNullOrEmpty())
                         {
-                            this.OpenVodItem(M3UEntry.Id, M3UEntry.Title, this.totalPages);
-                            this.totalPages++;
+                            this.OpenVodItem(entry.Id, entry.Title, this.vodPage);
+                            this.vodPage++;
                         }
                         else
                         {
-                            this.PlayEntry(M3UEntry);
+                            this.PlayEntry(entry);
                         }
                     }
                 }
@@ -804,36 +802,36 @@ namespace Player
 
                 if (dataGrid != null && dataGrid.SelectedItems.Count == 1)
                 {
-                    M3UEntry M3UEntry = this.SeriesSourceCollectionView.CurrentItem as M3UEntry;
+                    M3UEntry entry = this.SeriesSourceCollectionView.CurrentItem as M3UEntry;
 
-                    if (M3UEntry != null)
+                    if (entry != null)
                     {
-                        // UserPass portals open a URL-less entry only while currentPage is below
+                        // UserPass portals open a URL-less entry only while seriesDepth is below
                         // 3. At 3 the entry is played even without a URL. The entry Id fills both
                         // of the first two arguments.
-                        if (this.GetPortalType() == PortalType.UserPass && M3UEntry.Url.IsNullOrEmpty() && this.currentPage < 3)
+                        if (this.GetPortalType() == PortalType.UserPass && entry.Url.IsNullOrEmpty() && this.seriesDepth < 3)
                         {
-                            this.OpenSeriesItem(M3UEntry.Id, M3UEntry.Id, M3UEntry.Title, this.currentPage);
-                            this.currentPage++;
+                            this.OpenSeriesItem(entry.Id, entry.Id, entry.Title, this.seriesDepth);
+                            this.seriesDepth++;
                         }
                         else if (this.GetPortalType() == PortalType.Mac)
                         {
-                            // Mag portals open the entry with its StreamType while currentPage is
-                            // below 4, or whenever it has no URL. For example currentPage 4 with a
-                            // URL plays it, and currentPage 4 without a URL still opens it.
-                            if (M3UEntry.Url.IsNullOrEmpty() || this.currentPage < 4)
+                            // Mag portals open the entry with its StreamType while seriesDepth is
+                            // below 4, or whenever it has no URL. For example seriesDepth 4 with a
+                            // URL plays it, and seriesDepth 4 without a URL still opens it.
+                            if (entry.Url.IsNullOrEmpty() || this.seriesDepth < 4)
                             {
-                                this.OpenSeriesItem(M3UEntry.Id, M3UEntry.StreamType, M3UEntry.Title, this.currentPage);
-                                this.currentPage++;
+                                this.OpenSeriesItem(entry.Id, entry.StreamType, entry.Title, this.seriesDepth);
+                                this.seriesDepth++;
                             }
                             else
                             {
-                                this.PlayEntry(M3UEntry);
+                                this.PlayEntry(entry);
                             }
                         }
                         else
                         {
-                            this.PlayEntry(M3UEntry);
+                            this.PlayEntry(entry);
                         }
                     }
                 }
@@ -853,21 +851,21 @@ namespace Player
             // updates from fighting the drag. The 500 ms SyncPosition timer is created once and
             // reused, and is stopped first if it already exists.
             this.statusTimer.Stop();
-            if (this.hideControlsTimer == null)
+            if (this.seekSyncTimer == null)
             {
-                this.hideControlsTimer = new DispatcherTimer
+                this.seekSyncTimer = new DispatcherTimer
                 {
                     Interval = new TimeSpan(0, 0, 0, 0, 500),
                     IsEnabled = false
                 };
-                this.hideControlsTimer.Tick += this.SyncPosition;
+                this.seekSyncTimer.Tick += this.SyncPosition;
             }
             else
             {
-                this.hideControlsTimer.Stop();
+                this.seekSyncTimer.Stop();
             }
             this.mediaPlayer.Pause();
-            this.hideControlsTimer.Start();
+            this.seekSyncTimer.Start();
         }
 
         private void OnSeekBarMouseUp(object sender, MouseButtonEventArgs e)
@@ -875,11 +873,7 @@ namespace Player
             // The dragged position is applied before resuming, so playback continues from where
             // the thumb was released and not from where it was grabbed.
             this.mediaPlayer.Position = this.PositionPlayer;
-            DispatcherTimer dispatcherTimer = this.hideControlsTimer;
-            if (dispatcherTimer != null)
-            {
-                dispatcherTimer.Stop();
-            }
+            this.seekSyncTimer?.Stop();
             this.mediaPlayer.Resume();
             this.statusTimer.Start();
         }
@@ -910,19 +904,19 @@ namespace Player
             {
                 if (this.liveList.Items.Count > 0)
                 {
-                    M3UEntry M3UEntry = this.LiveSourceCollectionView.CurrentItem as M3UEntry;
+                    M3UEntry entry = this.LiveSourceCollectionView.CurrentItem as M3UEntry;
 
                     // Runs only when the current row differs by Index from GetSelectedEntry, or is
                     // the same entry while not playing. For example, if entry 5 is already
                     // playing, Enter on it does nothing, but if it is paused it is reopened.
-                    if (M3UEntry != null && (this.GetSelectedEntry() == null || M3UEntry.Index != this.GetSelectedEntry().Index || (M3UEntry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
+                    if (entry != null && (this.GetSelectedEntry() == null || entry.Index != this.GetSelectedEntry().Index || (entry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
                     {
-                        if (M3UEntry.Url.IsNullOrEmpty())
+                        if (entry.Url.IsNullOrEmpty())
                         {
-                            this.OpenLiveChannel(M3UEntry.Id, M3UEntry.Title);
+                            this.OpenLiveChannel(entry.Id, entry.Title);
                             return;
                         }
-                        this.PlayEntry(M3UEntry);
+                        this.PlayEntry(entry);
                         return;
                     }
                 }
@@ -931,59 +925,59 @@ namespace Player
             {
                 if (this.vodList.Items.Count > 0)
                 {
-                    M3UEntry M3UEntry = this.VodSourceCollectionView.CurrentItem as M3UEntry;
+                    M3UEntry entry = this.VodSourceCollectionView.CurrentItem as M3UEntry;
 
-                    if (M3UEntry != null && (this.GetSelectedEntry() == null || M3UEntry.Index != this.GetSelectedEntry().Index || (M3UEntry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
+                    if (entry != null && (this.GetSelectedEntry() == null || entry.Index != this.GetSelectedEntry().Index || (entry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
                     {
-                        if (M3UEntry.Url.IsNullOrEmpty())
+                        if (entry.Url.IsNullOrEmpty())
                         {
                             // Same VOD drill-down as double-click: the counter is passed and then
                             // incremented.
-                            this.OpenVodItem(M3UEntry.Id, M3UEntry.Title, this.totalPages);
-                            this.totalPages++;
+                            this.OpenVodItem(entry.Id, entry.Title, this.vodPage);
+                            this.vodPage++;
                             return;
                         }
-                        this.PlayEntry(M3UEntry);
+                        this.PlayEntry(entry);
                         return;
                     }
                 }
             }
             else if (this.SeriesTab.IsSelected && this.seriesList.Items.Count > 0)
             {
-                M3UEntry M3UEntry = this.SeriesSourceCollectionView.CurrentItem as M3UEntry;
+                M3UEntry entry = this.SeriesSourceCollectionView.CurrentItem as M3UEntry;
 
-                if (M3UEntry != null && (this.GetSelectedEntry() == null || M3UEntry.Index != this.GetSelectedEntry().Index || (M3UEntry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
+                if (entry != null && (this.GetSelectedEntry() == null || entry.Index != this.GetSelectedEntry().Index || (entry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
                 {
-                    // Same rules as series double-click. A UserPass entry at currentPage 3 or
+                    // Same rules as series double-click. A UserPass entry at seriesDepth 3 or
                     // above, and a Mag entry with a URL at 4 or above, fall through to PlayEntry.
-                    if (this.GetPortalType() == PortalType.UserPass && this.currentPage < 3 && M3UEntry.Url.IsNullOrEmpty())
+                    if (this.GetPortalType() == PortalType.UserPass && this.seriesDepth < 3 && entry.Url.IsNullOrEmpty())
                     {
-                        this.OpenSeriesItem(M3UEntry.Id, M3UEntry.Id, M3UEntry.Title, this.currentPage);
-                        this.currentPage++;
+                        this.OpenSeriesItem(entry.Id, entry.Id, entry.Title, this.seriesDepth);
+                        this.seriesDepth++;
                         return;
                     }
                     if (this.GetPortalType() == PortalType.Mac)
                     {
-                        if (M3UEntry.Url.IsNullOrEmpty() || this.currentPage < 4)
+                        if (entry.Url.IsNullOrEmpty() || this.seriesDepth < 4)
                         {
-                            this.OpenSeriesItem(M3UEntry.Id, M3UEntry.StreamType, M3UEntry.Title, this.currentPage);
-                            this.currentPage++;
+                            this.OpenSeriesItem(entry.Id, entry.StreamType, entry.Title, this.seriesDepth);
+                            this.seriesDepth++;
                             return;
                         }
                     }
-                    this.PlayEntry(M3UEntry);
+                    this.PlayEntry(entry);
                     return;
                 }
             }
             else if (this.favoriteTab.IsSelected && this.favoriteList.Items.Count > 0)
             {
-                M3UEntry M3UEntry = this.FavoriteSourceCollectionView.CurrentItem as M3UEntry;
+                M3UEntry entry = this.FavoriteSourceCollectionView.CurrentItem as M3UEntry;
 
                 // Favourites skip all drill-down checks and always go to PlayEntry once the index
                 // and playing test passes.
-                if (M3UEntry != null && (this.GetSelectedEntry() == null || M3UEntry.Index != this.GetSelectedEntry().Index || (M3UEntry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
+                if (entry != null && (this.GetSelectedEntry() == null || entry.Index != this.GetSelectedEntry().Index || (entry.Index == this.GetSelectedEntry().Index && !this.mediaPlayer.IsPlaying)))
                 {
-                    this.PlayEntry(M3UEntry);
+                    this.PlayEntry(entry);
                 }
             }
         }

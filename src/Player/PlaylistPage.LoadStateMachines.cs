@@ -1,5 +1,4 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel;
 using System.Diagnostics;
@@ -22,14 +21,14 @@ namespace Player;
 
 public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, IComponentConnector
 {
-    private sealed partial class CategoryLoader2
+    private sealed partial class SeriesCategoryLoader
     {
         internal partial struct CategoryLoadState : IAsyncStateMachine
         {
             void IAsyncStateMachine.MoveNext()
             {
                 int num = State;
-                CategoryLoader2 owner = Owner;
+                SeriesCategoryLoader owner = Owner;
                 try
                 {
                     TaskAwaiter taskAwaiter;
@@ -39,7 +38,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                         // loader that matches the portal type.
                         if (owner.Page.GetPortalType() == PortalType.UserPass)
                         {
-                            taskAwaiter = AsyncEnumerableExtensions.ForEachAsync<XtreamCategory>((IEnumerable)owner.Items, new Func<XtreamCategory, int, Task>(owner.LoadAsync), 1, default(CancellationToken)).GetAwaiter();
+                            taskAwaiter = AsyncEnumerableExtensions.ForEachAsync<XtreamCategory>(owner.Items, new Func<XtreamCategory, int, Task>(owner.LoadAsync), 1, default(CancellationToken)).GetAwaiter();
                             if (!taskAwaiter.IsCompleted)
                             {
                                 num = (State = 0);
@@ -50,7 +49,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                         }
                         else
                         {
-                            taskAwaiter = AsyncEnumerableExtensions.ForEachAsync<MagCategory>((IEnumerable)owner.Items, new Func<MagCategory, int, Task>(owner.LoadAsync), 1, default(CancellationToken)).GetAwaiter();
+                            taskAwaiter = AsyncEnumerableExtensions.ForEachAsync<MagCategory>(owner.Items, new Func<MagCategory, int, Task>(owner.LoadAsync), 1, default(CancellationToken)).GetAwaiter();
                             if (!taskAwaiter.IsCompleted)
                             {
                                 num = (State = 1);
@@ -97,7 +96,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
             public AsyncTaskMethodBuilder Builder;
 
-            public CategoryLoader2 Owner;
+            public SeriesCategoryLoader Owner;
 
             public int CategoryIndex;
 
@@ -108,7 +107,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
             void IAsyncStateMachine.MoveNext()
             {
                 int num = State;
-                CategoryLoader2 owner = Owner;
+                SeriesCategoryLoader owner = Owner;
                 try
                 {
                     TaskAwaiter taskAwaiter;
@@ -117,7 +116,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                         // Each category entry is added on the UI thread at Send priority; the
                         // awaiting loader takes the next category only after this add has
                         // finished.
-                        taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(new XtreamCategoryEntryContext { Owner = owner, Index = CategoryIndex, Category = Category }.AddEntry), DispatcherPriority.Send).GetAwaiter();
+                        taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(new XtreamSeriesEntryBuilder { Owner = owner, Index = CategoryIndex, Category = Category }.AddEntry), DispatcherPriority.Send).GetAwaiter();
                         if (!taskAwaiter.IsCompleted)
                         {
                             num = (State = 0);
@@ -160,7 +159,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
             public AsyncTaskMethodBuilder Builder;
 
-            public CategoryLoader2 Owner;
+            public SeriesCategoryLoader Owner;
 
             public int CategoryIndex;
 
@@ -171,13 +170,13 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
             void IAsyncStateMachine.MoveNext()
             {
                 int num = State;
-                CategoryLoader2 owner = Owner;
+                SeriesCategoryLoader owner = Owner;
                 try
                 {
                     TaskAwaiter taskAwaiter;
                     if (num != 0)
                     {
-                        taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(new MagEntryBuilder { Context = owner, Index = CategoryIndex, Category = Category }.AddEntry), DispatcherPriority.Send).GetAwaiter();
+                        taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(new MagSeriesEntryBuilder { Context = owner, Index = CategoryIndex, Category = Category }.AddEntry), DispatcherPriority.Send).GetAwaiter();
                         if (!taskAwaiter.IsCompleted)
                         {
                             num = (State = 0);
@@ -214,25 +213,25 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
         }
     }
 
-    private sealed class ChannelSourceHolder
+    private sealed class PlaylistFileLoader
     {
         public belreren.Pages.Other.PleaseWait WaitDialog;
 
-        public PlaylistPage.FilterContext Page;
+        public PlaylistPage.OpenMediaContext Media;
 
         internal void OnCancelClicked(object sender, RoutedEventArgs e)
         {
             // Cancel is skipped when the token is null or already cancelled, so a second click
             // does nothing to the token but still hides the dialog.
-            if (Page.Page.loadCancellation != null && !Page.Page.loadCancellation.IsCancellationRequested)
+            if (Media.Page.loadCancellation != null && !Media.Page.loadCancellation.IsCancellationRequested)
             {
-                Page.Page.loadCancellation.Cancel();
+                Media.Page.loadCancellation.Cancel();
             }
 
             belreren.Helpers.DispatcherHelper.CheckBeginInvokeOnUI(delegate
             {
                 WaitDialog.IsArcsActive = false;
-                Page.Page.PopPage();
+                Media.Page.PopPage();
             });
         }
 
@@ -250,7 +249,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
         internal void ResetAfterCancel()
         {
             WaitDialog.IsArcsActive = false;
-            Page.Page.PopPage();
+            Media.Page.PopPage();
         }
 
         [StructLayout(LayoutKind.Auto)]
@@ -260,7 +259,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
             public AsyncTaskMethodBuilder Builder;
 
-            public ChannelSourceHolder Owner;
+            public PlaylistFileLoader Owner;
 
             private ReplaceEntriesClosure context;
 
@@ -271,7 +270,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
             void IAsyncStateMachine.MoveNext()
             {
                 int num = state;
-                ChannelSourceHolder owner = Owner;
+                PlaylistFileLoader owner = Owner;
                 try
                 {
                     TaskAwaiter taskAwaiter;
@@ -282,9 +281,9 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                         {
                             context = new ReplaceEntriesClosure();
                             context.Owner = owner;
-                            // The playlist file path is taken from the filter context's Name, and
+                            // The playlist file path is taken from the media context's FilePath, and
                             // the page's load token lets the cancel button stop the read.
-                            listAwaiter = M3UFile.Instance.LoadFromFileAsync(owner.Page.Name, owner.Page.Page.loadCancellation.Token).GetAwaiter();
+                            listAwaiter = M3UFile.Instance.LoadFromFileAsync(owner.Media.FilePath, owner.Media.Page.loadCancellation.Token).GetAwaiter();
                             if (!listAwaiter.IsCompleted)
                             {
                                 num = (state = 0);
@@ -300,8 +299,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                             num = (state = -1);
                         }
 
-                        List<M3UEntry> entries = listAwaiter.GetResult();
-                        context.Entries = entries;
+                        context.Entries = listAwaiter.GetResult();
                         // A null or empty list leaves the current entries unchanged; the wait
                         // dialog is still reset below.
                         if (context.Entries != null && context.Entries.Count > 0)
@@ -357,13 +355,13 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
         public belreren.Pages.Other.PleaseWait Dialog;
 
-        public int AuthMode;
+        public int Depth;
 
-        public string Host;
+        public string CategoryId;
 
-        public string Username;
+        public string Title;
 
-        public string Password;
+        public string EntryId;
 
         internal void OnCancelClicked(object sender, RoutedEventArgs e)
         {
@@ -380,7 +378,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
             // Both the load token and the series token are cancelled, so a series follow-up stops
             // too, not only the main fetch.
-            var seriesLoad = Page.disposableB;
+            var seriesLoad = Page.logoCancellation;
             if (seriesLoad != null && !seriesLoad.IsCancellationRequested)
             {
                 seriesLoad.Cancel();
@@ -462,11 +460,11 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                                 context.Owner = owner;
                                 if (owner.Page.GetPortalType() == PortalType.UserPass)
                                 {
-                                    // For the UserPass portal only mode 2 counts as a series
-                                    // request; for the other portal type any mode of 3 or more
+                                    // For the UserPass portal only depth 2 counts as a series
+                                    // request; for the other portal type any depth of 3 or more
                                     // does.
-                                    isSeriesRequested = owner.AuthMode == 2;
-                                    playlistAwaiter = XtreamPortalClient.GetInstance().LoadPlaylistByTypeAsync(owner.Host, owner.AuthMode, owner.Page.loadCancellation.Token).GetAwaiter();
+                                    isSeriesRequested = owner.Depth == 2;
+                                    playlistAwaiter = XtreamPortalClient.GetInstance().LoadPlaylistByTypeAsync(owner.CategoryId, owner.Depth, owner.Page.loadCancellation.Token).GetAwaiter();
                                     if (!playlistAwaiter.IsCompleted)
                                     {
                                         num = (state = 0);
@@ -477,10 +475,10 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                                 }
                                 else
                                 {
-                                    // The second client is given username and password as well as
-                                    // the host; the UserPass client gets the host and mode only.
-                                    isSeriesRequested = owner.AuthMode >= 3;
-                                    playlistAwaiter = PortalClient.GetInstance().LoadPlaylistPageAsync(owner.Username, owner.Password, owner.Host, owner.AuthMode, owner.Page.loadCancellation.Token).GetAwaiter();
+                                    // The second client is given the title and entry id as well as
+                                    // the category id; the UserPass client gets the category id and depth only.
+                                    isSeriesRequested = owner.Depth >= 3;
+                                    playlistAwaiter = PortalClient.GetInstance().LoadPlaylistPageAsync(owner.Title, owner.EntryId, owner.CategoryId, owner.Depth, owner.Page.loadCancellation.Token).GetAwaiter();
                                     if (!playlistAwaiter.IsCompleted)
                                     {
                                         num = (state = 1);
@@ -497,8 +495,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                                 num = (state = -1);
                             }
 
-                            PlaylistData data = playlistAwaiter.GetResult();
-                            context.Data = data;
+                            context.Data = playlistAwaiter.GetResult();
                             // The apply step is started on the UI thread at Send priority and
                             // returns a Task; the state machine then waits on that Task, so later
                             // steps run only after the UI has taken the data.
@@ -531,9 +528,9 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                         // Only a series request loads series category entries here; any other
                         // request fetches per-entry info for the existing series list instead, two
                         // at a time.
-                        if (isSeriesRequested && !owner.Page.isDisposed && owner.Page.disposableB != null && !owner.Page.disposableB.IsCancellationRequested)
+                        if (isSeriesRequested && !owner.Page.isDisposed && owner.Page.logoCancellation != null && !owner.Page.logoCancellation.IsCancellationRequested)
                         {
-                            taskAwaiter = owner.Page.LoadPlaylistAsync(UrlTypeEnum.Series, owner.Page.disposableB.Token).GetAwaiter();
+                            taskAwaiter = owner.Page.LoadPlaylistAsync(UrlTypeEnum.Series, owner.Page.logoCancellation.Token).GetAwaiter();
                             if (!taskAwaiter.IsCompleted)
                             {
                                 num = (state = 3);
@@ -544,11 +541,11 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
                             num = 3;
                         }
-                        else if (!owner.Page.isDisposed && owner.Page.disposableB != null && !owner.Page.disposableB.IsCancellationRequested)
+                        else if (!owner.Page.isDisposed && owner.Page.logoCancellation != null && !owner.Page.logoCancellation.IsCancellationRequested)
                         {
                             // ConfigureAwait(false) lets the rest of this method, including
                             // cancelling and clearing the series token, run off the UI thread.
-                            parallelAwaiter = AsyncEnumerableExtensions.ParallelForEachAsync<M3UEntry>(owner.Page.seriesEntries, AspectRatioMenuCache.EntrySearchFunc ?? (AspectRatioMenuCache.EntrySearchFunc = new Func<M3UEntry, CancellationToken, Task>(AspectRatioMenuCache.Instance.LoadEntryInfoAsync)), 2, owner.Page.disposableB.Token).ConfigureAwait(false).GetAwaiter();
+                            parallelAwaiter = AsyncEnumerableExtensions.ParallelForEachAsync<M3UEntry>(owner.Page.seriesEntries, AspectRatioMenuCache.EntrySearchFunc ?? (AspectRatioMenuCache.EntrySearchFunc = new Func<M3UEntry, CancellationToken, Task>(AspectRatioMenuCache.Instance.LoadEntryInfoAsync)), 2, owner.Page.logoCancellation.Token).ConfigureAwait(false).GetAwaiter();
                             if (!parallelAwaiter.IsCompleted)
                             {
                                 num = (state = 4);
@@ -572,14 +569,14 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                             parallelAwaiter.GetResult();
                         }
 
-                        if (owner.Page.disposableB != null)
+                        if (owner.Page.logoCancellation != null)
                         {
-                            if (!owner.Page.disposableB.IsCancellationRequested)
+                            if (!owner.Page.logoCancellation.IsCancellationRequested)
                             {
-                                owner.Page.disposableB.Cancel();
+                                owner.Page.logoCancellation.Cancel();
                             }
 
-                            owner.Page.disposableB = null;
+                            owner.Page.logoCancellation = null;
                         }
                     }
                 }
@@ -740,7 +737,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
                 if (num == 1)
                 {
                     taskAwaiter.GetResult();
-                    taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(page.DisableAndPlayOnce)).GetAwaiter();
+                    taskAwaiter = DispatcherHelper.RunAsyncOnUI(new Action(page.DisableAndPlayNext)).GetAwaiter();
                     if (!taskAwaiter.IsCompleted)
                     {
                         state = 2;
@@ -792,7 +789,7 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
     }
 
     [StructLayout(LayoutKind.Auto)]
-    private partial struct MessageBoxPromptState : IAsyncStateMachine
+    private partial struct OpenVodItemState : IAsyncStateMachine
     {
         public int State;
 
@@ -800,11 +797,11 @@ public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, ICompon
 
         public PlaylistPage Page;
 
-        public string Caption;
+        public string CategoryId;
 
-        public int Index;
+        public int PageNumber;
 
-        public string Message;
+        public string Title;
 
         private LoadPlaylistContext Context;
 

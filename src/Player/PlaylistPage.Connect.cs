@@ -28,9 +28,9 @@ namespace Player
             switch (e)
             {
                 case 1:
-                    playlistList = (PlaylistPage)s;
-                    playlistList.PreviewKeyDown += new System.Windows.Input.KeyEventHandler(OnPreviewKeyDownAsync);
-                    playlistList.SizeChanged += new System.Windows.SizeChangedEventHandler(UpdateControlVisibility);
+                    playlistPage = (PlaylistPage)s;
+                    playlistPage.PreviewKeyDown += new System.Windows.Input.KeyEventHandler(OnPreviewKeyDownAsync);
+                    playlistPage.SizeChanged += new System.Windows.SizeChangedEventHandler(OnPageSizeChanged);
                     return;
                 case 2:
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnClockAlignmentClick);
@@ -49,8 +49,8 @@ namespace Player
                     return;
                 case 7:
                     VideoView = (libmpv.Host.VideoView)s;
-                    ((System.Windows.FrameworkElement)VideoView).Loaded += new System.Windows.RoutedEventHandler(PlaylistPage_Loaded);
-                    ((System.Windows.UIElement)VideoView).PreviewKeyDown += new System.Windows.Input.KeyEventHandler(OnPreviewKeyDownAsync);
+                    VideoView.Loaded += new System.Windows.RoutedEventHandler(PlaylistPage_Loaded);
+                    VideoView.PreviewKeyDown += new System.Windows.Input.KeyEventHandler(OnPreviewKeyDownAsync);
                     return;
                 case 8:
                     PlayerContextMenu = (System.Windows.Controls.ContextMenu)s;
@@ -62,11 +62,11 @@ namespace Player
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnPasteUrlClick);
                     return;
                 case 11:
-                    OpenMenuItem = (System.Windows.Controls.MenuItem)s;
-                    OpenMenuItem.Click += new System.Windows.RoutedEventHandler(OnCopyUrlClick);
+                    copyUrlMenuItem = (System.Windows.Controls.MenuItem)s;
+                    copyUrlMenuItem.Click += new System.Windows.RoutedEventHandler(OnCopyUrlClick);
                     return;
                 case 12:
-                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ShowPlaylist);
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ShowPlaylistHandle);
                     return;
                 case 13:
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ResetPlaybackClick);
@@ -114,7 +114,7 @@ namespace Player
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnCycleAspectRatioClick);
                     return;
                 case 28:
-                    recordButton = (System.Windows.Controls.MenuItem)s;
+                    recordMenu = (System.Windows.Controls.MenuItem)s;
                     return;
                 case 29:
                     recordMenuItem = (System.Windows.Controls.MenuItem)s;
@@ -127,7 +127,7 @@ namespace Player
                     audioTrackMenu = (System.Windows.Controls.MenuItem)s;
                     return;
                 case 32:
-                    NextChannelMenuItem = (System.Windows.Controls.MenuItem)s;
+                    audioDeviceMenu = (System.Windows.Controls.MenuItem)s;
                     return;
                 case 33:
                     videoTrackMenu = (System.Windows.Controls.MenuItem)s;
@@ -148,11 +148,11 @@ namespace Player
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ToggleDigitalClock);
                     return;
                 case 39:
-                    controlsPanel2 = (System.Windows.Controls.MenuItem)s;
-                    controlsPanel2.Click += new System.Windows.RoutedEventHandler(ShowPlaybackOverlay);
+                    subtitleSearchMenuItem = (System.Windows.Controls.MenuItem)s;
+                    subtitleSearchMenuItem.Click += new System.Windows.RoutedEventHandler(ShowSubtitleSearch);
                     return;
                 case 40:
-                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ToggleOverlayVisibility);
+                    ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(ToggleKeyboardControl);
                     return;
                 case 41:
                     ((System.Windows.Controls.MenuItem)s).Click += new System.Windows.RoutedEventHandler(OnStopClick);
@@ -171,15 +171,15 @@ namespace Player
                     statusText = (System.Windows.Controls.TextBlock)s;
                     return;
                 case 46:
-                    CloseLiveButton = (System.Windows.Controls.Button)s;
-                    CloseLiveButton.Click += new System.Windows.RoutedEventHandler(SyncPosition);
+                    syncButton = (System.Windows.Controls.Button)s;
+                    syncButton.Click += new System.Windows.RoutedEventHandler(SyncPosition);
                     return;
                 case 47:
                     playlistBorder = (System.Windows.Controls.Border)s;
                     playlistBorder.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(OnPlaylistHandleClick);
                     return;
                 case 48:
-                    SearchIconPath = (System.Windows.Shapes.Path)s;
+                    playlistHandleIcon = (System.Windows.Shapes.Path)s;
                     return;
                 case 49:
                     playlistGrid = (System.Windows.Controls.Grid)s;
@@ -195,8 +195,8 @@ namespace Player
                     ChannelNameText = (System.Windows.Controls.TextBlock)s;
                     return;
                 case 53:
-                    FavoriteToggleButton = (System.Windows.Controls.Button)s;
-                    FavoriteToggleButton.Click += (sender, e) => AddCurrentToFavorites();
+                    addFavoriteButton = (System.Windows.Controls.Button)s;
+                    addFavoriteButton.Click += (sender, e) => AddCurrentToFavorites();
                     return;
                 case 54:
                     FavoriteIconPath = (System.Windows.Shapes.Path)s;
@@ -297,8 +297,8 @@ namespace Player
                     previousButton.Click += new System.Windows.RoutedEventHandler(OnPreviousItemClick);
                     return;
                 case 84:
-                    playlistButton = (System.Windows.Controls.Button)s;
-                    playlistButton.Click += new System.Windows.RoutedEventHandler(OnPlayPauseClick);
+                    playPauseButton = (System.Windows.Controls.Button)s;
+                    playPauseButton.Click += new System.Windows.RoutedEventHandler(OnPlayPauseClick);
                     return;
                 case 85:
                     nextButton = (System.Windows.Controls.Button)s;
@@ -309,22 +309,22 @@ namespace Player
                     resetButton.Click += new System.Windows.RoutedEventHandler(ResetPlaybackClick);
                     return;
                 case 87:
-                    controlButtonOne = (System.Windows.Controls.Button)s;
-                    controlButtonOne.Click += new System.Windows.RoutedEventHandler(ToggleRepeatMode);
+                    repeatButton = (System.Windows.Controls.Button)s;
+                    repeatButton.Click += new System.Windows.RoutedEventHandler(ToggleRepeatMode);
                     return;
                 case 88:
                     repeatIcon = (System.Windows.Shapes.Path)s;
                     return;
                 case 89:
-                    controlButtonTwo = (System.Windows.Controls.Button)s;
-                    controlButtonTwo.Click += new System.Windows.RoutedEventHandler(ToggleRecording);
+                    recordToggleButton = (System.Windows.Controls.Button)s;
+                    recordToggleButton.Click += new System.Windows.RoutedEventHandler(ToggleRecording);
                     return;
                 case 90:
                     recordIcon = (System.Windows.Shapes.Path)s;
                     return;
                 case 91:
-                    controlButtonThree = (System.Windows.Controls.Button)s;
-                    controlButtonThree.Click += new System.Windows.RoutedEventHandler(ToggleSettingsPopup);
+                    pictureButton = (System.Windows.Controls.Button)s;
+                    pictureButton.Click += new System.Windows.RoutedEventHandler(ToggleSettingsPopup);
                     return;
                 case 92:
                     settingsPopup = (System.Windows.Controls.Primitives.Popup)s;
@@ -358,18 +358,18 @@ namespace Player
                     ((System.Windows.Controls.Button)s).Click += new System.Windows.RoutedEventHandler(ResetHue);
                     return;
                 case 101:
-                    controlButtonFour = (System.Windows.Controls.Button)s;
-                    controlButtonFour.Click += new System.Windows.RoutedEventHandler(OnSwitchStateClick);
+                    alwaysOnTopButton = (System.Windows.Controls.Button)s;
+                    alwaysOnTopButton.Click += new System.Windows.RoutedEventHandler(OnSwitchStateClick);
                     return;
                 case 102:
-                    controlButtonFive = (System.Windows.Controls.Button)s;
-                    controlButtonFive.Click += new System.Windows.RoutedEventHandler(OnReloadClick);
+                    reloadButton = (System.Windows.Controls.Button)s;
+                    reloadButton.Click += new System.Windows.RoutedEventHandler(OnReloadClick);
                     return;
                 case 103:
-                    collapsedElement = (System.Windows.Controls.Grid)s;
-                    collapsedElement.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(BeginWindowDrag);
-                    collapsedElement.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(EndWindowDrag);
-                    collapsedElement.MouseMove += new System.Windows.Input.MouseEventHandler(ResizeWindowOnDrag);
+                    resizeGrip = (System.Windows.Controls.Grid)s;
+                    resizeGrip.MouseLeftButtonDown += new System.Windows.Input.MouseButtonEventHandler(BeginWindowDrag);
+                    resizeGrip.MouseLeftButtonUp += new System.Windows.Input.MouseButtonEventHandler(EndWindowDrag);
+                    resizeGrip.MouseMove += new System.Windows.Input.MouseEventHandler(ResizeWindowOnDrag);
                     return;
                 case 104:
                     digitalClock = (belreren.Controls.Clock.DigitalClock)s;
@@ -378,7 +378,7 @@ namespace Player
                     notifications = (belreren.Controls.Notification.PlayerNotifications)s;
                     return;
                 case 106:
-                    overlayElement = (belreren.Controls.Notification.KeyboardControl)s;
+                    keyboardControl = (belreren.Controls.Notification.KeyboardControl)s;
                     return;
                 case 107:
                     ChannelGuideView = (belreren.Controls.Epg.GuideChannelView)s;
@@ -394,43 +394,43 @@ namespace Player
                     recordingSchedule.CancelRecClick += new System.Windows.RoutedEventHandler(OnScheduleStopRequested);
                     return;
                 case 110:
-                    playbackOverlayControl = (SubtitleSearchPanel)s;
-                    playbackOverlayControl.DownloadFinished += new belreren.Controls.Subtitles.DownloadedSubEventHandler(OnSubtitleDownloaded);
-                    playbackOverlayControl.CancelSubDownloaderClick += new System.Windows.RoutedEventHandler(HidePlaybackOverlay);
+                    subtitleSearchPanel = (SubtitleSearchPanel)s;
+                    subtitleSearchPanel.DownloadFinished += new belreren.Controls.Subtitles.DownloadedSubEventHandler(OnSubtitleDownloaded);
+                    subtitleSearchPanel.CancelSubDownloaderClick += new System.Windows.RoutedEventHandler(HideSubtitleSearch);
                     return;
                 case 111:
                     BufferingIndicator = (libthemes.Controls.Loaders.LoadingIndicator)s;
                     return;
                 case 112:
-                    BufferingGrid = (System.Windows.Controls.Grid)s;
+                    overlayGrid = (System.Windows.Controls.Grid)s;
                     return;
                 default:
-                    isInitialized = true;
+                    contentLoaded = true;
                     return;
             }
         }
 
-        private bool IsMatchingEntry(object e)
+        private bool IsMatchingLive(object item)
         {
-            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(filterText) == -1);
+            return !(((M3UEntry)item).Title.FastIndexOfIgnoreCase(filterText) == -1);
         }
 
-        private bool IsMatchingChannel(object e)
+        private bool IsMatchingVod(object item)
         {
-            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(filterText) == -1);
+            return !(((M3UEntry)item).Title.FastIndexOfIgnoreCase(filterText) == -1);
         }
 
-        private bool IsMatchingGuide(object e)
+        private bool IsMatchingSeries(object item)
         {
-            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(filterText) == -1);
+            return !(((M3UEntry)item).Title.FastIndexOfIgnoreCase(filterText) == -1);
         }
 
-        private bool IsMatchingRecording(object e)
+        private bool IsMatchingFavorite(object item)
         {
-            return !(((M3UEntry)e).Title.FastIndexOfIgnoreCase(filterText) == -1);
+            return !(((M3UEntry)item).Title.FastIndexOfIgnoreCase(filterText) == -1);
         }
 
-        private void UpdatePlaybackOverlay()
+        private void UpdateNotifications()
         {
             if (notificationText.IsNullOrEmpty())
             {
@@ -448,35 +448,35 @@ namespace Player
             OnPropertyChanged(StringDecoder.DecodeString(-1409469177));
         }
 
-        private void OpenMedia(string e, int s)
+        private void OpenMedia(string path, int index)
         {
-            var context = new FilterContext();
+            var context = new OpenMediaContext();
             context.Page = this;
-            context.Name = e;
-            context.Position = s;
-            context.Value = context.Name.SafeExtension().FastToUpper();
-            var holder = new ChannelSourceHolder();
-            holder.Page = context;
-            var ct = holder.Page.Value;
+            context.FilePath = path;
+            context.Index = index;
+            context.Extension = context.FilePath.SafeExtension().FastToUpper();
+            var loader = new PlaylistFileLoader();
+            loader.Media = context;
+            var extension = loader.Media.Extension;
 
-            if (ct == StringDecoder.DecodeString(-1409470396)
-                || ct == StringDecoder.DecodeString(-1409470351))
+            if (extension == StringDecoder.DecodeString(-1409470396)
+                || extension == StringDecoder.DecodeString(-1409470351))
             {
                 loadCancellation = new CancellationTokenSource();
-                holder.WaitDialog = new PleaseWait();
-                holder.WaitDialog.CancelClick += holder.OnCancelClicked;
-                PushPage(holder.WaitDialog);
+                loader.WaitDialog = new PleaseWait();
+                loader.WaitDialog.CancelClick += loader.OnCancelClicked;
+                PushPage(loader.WaitDialog);
                 liveEntries.Clear();
-                Task.Run(new Func<Task>(holder.LoadEntriesAsync), loadCancellation.Token);
+                Task.Run(new Func<Task>(loader.LoadEntriesAsync), loadCancellation.Token);
                 return;
             }
 
-            if (ct == StringDecoder.DecodeString(-1409470339)
-                || ct == StringDecoder.DecodeString(-1409470358)
-                || ct == StringDecoder.DecodeString(-1409470313)
-                || ct == StringDecoder.DecodeString(-1409470308)
-                || ct == StringDecoder.DecodeString(-1409469123)
-                || ct == StringDecoder.DecodeString(-1409469142))
+            if (extension == StringDecoder.DecodeString(-1409470339)
+                || extension == StringDecoder.DecodeString(-1409470358)
+                || extension == StringDecoder.DecodeString(-1409470313)
+                || extension == StringDecoder.DecodeString(-1409470308)
+                || extension == StringDecoder.DecodeString(-1409469123)
+                || extension == StringDecoder.DecodeString(-1409469142))
             {
                 if (!mediaPlayer.IsMediaLoaded)
                 {
@@ -484,15 +484,15 @@ namespace Player
                 }
 
                 mediaPlayer.RemoveSubtitle();
-                mediaPlayer.AddSubtitle(holder.Page.Name);
-                NotificationMessage = (StringDecoder.DecodeString(-1409463436) + holder.Page.Name.SafeFileName());
+                mediaPlayer.AddSubtitle(loader.Media.FilePath);
+                NotificationMessage = (StringDecoder.DecodeString(-1409463436) + loader.Media.FilePath.SafeFileName());
                 return;
             }
 
-            if (StringTable.MediaExtensions.AnyEnumerable(holder.Page.MatchesValue))
+            if (StringTable.MediaExtensions.AnyEnumerable(loader.Media.MatchesExtension))
             {
-                var builder = new LiveEntryBuilder { Context = holder };
-                builder.Title = builder.Context.Page.Name.SafeFileName();
+                var builder = new LiveEntryBuilder { Context = loader };
+                builder.Title = builder.Context.Media.FilePath.SafeFileName();
                 builder.LogoSize = ConfigMng.Instance.LogoSize;
                 builder.LogoVisible = !GetShowLogo() ? Visibility.Collapsed : Visibility.Visible;
                 builder.Logo = !GetShowLogo() ? null : ImageAssets.FallbackImage;
@@ -506,32 +506,32 @@ namespace Player
             var trackList = mediaPlayer.TrackList;
             if (trackList != null && trackList.Count > 0)
             {
-                if (trackList.TryGetValue(TrackType.Video, out var value) && value != null && value.Count > 1)
+                if (trackList.TryGetValue(TrackType.Video, out var videoTracks) && videoTracks != null && videoTracks.Count > 1)
                 {
-                    var videoItems = new MenuItemFactory();
+                    var videoItems = new VideoTrackMenuBuilder();
                     videoItems.Page = this;
                     videoItems.SelectedValue = mediaPlayer.VideoTrack;
-                    value.ForEachEnumerable(videoItems.AddMenuItem);
+                    videoTracks.ForEachEnumerable(videoItems.AddMenuItem);
 
                     videoTrackMenu.IsEnabled = true;
                 }
 
-                if (trackList.TryGetValue(TrackType.Audio, out var value2) && value2 != null && value2.Count > 1)
+                if (trackList.TryGetValue(TrackType.Audio, out var audioTracks) && audioTracks != null && audioTracks.Count > 1)
                 {
-                    var audioItems = new AudioTrackContext();
+                    var audioItems = new AudioTrackMenuBuilder();
                     audioItems.Page = this;
                     audioItems.SelectedValue = mediaPlayer.AudioTrack;
-                    value2.ForEachEnumerable(audioItems.AddTrackMenuItem);
+                    audioTracks.ForEachEnumerable(audioItems.AddTrackMenuItem);
 
                     audioTrackMenu.IsEnabled = true;
                 }
 
-                if (trackList.TryGetValue(TrackType.Subtitle, out var value3) && value3 != null && value3.Count > 1)
+                if (trackList.TryGetValue(TrackType.Subtitle, out var subtitleTracks) && subtitleTracks != null && subtitleTracks.Count > 1)
                 {
-                    var subtitleItems = new MenuItemBuilder();
+                    var subtitleItems = new SubtitleTrackMenuBuilder();
                     subtitleItems.Page = this;
                     subtitleItems.SelectedValue = mediaPlayer.SubtitleTrack;
-                    value3.ForEachEnumerable(subtitleItems.AddMenuItem);
+                    subtitleTracks.ForEachEnumerable(subtitleItems.AddMenuItem);
 
                     subtitleTrackMenu.IsEnabled = true;
                 }
@@ -596,7 +596,7 @@ namespace Player
 
         private void DisableAndPlayCurrent()
         {
-            controlsPanel2.IsEnabled = false;
+            subtitleSearchMenuItem.IsEnabled = false;
             CheckAspectRatioMenu(currentAspectRatio);
             PlayEntry(GetSelectedEntry());
             NotificationMessage = StringDecoder.DecodeString(-1409463513);
@@ -612,17 +612,17 @@ namespace Player
             return next < list.Items.Count ? list.Items.GetItemAt(next) as M3UEntry : null;
         }
 
-        private void DisableAndPlayOnce()
+        private void DisableAndPlayNext()
         {
-            controlsPanel2.IsEnabled = false;
+            subtitleSearchMenuItem.IsEnabled = false;
             SelectNextSourceItem(true);
             NotificationMessage = StringDecoder.DecodeString(-1409463467);
         }
 
         private void OnMediaLoaded()
         {
-            recordButton.IsEnabled = true;
-            OpenMenuItem.IsEnabled = true;
+            recordMenu.IsEnabled = true;
+            copyUrlMenuItem.IsEnabled = true;
             MediaLoadedVisibility = Visibility.Visible;
             if (currentEpgItem != null)
             {
@@ -630,7 +630,7 @@ namespace Player
             }
 
             NotificationMessage = (StringDecoder.DecodeString(-1409469047) + mediaPlayer.MediaTitle);
-            controlsPanel2.IsEnabled = true;
+            subtitleSearchMenuItem.IsEnabled = true;
             Log.Write(StringDecoder.DecodeString(-1409468998) + mediaPlayer.MediaTitle + StringDecoder.DecodeString(-1409468985) + StringDecoder.DecodeString(-1409465586));
         }
 
@@ -681,28 +681,28 @@ namespace Player
             }
         }
 
-        private void AddEpgItem(XtreamEpgItems e)
+        private void AddEpgItem(XtreamEpgItems item)
         {
-            if (e.description.TryGetFromBase64String(out var result))
+            if (item.description.TryGetFromBase64String(out var description))
             {
-                var num = result.FastIndexOfString(StringDecoder.DecodeString(-1409469411));
-                if (num != -1)
+                var cut = description.FastIndexOfString(StringDecoder.DecodeString(-1409469411));
+                if (cut != -1)
                 {
-                    result = result.UnsafeSubstring(0, num);
+                    description = description.UnsafeSubstring(0, cut);
                 }
 
-                e.description = result;
+                item.description = description;
             }
 
-            if (e.title.TryGetFromBase64String(out var result2))
+            if (item.title.TryGetFromBase64String(out var title))
             {
-                e.title = result2;
+                item.title = title;
             }
 
-            EpgListItems.Add(new MagEpgItem() { name = e.title, descr = e.description, start_timestamp = e.start_timestamp, stop_timestamp = e.stop_timestamp, t_time = e.start, t_time_to = e.end });
+            EpgListItems.Add(new MagEpgItem() { name = item.title, descr = item.description, start_timestamp = item.start_timestamp, stop_timestamp = item.stop_timestamp, t_time = item.start, t_time_to = item.end });
         }
 
-        private void SyncPosition(object e, EventArgs s)
+        private void SyncPosition(object sender, EventArgs e)
         {
             DispatcherHelper.CheckBeginInvokeOnUI(this.SeekToPosition);
         }
@@ -778,13 +778,13 @@ namespace Player
             }
         }
 
-        private void HideVideoOverlay(object e, EventArgs s)
+        private void HidePlaylistHandle(object sender, EventArgs e)
         {
             playlistBorder.Visibility = Visibility.Collapsed;
-            playlistList.Focus();
+            playlistPage.Focus();
         }
 
-        private void ShowPlaylist(object e, EventArgs s)
+        private void ShowPlaylistHandle(object sender, EventArgs e)
         {
             playlistGrid.Visibility = Visibility.Collapsed;
             TogglePlaylist = false;

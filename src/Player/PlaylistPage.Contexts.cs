@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.ObjectModel;
 using System.ComponentModel;
 using System.Threading.Tasks;
 using System.Windows;
@@ -18,11 +17,11 @@ namespace Player
 {
     public sealed partial class PlaylistPage : Page, INotifyPropertyChanged, IComponentConnector
     {
-        private sealed class CategoryEntryBuilder
+        private sealed class XtreamVodEntryBuilder
         {
             public int EntryIndex;
             public XtreamCategory Category;
-            public CategoryLoader Context;
+            public VodCategoryLoader Context;
 
             /// <summary>
             /// Category rows carry no URL, logo URL or stream type. Only the category id, turned
@@ -30,13 +29,13 @@ namespace Player
             /// </summary>
             internal void AddCategoryEntry()
             {
-                ((Collection<M3UEntry>)Context.Page.vodEntries).Add(new M3UEntry
+                Context.Page.vodEntries.Add(new M3UEntry
                 {
                     Index = EntryIndex,
                     Title = Category.category_name,
                     Url = null,
                     LogoUrl = null,
-                    LogoSize = Context.Scale,
+                    LogoSize = Context.LogoSize,
                     Logo = Context.Logo,
                     LogoVisible = Context.LogoVisibility,
                     Id = Category.category_id.ToString(),
@@ -64,7 +63,7 @@ namespace Player
         {
             public PlaylistPage Page;
             public PleaseWait WaitScreen;
-            public string UserName;
+            public string CategoryId;
             public int PageNumber;
 
             internal void OnCancelClicked(object sender, RoutedEventArgs e)
@@ -77,10 +76,10 @@ namespace Player
                 {
                     load.Cancel();
                 }
-                var seriesLoad = Page.disposableB;
-                if (seriesLoad != null && !seriesLoad.IsCancellationRequested)
+                var logoLoad = Page.logoCancellation;
+                if (logoLoad != null && !logoLoad.IsCancellationRequested)
                 {
-                    seriesLoad.Cancel();
+                    logoLoad.Cancel();
                 }
                 // The wait screen may be closed from a thread other than the UI thread, so the
                 // teardown is marshalled through the dispatcher.
@@ -104,11 +103,11 @@ namespace Player
                 fetchContext.Context = this;
                 if (Page.GetPortalType() == PortalType.UserPass)
                 {
-                    fetchContext.Data = await XtreamPortalClient.GetInstance().LoadPlaylistByCategoryAsync(UserName, Page.loadCancellation.Token);
+                    fetchContext.Data = await XtreamPortalClient.GetInstance().LoadPlaylistByCategoryAsync(CategoryId, Page.loadCancellation.Token);
                 }
                 else
                 {
-                    fetchContext.Data = await PortalClient.GetInstance().LoadVodPageAsync(UserName, PageNumber, Page.loadCancellation.Token);
+                    fetchContext.Data = await PortalClient.GetInstance().LoadVodPageAsync(CategoryId, PageNumber, Page.loadCancellation.Token);
                 }
 
                 // The fetched data is applied on the UI thread at Send priority, and the load does
@@ -125,19 +124,19 @@ namespace Player
                     Page.loadCancellation = null;
                 }
 
-                // Categories load only when VOD applies and disposableB is still live. Otherwise
+                // Categories load only when VOD applies and logoCancellation is still live. Otherwise
                 // that source is cancelled and nulled so nothing keeps waiting on it.
-                if (!Page.isDisposed && Page.disposableB != null && !Page.disposableB.IsCancellationRequested)
+                if (!Page.isDisposed && Page.logoCancellation != null && !Page.logoCancellation.IsCancellationRequested)
                 {
-                    await Page.LoadPlaylistAsync(UrlTypeEnum.Vod, Page.disposableB.Token);
+                    await Page.LoadPlaylistAsync(UrlTypeEnum.Vod, Page.logoCancellation.Token);
                 }
-                else if (Page.disposableB != null)
+                else if (Page.logoCancellation != null)
                 {
-                    if (!Page.disposableB.IsCancellationRequested)
+                    if (!Page.logoCancellation.IsCancellationRequested)
                     {
-                        Page.disposableB.Cancel();
+                        Page.logoCancellation.Cancel();
                     }
-                    Page.disposableB = null;
+                    Page.logoCancellation = null;
                 }
             }
         }
@@ -146,7 +145,7 @@ namespace Player
         /// Adds the video tracks to their menu through the page's AddMenuItem, checking the one
         /// that is playing.
         /// </summary>
-        private sealed class MenuItemFactory
+        private sealed class VideoTrackMenuBuilder
         {
             public string SelectedValue;
             public PlaylistPage Page;
@@ -154,7 +153,7 @@ namespace Player
             internal void AddMenuItem(KeyValuePair<string, string> item) => Page.AddMenuItem(item, SelectedValue);
         }
 
-        private sealed class MenuItemBuilder
+        private sealed class SubtitleTrackMenuBuilder
         {
             public string SelectedValue;
             public PlaylistPage Page;
