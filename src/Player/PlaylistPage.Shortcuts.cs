@@ -53,7 +53,7 @@ namespace Player {
             }
             else
             {
-                FileExtensions.DeleteFile(Path.Combine(MainWindow.ConfigMng.RoamingDir, StringDecoder.DecodeString(-1409452994), fileName + StringDecoder.DecodeString(-1409453010)));
+                FileExtensions.DeleteFile(AccountStore.ChannelsPath(fileName));
                 favoriteTab.Visibility = Visibility.Collapsed;
             }
         }

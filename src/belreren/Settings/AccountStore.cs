@@ -142,6 +142,9 @@ namespace belreren.Settings
             return File.Exists(path) ? JsonConvert.DeserializeObject<List<MagChannel>>(await File.ReadAllTextAsync(path)) : null;
         }
 
-        private static string ChannelsPath(string fileName) => Path.Combine(Folder, StringDecoder.DecodeString(-1409452994), fileName + StringDecoder.DecodeString(-1409453010));
+        /// <summary>
+        /// Where a playlist's favourite channels are saved, loaded and deleted.
+        /// </summary>
+        public static string ChannelsPath(string fileName) => Path.Combine(Folder, StringDecoder.DecodeString(-1409452994), fileName + StringDecoder.DecodeString(-1409453010));
     }
 }
